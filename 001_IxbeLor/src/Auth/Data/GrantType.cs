@@ -1,0 +1,9 @@
+namespace IxbeLor.Auth.Data
+{
+    public enum GrantType
+    {
+        GuestToken,
+        PhoneNumberToken,
+        RefreshToken
+    }
+}

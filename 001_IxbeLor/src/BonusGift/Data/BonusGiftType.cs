@@ -1,0 +1,10 @@
+namespace IxbeLor.BonusGift.Data
+{
+    public enum BonusGiftType
+    {
+        Undefined,
+        FirstTournamentAsNonDepositorGift,
+        ChurnPreventionAsDepositorGift,
+        OnboardingCashBoxGift
+    }
+}

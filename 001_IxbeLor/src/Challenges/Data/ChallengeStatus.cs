@@ -1,0 +1,11 @@
+namespace IxbeLor.Challenges.Data
+{
+    public enum ChallengeStatus
+    {
+        Created,
+        InProgress,
+        Completed,
+        Revealed,
+        Expired
+    }
+}

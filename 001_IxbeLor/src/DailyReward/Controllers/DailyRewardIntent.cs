@@ -1,0 +1,9 @@
+using IxbeLor.DailyReward.Communication;
+
+namespace IxbeLor.DailyReward.Controllers
+{
+    public class DailyRewardIntent
+    {
+        public DailyRewardResponse.CommonData DailyRewardData;
+    }
+}

@@ -1,0 +1,20 @@
+using IxbeLor.Configuration;
+using UnityEngine;
+
+namespace IxbeLor.Core.Extensions
+{
+    public static class SocialMediaExtensions
+    {
+        public static void OpenAppOrURL(this ExternalConfiguration.SocialMediaData socialMediaData)
+        {
+            var startTimeStamp = Time.timeSinceLevelLoad;
+            
+            Application.OpenURL(socialMediaData.GetAppDeeplink());
+
+            if (Time.timeSinceLevelLoad - startTimeStamp <= 1) //if we weren't redirected to the other app
+            {
+                Application.OpenURL(socialMediaData.WebURL);
+            }
+        }
+    }
+}

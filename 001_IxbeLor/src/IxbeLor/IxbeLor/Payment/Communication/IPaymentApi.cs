@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using IxbeLor.Core.Communication;
+using IxbeLor.External.Newtonsoft.Json;
+using UnityEngine.Networking;
+using WebRequestFactory = IxbeLor.Core.Communication.WebRequestFactory;
+
+namespace IxbeLor.Payment.Communication
+{
+    public interface IPaymentApi
+    {
+        Task<ServerResponseMessage<WithdrawalResponse>> WithdrawAsync(int withdrawAmount, string email);
+
+        Task<ServerResponseMessage<HistoryResponse>> GetPaymentHistory();
+    }
+}

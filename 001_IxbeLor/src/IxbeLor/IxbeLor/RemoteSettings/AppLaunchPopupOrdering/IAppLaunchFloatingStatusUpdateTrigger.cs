@@ -1,0 +1,11 @@
+using IxbeLor.RemoteSettings.Common;
+
+namespace IxbeLor.RemoteSettings.AppLaunchPopupOrdering
+{
+    public interface IAppLaunchFloatingStatusUpdateTrigger
+    {
+        AppLaunchPopupType TypeToNotify { get; }
+
+        void NotifyAppLaunchFloatingStatusChanged(string id);
+    }
+}

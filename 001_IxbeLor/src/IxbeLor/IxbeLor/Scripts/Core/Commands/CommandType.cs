@@ -1,0 +1,8 @@
+namespace IxbeLor.Core.Commands
+{
+    public enum CommandType
+    {
+        PostLeaderboard,
+        OutOfCash
+    }
+}

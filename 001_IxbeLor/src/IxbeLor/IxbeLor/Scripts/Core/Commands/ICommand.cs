@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace IxbeLor.Core.Commands
+{
+    public interface ICommand
+    {
+        Task ExecuteAsync();
+        
+        CommandType CommandType { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace IxbeLor.Core.Interfaces
+{
+    public interface IDataLoadHandler<T> where T : class
+    {
+        T DataObject { get; set; }
+        
+        Task LoadData();
+    }
+}

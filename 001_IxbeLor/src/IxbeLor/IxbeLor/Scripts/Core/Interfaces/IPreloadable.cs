@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace IxbeLor.Core.Interfaces
+{
+    public interface IPreloadable
+    {
+        Task Preload();
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxbeLor.Core.Timing
+{
+    public interface ICyclicTimer
+    {
+        public int CyclesSinceBase { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxbeLor.Core.UI
+{
+    public enum ScreenSlidePosition
+    {
+        Initial,
+        Raised,
+    }
+}

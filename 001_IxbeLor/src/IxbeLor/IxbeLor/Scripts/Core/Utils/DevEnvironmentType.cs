@@ -1,0 +1,12 @@
+using System;
+
+namespace IxbeLor.Core.Utils
+{
+    [Serializable]
+    public enum DevEnvironmentType
+    {
+        Stage,
+        Production,
+        Dev,
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxbeLor.Core.Utils
+{
+    public enum InnerProvisioningProfileType
+    {
+        Automatic,
+        Development,
+        Distribution
+    }
+}

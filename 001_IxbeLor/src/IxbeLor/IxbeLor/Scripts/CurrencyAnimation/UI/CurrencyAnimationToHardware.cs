@@ -1,0 +1,10 @@
+namespace IxbeLor.CurrencyAnimation.UI
+{
+    public enum CurrencyAnimationType
+    {
+        Cash,
+        Tokens,
+        Xp,
+        Quest
+    }
+}

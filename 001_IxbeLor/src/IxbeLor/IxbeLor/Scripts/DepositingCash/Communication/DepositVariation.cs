@@ -1,0 +1,8 @@
+namespace IxbeLor.DepositingCash.Communication
+{
+    public enum VariationType
+    {
+        Default,
+        StandardVariation
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxbeLor.DepositingCash.Controllers
+{
+    public enum PurchaseStatus
+    {
+        Bought,
+        DidNotBuy,
+        DepositExpired
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum CreditCardType
+    {
+        None,
+        Visa,
+        MasterCard,
+        Amex
+    }
+}

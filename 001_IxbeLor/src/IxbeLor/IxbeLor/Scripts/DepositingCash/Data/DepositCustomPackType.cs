@@ -1,0 +1,12 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum DepositCustomPackType
+    {
+        PersonalOffer,
+        JustForYou,
+        SpecialOffer,
+        RunningLow,
+        Starter,
+        MissingSomething
+    }
+}

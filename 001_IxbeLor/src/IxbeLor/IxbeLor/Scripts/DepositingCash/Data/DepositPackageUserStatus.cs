@@ -1,0 +1,9 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum DepositPackageUserStatus
+    {
+        Locked,
+        InProgress,
+        Completed
+    }
+}

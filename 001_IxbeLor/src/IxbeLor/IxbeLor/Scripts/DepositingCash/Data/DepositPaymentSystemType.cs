@@ -1,0 +1,11 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum DepositPaymentSystemType
+    {
+        None,
+        PayPal,
+        ApplePay,
+        CreditCard,
+        Free
+    }
+}

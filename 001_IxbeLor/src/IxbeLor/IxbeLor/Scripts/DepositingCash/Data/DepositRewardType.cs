@@ -1,0 +1,12 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum DepositRewardType
+    {
+        None,
+        Cash,
+        VirtualCurrency,
+        BonusCash,
+        Xp
+    }
+   
+}

@@ -1,0 +1,10 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum DepositWheelSectionColor
+    {
+        None,
+        Blue,
+        Purple,
+        Gold
+    }
+}

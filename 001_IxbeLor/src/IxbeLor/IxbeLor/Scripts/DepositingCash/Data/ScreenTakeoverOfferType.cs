@@ -1,0 +1,12 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum ScreenTakeoverOfferType
+    {
+        FirstTimeOffer,
+        BeginnerToWinner,
+        BeginnerOffer,
+        ChampionsOffer,
+        WinninForReal,
+        WelcomeOffer
+    }
+}

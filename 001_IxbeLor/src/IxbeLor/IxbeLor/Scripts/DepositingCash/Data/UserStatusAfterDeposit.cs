@@ -1,0 +1,9 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum UserStatusAfterDeposit
+    {
+        Undefined,
+        UserSignedInDuringDeposit,
+        UserRegisteredDuringDeposit
+    }
+}

@@ -1,0 +1,11 @@
+namespace IxbeLor.DepositingCash.Data
+{
+    public enum WinnerTipType
+    {
+        TrophyRoyaleTip,
+        CashTournamentTip,
+        EntryFeeTip,
+        ScoreTip,
+        LevelUpTip
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxbeLor.HomeScreen.Controllers
+{
+    public enum ProgressionMenuPopupTooltip
+    {
+        NextLevelXp,
+        XpTooltip
+    }
+}

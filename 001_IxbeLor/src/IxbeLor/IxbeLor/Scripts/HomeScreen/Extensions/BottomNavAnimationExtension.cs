@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace IxbeLor.HomeScreen.Extensions
+{
+    public enum BottomNavAnimationState
+    {
+        Idle,
+        HideEnd,
+        ShowPlayback,
+        ShowEnd
+    }
+}

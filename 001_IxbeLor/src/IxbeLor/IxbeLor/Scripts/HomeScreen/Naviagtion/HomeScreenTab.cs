@@ -1,0 +1,11 @@
+namespace IxbeLor.HomeScreen.Naviagtion
+{
+    public enum HomeScreenTab
+    {
+        Store,
+        Results,
+        Home,
+        Gift,
+        Profile
+    }
+}

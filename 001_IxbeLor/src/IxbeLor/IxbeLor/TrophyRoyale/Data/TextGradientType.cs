@@ -1,0 +1,10 @@
+namespace IxbeLor.TrophyRoyale.Data
+{
+    public enum TextGradientType
+    {
+        Gold,
+        Silver,
+        Bronze,
+        White
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+using IxbeLor.Core.Communication;
+
+namespace IxbeLor.User.Communication
+{
+    public interface IUserOnboardingApi
+    {
+        Task<ServerResponseMessage<UserOnboardingResponse>> GetOnboardingAsync();
+    }
+}

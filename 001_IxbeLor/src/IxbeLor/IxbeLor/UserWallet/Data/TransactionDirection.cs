@@ -1,0 +1,9 @@
+namespace IxbeLor.UserWallet.Data
+{
+    public enum TransactionDirection
+    {
+        None = 0,
+        Plus = 1,
+        Minus = 2
+    }
+}

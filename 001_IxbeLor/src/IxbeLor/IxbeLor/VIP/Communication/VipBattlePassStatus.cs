@@ -1,0 +1,10 @@
+namespace IxbeLor.VIP.Communication
+{
+    public enum VipBattlePassStatus
+    {
+        Locked,
+        InProgress ,
+        Completed,
+        Revealed,
+    }
+}

@@ -1,0 +1,13 @@
+namespace IxbeLor.VIP.Managers
+{
+    public enum VipBattlePassFloatingAnimationState
+    {
+        ShowTimerAnimation,
+        ShowCollectAnimation,
+        TimerToProgressAnimation,
+        ProgressToTimerAnimation,
+        ProgressToCollectAnimation,
+        CollectToTimerAnimation,
+        CollectToProgressAnimation
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxbeLor.VIP.UI
+{
+    public enum VipBattlePassItemType
+    {
+        Free = 0,
+        Vip,
+    }
+}

@@ -1,0 +1,14 @@
+namespace IxbeLor.VIP.UI
+{
+    public enum VipBattlePassTooltipType
+    {
+        CollectMoreTopLeft,
+        CollectedBottomLeft,
+        CollectedBottomRight,
+        CollectMoreTopCenter,
+        ActivateVipBottomRight,
+        CollectMoreTopRight,
+        UnlockTopRight,
+        SafeTopRight
+    }
+}

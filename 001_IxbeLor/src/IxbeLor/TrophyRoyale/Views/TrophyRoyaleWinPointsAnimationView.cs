@@ -1,0 +1,7 @@
+namespace IxbeLor.TrophyRoyale.Views
+{
+    public class TrophyRoyaleWinPointsAnimationViewIntent
+    {
+        public int Points;
+    }
+}

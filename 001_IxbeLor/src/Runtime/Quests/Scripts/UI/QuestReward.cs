@@ -1,0 +1,119 @@
+using System.Collections;
+using System.Threading;
+using System.Threading.Tasks;
+using IxbeLor.Common.Extensions;
+using IxbeLor.Core.Extensions;
+using IxbeLor.CurrencyAnimation.Data;
+using IxbeLor.Tournaments.Data;
+using UnityEngine;
+
+namespace IxbeLor.Quests.UI
+{
+    public class QuestReward : MonoBehaviour
+    {
+        [SerializeField] private Core.UI.RewardBalanceController balanceController;
+        
+        private decimal _prevValue;
+        private decimal _currentValue;
+
+        private Coroutine _scaleCoroutine;
+        private Coroutine _toObjectCoroutine;
+        
+        public RewardType RewardType => balanceController.BalanceType;
+        
+        public void ReturnToPool(Transform parent)
+        {
+            gameObject.SetActive(false);
+            transform.SetParent(parent);
+        }
+
+        public void ResetState(Transform parent)
+        {
+            this.SafeStopCoroutine(ref _scaleCoroutine);
+            this.SafeStopCoroutine(ref _toObjectCoroutine);
+            _prevValue = default;
+            _currentValue = default;
+            var rectTransform = transform;
+            rectTransform.SetParent(parent);
+            rectTransform.localScale = new Vector3(0f, 0f, 0.0001f);
+            rectTransform.localPosition = Vector3.zero;
+            gameObject.SetActive(true);
+        }
+        
+        public void AnimateScale(float time)
+        {
+            this.SafeStartCoroutine(AnimateScaleCor(time), ref _scaleCoroutine);
+        }
+
+        public async Task AddValue(decimal toAdd, CancellationToken ct)
+        {
+            _prevValue = _currentValue;
+            _currentValue = _prevValue + toAdd;
+            await balanceController.AnimateProgress(new CurrencyUpdateData()
+            {
+                PrevAmount = _prevValue,
+                CurrentAmount = _currentValue,
+                Amount = _currentValue - _prevValue
+            }, 10, ct);
+        }
+
+        public async Task AnimateToScreenObject(RectTransform targetRect, CancellationToken ct)
+        {
+            ct.ThrowIfCancellationRequested();
+            var destination = ((RectTransform)transform).InverseTransformPoint(targetRect.TransformPoint(targetRect.position));
+            var tcs = new TaskCompletionSource<bool>();
+            this.SafeStartCoroutine(AnimateToScreenObjectCor(destination, 0.4f, tcs, ct), ref _toObjectCoroutine);
+            await tcs.Task;
+            ct.ThrowIfCancellationRequested();
+        }
+
+        private IEnumerator AnimateToScreenObjectCor(Vector3 destination, float time, TaskCompletionSource<bool> tcs, CancellationToken ct)
+        {
+            var startPos = transform.position;
+            var targetPos = destination;
+            var startScale = Vector3.one;
+            var targetScale = new Vector3(0f, 0f, 0.0001f);
+            var t = 0f;
+            while (t < time)
+            {
+                if (ct.IsCancellationRequested)
+                {
+                    tcs.SetResult(false);
+                    _toObjectCoroutine = null;
+                    yield break;
+                }
+                t += Time.deltaTime;
+                if (t > time)
+                {
+                    t = time;
+                }
+
+                var changeScale = Mathf.InverseLerp(0f, time, t);
+                transform.localPosition = Vector3.Lerp(startPos, targetPos, changeScale);
+                transform.localScale = Vector3.Lerp(startScale, targetScale, changeScale);
+                yield return null;
+            }
+            tcs.SetResult(true);
+            _toObjectCoroutine = null;
+        }
+        
+        private IEnumerator AnimateScaleCor(float time)
+        {
+            var startScale = new Vector3(0f, 0f, 0.0001f);
+            var targetScale = Vector3.one;
+            var t = 0f;
+            while (t < time)
+            {
+                t += Time.deltaTime;
+                if (t > time)
+                {
+                    t = time;
+                }
+                transform.localScale = Vector3.Lerp(startScale, targetScale, Mathf.InverseLerp(0f, time, t));
+                yield return null;
+            }
+
+            _scaleCoroutine = null;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System.Threading.Tasks;
+using IxbeLor.Configuration;
+using IxbeLor.Core.Common;
+using IxbeLor.Core.Extensions;
+using IxbeLor.DepositingCash.Managers;
+using IxbeLor.Features.App;
+using IxbeLor.RemoteSettings.PopupOrdering;
+using UnityEngine;
+
+namespace IxbeLor.RemoteSettings.AppLaunchPopupOrdering
+{
+    [CreateAssetMenu(fileName = "DepositWheelOfferNode", menuName = "AppLaunchSequenceNodes/DepositWheelOfferNode")]
+    public class DepositWheelOfferNode : AppLaunchSequenceNode
+    {
+        public override AppLaunchPopupType PopupType => AppLaunchPopupType.DepositWheelOffer;
+
+        public override async Task<SequenceNodeResult<AppLaunchPopupType, SequenceNodeFilter<AppLaunchPopupType>>>
+            Execute(bool execute, int hideScreenTimeOutMils)
+        {
+            DepositPackageManager.Instance
+                .TryToShowDepositFloatingsStartup(DepositPackageOfferDataType.DepositWheel)
+                .FireAndForget();
+            bool success = false;
+
+            if (execute)
+            {
+                await PreloadDataManager.Instance.WaitUntilPreloading(PopupType);
+                success = await DepositPackageManager.Instance.DepositWheelHelper.TryToShowPopup();
+            }
+
+            return new SequenceNodeResult<AppLaunchPopupType, SequenceNodeFilter<AppLaunchPopupType>>(true,
+                success ? filters : null);
+        }
+    }
+}

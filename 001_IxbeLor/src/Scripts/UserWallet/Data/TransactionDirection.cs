@@ -1,0 +1,9 @@
+namespace IxbeLor.UserWallet.Data {
+    public enum TransactionDirection {
+        None,
+        
+        Plus,
+        
+        Minus
+    }
+}

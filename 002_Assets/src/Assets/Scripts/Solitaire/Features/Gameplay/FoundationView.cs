@@ -1,0 +1,37 @@
+using System;
+using Core.Extensions;
+using Features.Gameplay.Data;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace Features.Gameplay
+{
+    public class FoundationView : MonoBehaviour
+    {
+        [SerializeField]
+        public RectTransform rectTransform;
+        [SerializeField]
+        private CardPlacementView[] foundationCardPlacements;
+        public IEnumerable<CardPlacementView> FoundationCardPlacements => this.foundationCardPlacements;
+
+        public async Task<List<List<CardView>>> Init(IEnumerable<List<CardData>> cardDatas)
+        {
+            var initFoundationsTasks = cardDatas.Select((t, i) => this.foundationCardPlacements[i].Init(CardPlacementPlaceholderType.Ace, false, t)).ToArray();
+            await Task.WhenAll(initFoundationsTasks);
+
+            return initFoundationsTasks.Select(initColumnsTask => initColumnsTask.Result).ToList();
+        }
+
+        public CardPlacementView GetCardPlacementView(CardPlacementType cardPlacementType)
+        {
+            if (cardPlacementType is >= CardPlacementType.FoundationHeartsColumn and <= CardPlacementType.FoundationCloverColumn)
+            {
+                return foundationCardPlacements[cardPlacementType.GetHumanizedIndex()];
+            }
+
+            throw new ArgumentException("Unsupported CardPlacementType for FoundationView");
+        }
+    }
+}

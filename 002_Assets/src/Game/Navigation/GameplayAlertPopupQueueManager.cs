@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using IxbeLor.Alert.Popups;
+using IxbeLor.Core.Common;
+
+namespace Core.Navigation.Managers
+{
+    public class GameplayAlertPopupQueueManager : LazySingleton<GameplayAlertPopupQueueManager>
+    {
+        private readonly Queue<AlertPopupIntent> _alertIntentsQueue = new Queue<AlertPopupIntent>();
+        
+        private AlertPopupIntent _currentIntent;
+        
+        public void Show<TI>(TI intent) where TI: AlertPopupIntent
+        {
+            _alertIntentsQueue.Enqueue(intent);
+            
+            ShowNext();
+        }
+
+        private void ShowNext()
+        {
+            if (_alertIntentsQueue.Count == 0 || _currentIntent != null)
+            {
+                return;
+            }
+
+            _currentIntent = _alertIntentsQueue.Dequeue();
+            
+            var finalIntent = AlertPopupQueueIntent(_currentIntent);
+
+            GameplayPopupNavManager.Instance.ShowPopup<AlertPopupController>(finalIntent);
+        }
+
+        private AlertPopupIntent AlertPopupQueueIntent(AlertPopupIntent intent)
+        {
+            return new AlertPopupIntent
+            {
+                TitleText = intent.TitleText,
+                DescriptionText = intent.DescriptionText,
+                AcceptButtonText = intent.AcceptButtonText,
+                EnableCloseButton = intent.EnableCloseButton,
+                CloseClicked = () =>
+                {
+                    ResetCurrentAndShowNext();
+                    
+                    intent.CloseClicked?.Invoke();
+                },
+                AcceptClicked = () =>
+                {
+                    ResetCurrentAndShowNext();
+                    
+                    intent.AcceptClicked?.Invoke();
+                }
+            };
+        }
+        
+        private void ResetCurrentAndShowNext()
+        {
+            _currentIntent = null;
+            
+            ShowNext();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace NorriTro
+{
+    public class uGUITools : MonoBehaviour
+    {
+    }
+}

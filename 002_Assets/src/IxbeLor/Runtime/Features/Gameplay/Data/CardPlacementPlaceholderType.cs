@@ -1,0 +1,10 @@
+namespace Features.Gameplay.Data
+{
+    public enum CardPlacementPlaceholderType
+    {
+        Default,
+        Ace,
+        Refresh,
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace Features.Gameplay.Data
+{
+    public enum CardType
+    {
+        Clubs,
+        Diamonds,
+        Hearts,
+        Spades
+    }
+}

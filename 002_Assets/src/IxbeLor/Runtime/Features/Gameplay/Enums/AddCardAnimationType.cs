@@ -1,0 +1,9 @@
+namespace Features.Gameplay
+{
+    public enum AddCardAnimationType
+    {
+        None,
+        OneByOne,
+        AllInOne
+    }
+}

@@ -1,0 +1,8 @@
+namespace Features.Gameplay
+{
+    public enum StackCardDirection
+    {
+        Up,
+        Down
+    }
+}

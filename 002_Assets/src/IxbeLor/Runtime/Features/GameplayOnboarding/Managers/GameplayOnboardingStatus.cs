@@ -1,0 +1,10 @@
+namespace Managers
+{
+    public enum GameplayOnboardingStatus
+    {
+        Undefined,
+        TutorialTournament,
+        WelcomeTournament,
+        Completed
+    }
+}

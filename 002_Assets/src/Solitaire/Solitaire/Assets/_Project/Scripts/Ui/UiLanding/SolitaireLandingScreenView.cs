@@ -1,0 +1,8 @@
+using IxbeLor.Core.Navigation;
+
+namespace Features.Landing
+{
+    public class SolitaireLandingScreenView : NavView<EmptyIntent>
+    {
+    }
+}
