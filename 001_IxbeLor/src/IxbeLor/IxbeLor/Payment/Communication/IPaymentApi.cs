@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using IxbeLor.Core.Communication;
-using IxbeLor.External.Newtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine.Networking;
 using WebRequestFactory = IxbeLor.Core.Communication.WebRequestFactory;
 
