@@ -35,7 +35,7 @@ namespace Features.GameplaySubmit
         {
             base.OnViewLoadStarted();
             
-            LazySingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
+            MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
         }
 
         public override void Show(object intent)

@@ -38,10 +38,10 @@ namespace Features.Home
                     break;
                 case GameplayOnboardingStatus.WelcomeTournament:
                     var tutorialPrizeValue = LazySingleton<SolitaireOnboardingManager>.Instance.GetRewardForTutorialTournament().Amount;
-                    var currentWalletValue = LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.Solitaire);
+                    var currentWalletValue = LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.VirtualCurrency);
                     if (tutorialPrizeValue != currentWalletValue)
                     {
-                        LazySingleton<SolitaireOnboardingManager>.Instance.UpdateUserWallet(CurrencyType.Solitaire, tutorialPrizeValue - currentWalletValue);
+                        LazySingleton<SolitaireOnboardingManager>.Instance.UpdateUserWallet(CurrencyType.VirtualCurrency, tutorialPrizeValue - currentWalletValue);
                     }
                     RestoreTopBarValues();
                     

@@ -37,9 +37,9 @@ namespace Features.Leaderboard
         {
             await TryToShowStarterPack();
             
-            OnClosePopup();
+            Close();
             
-            Intent.OnCollectClicked?.Invoke();
+            Intent.OnCollect?.Invoke();
             base.OnCollectClicked();
         }
 
@@ -51,7 +51,7 @@ namespace Features.Leaderboard
 
             if (isStarterPackEnabled)
             {
-                await LazySingleton<DepositPackageManager>.Instance.TryToShowStarterPackDepositFlow();
+                await LazySingleton<DepositPackageManager>.Instance.TryToShowStarterPackDepositFlow(false, null, null);
             }
         }
 
@@ -78,7 +78,7 @@ namespace Features.Leaderboard
                     var rewardForTutorialTournament = LazySingleton<SolitaireOnboardingManager>.Instance.GetRewardForTutorialTournament().Amount;
                     var rewardForWelcomeTournament = rewardForTutorialTournament / 2;
                     var fullReward = rewardForTutorialTournament + rewardForWelcomeTournament + rewardForWelcomeTournament / 2;
-                    view.SetPrizePool(CurrencyType.Solitaire.GetHumanizedBalanceAmountText(fullReward));
+                    view.SetPrizePool(CurrencyType.VirtualCurrency.GetHumanizedBalanceAmountText(fullReward));
                     view.SetActivePrizePool(true);
                     break;
                 case "WelcomeTournament":

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using IxbeLor.Core.AssetBundleManagement;
 using IxbeLor.Core.Communication;
 using UnityEngine;
 

@@ -11,9 +11,11 @@ using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.DeepLinks.Communication;
 using IxbeLor.DeepLinks.Controllers;
+using IxbeLor.DeepLinks.Data;
 using IxbeLor.LoadingHUD.Managers;
 using IxbeLor.Managers;
 using IxbeLor.Progression.Managers;
+using IxbeLor.Tournaments.Data;
 using IxbeLor.UserWallet.Managers;
 
 namespace IxbeLor.DeepLinks.Managers
@@ -143,11 +145,11 @@ namespace IxbeLor.DeepLinks.Managers
             {
                 PopupNavManager.Instance.ShowInfoPopup("Oops...", 
                     "The prize is no longer available.", 
-                    "Continue");
+                    "Continue", () => { });
                 return null;
             }
 
-            if (response.Response.Data.Status == RewardProgressStatus.Can_Collect)
+            if (response.Response.Data.Status == RewardProgressStatus.Pending)
             {
                 return response.Response.Data;
             }

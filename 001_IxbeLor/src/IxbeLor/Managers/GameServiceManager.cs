@@ -13,7 +13,7 @@ using IxbeLor.Core.Common;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Core.Timing;
-using IxbeLor.Core.Utils.Country;
+using static IxbeLor.Core.Utils.Country;
 using IxbeLor.DailyBonus.Managers;
 using IxbeLor.DailyReward.Managers;
 using IxbeLor.DeepLinks.Managers;
@@ -21,7 +21,7 @@ using IxbeLor.DepositingCash.Managers;
 using IxbeLor.InviteFriends.Managers;
 using IxbeLor.LevelUpBonus.Managers;
 using IxbeLor.Payment.Managers;
-using IxbeLor.Progression.Communication.UserProgressionResponse;
+using static IxbeLor.Progression.Communication.UserProgressionResponse;
 using IxbeLor.Progression.Managers;
 using IxbeLor.Quests.Managers;
 using IxbeLor.RateUs.Managers;
@@ -173,7 +173,7 @@ namespace IxbeLor.Managers
             if (AuthManager.Instance.IsUserAuthorized)
             {
                 await AuthManager.Instance.TryToRefreshAuthTokenIfNeed(false, false,
-                    onTokenExpired: () =>
+                    cantRefreshToken: () =>
                     {
                         loadDataProgressInPercents?.Invoke(70);
                         Clear(withCoreData: true);
@@ -381,7 +381,7 @@ namespace IxbeLor.Managers
                 throw new FileNotFoundException("country-codes-full not found");
             }
 
-            return Utils.Country.CreateFromJson(textAssetContent).Countries;
+            return Core.Utils.Country.CreateFromJson(textAssetContent).Countries;
         }
 
         #endregion
@@ -428,7 +428,7 @@ namespace IxbeLor.Managers
             var withdrawAmount = (float)(UserManager.Instance.UserData?.TotalWithdrawAmount ?? 0);
             var depositAmount = (float)(UserManager.Instance.UserData?.TotalDepositAmount ?? 0);
             var rtpCash = UserManager.Instance.UserData != null
-                ? UserManager.Instance.UserData.RtpCash.ToString(NorriTro.InvariantCulture)
+                ? UserManager.Instance.UserData.RtpCash.ToString(CultureInfo.InvariantCulture)
                 : null;
             string cashBalance = null;
             string bonusCashBalance = null;
@@ -459,7 +459,7 @@ namespace IxbeLor.Managers
 
             void SetUserCashWalletBalances()
             {
-                var valueToStringToFormatter = NorriTro.InvariantCulture;
+                var valueToStringToFormatter = CultureInfo.InvariantCulture;
                 UserWalletManager.OnUserWalletUpdated -= SetUserCashWalletBalances;
                 cashBalance = UserWalletManager.Instance.GetUserWallet(CurrencyType.Cash)
                     .ToString(valueToStringToFormatter);
@@ -481,7 +481,7 @@ namespace IxbeLor.Managers
                 bool isUserProgressionWasCached)
             {
                 ProgressionManager.Instance.UserProgressionUpdated -= OnUserProgressionUpdated;
-                userLevel = userProgression.Level.ToString(NorriTro.InvariantCulture);
+                userLevel = userProgression.Level.ToString(CultureInfo.InvariantCulture);
 
                 MonoSingleton<Core.Analytics.Analytics>.Instance.IdentifyUserOnAppStartup(
                     userId, sessionId, email, phoneNumber, cashBalance, bonusCashBalance, virtualCurrencyBalance,

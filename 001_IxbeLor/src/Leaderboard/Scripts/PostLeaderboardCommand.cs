@@ -73,18 +73,18 @@ namespace IxbeLor.Leaderboard.Commands
 
             if (_isRewardClaimed)
             {
-                await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(fadeApply: true, screenId: !_isPostTournament ? "results" : "home").FireWithScreenBlocker(HideScreenTimeOutMils);
-                await LazySingleton<BonusGiftManager>.Instance.TryToShowBonusGiftsAsync(fireAndForget: true).FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(isNeedCurrencyAnimation: true, sourceForEvents: !_isPostTournament ? "results" : "home").FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<BonusGiftManager>.Instance.TryToShowBonusGiftsAsync(fromLocalStoredData: true).FireWithScreenBlocker(HideScreenTimeOutMils);
                 await _rateUsCheckTask();
             }
             else if (_isPostTournament)
             {
-                await LazySingleton<BonusGiftManager>.Instance.TryToShowBonusGiftsAsync(fireAndForget: true).FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<BonusGiftManager>.Instance.TryToShowBonusGiftsAsync(fromLocalStoredData: true).FireWithScreenBlocker(HideScreenTimeOutMils);
             }
 
             if (_isPostTournament)
             {
-                await LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(throwException: false, screenId: "home").FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(isNeedCurrencyAnimation: false, sourceForeEvents: "home").FireWithScreenBlocker(HideScreenTimeOutMils);
 
                 await LazySingleton<ProgressionManager>.Instance.CheckProgressionRewards(false).FireWithScreenBlocker(HideScreenTimeOutMils);
                 
@@ -101,7 +101,7 @@ namespace IxbeLor.Leaderboard.Commands
                     await LazySingleton<QuestsManager>.Instance.CheckProgressionForRewards().FireWithScreenBlocker(HideScreenTimeOutMils);
                 }
                 
-                await LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(throwException: false, screenId: "home").FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(isNeedCurrencyAnimation: false, sourceForeEvents: "home").FireWithScreenBlocker(HideScreenTimeOutMils);
 
                 await LazySingleton<ProgressionManager>.Instance.CheckProgressionRewards(false).FireWithScreenBlocker(HideScreenTimeOutMils);
                 
@@ -157,7 +157,7 @@ namespace IxbeLor.Leaderboard.Commands
 
                 await LazySingleton<DepositPackageManager>.Instance.TryToShowScreenTakeoverOffer().FireWithScreenBlocker(HideScreenTimeOutMils);
                 await LazySingleton<DepositPackageManager>.Instance.TryToShowRunningLowDeposit(_isCashTournament, isBonusGiftsAvailable, userCash).FireWithScreenBlocker(HideScreenTimeOutMils);
-                await LazySingleton<InviteFriendsManager>.Instance.TryToShowCongratsPopup().FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<InviteFriendsManager>.Instance.TryToShowCongratsPopup("home").FireWithScreenBlocker(HideScreenTimeOutMils);
             }
 
             bool isUserMakesWinnerTipDeposit = false;
@@ -169,11 +169,11 @@ namespace IxbeLor.Leaderboard.Commands
 
             if (_isPostTournament)
             {
-                await LazySingleton<ProgressionManager>.Instance.CheckProgressionRewards(throwException: false).FireWithScreenBlocker(HideScreenTimeOutMils);
+                await LazySingleton<ProgressionManager>.Instance.CheckProgressionRewards(isStartupFlow: false).FireWithScreenBlocker(HideScreenTimeOutMils);
 
                 if (!_isRewardClaimed && !isUserMakesWinnerTipDeposit)
                 {
-                    await LazySingleton<TrophyRoyaleManager>.Instance.UpdateTrophyRoyaleStatus(throwException: false).FireWithScreenBlocker(HideScreenTimeOutMils);
+                    await LazySingleton<TrophyRoyaleManager>.Instance.UpdateTrophyRoyaleStatus(isRelaunch: false).FireWithScreenBlocker(HideScreenTimeOutMils);
                 }
             }
 

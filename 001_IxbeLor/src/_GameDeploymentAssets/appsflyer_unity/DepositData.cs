@@ -3,9 +3,7 @@ using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Utils;
 using IxbeLor.DepositingCash.Communication;
-using IxbeLor.HomeScreen.AppContent.Shop.Banners;
 using IxbeLor.HomeScreen.Home.Data;
-using IxbeLor.StartingDownloading;
 using UnityEngine;
 using UnityEngine.UI;
 

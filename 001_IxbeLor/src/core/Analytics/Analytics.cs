@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using IxbeLor.Configuration;
-using IxbeLor.Core.Auth.Managers;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Managers;
@@ -12,7 +11,7 @@ using UnityEngine;
 
 namespace IxbeLor.Core.Analytics
 {
-    public class Analytics : MonoSingleton<Analytics>
+    public partial class Analytics : MonoSingleton<Analytics>
     {
         [SerializeField] private List<AnalyticsTracker> trackers = new List<AnalyticsTracker>();
 

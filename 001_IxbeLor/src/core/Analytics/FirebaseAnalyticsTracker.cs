@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using AnotherFileLogger;
 using IxbeLor.Configuration;
 using IxbeLor.DepositingCash.Managers;
 using Firebase.Analytics;
 using Firebase.Extensions;
 using UnityEngine;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Core.Notifications;
 
 namespace IxbeLor.Core.Analytics
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using IxbeLor.Configuration;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Core.Notifications;
 using IxbeLor.Plugins.Segment;
 using UnityEngine;
 

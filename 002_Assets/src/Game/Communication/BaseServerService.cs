@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using IxbeLor.Configuration;
-using IxbeLor.Configuration.ServicesConfiguration;
+using static IxbeLor.Configuration.ServicesConfiguration;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Communication;
 using IxbeLor.Core.Extensions;
@@ -44,7 +44,7 @@ namespace Core.Communication
             HttpMethod httpMethod,
             params object[] endpointParams)
             where TReq : BaseServerRequest
-            where TRes : BaseServerResponse
+            where TRes : BaseResponse
         {
             var tcs = new TaskCompletionSource<ServerResponseMessage<TRes>>();
             SendRequest<TReq, TRes>(request, endpoint, httpMethod, (response => { tcs.SetResult(response); }), endpointParams);
@@ -56,7 +56,7 @@ namespace Core.Communication
             string endpoint, 
             params object[] endpointParams)
             where TReq : List<IMultipartFormSection>
-            where TRes : BaseServerResponse
+            where TRes : BaseResponse
         {
             var tcs = new TaskCompletionSource<ServerResponseMessage<TRes>>();
             
@@ -72,7 +72,7 @@ namespace Core.Communication
             System.Action<ServerResponseMessage<TRes>> callback, 
             params object[] endpointParams)
             where TReq : BaseServerRequest
-            where TRes : BaseServerResponse
+            where TRes : BaseResponse
         {
             ServerCommunicator.SendRequest(request, endpoint, httpMethod, callback, endpointParams);
         }
@@ -84,7 +84,7 @@ namespace Core.Communication
             System.Action<ServerResponseMessage<TRes>> callback,
             params object[] endpointParams)
             where TReq : List<IMultipartFormSection>
-            where TRes : BaseServerResponse
+            where TRes : BaseResponse
             {
                 ServerCommunicator.SendMultipartFormRequest(formData, endpoint, callback, endpointParams);
             }

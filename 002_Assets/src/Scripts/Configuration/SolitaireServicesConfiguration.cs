@@ -1,6 +1,8 @@
 using System;
 using IxbeLor.Configuration;
-using IxbeLor.Configuration.ServicesConfiguration;
+using IxbeLor.Core.Common;
+using IxbeLor.Core.Data;
+using static IxbeLor.Configuration.ServicesConfiguration;
 using IxbeLor.Core.Utils;
 using UnityEngine;
 
@@ -19,16 +21,16 @@ namespace Configuration
 
         public CommunicatorConfiguration GetConfiguration(DevEnvironmentType environmentType)
         {
-            return GetGatewayConfigForEnvironment(environmentType);
+            return GetGatewayConfigForEnvironment(environmentType).WithCustomServerAddress(LazySingleton<Preferences>.Instance.CustomGatewayUrl);
         }
 
         CommunicatorConfiguration GetGatewayConfigForEnvironment(DevEnvironmentType environmentType)
         {
             return environmentType switch
             {
-                DevEnvironmentType.DEV => devGatewayCommunicatorConfiguration,
-                DevEnvironmentType.STAGING => stagingGatewayCommunicatorConfiguration,
-                DevEnvironmentType.PRODUCTION => productionGatewayCommunicatorConfiguration,
+                DevEnvironmentType.Dev => devGatewayCommunicatorConfiguration,
+                DevEnvironmentType.Stage => stagingGatewayCommunicatorConfiguration,
+                DevEnvironmentType.Production => productionGatewayCommunicatorConfiguration,
                 _ => throw new ArgumentOutOfRangeException(nameof(environmentType), environmentType, null)
             };
         }

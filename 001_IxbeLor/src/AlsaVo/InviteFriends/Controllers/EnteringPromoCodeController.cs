@@ -10,9 +10,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using IxbeLor.InviteFriends.Managers;
 using IxbeLor.Tournaments.Managers;
-using IxbeLor.Tournaments.Popups.Claim;
-using IxbeLor.Tournaments.Popups.Claim.Reward;
-using IxbeLor.UiComponents.Errors;
 using IxbeLor.UserWallet.Data;
 using IxbeLor.UserWallet.Managers;
 using MoreMountains.NiceVibrations;
@@ -46,9 +43,9 @@ namespace IxbeLor.InviteFriends.Controllers
             base.OnViewUnloadFinished();
             Analytics.Instance.LogEvent(
                 action: "closed",
-                context: "promo_code",
-                contextType: "gift",
-                target: "promo_code"
+                @object: "promo_code",
+                screen: "gift",
+                value1: "promo_code"
             );
         }
 
@@ -58,9 +55,9 @@ namespace IxbeLor.InviteFriends.Controllers
             
             Analytics.Instance.LogEvent(
                 action: "viewed",
-                context: "promo_code",
-                contextType: "gift",
-                target: "promo_code"
+                @object: "promo_code",
+                screen: "gift",
+                value1: "promo_code"
             );
         }
 
@@ -74,10 +71,10 @@ namespace IxbeLor.InviteFriends.Controllers
                 {
                     Analytics.Instance.LogEvent(
                         action: "viewed",
-                        context: "invalid_promo_code",
-                        contextType: "gift",
-                        target: "promo_code",
-                        payload: "Invalid promo code."
+                        @object: "invalid_promo_code",
+                        screen: "gift",
+                        value1: "promo_code",
+                        misc: "Invalid promo code."
                     );
                     
                     PopupNavManager.Instance.ShowPopup<AlertPopupController>(new AlertPopupIntent
@@ -89,10 +86,10 @@ namespace IxbeLor.InviteFriends.Controllers
                         { 
                             Analytics.Instance.LogEvent(
                                 action: "closed",
-                                context: "invalid_promo_code",
-                                contextType: "gift",
-                                target: "promo_code",
-                                payload: "Invalid promo code."
+                                @object: "invalid_promo_code",
+                                screen: "gift",
+                                value1: "promo_code",
+                                misc: "Invalid promo code."
                             );
                         }
                     });
@@ -101,10 +98,10 @@ namespace IxbeLor.InviteFriends.Controllers
                 
                 Analytics.Instance.LogEvent(
                     action: "clicked",
-                    context: "submitted",
-                    contextType: "promo_code",
-                    target: "promo_code",
-                    payload: Analytics.ToKvpFormat("invite_code", promoCode)
+                    @object: "submitted",
+                    screen: "promo_code",
+                    value1: "promo_code",
+                    misc: Analytics.ToKvpFormat("invite_code", promoCode)
                 );
                 
                 var tcs = new TaskCompletionSource<bool>();

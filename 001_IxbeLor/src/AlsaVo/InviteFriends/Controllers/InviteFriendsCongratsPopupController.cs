@@ -10,7 +10,6 @@ using System;
 using IxbeLor.Alert.Popups;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Tournaments.Popups.Claim.Reward;
 using IxbeLor.UserWallet.Managers;
 
 namespace IxbeLor.InviteFriends.Controllers
@@ -64,21 +63,21 @@ namespace IxbeLor.InviteFriends.Controllers
             {
                 Analytics.Instance.LogEvent(
                     action: "viewed",
-                    context: "entered_promo_code",
-                    contextType: Intent.SourceForEvents,
-                    target: "promo_code",
-                    value: $"{Intent.RewardAmount}",
-                    payload: Analytics.ToKvpFormat("promo_code_used", Intent.ReferrerPromoCode));
+                    @object: "entered_promo_code",
+                    screen: Intent.SourceForEvents,
+                    value1: "promo_code",
+                    value2: $"{Intent.RewardAmount}",
+                    misc: Analytics.ToKvpFormat("promo_code_used", Intent.ReferrerPromoCode));
             }
             else
             {
                 Analytics.Instance.LogEvent(
                     action: "viewed",
-                    context: "friend_joined",
-                    contextType: Intent.SourceForEvents,
-                    target: "promo_code",
-                    value: $"{Intent.RewardAmount}",
-                    payload: Analytics.ToKvpFormat("invite_code", Intent.PromoCode));
+                    @object: "friend_joined",
+                    screen: Intent.SourceForEvents,
+                    value1: "promo_code",
+                    value2: $"{Intent.RewardAmount}",
+                    misc: Analytics.ToKvpFormat("invite_code", Intent.PromoCode));
             }
 
             string text1 = Intent.isSelfClaim ? "You just claimed your" :  countWord + " of your friends just entered";
@@ -129,23 +128,23 @@ namespace IxbeLor.InviteFriends.Controllers
             {
                 Analytics.Instance.LogEvent(
                     action: "collected",
-                    context: "entered_promo_code",
-                    contextType: Intent.SourceForEvents,
-                    target: "promo_code",
-                    credit: "debit",
-                    value: $"{Intent.RewardAmount}",
-                    payload: Analytics.ToKvpFormat("promo_code_used", Intent.ReferrerPromoCode));
+                    @object: "entered_promo_code",
+                    screen: Intent.SourceForEvents,
+                    value1: "promo_code",
+                    direction: "debit",
+                    value2: $"{Intent.RewardAmount}",
+                    misc: Analytics.ToKvpFormat("promo_code_used", Intent.ReferrerPromoCode));
             }
             else
             {
                 Analytics.Instance.LogEvent(
                     action: "collected",
-                    context: "friend_joined",
-                    contextType: Intent.SourceForEvents,
-                    target: "promo_code",
-                    credit: "debit",
-                    value: $"{Intent.RewardAmount}",
-                    payload: Analytics.ToKvpFormat("invite_code", Intent.PromoCode));
+                    @object: "friend_joined",
+                    screen: Intent.SourceForEvents,
+                    value1: "promo_code",
+                    direction: "debit",
+                    value2: $"{Intent.RewardAmount}",
+                    misc: Analytics.ToKvpFormat("invite_code", Intent.PromoCode));
             }
 
             await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(true, "invite_friends");

@@ -1,5 +1,4 @@
 using System;
-using IxbeLor.Assets.Scripts.Core.Utils;
 using IxbeLor.Core.Navigation;
 using TMPro;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using MoreMountains.NiceVibrations;
 using System.Collections;
 using IxbeLor.Core.Navigation;
-using IxbeLor.UiComponents.Errors;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -385,7 +385,7 @@ namespace IxbeLor.User.Managers
 
         public async Task UpdateStagedLevelUpBonusFloatingIcon()
         {
-            if (!FirstStagedChallengeAppearance)
+            if (!FirstLevelUpAppearance)
             {
                 await HandleBonusLevelUp();
             }

@@ -46,7 +46,7 @@ namespace IxbeLor.Core.Communication
         /// <param name="endpointParams">Optional parameters to be passed to the endpoint.</param>
         /// <returns>A task that represents the asynchronous operation. The task result contains the server response message.</returns>
         protected async Task<ServerResponseMessage<TRes>> SendRequestAsync<TReq, TRes>(TReq request, string endpoint, HttpMethod httpMethod, params object[] endpointParams)
-            where TReq : BaseServerRequest where TRes : BaseServerResponse
+            where TReq : BaseServerRequest where TRes : BaseResponse
         {
             var tcs = new TaskCompletionSource<ServerResponseMessage<TRes>>();
             SendRequest<TReq, TRes>(request, endpoint, httpMethod, responseMessage =>
@@ -57,8 +57,11 @@ namespace IxbeLor.Core.Communication
             return await tcs.Task;
         }
         
+        protected Task<ServerResponseMessage<TRes>> SendRequestAsync<TReq, TRes>(TReq request, string endpoint)
+            where TReq : BaseServerRequest where TRes : BaseResponse => SendRequestAsync<TReq, TRes>(request, endpoint, HttpMethod.Post);
+
         protected async Task<ServerResponseMessage<TRes>> SendMultipartFormRequestAsync<TReq, TRes>(TReq formData, string endpoint, params object[] endpointParams)
-            where TReq : List<IMultipartFormSection> where TRes : BaseServerResponse
+            where TReq : List<IMultipartFormSection> where TRes : BaseResponse
         {
             var tcs = new TaskCompletionSource<ServerResponseMessage<TRes>>();
             SendMultipartFormRequest<TReq, TRes>(formData, endpoint, responseMessage =>
@@ -70,13 +73,13 @@ namespace IxbeLor.Core.Communication
         }
 
         private void SendRequest<TReq, TRes>(TReq request, string endpoint, HttpMethod httpMethod, Action<ServerResponseMessage<TRes>> callback, params object[] endpointParams)
-            where TReq : BaseServerRequest where TRes : BaseServerResponse
+            where TReq : BaseServerRequest where TRes : BaseResponse
         {
             ServerCommunicator.SendRequest<TReq, TRes>(request, endpoint, httpMethod, callback, endpointParams);
         }
 
         private void SendMultipartFormRequest<TReq, TRes>(TReq formData, string endpoint, Action<ServerResponseMessage<TRes>> callback, params object[] endpointParams)
-            where TReq : List<IMultipartFormSection> where TRes : BaseServerResponse
+            where TReq : List<IMultipartFormSection> where TRes : BaseResponse
         {
             ServerCommunicator.SendMultipartFormRequest<TReq, TRes>(formData, endpoint, callback, endpointParams);
         }

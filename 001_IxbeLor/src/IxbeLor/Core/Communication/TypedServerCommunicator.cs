@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
-using IxbeLor.Configuration.ServicesConfiguration;
+using static IxbeLor.Configuration.ServicesConfiguration;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Data;
 using Newtonsoft.Json;

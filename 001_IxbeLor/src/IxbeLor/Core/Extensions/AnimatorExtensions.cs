@@ -5,7 +5,7 @@ namespace IxbeLor.Core.Extensions
 {
     public static class AnimatorExtensions
     {
-        public static bool IsAnimatorInValidState(Animator animator)
+        public static bool IsAnimatorInValidState(this Animator animator)
         {
             if (animator == null)
             {

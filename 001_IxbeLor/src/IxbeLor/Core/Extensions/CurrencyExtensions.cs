@@ -6,7 +6,7 @@ namespace IxbeLor.Core.Extensions
 {
     public static class CurrencyExtensions
     {
-        public static string GetHumanizedBalanceAmountText(this CurrencyType currencyType, decimal amount, bool isIconNeed, float iconSize = 0)
+        public static string GetHumanizedBalanceAmountText(this CurrencyType currencyType, decimal amount, bool isIconNeed = true, float iconSize = 0)
         {
             string text;
             var balanceIconString = GetBalanceIcon(currencyType, iconSize);
@@ -38,7 +38,7 @@ namespace IxbeLor.Core.Extensions
             return text.Replace(",", ".");
         }
         
-        public static string GetHumanizedBalanceAmountText(this RewardType rewardType, decimal amount, bool isIconNeed, float iconSize = 0, bool plusForExp = true)
+        public static string GetHumanizedBalanceAmountText(this RewardType rewardType, decimal amount, bool isIconNeed = true, float iconSize = 0, bool plusForExp = true)
         {
             string text;
             var balanceIconString = GetBalanceIcon(rewardType, iconSize);

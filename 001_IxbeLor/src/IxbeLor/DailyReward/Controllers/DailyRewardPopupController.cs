@@ -103,9 +103,9 @@ namespace IxbeLor.DailyReward.Controllers
                         OnUserRegistered = CollectDailyReward,
                         OnUserSignedIn = () =>
                         {
-                            LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(sourceForEvent: "profile")
+                            LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(sourceForEvents: "profile")
                                 .FireAndForget();
-                            LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(sourceForEvent: "profile")
+                            LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(sourceForeEvents: "profile")
                                 .FireAndForget();
                             ReloadDailyReward();
                         },
@@ -211,7 +211,7 @@ namespace IxbeLor.DailyReward.Controllers
                 if (response.InternalError != null)
                 {
                     ErrorHandler.HandleError(response.InternalError.Value, CollectDailyReward,
-                        eventSource: "daily_reward");
+                        sourceForEvents: "daily_reward");
                     View.SetInputBlockerState(false);
 
                     return;
@@ -237,7 +237,7 @@ namespace IxbeLor.DailyReward.Controllers
                 }
 
                 Analytics.Instance.LogEvent("collected", "daily_reward", "home",
-                    moneyFlows: "credit", resource1: $"{cashAmount}", resource2: $"{tokenAmount}", resource3: $"{xpAmount}");
+                    direction: "credit", bonusCash: $"{cashAmount}", token: $"{tokenAmount}", xp: $"{xpAmount}");
                 Analytics.Instance.LogEvent("collected_daily_reward");
 
                 await View.ShowCollectedDayAnimation(_currentConsecutiveDay.DayNumber);
@@ -304,11 +304,11 @@ namespace IxbeLor.DailyReward.Controllers
                     Analytics.Instance.LogEvent("collected",
                         "progressive_daily_reward",
                         "home",
-                        moneyFlows: "credit",
-                        resource1: $"{cashAmount}",
-                        resource2: $"{tokenAmount}",
-                        resource3: $"{xpAmount}",
-                        customData8: $"gift_box = box_{_progressiveDailyRewardNumber}");
+                        direction: "credit",
+                        bonusCash: $"{cashAmount}",
+                        token: $"{tokenAmount}",
+                        xp: $"{xpAmount}",
+                        misc: $"gift_box = box_{_progressiveDailyRewardNumber}");
                 }
 
                 UpdateUserWalletInBackground();
@@ -339,7 +339,7 @@ namespace IxbeLor.DailyReward.Controllers
             switch (firstElement)
             {
                 case RewardType.Cash or RewardType.BonusCash or RewardType.VirtualCurrency or RewardType.All:
-                    LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(sourceForEvent: "daily_reward").FireAndForget();
+                    LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(sourceForEvents: "daily_reward").FireAndForget();
                     break;
                 default:
                     break;
@@ -388,7 +388,7 @@ namespace IxbeLor.DailyReward.Controllers
             if (ignoreRewardType != RewardType.Xp && rewards.Exists(reward => reward.Type == RewardType.Xp))
             {
                 var currentLevelCache = LazySingleton<ProgressionManager>.Instance.UserProgression.Level;
-                await LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(sourceForEvent: "daily_reward");
+                await LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(sourceForeEvents: "daily_reward");
                 xpData = LazySingleton<ProgressionManager>.Instance.GetXpUpdateData();
                 _levelUpdated = _levelUpdated || LazySingleton<ProgressionManager>.Instance.UserProgression.Level > currentLevelCache;
             }

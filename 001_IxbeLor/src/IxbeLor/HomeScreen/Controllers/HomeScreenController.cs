@@ -204,7 +204,7 @@ namespace IxbeLor.HomeScreen.Controllers
         private void OnVirtualCurrencyClicked()
         {
             MonoSingleton<Analytics>.Instance.LogEvent("clicked", "token_balance",
-                GetEventScreenFromTab(CurrentTab), tokenAmount: $"{LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.VirtualCurrency)}");
+                GetEventScreenFromTab(CurrentTab), token: $"{LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.VirtualCurrency)}");
 
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
             PopupNavManager.Instance.ShowPopup<VirtualCurrencyInfoPopupController>(new VirtualCurrencyInfoPopupControllerIntent
@@ -217,11 +217,11 @@ namespace IxbeLor.HomeScreen.Controllers
         private void OnCashClicked()
         {
             MonoSingleton<Analytics>.Instance.LogEvent( "clicked", "cash_balance",
-                GetEventScreenFromTab(CurrentTab), cashAmount: $"{LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.Cash)}",
-                bonusCashAmount: $"{LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.BonusCash)}");
+                GetEventScreenFromTab(CurrentTab), realCash: $"{LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.Cash)}",
+                bonusCash: $"{LazySingleton<UserWalletManager>.Instance.GetUserWallet(CurrencyType.BonusCash)}");
             MonoSingleton<Analytics>.Instance.IdentifyUserInsideApp();
             MonoSingleton<Analytics>.Instance.LogEvent("clicked", "deposit",
-                GetEventScreenFromTab(CurrentTab), position: "wallet_icon");
+                GetEventScreenFromTab(CurrentTab), value1: "wallet_icon");
             OnOpenTabRequested(HomeScreenTab.Store);
         }
 
@@ -240,7 +240,7 @@ namespace IxbeLor.HomeScreen.Controllers
         private void OnProgressClicked()
         {
             MonoSingleton<Analytics>.Instance.LogEvent("clicked", "xp_balance",
-                GetEventScreenFromTab(CurrentTab), xpRequiredToNextLevel: $"{LazySingleton<ProgressionManager>.Instance.UserProgression.NextLevelXp - LazySingleton<ProgressionManager>.Instance.UserProgression.CurrentXp}");
+                GetEventScreenFromTab(CurrentTab), xp: $"{LazySingleton<ProgressionManager>.Instance.UserProgression.NextLevelXp - LazySingleton<ProgressionManager>.Instance.UserProgression.CurrentXp}");
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
 
             PopupNavManager.Instance.ShowPopup<ProgressionMenuPopupController>(new ProgressionMenuPopupControllerIntent
@@ -276,8 +276,8 @@ namespace IxbeLor.HomeScreen.Controllers
                 return;
 
             MonoSingleton<Analytics>.Instance.LogEvent("clicked", "bottom_nav",
-                GetEventScreenFromTab(CurrentTab), tab: GetEventScreenFromTab(data.HomeScreenTab),
-                toAlert: Analytics.ToKvpFormat("alerted", data.IsRedDotActive ? "on" : "off"));
+                GetEventScreenFromTab(CurrentTab), value1: GetEventScreenFromTab(data.HomeScreenTab),
+                misc: Analytics.ToKvpFormat("alerted", data.IsRedDotActive ? "on" : "off"));
 
             OnOpenTabRequested(data.HomeScreenTab);
         }

@@ -13,8 +13,8 @@ namespace IxbeLor.InviteFriends.Communication
         public async Task<ServerResponseMessage<InviteFriendsResponse>> GetInviteFriendsUserStatusAsync()
         {
             var response = await SendRequestAsync<BaseServerRequest, InviteFriendsResponse>(
-                baseServerRequest: null,
-                apiMethodName: "user-invite/status",
+                request: null,
+                endpoint: "user-invite/status",
                 httpMethod: HttpMethod.Get);
 
             return response;
@@ -24,8 +24,8 @@ namespace IxbeLor.InviteFriends.Communication
         {
             var request = new SubmitPromoCodeRequest(promoCode);
             var response = await SendRequestAsync<SubmitPromoCodeRequest, BaseResponse>(
-                baseServerRequest: request,
-                apiMethodName: "user-invite/apply-code",
+                request: request,
+                endpoint: "user-invite/apply-code",
                 httpMethod: HttpMethod.Post);
 
             return response;
@@ -38,8 +38,8 @@ namespace IxbeLor.InviteFriends.Communication
             var apiMethodName = $"user-invite/rewards?typeOfRewardToClaim={typeOfRewards}";
             
             var response = await SendRequestAsync<BaseServerRequest, BaseResponse>(
-                baseServerRequest: request,
-                apiMethodName: apiMethodName,
+                request: request,
+                endpoint: apiMethodName,
                 httpMethod: HttpMethod.Post);
 
             return response;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using JetBrains.Annotations;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
+using IxbeLor.Core.Communication;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Managers;
@@ -88,7 +89,7 @@ namespace IxbeLor.TrophyRoyale.Controllers
                 ErrorHandler.HandleError(trophyRoyaleResult.InternalError.Value, () =>
                 {
                     ShowPopup().FireAndForget();
-                }, screenId: "trophy_royale");
+                }, sourceForEvents: "trophy_royale");
             }
         }
         
@@ -123,7 +124,7 @@ namespace IxbeLor.TrophyRoyale.Controllers
                     }
                     else
                     {
-                        ErrorHandler.HandleError(result.InternalError.Value, OnContinueClicked, () => _canCollect = true, screenId: "trophy_royale");
+                        ErrorHandler.HandleError(result.InternalError.Value, OnContinueClicked, () => _canCollect = true, sourceForEvents: "trophy_royale");
                     }
                 }
                 catch (Exception e)

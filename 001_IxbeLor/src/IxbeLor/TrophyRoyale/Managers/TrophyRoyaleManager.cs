@@ -156,8 +156,8 @@ namespace IxbeLor.TrophyRoyale.Managers
                 {
                     ErrorHandler.HandleError(
                         error: trophyRoyalStatusResult.InternalError.Value,
-                        callback: default,
-                        source: "trophy_royale");
+                        retryAction: default,
+                        sourceForEvents: "trophy_royale");
                     return;
                 }
 
@@ -165,8 +165,8 @@ namespace IxbeLor.TrophyRoyale.Managers
                 {
                     ErrorHandler.HandleError(
                         error: ErrorCodeHelper.GetHumanizedInternalError(-1),
-                        callback: default,
-                        source: "trophy_royale");
+                        retryAction: default,
+                        sourceForEvents: "trophy_royale");
                     return;
                 }
 
@@ -232,8 +232,8 @@ namespace IxbeLor.TrophyRoyale.Managers
                     {
                         ErrorHandler.HandleError(
                             error: getStatusResult.InternalError.Value,
-                            callback: () => TryToReveal(isNeedToForceReveal: false, isVip: isVip),
-                            source: "trophy_royale");
+                            retryAction: () => TryToReveal(isNeedToForceReveal: false, isVip: isVip),
+                            sourceForEvents: "trophy_royale");
                         return;
                     }
 
@@ -262,8 +262,8 @@ namespace IxbeLor.TrophyRoyale.Managers
 
                     ErrorHandler.HandleError(
                         error: ErrorCodeHelper.GetHumanizedInternalError(-1),
-                        callback: () => TryToReveal(isNeedToForceReveal: false, isVip: isVip),
-                        source: "trophy_royale");
+                        retryAction: () => TryToReveal(isNeedToForceReveal: false, isVip: isVip),
+                        sourceForEvents: "trophy_royale");
                 }
             }
             catch (Exception ex)
@@ -281,15 +281,15 @@ namespace IxbeLor.TrophyRoyale.Managers
                 return default;
             }
             
-            ScreenInputBlocker.Instance.SetActive(on: true);
+            ScreenInputBlocker.Instance.SetActive(active: true);
             
             var statusResult = await _trophyRoyaleService.GetTrophyRoyaleStatusAsync();
             if (statusResult.InternalError.HasValue)
             {
                 ErrorHandler.HandleError(
                     error: statusResult.InternalError.Value,
-                    callback: () => ShowTrophyRoyalWinPoints(trophyRoyalePoints).FireAndForget(),
-                    source: "trophy_royale");
+                    retryAction: () => ShowTrophyRoyalWinPoints(trophyRoyalePoints).FireAndForget(),
+                    sourceForEvents: "trophy_royale");
                 return default;
             }
             
@@ -306,7 +306,7 @@ namespace IxbeLor.TrophyRoyale.Managers
                                 trophyRoyaleStatusData, unlockTcs)
                         });
                 
-                ScreenInputBlocker.Instance.SetActive(on: false);
+                ScreenInputBlocker.Instance.SetActive(active: false);
                 
                 if (await unlockTcs.Task)
                 {
@@ -382,21 +382,21 @@ namespace IxbeLor.TrophyRoyale.Managers
         {
             try
             {
-                ScreenInputBlocker.Instance.SetActive(on: true);
+                ScreenInputBlocker.Instance.SetActive(active: true);
 
                 var statusResult = await GetTrophyRoyaleStatus(isForceUpdate);
 
                 if (statusResult.InternalError.HasValue)
                 {
-                    ScreenInputBlocker.Instance.SetActive(on: false);
+                    ScreenInputBlocker.Instance.SetActive(active: false);
                     
                     var retryCallbackTcs = new TaskCompletionSource<bool>();
 
                     ErrorHandler.HandleError(
                         error: statusResult.InternalError.Value,
-                        callback: () => { retryCallbackTcs.SetResult(true); },
-                        fallback: () => { retryCallbackTcs.SetResult(false); },
-                        source: "home");
+                        retryAction: () => { retryCallbackTcs.SetResult(true); },
+                        closeAction: () => { retryCallbackTcs.SetResult(false); },
+                        sourceForEvents: "home");
 
                     if (await retryCallbackTcs.Task)
                     {
@@ -405,7 +405,7 @@ namespace IxbeLor.TrophyRoyale.Managers
                 }
                 else if (statusResult.Response.Data != null)
                 {
-                    ScreenInputBlocker.Instance.SetActive(on: false);
+                    ScreenInputBlocker.Instance.SetActive(active: false);
                     MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
                     PopupNavManager.Instance.ShowPopup<TrophyRoyaleInactivePopupController>(new TrophyRoyaleInactiveControllerIntent()
                     {
@@ -419,7 +419,7 @@ namespace IxbeLor.TrophyRoyale.Managers
             }
             catch (Exception ex)
             {
-                ScreenInputBlocker.Instance.SetActive(on: false);
+                ScreenInputBlocker.Instance.SetActive(active: false);
                 Debug.LogError($"Exception on opening trophy royale inactive state {ex.Message}");
             }
         }
@@ -441,7 +441,7 @@ namespace IxbeLor.TrophyRoyale.Managers
 
         public async Task TryToShowTrophyRoyaleBoosterOnStartup()
         {
-            await WaitUntilPreloading(waitFullLoading: true);
+            await WaitUntilPreloading(showHUD: true);
             await TrophyRoyaleBoosterDataCheck();
             await TryToShowTrophyRoyaleBooster();
         }
@@ -475,8 +475,8 @@ namespace IxbeLor.TrophyRoyale.Managers
                 {
                     ErrorHandler.HandleError(
                         error: boosterResult.InternalError.Value,
-                        callback: default,
-                        source: "trophy_royale");
+                        retryAction: default,
+                        sourceForEvents: "trophy_royale");
                     return;
                 }
 
@@ -501,8 +501,8 @@ namespace IxbeLor.TrophyRoyale.Managers
             {
                 ErrorHandler.HandleError(
                     error: result.InternalError.Value,
-                    callback: () => ActivateTrophyRoyaleBooster().FireAndForget(),
-                    source: "trophy_royale");
+                    retryAction: () => ActivateTrophyRoyaleBooster().FireAndForget(),
+                    sourceForEvents: "trophy_royale");
             
                 return;
             }
@@ -521,7 +521,7 @@ namespace IxbeLor.TrophyRoyale.Managers
         {
             try
             {
-                ScreenInputBlocker.Instance.SetActive(on: true);
+                ScreenInputBlocker.Instance.SetActive(active: true);
                 
                 var intent = new TrophyRoyaleBaseControllerIntent
                 {
@@ -533,7 +533,7 @@ namespace IxbeLor.TrophyRoyale.Managers
             }
             catch (Exception ex)
             {
-                ScreenInputBlocker.Instance.SetActive(on: false);
+                ScreenInputBlocker.Instance.SetActive(active: false);
                 Debug.LogError($"{ex.Message}");
             }
         }

@@ -3,7 +3,7 @@ using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.HomeScreen.Results.UI;
 using IxbeLor.Tournaments.Data;
-using IxbeLor.Tournaments.Data.Reward;
+using static IxbeLor.Tournaments.Data.Reward;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

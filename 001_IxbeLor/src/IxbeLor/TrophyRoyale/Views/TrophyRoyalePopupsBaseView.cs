@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Core.Services;
-using IxbeLor.HomeScreen.Results.TrophyRoyale;
 using IxbeLor.TrophyRoyale.Communication;
 using IxbeLor.TrophyRoyale.UI;
 using IxbeLor.Tournaments.Data;

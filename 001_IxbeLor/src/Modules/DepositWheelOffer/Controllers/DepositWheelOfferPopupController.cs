@@ -130,7 +130,7 @@ namespace IxbeLor.DepositWheelOffer.Controllers
                     "deposit_wheel",
                     settings.PaymentSystemTypes,
                     _depositSessionID,
-                    isChooseSumPackage: true);
+                    isRandomBonus: true);
                 View.SetHiddenContent(true);
                 depositResult = await LazySingleton<DepositingCashManager>.Instance
                     .StartPaymentFlow(information);

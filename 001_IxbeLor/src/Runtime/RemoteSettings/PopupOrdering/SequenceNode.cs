@@ -30,7 +30,7 @@ namespace IxbeLor.RemoteSettings.PopupOrdering
         public bool ContinueSequence { get; }
         public List<TFilter> AvailableFilters { get; }
 
-        public SequenceNodeResult(bool continueSequence, List<TFilter> availableFilters)
+        public SequenceNodeResult(bool continueSequence, List<TFilter> availableFilters = null)
         {
             ContinueSequence = continueSequence;
             AvailableFilters = availableFilters;

@@ -12,7 +12,6 @@ using IxbeLor.Core.Extensions;
 using IxbeLor.LoadingHUD.Managers;
 using IxbeLor.Managers;
 using IxbeLor.RemoteSettings;
-using IxbeLor.RemoteSettings.EnvironmentConfiguration.Data;
 using IxbeLor.User.Communication;
 using IxbeLor.User.Data;
 using IxbeLor.User.Managers;
@@ -154,7 +153,7 @@ namespace IxbeLor.Auth.Managers
 
             _tokenRefreshCompletionSource = new TaskCompletionSource<bool>();
 
-            if (isNeedForceRefresh || !IsNeedToRefreshAuthToken)
+            if (!isNeedForceRefresh && !IsNeedToRefreshAuthToken)
             {
                 await SetResultToTaskCompletionSource(authTokenRefreshed);
             }

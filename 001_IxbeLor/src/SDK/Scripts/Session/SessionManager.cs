@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using IxbeLor.Core.Common;
-using IxbeLor.Progression.Communication.UserProgressionResponse;
+using static IxbeLor.Progression.Communication.UserProgressionResponse;
 using IxbeLor.Progression.Managers;
 using IxbeLor.User.Managers;
 

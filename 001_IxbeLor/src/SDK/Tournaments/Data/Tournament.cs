@@ -6,7 +6,7 @@ using IxbeLor.Tournaments.Data;
 namespace IxbeLor.Tournaments.Communication
 {
      [DataContract]
-     public class BaseTournament : BaseServerResponse
+     public class BaseTournament : BaseResponse
      {
           public BaseTournament()
           { }

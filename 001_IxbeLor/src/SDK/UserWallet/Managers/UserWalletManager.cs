@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using IxbeLor.Core.Action.Controllers;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Communication;
 using IxbeLor.Core.Data;
@@ -11,7 +10,6 @@ using IxbeLor.Core.Navigation;
 using IxbeLor.Core.Utils;
 using IxbeLor.CurrencyAnimation.Controllers;
 using IxbeLor.CurrencyAnimation.Data;
-using IxbeLor.LocationManager.Managers;
 using IxbeLor.Managers;
 using IxbeLor.Progression.Communication;
 using IxbeLor.Progression.Managers;
@@ -99,7 +97,7 @@ namespace IxbeLor.UserWallet.Managers
             return virtualUpdateData;
         }
 
-        public async Task UpdateUserWallet(bool isNeedCurrencyAnimation, string sourceForEvents)
+        public async Task UpdateUserWallet(bool isNeedCurrencyAnimation = false, string sourceForEvents = null)
         {
             try
             {

@@ -1,6 +1,5 @@
 using System;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Common;
 using UnityEngine;
 using UnityEngine.UI;
 

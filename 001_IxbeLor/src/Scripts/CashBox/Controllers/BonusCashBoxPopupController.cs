@@ -7,11 +7,8 @@ using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Communication;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Core.Popups;
 using IxbeLor.Managers;
-using IxbeLor.UserWallet.Controllers;
 using IxbeLor.UserWallet.Managers;
-using IxbeLor.UserWallet.Views;
 using UnityEngine;
 
 namespace IxbeLor.CashBox.Controllers

@@ -8,7 +8,7 @@ namespace IxbeLor.CashBox.Data
         public decimal MinRewardValue { get; }
         public decimal MaxRewardValue { get; }
 
-        public BonusCashBoxOnboardingData(int level, bool isLocked, bool isAvailable, decimal minRewardValue, decimal maxRewardValue, bool showUnlock) : base(level, isLocked, isAvailable, showUnlock)
+        public BonusCashBoxOnboardingData(int level, bool isLocked, bool isAvailable, decimal minRewardValue, decimal maxRewardValue, bool showUnlock = false) : base(level, isLocked, isAvailable, showUnlock)
         {
             MinRewardValue = minRewardValue;
             MaxRewardValue = maxRewardValue;

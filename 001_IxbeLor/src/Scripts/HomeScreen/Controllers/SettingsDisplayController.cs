@@ -3,7 +3,6 @@ using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Core.Security;
 using IxbeLor.Core.Sound;
 using IxbeLor.HomeScreen.Home.Controllers;
 using IxbeLor.HomeScreen.Views;
@@ -17,7 +16,6 @@ using IxbeLor.WebView.Coontrollers;
 
 using UnityEngine;
 
-using ApplicationController = IxbeLor.Managers.ApplicationController;
 using AnalyticsManager = IxbeLor.Core.Analytics.Analytics;
 
 namespace IxbeLor.HomeScreen.Controllers
@@ -114,7 +112,7 @@ namespace IxbeLor.HomeScreen.Controllers
                     LazySingleton<LoadingHUDManager>.Instance.Show();
 
                     LazySingleton<AppStartupManager>.Instance.Clear();
-                    GameServiceManager.Instance.Clear(isBackToLobby: false);
+                    GameServiceManager.Instance.Clear(withCoreData: false);
 
                     LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(false, "settings").FireAndForget();
                     LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(false, "settings").FireAndForget();

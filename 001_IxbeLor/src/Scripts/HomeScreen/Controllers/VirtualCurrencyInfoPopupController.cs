@@ -2,7 +2,6 @@ using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Navigation;
 using IxbeLor.HomeScreen.Views;
-using IxbeLor.UserWallet.Views;
 
 using System;
 

@@ -8,7 +8,6 @@ using IxbeLor.Core.Navigation;
 using IxbeLor.Core.Sound;
 using IxbeLor.InviteFriends.Views;
 using IxbeLor.Managers;
-using IxbeLor.Platform.Models.Responses.InviteFriends;
 using IxbeLor.Tournaments.Data;
 using IxbeLor.User.Managers;
 using UnityEngine;
@@ -44,8 +43,8 @@ namespace IxbeLor.InviteFriends.Controllers
 			base.OnViewUnloadFinished();
 			Analytics.Instance.LogEvent(AnalyticsEvents.EventNames.Closed, AnalyticsEvents.Screens.InviteFriends,
 				Intent.SourceForEvents, AnalyticsEvents.Elements.InviteFriends,
-				rewardValue: $"{Intent.InviteFriendsData.RewardAmount}",
-				extraParams: $"{Analytics.ToKvpFormat(AnalyticsEvents.ExtraParamNames.InviteCode, Intent.InviteFriendsData.PromoCode)}");
+				value2: $"{Intent.InviteFriendsData.RewardAmount}",
+				misc: $"{Analytics.ToKvpFormat(AnalyticsEvents.ExtraParamNames.InviteCode, Intent.InviteFriendsData.PromoCode)}");
 		}
 
 		private void OnInfoClicked()
@@ -62,20 +61,20 @@ namespace IxbeLor.InviteFriends.Controllers
 		{
 			Analytics.Instance.LogEvent(AnalyticsEvents.EventNames.Clicked, AnalyticsEvents.Elements.Invite, AnalyticsEvents.Screens.InviteFriends,
 				AnalyticsEvents.Elements.InviteFriends,
-				rewardValue: $"{Intent.InviteFriendsData.RewardAmount}",
-				extraParams: $"{Analytics.ToKvpFormat(AnalyticsEvents.ExtraParamNames.InviteCode, Intent.InviteFriendsData.PromoCode)}");
+				value2: $"{Intent.InviteFriendsData.RewardAmount}",
+				misc: $"{Analytics.ToKvpFormat(AnalyticsEvents.ExtraParamNames.InviteCode, Intent.InviteFriendsData.PromoCode)}");
 			
 			try
 			{
 				var linkData = GetInviteLinkData();
-				var inviteLink = await BELTAREL.AppsFlyer.GenerateInviteLink(linkData);
+				(bool success, string inviteLink) inviteLink = await BELTAREL.AppsFlyer.GenerateInviteLink(linkData);
 				Debug.LogError($"IFD : {inviteLink.inviteLink}");
 
 				var sdkConfiguration = GameServiceManager.Instance.SDKConfiguration;
 
 				if (inviteLink.success)
 				{
-					new NativeShare().SetText($"Play {sdkConfiguration.GetProductName()} with me and win real money." +
+					new NativeShare().SetText($"Play {sdkConfiguration.GetProductName(sdkConfiguration.CurrentEnvironment)} with me and win real money." +
 					                          $" Here’s ${Intent.InviteFriendsData.RewardAmount} for FREE " +
 					                          $"just register and get started! {inviteLink.inviteLink}").Share();
 				}
@@ -118,8 +117,8 @@ namespace IxbeLor.InviteFriends.Controllers
 			SetControllerIntent(intent);
 			Analytics.Instance.LogEvent(AnalyticsEvents.EventNames.Viewed, AnalyticsEvents.Screens.InviteFriends,
 				Intent.SourceForEvents, AnalyticsEvents.Elements.InviteFriends,
-				rewardValue: $"{Intent.InviteFriendsData.RewardAmount}",
-				extraParams: $"{Analytics.ToKvpFormat(AnalyticsEvents.ExtraParamNames.InviteCode, Intent.InviteFriendsData.PromoCode)}");
+				value2: $"{Intent.InviteFriendsData.RewardAmount}",
+				misc: $"{Analytics.ToKvpFormat(AnalyticsEvents.ExtraParamNames.InviteCode, Intent.InviteFriendsData.PromoCode)}");
 			var rewardAmount = Intent.InviteFriendsData.RewardAmount;
 			var rewardType = Intent.InviteFriendsData.RewardType;
 			var rewardedInvitesLeft = Intent.InviteFriendsData.RewardedInvitesLeft;

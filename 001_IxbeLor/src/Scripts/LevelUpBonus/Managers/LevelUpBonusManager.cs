@@ -23,7 +23,7 @@ namespace IxbeLor.LevelUpBonus.Managers
 	{
 		private LevelUpBonusResponse.LevelUpBonusData _levelUpBonusPreloadedData;
 
-		public bool IsLevelUpBonusAvailable => LazySingleton<UserOnboardingManager>.Instance.UserOnboardingStatus >= UserOnboardingStatus.LevelUpBonus;
+		public bool IsLevelUpBonusAvailable => LazySingleton<UserOnboardingManager>.Instance.UserOnboardingStatus >= UserOnboardingStatus.LevelUpUnlocked;
 
 		public string LevelUpId
 		{

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using IxbeLor.Core.Communication;
-using IxbeLor.Core.Security;
 
 using Newtonsoft.Json;
 

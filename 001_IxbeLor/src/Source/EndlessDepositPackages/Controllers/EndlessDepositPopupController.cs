@@ -114,7 +114,7 @@ namespace IxbeLor.EndlessDepositPackages.Controllers
             var package = Intent.Packages.Find(package => package.Id == productId);
 
             if (package == null ||
-                package.Status == DepositingCash.Data.DepositPackageUserStatus.Closed ||
+                package.Status == DepositingCash.Data.DepositPackageUserStatus.Completed ||
                 _isPaymentProcessing)
             {
                 return;

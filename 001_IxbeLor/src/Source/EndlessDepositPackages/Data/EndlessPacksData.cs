@@ -42,9 +42,9 @@ namespace IxbeLor.EndlessDepositPackages.Data
                     return null;
                 }
                 
-                var headerTask = FileLoader.Instance.DownloadSpriteAsync(response.Data.AssetsData.HeaderAssetUrl, ct: cancellationToken);
-                var timerTask = FileLoader.Instance.DownloadSpriteAsync(response.Data.AssetsData.TimerAssetUrl, ct: cancellationToken);
-                var floatingBackgroundTask = FileLoader.Instance.DownloadSpriteAsync(response.Data.AssetsData.FloatingBackgroundUrl, ct: cancellationToken);
+                var headerTask = FileLoader.Instance.DownloadSpriteAsync(response.Data.AssetsData.HeaderAssetUrl, cancellationToken: cancellationToken);
+                var timerTask = FileLoader.Instance.DownloadSpriteAsync(response.Data.AssetsData.TimerAssetUrl, cancellationToken: cancellationToken);
+                var floatingBackgroundTask = FileLoader.Instance.DownloadSpriteAsync(response.Data.AssetsData.FloatingBackgroundUrl, cancellationToken: cancellationToken);
 
                 var packagesData = new List<DepositPackage>();
 
@@ -74,7 +74,7 @@ namespace IxbeLor.EndlessDepositPackages.Data
         private static async Task LoadPackageAsync(MultiProductsResponse.MultiProductsPackage package, int index,
             List<DepositPackage> packagesData, CancellationToken cancellationToken)
         {
-            var backgroundAsset = await FileLoader.Instance.DownloadSpriteAsync(package.BackgroundAssetUrl, ct: cancellationToken);
+            var backgroundAsset = await FileLoader.Instance.DownloadSpriteAsync(package.BackgroundAssetUrl, cancellationToken: cancellationToken);
             packagesData.Add(new DepositPackage(
                 package.Id,
                 package.CashAmount, 

@@ -117,7 +117,7 @@ namespace IxbeLor.User.Managers
                 {
                     ErrorHandler.HandleError(responsePlayerInfo.InternalError.Value,
                         retryAction: () => IxbeLor.Core.Extensions.TaskExtensions.FireAndForget(UpdateUserInfo(sourceForEvents), "no name"),
-                        cancelAction: null, sourceForEvents);
+                        closeAction: null, sourceForEvents);
                     return;
                 }
 
@@ -125,7 +125,7 @@ namespace IxbeLor.User.Managers
                 {
                     ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(-1, null),
                         retryAction: () => IxbeLor.Core.Extensions.TaskExtensions.FireAndForget(UpdateUserInfo(sourceForEvents), "no name"),
-                        cancelAction: null, sourceForEvents);
+                        closeAction: null, sourceForEvents);
                 }
             }
             catch (Exception exception)

@@ -140,7 +140,7 @@ namespace IxbeLor.BuyToUnlockOffer.Controllers
                     "buy_to_unlock");
 
                 depositResult = await LazySingleton<DepositingCashManager>.Instance
-                    .StartFreePaymentFlow(depositInfo, showContactFormCustomerSupport: false, fireDepositFinished: false, fireDepositFailed: false);
+                    .StartFreePaymentFlow(depositInfo);
             }
             else
             {
@@ -163,10 +163,7 @@ namespace IxbeLor.BuyToUnlockOffer.Controllers
 
                     depositResult = await LazySingleton<DepositingCashManager>.Instance.StartPaymentFlow(
                         depositInfo,
-                        showContactFormCustomerSupport: false,
-                        fireDepositFinished: false,
-                        fireDepositFailed: false, 
-                        recalculateDepositPackages: false);
+                        isNeedToUpdateHomeTabAfterSuccess: false);
                 }
             }
 

@@ -15,7 +15,6 @@ using IxbeLor.Core.Sound;
 using IxbeLor.Tournaments.Communication;
 using IxbeLor.Tournaments.Managers;
 using IxbeLor.User.Managers;
-using IxbeLor.Utils;
 
 namespace NorriTro
 {

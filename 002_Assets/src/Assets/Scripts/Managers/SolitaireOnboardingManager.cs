@@ -7,7 +7,6 @@ using Firebase.RemoteConfig;
 using IxbeLor.Auth.Data;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Communication;
-using IxbeLor.Core.Configurations;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Sound;
 using IxbeLor.Core.Utils;
@@ -44,14 +43,14 @@ namespace Managers
 
         public GetUserOnboardingResponse.Reward GetXPForTutorialTournament()
         {
-            var xp = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.XP);
+            var xp = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.Xp);
 
             return xp;
         }
 
         public GetUserOnboardingResponse.Reward GetRewardForWelcomeTournament()
         {
-            var reward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.RealCurrency);
+            var reward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.Cash);
 
             return reward;
         }
@@ -118,7 +117,7 @@ namespace Managers
                     response.Response.Data.SolitaireGame.ColumnCards.Column7
                 };
 
-                var dataBoard = new BoardData(foundationCards, response.Response.Data.SolitaireGame.DeckCards, handCards, columnCards, joker: 0);
+                var dataBoard = new BoardData(foundationCards, response.Response.Data.SolitaireGame.DeckCards, handCards, columnCards, score: 0);
 
                 return dataBoard;
             }
@@ -348,7 +347,7 @@ namespace Managers
             int score4 = UnityEngine.Random.Range(0, score3);
             int score5 = UnityEngine.Random.Range(0, score4);
 
-            var tournamentReward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(reward => reward.RewardType is RewardType.RealCurrency or RewardType.Cash);
+            var tournamentReward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(reward => reward.RewardType is RewardType.Cash);
 
             var rewards = new List<Reward>();
 

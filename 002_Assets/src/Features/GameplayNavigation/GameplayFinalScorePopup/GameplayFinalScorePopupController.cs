@@ -1,6 +1,3 @@
-using Core.Analytics;
-using Core.Popup;
-using Features.Gameplay.Manager;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Navigation;
@@ -36,7 +33,7 @@ namespace Features.GameplayFinalScore
 
 			MonoSingleton<Analytics>.Instance.LogEvent("viewed", "pop_up", 
 				"home", "tournament_score_sheet",
-				additionalStrValue3: $"final_score = {Intent.ScoreAmount + 
+				misc: $"final_score = {Intent.ScoreAmount + 
 				                                      Intent.TimeBonusAmount}");
 		}
 

@@ -49,8 +49,8 @@ namespace IxbeLor.Core.Data
                 if (string.IsNullOrEmpty(json))
                     return new List<GetUserOnboardingResponse.Reward>
                     {
-                        new GetUserOnboardingResponse.Reward {Amount = 100, RewardType = RewardType.Token},
-                        new GetUserOnboardingResponse.Reward {Amount = Convert.ToDecimal(0.5), RewardType = RewardType.RealMoney},
+                        new GetUserOnboardingResponse.Reward {Amount = 100, RewardType = RewardType.VirtualCurrency},
+                        new GetUserOnboardingResponse.Reward {Amount = Convert.ToDecimal(0.5), RewardType = RewardType.Cash},
                     };
                 return JsonConvert.DeserializeObject<List<GetUserOnboardingResponse.Reward>>(json);
             }
@@ -82,7 +82,7 @@ namespace IxbeLor.Core.Data
                 DateTime resultDateTime;
                 try
                 {
-                    resultDateTime = DateTime.Parse(PlayerPrefs.GetString(nameof(WelcomeTournamentFinishedAt), DateTime.UtcNow.ToString(NorriTro.CurrentCulture)));
+                    resultDateTime = DateTime.Parse(PlayerPrefs.GetString(nameof(WelcomeTournamentFinishedAt), DateTime.UtcNow.ToString(CultureInfo.CurrentCulture)));
                 }
                 catch (Exception)
                 {
@@ -91,7 +91,7 @@ namespace IxbeLor.Core.Data
 
                 return resultDateTime;
             }
-            set => PlayerPrefs.SetString(nameof(WelcomeTournamentFinishedAt), value.ToString(NorriTro.CurrentCulture));
+            set => PlayerPrefs.SetString(nameof(WelcomeTournamentFinishedAt), value.ToString(CultureInfo.CurrentCulture));
         }
     }
 }

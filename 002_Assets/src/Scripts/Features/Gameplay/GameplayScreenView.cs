@@ -519,7 +519,7 @@ namespace Features.Gameplay
                     PrevAmount = prevAmount,
                     CurrentAmount = currentAmount,
                     Amount = currentAmount - prevAmount
-                }, 5)
+                }, 5, System.Threading.CancellationToken.None)
                 .FireAndForget();
         }
 

@@ -98,7 +98,7 @@ namespace Managers
             
             ScreenNavManager.Instance.ShowScreen<SolitaireHomeScreenController>(new HomeScreenControllerIntent
             {
-                StartTab = HomeScreenTab.Main
+                StartTab = HomeScreenTab.Home
             });
 
             switch (onboardingStatus)

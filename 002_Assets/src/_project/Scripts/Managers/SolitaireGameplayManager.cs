@@ -145,7 +145,7 @@ namespace Managers
             List<List<CardData>> columnCards,
             List<List<CardData>> foundationCards,
             List<List<CardData>> handCards,
-            bool isFinialResult)
+            bool isFinialResult = false)
         {
             try
             {

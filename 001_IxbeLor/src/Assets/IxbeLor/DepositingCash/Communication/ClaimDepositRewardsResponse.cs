@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 using JetBrains.Annotations;
 using IxbeLor.Core.Communication;
 using IxbeLor.DepositingCash.Data;
-using IxbeLor.HomeScreen.HighRollers.Communication.RawData;
 
 namespace IxbeLor.DepositingCash.Communication
 {

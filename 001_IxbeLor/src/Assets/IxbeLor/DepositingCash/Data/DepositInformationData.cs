@@ -19,7 +19,7 @@ namespace IxbeLor.DepositingCash.Data
 
         public DepositInformationData(string productId, decimal depositAmount, decimal bonusAmount, decimal tokensAmount,
             Func<decimal, decimal> newBalanceAmount, bool isAmexAvailable, string depositPackageName,
-            List<DepositPaymentSystemType> availablePaymentSystemTypes, string depositSessionGuid = null,
+            List<DepositPaymentSystemType> availablePaymentSystemTypes = null, string depositSessionGuid = null,
             string tournamentTemplateId = null, bool isRandomBonus = false)
         {
             ProductId = productId;

@@ -13,11 +13,9 @@ using IxbeLor.Core.Communication;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Core.Utils;
-using IxbeLor.Core.Views;
 using IxbeLor.DepositingCash.Communication;
 using IxbeLor.DepositingCash.Controllers;
 using IxbeLor.DepositingCash.Data;
-using IxbeLor.Extensions;
 using IxbeLor.HomeScreen.Home.Controllers;
 using IxbeLor.LoadingHUD.Managers;
 using IxbeLor.Managers;
@@ -76,7 +74,7 @@ namespace IxbeLor.DepositingCash.Managers
             }
         }
 
-        public async Task<ServerResponseMessage<GetProductsResponse>> GetProductsAsync(DepositPackageType depositPackageType, [CanBeNull] string tournamentTemplateId)
+        public async Task<ServerResponseMessage<GetProductsResponse>> GetProductsAsync(DepositPackageType depositPackageType, [CanBeNull] string tournamentTemplateId = null)
         {
             var getProductsResponse = await _depositingCashService.GetProducts(depositPackageType, tournamentTemplateId);
 

@@ -3,14 +3,9 @@ using JetBrains.Annotations;
 using IxbeLor.Alert.Popups;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Core.Security;
 using IxbeLor.PausedGameplay.Views;
-using IxbeLor.Progression.Data;
-using IxbeLor.Tournaments.Definitions;
-using IxbeLor.Tournaments.GridPoker.Controllers;
 using IxbeLor.Tournaments.Managers;
 using UnityEngine;
-using Debug = IxbeLor.Core.Security.Debug;
 
 namespace IxbeLor.PausedGameplay.Controllers
 {
@@ -53,16 +48,22 @@ namespace IxbeLor.PausedGameplay.Controllers
         public override void Show([CanBeNull] object intent = null)
         {
             Analytics.Instance.LogEvent(Analytics.EventAction.Viewed, AnalyticsSchema.SectionNames.Pop_Up, AnalyticsSchema.SectionNames.Game, AnalyticsSchema.ControlNames.Pause,
-                extraProps: new System.Text.StringBuilder("")
+                misc: new System.Text.StringBuilder("")
                     .Append(Analytics.ToKvpFormat(AnalyticsSchema.EventMetadataKeys.Tournament_Id, TournamentManager.JoinedTournamentId?.ToString())).ToString());
 
             SetControllerIntent(intent);
             ShowView(new PausedGameplayPopupViewIntent
             {
                 TimerEndDate = Intent.TimerEndDate,
-                OnTimerEnded = Intent.OnTimerEnd,
+                OnTimerEnded = OnTimerEnded,
                 OnTimerUpdated = Intent.OnTimerUpdate
             });
+        }
+
+        private void OnTimerEnded()
+        {
+            Intent.OnTimerEnd?.Invoke();
+            Close();
         }
 
         private void OnResumeClicked()

@@ -243,7 +243,7 @@ namespace IxbeLor.Payment.Withdraw
                     if (response.InternalError.Value.ErrorCode == 4)
                     {
                         Analytics.Instance.LogEvent(Analytics.EventAction.Viewed, AnalyticsSchema.SectionNames.Pop_Up, AnalyticsSchema.SectionNames.Withdraw, AnalyticsSchema.ControlNames.Error,
-                            extraProps: new StringBuilder("")
+                            misc: new StringBuilder("")
                                 .Append(Analytics.ToKvpFormat(AnalyticsSchema.EventMetadataKeys.Error_Message, "Minimum Withdrawal Amount Not Reached")).ToString());
                     }
 
@@ -254,8 +254,8 @@ namespace IxbeLor.Payment.Withdraw
                 if (response.Response.Data != null)
                 {
                     Analytics.Instance.LogEvent(Analytics.EventAction.Submitted, AnalyticsSchema.ObjectNames.Withdrawal, AnalyticsSchema.SectionNames.Profile,
-                        objectId: response.Response.Data.OrderId, amount: $"{_withdrawAmount}",
-                        foreignAmount: $"{_bonusCashBalance}", objectType: "credit");
+                        idString: response.Response.Data.OrderId, realCash: $"{_withdrawAmount}",
+                        bonusCash: $"{_bonusCashBalance}", direction: "credit");
                 }
                 Analytics.Instance.LogEvent(AnalyticsSchema.EventActions.Submitted_Withdrawal);
 

@@ -1,6 +1,5 @@
 using System;
 using IxbeLor.Configuration;
-using IxbeLor.Core.Configuration.Data;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.UserWallet.Data;

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using IxbeLor.Core.Commands;
 using IxbeLor.Core.Common;
-using IxbeLor.Core.Coroutines;
-using IxbeLor.Core.Events.CommonEvents;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Managers;

@@ -37,7 +37,7 @@ namespace IxbeLor.EndlessDepositPackages.UI
             OnRootClickTask().FireAndForget();
         }
 
-        public override void Show(EndlessPacksData dynamicFloatingData, bool isNeedToUpdateFloatingUi)
+        public override void Show(EndlessPacksData dynamicFloatingData, bool isNeedToUpdateFloatingUi = true)
         {
             if (isNeedToUpdateFloatingUi)
             {

@@ -106,7 +106,7 @@ namespace IxbeLor.HomeScreen.Results.Controllers
         {
             var collectElementModels = LazySingleton<TournamentsManager>.Instance.BuildDataForClaim(CurrentSectionModels);
 
-            MonoSingleton<Analytics>.Instance.LogEvent(eventName: "clicked", action: "collect_all", location: "results", count: $"{collectElementModels.Count}"); 
+            MonoSingleton<Analytics>.Instance.LogEvent(action: "clicked", @object: "collect_all", screen: "results", value1: $"{collectElementModels.Count}"); 
                     
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
 

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using IxbeLor.Core.Communication;
 using Newtonsoft.Json;
 using UnityEngine.Networking;
-using WebRequestFactory = IxbeLor.Core.Communication.WebRequestFactory;
 
 namespace IxbeLor.Payment.Communication
 {

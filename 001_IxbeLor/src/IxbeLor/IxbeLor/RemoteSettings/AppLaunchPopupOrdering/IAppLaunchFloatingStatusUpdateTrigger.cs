@@ -1,4 +1,3 @@
-using IxbeLor.RemoteSettings.Common;
 
 namespace IxbeLor.RemoteSettings.AppLaunchPopupOrdering
 {

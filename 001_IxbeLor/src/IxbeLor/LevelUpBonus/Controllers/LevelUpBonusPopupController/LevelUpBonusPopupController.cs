@@ -98,7 +98,7 @@ namespace IxbeLor.LevelUpBonus.Controllers
             }
 
             var userOnboardingStatus = UserOnboardingManager.Instance.UserOnboardingStatus;
-            Analytics.Instance.LogEvent(userOnboardingStatus <= UserOnboardingStatus.BounceComplete 
+            Analytics.Instance.LogEvent(userOnboardingStatus <= UserOnboardingStatus.LevelUpUnlocked 
                 ? "completed_first_level_up_bonus" : "collected_level_up_bonus_prize");
 
             await CloseAsync();

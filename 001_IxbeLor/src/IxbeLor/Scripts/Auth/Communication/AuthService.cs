@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using IxbeLor.Configuration;
@@ -18,7 +19,7 @@ namespace IxbeLor.Auth.Communication
         public async Task<ServerResponseMessage<AuthResponse>> SendPhoneNumberAsync(string phoneNumber)
         {
             var signUpRequest = new SignUpRequest(phoneNumber, GameServiceManager.Instance.SDKConfiguration.ClientCredentialsConfiguration.GetClientCredential(GameServiceManager.Instance.SDKConfiguration.CurrentEnvironment).ClientId);
-            return await SendRequestAsync<SignUpRequest, AuthResponse>(signUpRequest, "phone-number/send");
+            return await SendRequestAsync<SignUpRequest, AuthResponse>(signUpRequest, "phone-number/send", HttpMethod.Post);
         }
 
         public async Task<ServerResponseMessage<AuthResponse>> ConnectTokenAsync(Dictionary<string, string> authDictionary)

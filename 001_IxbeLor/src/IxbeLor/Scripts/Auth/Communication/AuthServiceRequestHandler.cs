@@ -21,8 +21,8 @@ namespace IxbeLor.Auth.Communication
             {
                 case UnityWebRequest.Result.ConnectionError:
                     var errorCode = unityWebRequest.responseCode == 504
-                        ? ErrorType.NetworkTimeout
-                        : ErrorType.Error_150;
+                        ? InternalErrorCode.Timeout
+                        : InternalErrorCode.NoInternetError;
                     serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(errorCode);
                     break;
                 case UnityWebRequest.Result.ProtocolError:
@@ -30,19 +30,19 @@ namespace IxbeLor.Auth.Communication
                     {
                         if (unityWebRequest.downloadHandler.text.Contains("invalid verification token"))
                         {
-                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(ErrorType.InvalidVerificationToken);
+                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(InternalErrorCode.InvalidVerificationToken);
                         }
                         else if (unityWebRequest.downloadHandler.text.Contains("user not found"))
                         {
-                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(ErrorType.UserNotFound);
+                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(InternalErrorCode.UserNotFound);
                         }
                         else if (unityWebRequest.downloadHandler.text.Contains("invalid_grant"))
                         {
-                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(ErrorType.InvalidGrant);
+                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(InternalErrorCode.InvalidGrant);
                         }
                         else if (unityWebRequest.downloadHandler.text.Contains("User isn't active"))
                         {
-                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(ErrorType.InactiveUser);
+                            serverResponseMessage.InternalError = ErrorCodeHelper.GetHumanizedInternalError(InternalErrorCode.InactiveUser);
                         }
                     }
                     else

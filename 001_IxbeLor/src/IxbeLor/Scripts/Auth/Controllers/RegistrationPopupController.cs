@@ -160,9 +160,9 @@ namespace IxbeLor.Auth.Controllers
                 _days.Add(i);
             }
 
-            _yearDropDownOptions = _years.Count;
-            _monthDropDownOptions = _months.Count;
-            _dayDropDownOptions = _days.Count;
+            _yearDropDownOptions = _years.Count + 1; // no '--' option in the lists: its index is one past the last
+            _monthDropDownOptions = _months.Count + 1;
+            _dayDropDownOptions = _days.Count + 1;
 
             return new RegistrationPopupViewIntent()
             {
@@ -273,7 +273,7 @@ namespace IxbeLor.Auth.Controllers
                 _days.Add(i);
             }
 
-            _dayDropDownOptions = _days.Count;
+            _dayDropDownOptions = _days.Count + 1;
 
             // it could be that the new month does not have enough days, e.g. 31 days in Jun, 28 in Feb
             if (currentlySelectedDay > daysInMonth)
@@ -339,7 +339,7 @@ namespace IxbeLor.Auth.Controllers
                 _days.Add(i);
             }
 
-            _dayDropDownOptions = _days.Count;
+            _dayDropDownOptions = _days.Count + 1;
 
             // it could be that the new month does not have enough days, e.g. 31 days in Jun, 28 in Feb
             if (currentlySelectedDay > daysInMonth)

@@ -127,7 +127,7 @@ namespace IxbeLor.Auth.Controllers
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
                 if (authResponse.InternalError != null)
                 {
-                    ErrorHandler.HandleError(authResponse.InternalError.Value, GetAuthToken, screenInstance: ScreenInstances.SIGN_UP);
+                    ErrorHandler.HandleError(authResponse.InternalError.Value, GetAuthToken, sourceForEvents: ScreenInstances.SIGN_UP);
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace IxbeLor.Auth.Controllers
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
                 if (userResponse.InternalError != null)
                 {
-                    ErrorHandler.HandleError(userResponse.InternalError.Value, SendUsersAvatar, screenInstance: ScreenInstances.SIGN_UP);
+                    ErrorHandler.HandleError(userResponse.InternalError.Value, SendUsersAvatar, sourceForEvents: ScreenInstances.SIGN_UP);
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace IxbeLor.Auth.Controllers
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
                 if (userResponse.InternalError != null)
                 {
-                    ErrorHandler.HandleError(userResponse.InternalError.Value, screenInstance: ScreenInstances.SIGN_UP);
+                    ErrorHandler.HandleError(userResponse.InternalError.Value, sourceForEvents: ScreenInstances.SIGN_UP);
                 }
                 else
                 {
@@ -209,7 +209,7 @@ namespace IxbeLor.Auth.Controllers
                     }
                     else
                     {
-                        ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(-1), SendUserName, screenInstance: ScreenInstances.SIGN_UP);
+                        ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(-1), SendUserName, sourceForEvents: ScreenInstances.SIGN_UP);
                     }
                 }
             }

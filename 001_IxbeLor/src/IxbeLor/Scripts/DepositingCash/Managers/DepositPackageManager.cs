@@ -50,7 +50,7 @@ namespace IxbeLor.DepositingCash.Managers
         private DynamicDepositHelper DynamicDepositOfferHelper { get; } = new();
         public IDepositPackageHelper<List<DynamicPackData>, bool> DynamicDepositHelper => DynamicDepositOfferHelper;
         private DepositWheelOfferHelper DepositWheelOfferHelper { get; } = new();
-        public IDepositPackageHelper<DepositWheelOfferData, bool> DepositWheelHelper => DepositWheelOfferHelper;
+        public DepositWheelOfferHelper DepositWheelHelper => DepositWheelOfferHelper;
         private IDataLoadHandler<GetProductsResponse.CommonData> PersonalOfferDataPreloader => this;
 
         GetProductsResponse.CommonData IDataLoadHandler<GetProductsResponse.CommonData>.DataObject { get; set; }
@@ -589,12 +589,7 @@ namespace IxbeLor.DepositingCash.Managers
                         false);
 
                 return await LazySingleton<DepositingCashManager>.Instance.StartPaymentFlow(
-                    depositInformationData,
-                    isStartupFlow: false,
-                    closeOtherPopups: true,
-                    isStarterPack: false,
-                    waitPaymentResult: true,
-                    trackKeepPlayingOfferEvents: true);
+                    depositInformationData);
             }
             catch (Exception e)
             {
@@ -680,12 +675,12 @@ namespace IxbeLor.DepositingCash.Managers
         {
             var depositId = Guid.NewGuid().ToString();
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "clicked",
-                component: "floating_icon",
-                contextPageType: "home",
-                popUpType: popupType,
-                packageType: "deposit_package",
-                additionalParameters: new StringBuilder()
+                action: "clicked",
+                @object: "floating_icon",
+                screen: "home",
+                value1: popupType,
+                value2: "deposit_package",
+                misc: new StringBuilder()
                     .Append(Analytics.ToKvpFormat("deposit_id", depositId))
                     .Append(LazySingleton<UserManager>.Instance.UserData.IsVip
                         ? Analytics.ToKvpFormat("VIP_Only", true)
@@ -697,16 +692,16 @@ namespace IxbeLor.DepositingCash.Managers
         {
             var depositId = Guid.NewGuid().ToString();
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "clicked",
-                component: "deposit",
-                contextPageType: "pop_up",
-                popUpType: popupType,
-                packageType: "deposit_package",
-                value: $"{realCashAmount}",
-                cashAmount: $"{bonusCashAmount}",
-                virtualAmount: $"{virtualCurrencyAmount}",
-                xpAmount: $"{xpAmount}",
-                additionalParameters: new StringBuilder()
+                action: "clicked",
+                @object: "deposit",
+                screen: "pop_up",
+                value1: popupType,
+                value2: "deposit_package",
+                realCash: $"{realCashAmount}",
+                bonusCash: $"{bonusCashAmount}",
+                token: $"{virtualCurrencyAmount}",
+                xp: $"{xpAmount}",
+                misc: new StringBuilder()
                     .Append(Analytics.ToKvpFormat("deposit_id", depositId))
                     .Append(LazySingleton<UserManager>.Instance.UserData.IsVip
                         ? Analytics.ToKvpFormat("VIP_Only", true)
@@ -717,13 +712,13 @@ namespace IxbeLor.DepositingCash.Managers
         {
             var depositId = Guid.NewGuid().ToString();
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "viewed",
-                component: "pop_up",
-                contextPageType: "home",
-                popUpType: popupType,
-                packageType: "deposit_package",
-                productId: productId,
-                additionalParameters: new StringBuilder()
+                action: "viewed",
+                @object: "pop_up",
+                screen: "home",
+                value1: popupType,
+                value2: "deposit_package",
+                idString: productId,
+                misc: new StringBuilder()
                     .Append(Analytics.ToKvpFormat("deposit_id", depositId))
                     .Append(LazySingleton<UserManager>.Instance.UserData.IsVip
                         ? Analytics.ToKvpFormat("VIP_Only", true)
@@ -734,12 +729,12 @@ namespace IxbeLor.DepositingCash.Managers
         {
             var depositId = Guid.NewGuid().ToString();
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "closed",
-                component: "pop_up",
-                contextPageType: "home",
-                popUpType: popupType,
-                packageType: "deposit_package",
-                additionalParameters: new StringBuilder()
+                action: "closed",
+                @object: "pop_up",
+                screen: "home",
+                value1: popupType,
+                value2: "deposit_package",
+                misc: new StringBuilder()
                     .Append(Analytics.ToKvpFormat("deposit_id", depositId))
                     .Append(LazySingleton<UserManager>.Instance.UserData.IsVip
                         ? Analytics.ToKvpFormat("VIP_Only", true)

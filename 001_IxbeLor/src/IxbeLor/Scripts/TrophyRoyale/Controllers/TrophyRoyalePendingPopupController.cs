@@ -103,8 +103,8 @@ namespace IxbeLor.TrophyRoyale.Controllers
             {
                 ScreenInputBlocker.Instance.SetActive(false);
                 ErrorHandler.HandleError(response.InternalError.Value,
-                    onRetrySuccess: () => ShowPopup().FireAndForget(),
-                    dialogLocation: "trophy_royale");
+                    retryAction: () => ShowPopup().FireAndForget(),
+                    sourceForEvents: "trophy_royale");
             }
         }
 

@@ -197,7 +197,7 @@ namespace IxbeLor.HomeScreen.Profile.Controllers
 
         private void OnEditProfileClicked()
         {
-            Analytics.Instance.LogEvent("clicked", action: "edit", sourceScreen: "profile");
+            Analytics.Instance.LogEvent("clicked", @object: "edit", screen: "profile");
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
             
             PopupNavManager.Instance.ShowPopup<EditProfilePopupController>(new EditProfilePopupControllerIntent
@@ -212,14 +212,14 @@ namespace IxbeLor.HomeScreen.Profile.Controllers
         {
             Analytics.Instance.IdentifyUserInsideApp();
             
-            Analytics.Instance.LogEvent("clicked", action: "deposit", sourceScreen: "profile");
+            Analytics.Instance.LogEvent("clicked", @object: "deposit", screen: "profile");
             
             HomeTabEvents.OpenTabRequested(HomeScreenTab.Store);
         }
         
         private void OnSignInClicked()
         {
-            Analytics.Instance.LogEvent("clicked", action: "sign_in", sourceScreen: "profile");
+            Analytics.Instance.LogEvent("clicked", @object: "sign_in", screen: "profile");
             
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
             
@@ -232,7 +232,7 @@ namespace IxbeLor.HomeScreen.Profile.Controllers
         
         private void OnRegisterClicked()
         {
-            Analytics.Instance.LogEvent("clicked", action: "register", sourceScreen: "profile");
+            Analytics.Instance.LogEvent("clicked", @object: "register", screen: "profile");
             
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
 
@@ -261,7 +261,7 @@ namespace IxbeLor.HomeScreen.Profile.Controllers
         
         private void OnWithdrawClicked()
         {
-            Analytics.Instance.LogEvent("clicked", action: "withdraw", sourceScreen: "profile");
+            Analytics.Instance.LogEvent("clicked", @object: "withdraw", screen: "profile");
             
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
             

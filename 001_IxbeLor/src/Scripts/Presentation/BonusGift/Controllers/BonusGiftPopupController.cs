@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using IxbeLor.BonusGift.Managers;
 using IxbeLor.BonusGift.Views;
-using IxbeLor.Common;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
@@ -60,7 +59,7 @@ namespace IxbeLor.BonusGift.Controllers
                 Close();
                 Intent.OnClose?.Invoke();
                 await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet();
-                Analytics.Instance.LogEvent("collected", "bonus_gift", "home", "bonus_gift", walletType: "credit", credit_balance_before: $"{LazySingleton<UserWalletManager>.Instance.GetCashUpdateData().Amount}", gold_balance_before: $"{LazySingleton<UserWalletManager>.Instance.GetVirtualUpdateData().Amount}");
+                Analytics.Instance.LogEvent("collected", "bonus_gift", "home", "bonus_gift", direction: "credit", realCash: $"{LazySingleton<UserWalletManager>.Instance.GetCashUpdateData().Amount}", token: $"{LazySingleton<UserWalletManager>.Instance.GetVirtualUpdateData().Amount}");
                 Intent.tcs?.TrySetResult(true);
             }
             catch (Exception exception)

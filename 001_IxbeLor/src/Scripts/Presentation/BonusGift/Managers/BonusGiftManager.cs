@@ -36,7 +36,7 @@ namespace IxbeLor.BonusGift.Managers
             _progressionService = new ProgressionService(cancellationToken);
         }
 
-        public async Task TryToShowBonusGiftsAsync(bool fromLocalStoredData)
+        public async Task TryToShowBonusGiftsAsync(bool fromLocalStoredData = false)
         {
             var showProgressionMenuXpTooltip = false;
             var rewardTypeToShowXpTooltip = BonusGiftType.FirstTournamentAsNonDepositorGift;

@@ -71,9 +71,9 @@ namespace IxbeLor.TrophyRoyale.Controllers
                 {
                     TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
                     ErrorHandler.HandleError(claimResponse.InternalError.Value,
-                        onRetrySuccess: () => tcs.TrySetResult(true),
-                        onRetryFailed: () => tcs.TrySetResult(false),
-                        dialogLocation: "trophy_royale");
+                        retryAction: () => tcs.TrySetResult(true),
+                        closeAction: () => tcs.TrySetResult(false),
+                        sourceForEvents: "trophy_royale");
                     _canCollect = true;
                     await tcs.Task;
                 }
@@ -82,9 +82,9 @@ namespace IxbeLor.TrophyRoyale.Controllers
                 {
                     TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
                     ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(-1),
-                        onRetrySuccess: () => tcs.TrySetResult(true),
-                        onRetryFailed: () => tcs.TrySetResult(false),
-                        dialogLocation: "trophy_royale");
+                        retryAction: () => tcs.TrySetResult(true),
+                        closeAction: () => tcs.TrySetResult(false),
+                        sourceForEvents: "trophy_royale");
                     _canCollect = true;
                     await tcs.Task;
                 }

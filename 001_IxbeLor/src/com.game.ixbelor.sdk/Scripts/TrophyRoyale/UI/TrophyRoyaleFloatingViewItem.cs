@@ -140,7 +140,7 @@ namespace IxbeLor.TrophyRoyale.UI
                 unlockAnimationCg.alpha = 0;
                 unlockAnimationContainer.SetActive(true);
                 await TaskHelper.ProgressInTime(0.6f, 
-                    p => { unlockAnimationCg.alpha = p; });
+                    p => { unlockAnimationCg.alpha = p; }, true);
             }
             
             rankText.text = _currentRank == 0 ? "Locked" : $"{_currentRank}";
@@ -266,7 +266,7 @@ namespace IxbeLor.TrophyRoyale.UI
                     .Append(Analytics.ToKvpFormat("trophy_royale_rank", _currentRank))
                     .Append(Analytics.ToKvpFormat("VIP_Only", LazySingleton<UserManager>.Instance.UserData.IsVip)).ToString();
             
-            Analytics.Instance.LogEvent("clicked", "floating_icon", "home", "trophy_royale", state, extraParams:extraParams);
+            Analytics.Instance.LogEvent("clicked", "floating_icon", "home", "trophy_royale", state, misc:extraParams);
         }
         
         public override void ApplyStepAmount(int stepNumber, bool withPopAnimation = false)

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Core.Navigation.Managers;
 using Features.Gameplay;
-using IxbeLor.Communication.Core;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Navigation;
@@ -47,7 +46,7 @@ namespace Features.GameplayOnboarding
 					GameplayOnboardingStatus = GameplayOnboardingStatus.WelcomeTournament
 				});
 
-			LazySingleton<SolitaireOnboardingManager>.Instance.UpdateUserWallet(CurrencyType.Coin, -20);
+			LazySingleton<SolitaireOnboardingManager>.Instance.UpdateUserWallet(CurrencyType.VirtualCurrency, -20);
 			LazySingleton<LoadingHUDManager>.Instance.Hide();
 			
 			await Task.Delay(2000);

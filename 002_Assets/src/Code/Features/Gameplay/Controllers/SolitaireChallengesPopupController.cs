@@ -36,16 +36,16 @@ namespace Features.Challenges
 
             switch (Intent.ChallengeData.Type)
             {
-                case ChallengeType.ReachScore: // Reach {XX amount} in {x} games
+                case ChallengeType.WinXCash: // Reach {XX amount} in {x} games
                 {
                     challengeTitlePreAmountText = "Win";
                     challengeTitleAmountText =
-                        CurrencyType.Real.GetHumanizedBalanceAmountText(Intent.ChallengeData.Metagame?.Amount ?? 0);
+                        CurrencyType.Cash.GetHumanizedBalanceAmountText(Intent.ChallengeData.Metagame?.Amount ?? 0);
                     challengeTitlePostAmountText = "in";
                     var userProgressAmount = Intent.ChallengeData.UserProgressMetagame?.Amount ?? 0;
                     var targetAmount = Intent.ChallengeData.Metagame?.Amount ?? 0;
                     progressText =
-                        $"{CurrencyType.Real.GetHumanizedBalanceAmountText(userProgressAmount).Replace("$", "")}/{CurrencyType.Real.GetHumanizedBalanceAmountText(targetAmount).Replace("$", "")}";
+                        $"{CurrencyType.Cash.GetHumanizedBalanceAmountText(userProgressAmount).Replace("$", "")}/{CurrencyType.Cash.GetHumanizedBalanceAmountText(targetAmount).Replace("$", "")}";
                     progress = userProgressAmount /
                                (userProgressAmount == 0
                                    ? 1
@@ -53,7 +53,7 @@ namespace Features.Challenges
                     break;
                 }
 
-                case ChallengeType.FirstPlace: // Get First Place {x} times in {x} games
+                case ChallengeType.Win1PlaceXTimes: // Get First Place {x} times in {x} games
                 {
                     var topPosition = 1;
                     challengeTitlePreAmountText = "Win";
@@ -67,7 +67,7 @@ namespace Features.Challenges
                     break;
                 }
 
-                case ChallengeType.WinTopPosition: //Win Top {x} {x} times in {x} games
+                case ChallengeType.WinTop3XTimes: //Win Top {x} {x} times in {x} games
                 {
                     var topPosition = 3;
                     challengeTitlePreAmountText = "Win";
@@ -81,7 +81,7 @@ namespace Features.Challenges
                     break;
                 }
 
-                case ChallengeType.Score: //Score {x} in {x} games
+                case ChallengeType.WinXScoreXTimes: //Score {x} in {x} games
                 {
                     var score = (int)Intent.ChallengeData.Metagame.Amount.GetValueOrDefault();
                     challengeTitlePreAmountText = "Score";
@@ -95,7 +95,7 @@ namespace Features.Challenges
                     break;
                 }
 
-                case ChallengeType.Other: //Solve X games in X games
+                case ChallengeType.SolveGameXTimes: //Solve X games in X games
                 {
                     challengeTitlePreAmountText = "";
                     challengeTitleAmountText = "";
@@ -119,10 +119,10 @@ namespace Features.Challenges
             {
                 switch (challengeReward.Type)
                 {
-                    case RewardType.Token:
+                    case RewardType.VirtualCurrency:
                         _tokensAmount += challengeReward.Amount;
                         break;
-                    case RewardType.RealMoney:
+                    case RewardType.BonusCash:
                         _bonusCashAmount += challengeReward.Amount;
                         break;
                     case RewardType.Xp:

@@ -108,7 +108,7 @@ namespace Features.Gameplay
         {
             if (isAnimationNeed && rotationPivot != null)
                 await TaskHelper.ProgressInTime(cardFlipDuration / 2, 
-                    f => rotationPivot.transform.eulerAngles = Vector3.Lerp(Vector3.zero, new Vector3(0, 90, 0), f));
+                    f => rotationPivot.transform.eulerAngles = Vector3.Lerp(Vector3.zero, new Vector3(0, 90, 0), f), true);
             
             CardData.IsOpened = isCardOpened;
 
@@ -128,7 +128,7 @@ namespace Features.Gameplay
             
             if (isAnimationNeed && rotationPivot != null)
                 await TaskHelper.ProgressInTime(cardFlipDuration / 2,
-                    f => rotationPivot.transform.eulerAngles = Vector3.Lerp(new Vector3(0, 90, 0), Vector3.zero, f));
+                    f => rotationPivot.transform.eulerAngles = Vector3.Lerp(new Vector3(0, 90, 0), Vector3.zero, f), true);
         }
 
         public async Task PlayRotationAnim(bool isReverse)
@@ -143,7 +143,7 @@ namespace Features.Gameplay
                 var pivotRotation = rotationPivot.transform.localRotation;
                 await TaskHelper.ProgressInTime(durationPerStep,
                     f => rotationPivot.transform.eulerAngles = Vector3.Lerp(
-                        new Vector3(pivotRotation.x, pivotRotation.y, pivotRotation.z), cardRotation, f));
+                        new Vector3(pivotRotation.x, pivotRotation.y, pivotRotation.z), cardRotation, f), true);
             }
 
             canvasGroup.blocksRaycasts = true;
@@ -172,7 +172,7 @@ namespace Features.Gameplay
             if (position != transform.localPosition)
             {
                 await TaskHelper.ProgressInTime(cardMoveDuration / speedMultiplier, 
-                    f => transform.localPosition = Vector3.Lerp(transform.localPosition, position, f));
+                    f => transform.localPosition = Vector3.Lerp(transform.localPosition, position, f), true);
             }
 
             canvasGroup.blocksRaycasts = true;

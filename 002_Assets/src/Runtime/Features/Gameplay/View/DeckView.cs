@@ -24,9 +24,9 @@ namespace Features.Gameplay
         {
             return cardPlacementType switch
             {
-                >= CardPlacementType.PlaceHand0 and <= CardPlacementType.PlaceHand2 => handCardPlacements[
+                >= CardPlacementType.Hand_1 and <= CardPlacementType.Hand_3 => handCardPlacements[
                     cardPlacementType.GetHumanizedIndex()],
-                >= CardPlacementType.PlaceDeck and <= CardPlacementType.PlaceDeck => deckCardPlacement,
+                >= CardPlacementType.Deck and <= CardPlacementType.Deck => deckCardPlacement,
                 _ => throw new ArgumentException("Unsupported CardPlacementType for DeckView")
             };
         }

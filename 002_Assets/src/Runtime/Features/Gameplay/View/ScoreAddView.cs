@@ -39,7 +39,7 @@ namespace Features.Gameplay
             {
                 scoreText.alpha = Mathf.Lerp(1, 0, f * 2);
                 transform.localPosition = Vector3.Lerp(transform.localPosition, new Vector3(0, 50, 0), f);
-            });
+            }, true);
             
             Destroy(gameObject);
         }

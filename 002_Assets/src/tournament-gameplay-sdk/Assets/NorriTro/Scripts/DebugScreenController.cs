@@ -58,7 +58,7 @@ namespace NorriTro
                 PopupNavManager.Instance.ShowInfoPopup("Test Error",
                                                        "You should authorize first[this is a test error, will be removed in Release mode]",
                                                        "Continue",
-                                                       onContinueClicked: () =>
+                                                       actionClicked: () =>
                                                        {
                                                            return;
                                                        });
@@ -82,7 +82,7 @@ namespace NorriTro
                 PopupNavManager.Instance.ShowInfoPopup("Test Error",
                                                        "You should authorize first[this is DEV  error]",
                                                        "Continue",
-                                                       onContinueClicked: () =>
+                                                       actionClicked: () =>
                                                        {
                                                            return;
                                                        });
@@ -96,7 +96,7 @@ namespace NorriTro
 
             ScreenNavManager.Instance.ShowScreen<HomeScreenController>(new HomeScreenControllerIntent
             {
-                StartTab = HomeScreenTab.Games
+                StartTab = HomeScreenTab.Home
             });
         }
         private void OnRateUsClicked()

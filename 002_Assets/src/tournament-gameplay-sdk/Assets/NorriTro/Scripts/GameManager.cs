@@ -20,14 +20,14 @@ namespace NorriTro
 
         private void Start()
         {
-            GameServiceManager.Instance.Init(onInitialized: null,
-                onTokenUpdate: () =>
+            GameServiceManager.Instance.Init(loadDataProgressInPercents: null,
+                loadDataFinished: () =>
                 {
                     if (LazySingleton<IxbeLor.Auth.Managers.AuthManager>.Instance.IsUserAuthorized)
                     {
                         ScreenNavManager.Instance.ShowScreen<HomeScreenController>(new HomeScreenControllerIntent
                         {
-                            StartTab = HomeScreenTab.Games
+                            StartTab = HomeScreenTab.Home
                         });
                     }
                     else

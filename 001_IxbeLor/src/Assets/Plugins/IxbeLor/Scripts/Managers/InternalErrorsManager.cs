@@ -20,9 +20,9 @@ namespace IxbeLor.Managers
 
         public static async void HandleError(
             InternalError error,
-            Action retryAction,
-            Action closeAction,
-            string sourceForEvents)
+            Action retryAction = null,
+            Action closeAction = null,
+            string sourceForEvents = null)
         {
             string headLineText;
             string mainText;
@@ -34,8 +34,8 @@ namespace IxbeLor.Managers
             {
                 case 401:
                     await AuthManager.Instance.TryToRefreshAuthTokenIfNeed(
-                        showProgress: true,
-                        showNoInternet: true,
+                        isNeedToShowLoading: true,
+                        isNeedForceRefresh: true,
                         GameServiceManager.Instance.Logout,
                         sourceForEvents,
                         () => {
@@ -99,11 +99,11 @@ namespace IxbeLor.Managers
             }
 
             Analytics.Instance.LogEvent(
-                eventName: "viewed",
-                objectType: "pop_up",
-                from: sourceForEvents,
-                target: "error",
-                reasonDescription: mainText
+                action: "viewed",
+                @object: "pop_up",
+                screen: sourceForEvents,
+                value1: "error",
+                misc: mainText
             );
 
             PopupNavManager.Instance.ShowInfoPopup(
@@ -115,11 +115,11 @@ namespace IxbeLor.Managers
                 () =>
                 {
                     Analytics.Instance.LogEvent(
-                        eventName: "closed",
-                        objectType: "pop_up",
-                        from: sourceForEvents,
-                        target: "error",
-                        reasonDescription: mainText
+                        action: "closed",
+                        @object: "pop_up",
+                        screen: sourceForEvents,
+                        value1: "error",
+                        misc: mainText
                     );
 
                     closeAction?.Invoke();

@@ -6,7 +6,6 @@ using IxbeLor.Configuration;
 using IxbeLor.Core.AppsFlyer;
 using IxbeLor.Core.Communication;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Core.Logging;
 using IxbeLor.DepositingCash.Communication;
 
 namespace IxbeLor.Core.Assetario

@@ -75,7 +75,7 @@ namespace IxbeLor.CurrencyAnimation.UI
                             textMeshProUGUI.UpdateGeometry(meshInfo.mesh, k); 
                         }
                     }
-                });
+                }, true);
             }
         }
         
@@ -125,7 +125,7 @@ namespace IxbeLor.CurrencyAnimation.UI
                             textMeshProUGUI.UpdateGeometry(meshInfo.mesh, k); 
                         }
                     }
-                });
+                }, true);
             }
         }
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Threading.Tasks;
 using IxbeLor.CashBox.Data;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Core.Settings;
 using IxbeLor.HomeScreen.Home.Data;
 using IxbeLor.UserWallet.Data;
 using TMPro;

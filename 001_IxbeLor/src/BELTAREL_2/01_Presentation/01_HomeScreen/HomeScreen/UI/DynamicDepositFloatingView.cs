@@ -6,7 +6,6 @@ using IxbeLor.Core.Common;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Core.Settings;
 using IxbeLor.Core.Sound;
 using IxbeLor.DepositingCash.Controllers;
 using IxbeLor.DepositingCash.Data;

@@ -32,6 +32,9 @@ namespace IxbeLor.Tournaments.Communication
                
                [DataMember(Name = "bestScore")]
                public BestScore BestScore { get; set; }
+               
+               [DataMember(Name = "joinCancelledCode")]
+               public int JoinCancelledCode { get; set; }
           }
      }
 }

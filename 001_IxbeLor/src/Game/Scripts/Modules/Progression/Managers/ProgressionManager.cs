@@ -111,7 +111,7 @@ namespace IxbeLor.Progression.Managers
         public async Task<ServerResponseMessage<BaseResponse>> PostProgressionRewards() =>
             await _progressionService.PostProgressionRewards();
 
-        public async Task UpdateUserProgression(bool isNeedCurrencyAnimation, string sourceForeEvents)
+        public async Task UpdateUserProgression(bool isNeedCurrencyAnimation = false, string sourceForeEvents = null)
         {
             try
             {

@@ -421,7 +421,7 @@ namespace IxbeLor.Tournaments.Managers
       var response = await ClaimTournamentAsync(tournamentId, LazySingleton<UserManager>.Instance.UserData.UserId);
       if (response.InternalError.HasValue)
       {
-        ErrorHandler.HandleError(response.InternalError.Value, source: sourceForEvents);
+        ErrorHandler.HandleError(response.InternalError.Value, sourceForEvents: sourceForEvents);
         return false;
       }
       else
@@ -618,19 +618,19 @@ namespace IxbeLor.Tournaments.Managers
           case CurrencyType.VirtualCurrency:
             {
               tokenEntryFee = walletDto.Balance;
-              isEnoughTokensNullable = LazySingleton<UserWalletManager>.Instance.GetUserWallet(currencyType: CurrencyType.VirtualCurrency) >= walletDto.Balance;
+              isEnoughTokensNullable = LazySingleton<UserWalletManager>.Instance.GetUserWallet(walletType: CurrencyType.VirtualCurrency) >= walletDto.Balance;
               break;
             }
           case CurrencyType.Cash:
             {
               realCashEntryFee = walletDto.Balance;
-              isEnoughRealCash = LazySingleton<UserWalletManager>.Instance.GetUserWallet(currencyType: CurrencyType.Cash) + LazySingleton<UserWalletManager>.Instance.GetUserWallet(currencyType: CurrencyType.BonusCash) >= walletDto.Balance;
+              isEnoughRealCash = LazySingleton<UserWalletManager>.Instance.GetUserWallet(walletType: CurrencyType.Cash) + LazySingleton<UserWalletManager>.Instance.GetUserWallet(walletType: CurrencyType.BonusCash) >= walletDto.Balance;
               break;
             }
           case CurrencyType.BonusCash:
             {
               bonusCashEntryFee = walletDto.Balance;
-              isEnoughRealCash = LazySingleton<UserWalletManager>.Instance.GetUserWallet(currencyType: CurrencyType.Cash) + LazySingleton<UserWalletManager>.Instance.GetUserWallet(currencyType: CurrencyType.BonusCash) >= walletDto.Balance;
+              isEnoughRealCash = LazySingleton<UserWalletManager>.Instance.GetUserWallet(walletType: CurrencyType.Cash) + LazySingleton<UserWalletManager>.Instance.GetUserWallet(walletType: CurrencyType.BonusCash) >= walletDto.Balance;
               break;
             }
         }
@@ -669,9 +669,9 @@ namespace IxbeLor.Tournaments.Managers
       if (isEnoughRealCash.HasValue)
       {
         var isEnoughCash = isEnoughRealCash.Value;
-        if (LazySingleton<LocationManager>.Instance.IsAndroidPermissionGranted())
+        if (LazySingleton<LocationManager>.Instance.IsAndroidPermissionGranted("Turn on Location Services to enter cash competitions."))
         {
-          var locationData = await LazySingleton<LocationManager>.Instance.GetLocation();
+          var locationData = await LazySingleton<LocationManager>.Instance.GetLocation("Turn on Location Services to enter cash competitions.");
           if (locationData != null)
           {
             CheckLocationDuringTournamentStartFlow(tournamentTemplate, locationData.Latitude, locationData.Longitude,
@@ -709,7 +709,7 @@ namespace IxbeLor.Tournaments.Managers
           ErrorHandler.HandleError(validateLocationResponse.InternalError.Value, () =>
           {
             CheckLocationDuringTournamentStartFlow(tournamentTemplate, latitude, longitude, isEnoughCash, isEnoughTokens, isStartedFromHome, isReplayGame, isPlayAgain, joinRetryAction, onNotEnoughCurrencyIgnored, onTournamentStarted);
-          }, source: "home");
+          }, sourceForEvents: "home");
           return;
         }
 
@@ -741,7 +741,7 @@ namespace IxbeLor.Tournaments.Managers
           ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(-1), () =>
           {
             CheckLocationDuringTournamentStartFlow(tournamentTemplate, latitude, longitude, isEnoughCash, isEnoughTokens, isStartedFromHome, isReplayGame, isPlayAgain, joinRetryAction, onNotEnoughCurrencyIgnored, onTournamentStarted);
-          }, source: "home");  
+          }, sourceForEvents: "home");  
         }
       }
       catch (Exception ex)
@@ -762,7 +762,7 @@ namespace IxbeLor.Tournaments.Managers
 
         if (isPlayAgain)
         {
-          LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(save: false, actionName: "play_again").FireAndForget();
+          LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(isNeedCurrencyAnimation: false, sourceForeEvents: "play_again").FireAndForget();
         }
 
         LazySingleton<CommandManager>.Instance.ExecuteAsync(new OutOfCashCommand()).FireAndForget();
@@ -840,7 +840,7 @@ namespace IxbeLor.Tournaments.Managers
         if (response.InternalError.HasValue)
         {
           LazySingleton<LoadingHUDManager>.Instance.Hide();
-          ErrorHandler.HandleError(response.InternalError.Value, () => joinRetryAction?.Invoke().FireAndForget("StartTournament"), source: "home");
+          ErrorHandler.HandleError(response.InternalError.Value, () => joinRetryAction?.Invoke().FireAndForget("StartTournament"), sourceForEvents: "home");
           return;
         }
 
@@ -876,7 +876,7 @@ namespace IxbeLor.Tournaments.Managers
             SendReplayTournamentEvent(tournamentTemplate, response.Response.Data.Tournament.TournamentId);
           }
 
-          LazySingleton<UserWalletManager>.Instance.UpdateUserWallet().FireAndForget();
+          LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(false, "home").FireAndForget();
 
           var eventName = entryFeeType switch
           {
@@ -896,7 +896,7 @@ namespace IxbeLor.Tournaments.Managers
           ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(-1), () =>
           {
             StartTournament(tournamentTemplate, latitude, longitude, isStartedFromHome, entryFeeType, joinRetryAction);
-          }, source: "home");
+          }, sourceForEvents: "home");
         }
       }
       catch (Exception ex)

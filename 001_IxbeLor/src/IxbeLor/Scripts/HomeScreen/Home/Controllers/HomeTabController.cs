@@ -19,17 +19,14 @@ using IxbeLor.DailyBonus.Managers;
 using IxbeLor.DeepLinks.Managers;
 using IxbeLor.DepositingCash.Managers;
 using IxbeLor.HomeScreen.Home.Data;
-using IxbeLor.HomeScreen.Home.Utils;
 using IxbeLor.HomeScreen.Home.Views;
 using IxbeLor.HomeScreen.Naviagtion;
-using IxbeLor.InGame.Managers;
 using IxbeLor.InviteFriends.Managers;
 using IxbeLor.LevelUpBonus.Managers;
 using IxbeLor.Managers;
 using IxbeLor.Progression.Communication;
 using IxbeLor.Progression.Managers;
 using IxbeLor.Quests.Managers;
-using IxbeLor.Store.Managers;
 using IxbeLor.Streaks.Managers;
 using IxbeLor.Tournaments.Communication;
 using IxbeLor.Tournaments.Controllers;
@@ -378,7 +375,7 @@ namespace IxbeLor.HomeScreen.Home.Controllers
             if (answer)
             {
                 LazySingleton<TournamentsManager>.Instance.PlayTournament(tournamentTemplate, false, UpdateTabContent,
-                    isSpecialReplayUsersFlow: true);
+                    isReplayGame: true);
             }
         }
 

@@ -171,7 +171,7 @@ namespace IxbeLor.Auth.Controllers
             {
                 LazySingleton<LoadingHUDManager>.Instance.Show();
                 var username = await LazySingleton<UserManager>.Instance.GenerateUserNameAsync();
-                _name = username.Response?.Data.Username ?? "";
+                _name = username.Response?.Data?.Username ?? "";
                 View.SetName(_name);
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
             }

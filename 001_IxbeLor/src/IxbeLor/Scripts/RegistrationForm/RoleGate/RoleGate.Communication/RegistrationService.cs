@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using IxbeLor.Core.Communication;
@@ -17,7 +18,7 @@ namespace IxbeLor.Auth.Communication
             string email, string phoneNumber, string country, string zipCode, DateTime birthDate)
         {
             var registerRequest = new RegistrationRequest(firstName, lastName, email, phoneNumber, country, zipCode, birthDate);
-            return await SendRequestAsync<RegistrationRequest, UserResponse>(registerRequest, "users/register");
+            return await SendRequestAsync<RegistrationRequest, UserResponse>(registerRequest, "users/register", HttpMethod.Post);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace IxbeLor.DepositingCash.Controllers
                     settings.IsAmexAvailable,
                     "pick_one",
                     settings.PaymentSystemTypes,
-                    depositSessionID: _depositSessionID,
+                    depositSessionGuid: _depositSessionID,
                     tournamentTemplateId: Intent.TournamentTemplateId
                 ), false, false, true, true, true);
                 if (result.IsSuccess)

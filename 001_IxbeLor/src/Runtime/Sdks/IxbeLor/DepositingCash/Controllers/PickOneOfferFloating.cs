@@ -14,7 +14,7 @@ namespace IxbeLor.DepositingCash.Controllers
     public class PickOneOfferFloating : BaseDynamicFloatingView<PickOneOfferData>
     {
         private bool _isPopupOpened;
-        public override void Show(PickOneOfferData pickOneOfferData, bool isNeedToUpdateFloatingUi)
+        public override void Show(PickOneOfferData pickOneOfferData, bool isNeedToUpdateFloatingUi = true)
         {
             if (isNeedToUpdateFloatingUi)
             {

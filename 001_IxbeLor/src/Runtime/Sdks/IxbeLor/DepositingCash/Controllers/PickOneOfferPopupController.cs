@@ -88,7 +88,7 @@ namespace IxbeLor.DepositingCash.Controllers
                     newBalanceAmount: LazySingleton<UserWalletManager>.Instance.GetCashBalanceWithAddition,
                     settings.IsAmexAvailable,
                     "pick_one",
-                    settings.PaymentSystemTypes, depositSessionID: _depositSessionID
+                    settings.PaymentSystemTypes, depositSessionGuid: _depositSessionID
                 ), false, false, true, true, false);
                 if (result.IsSuccess)
                 {

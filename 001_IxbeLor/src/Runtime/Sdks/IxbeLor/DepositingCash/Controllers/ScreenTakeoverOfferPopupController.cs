@@ -57,14 +57,14 @@ namespace IxbeLor.DepositingCash.Controllers
             MonoSingleton<Core.Analytics.Analytics>.Instance.LogEvent(
                 "viewed",
                 "pop_up",
-                source: Intent.SourceForEvents,
-                item: GetDepositPackageName(),
-                itemTypeId: "deposit_package",
-                productId: Intent.ProductId,
-                revenue: $"{Intent.DepositAmount}",
-                bonusPrice: $"{Intent.BonusAmount}",
-                sweepstake: $"{Intent.VirtualCurrencyAmount}",
-                parameters:
+                screen: Intent.SourceForEvents,
+                value1: GetDepositPackageName(),
+                value2: "deposit_package",
+                idString: Intent.ProductId,
+                realCash: $"{Intent.DepositAmount}",
+                bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.VirtualCurrencyAmount}",
+                misc:
                 $"{{{string.Format("\"{0}\": \"{1}\"", "deposit_id", _depositSessionID)}}}"
             );
 
@@ -82,14 +82,14 @@ namespace IxbeLor.DepositingCash.Controllers
             MonoSingleton<Core.Analytics.Analytics>.Instance.LogEvent(
                 "closed",
                 "pop_up",
-                source: Intent.SourceForEvents,
-                item: GetDepositPackageName(),
-                itemTypeId: "deposit_package",
-                productId: null,
-                revenue: $"{Intent.DepositAmount}",
-                bonusPrice: $"{Intent.BonusAmount}",
-                sweepstake: $"{Intent.VirtualCurrencyAmount}",
-                parameters:
+                screen: Intent.SourceForEvents,
+                value1: GetDepositPackageName(),
+                value2: "deposit_package",
+                idString: null,
+                realCash: $"{Intent.DepositAmount}",
+                bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.VirtualCurrencyAmount}",
+                misc:
                 $"{{{string.Format("\"{0}\": \"{1}\"", "deposit_id", _depositSessionID)}}}"
             );
 
@@ -113,7 +113,7 @@ namespace IxbeLor.DepositingCash.Controllers
                         Intent.IsAmexAvailable,
                         GetDepositPackageName(),
                         Intent.AvailablePaymentSystemTypes,
-                        depositSessionID: _depositSessionID
+                        depositSessionGuid: _depositSessionID
                     ), true, false, false, true, true);
                 Complete(result.IsSuccess);
             }

@@ -51,7 +51,7 @@ namespace IxbeLor.Core.UI
                     return;
                 }
 
-                var sprite = await FileLoader.Instance.DownloadSpriteAsync(url, ct: _ct);
+                var sprite = await FileLoader.Instance.DownloadSpriteAsync(url, cancellationToken: _ct);
                 _ct.ThrowIfCancellationRequested();
 
                 if (_asyncSpriteUrl != url)

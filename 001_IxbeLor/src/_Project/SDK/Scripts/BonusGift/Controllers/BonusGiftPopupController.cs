@@ -7,12 +7,8 @@ using IxbeLor.BonusGift.Views;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Navigation;
-using IxbeLor.Core.Popups;
-using IxbeLor.CurrenciesContainers.Controllers;
 using IxbeLor.Managers;
-using IxbeLor.UserWallet.Controllers;
 using IxbeLor.UserWallet.Managers;
-using IxbeLor.UserWallet.Views;
 using UnityEngine;
 using UnityEngine.UI;
 

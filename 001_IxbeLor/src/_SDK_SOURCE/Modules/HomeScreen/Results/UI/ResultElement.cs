@@ -7,6 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using DynamicVerticalScrollRect = IxbeLor.Core.UI.DynamicVerticalScrollRect;
 
 namespace IxbeLor.HomeScreen.Results.UI
 {

@@ -159,11 +159,11 @@ namespace IxbeLor.HomeScreen.Store.Controllers
                         MonoSingleton<Core.Analytics.Analytics>.Instance.IdentifyUserInsideApp();
                         
                         MonoSingleton<Core.Analytics.Analytics>.Instance.LogEvent("clicked", "deposit", "store",
-                            parameterRedirectionLink: $"deposit_package",
-                            parameterDepositAmount: $"{depositData.CashAmount}",
-                            parameterDepositBonusAmount: $"{depositData.BonusCashAmount}",
-                            parameterVirtualCurrencyAmount: $"{virtualCurrencyAmount}",
-                            parameterAdditionalParameters: new StringBuilder($"").Append(
+                            value2: $"deposit_package",
+                            realCash: $"{depositData.CashAmount}",
+                            bonusCash: $"{depositData.BonusCashAmount}",
+                            token: $"{virtualCurrencyAmount}",
+                            misc: new StringBuilder($"").Append(
                                 Core.Analytics.Analytics.ToKvpFormat("VIP_Only",
                                     LazySingleton<UserManager>.Instance.UserData.IsVip)).ToString()
                         );

@@ -33,7 +33,7 @@ namespace IxbeLor.DepositingCash.PackageHelpers
                 // Small delay before continuing next pack
                 await Task.Delay(100);
 
-                if (result is PurchaseStatus.Success or PurchaseStatus.DepositExpired)
+                if (result is PurchaseStatus.Bought or PurchaseStatus.DepositExpired)
                 {
                     await UpdateData();
                     return true;

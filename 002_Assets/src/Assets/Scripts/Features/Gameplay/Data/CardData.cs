@@ -12,7 +12,7 @@ namespace Features.Gameplay.Data
         [DataMember(Name = "isOpen", Order = 2)]
 		public bool IsOpened;
 
-		public CardData(CardType type, CardValue value, bool isOpened)
+		public CardData(CardType type, CardValue value, bool isOpened = false)
 		{
 			Type = type;
 			Value = value;

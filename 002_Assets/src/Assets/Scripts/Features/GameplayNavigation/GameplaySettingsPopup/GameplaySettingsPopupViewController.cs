@@ -1,6 +1,4 @@
-using Core.Analytics;
 using Core.Navigation.Managers;
-using Core.Popups.HowToPlayPopup;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Navigation;

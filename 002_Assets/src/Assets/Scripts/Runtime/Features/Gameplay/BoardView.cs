@@ -500,7 +500,7 @@ namespace Features.Gameplay
                 await GetCardPlacement(CardPlacementType.Hand_3).AddCards(cardViewsInHand2, cardViewsInHand3,
                     AddCardAnimationType.OneByOne, fromDeckToHandCardSpeedMultiplier);
                 moveSteps.Add(new MoveData.Step(new List<CardView>(cardViewsInHand2), CardPlacementType.Hand_2,
-                    CardPlacementType.Hand_3, null, 1, AddCardAnimationType.AllInOne));
+                    CardPlacementType.Hand_3, cardToFlip: null, 1, AddCardAnimationType.AllInOne));
                 cardViewsInHand2.Clear();
             }
 
@@ -514,7 +514,7 @@ namespace Features.Gameplay
                     cardViewsInHand2,
                     AddCardAnimationType.OneByOne, fromDeckToHandCardSpeedMultiplier);
                 moveSteps.Add(new MoveData.Step(new List<CardView> { cardsToMove }, CardPlacementType.Hand_1,
-                    CardPlacementType.Hand_2, null, 1, AddCardAnimationType.AllInOne));
+                    CardPlacementType.Hand_2, cardToFlip: null, 1, AddCardAnimationType.AllInOne));
                 cardViewsInHand1.RemoveAt(cardViewsInHand1.Count - 1);
             }
 
@@ -747,7 +747,7 @@ namespace Features.Gameplay
                             _handCards[CardPlacementType.Hand_1.GetHumanizedIndex()],
                             AddCardAnimationType.OneByOne, fromDeckToHandCardSpeedMultiplier).FireAndForget();
                     moveSteps.Add(new MoveData.Step(new List<CardView>(cardViewsInHand2), CardPlacementType.Hand_2,
-                        CardPlacementType.Hand_1, null, fromDeckToHandCardSpeedMultiplier, AddCardAnimationType.AllInOne));
+                        CardPlacementType.Hand_1, cardToFlip: null, fromDeckToHandCardSpeedMultiplier, AddCardAnimationType.AllInOne));
 
                     cardViewsInHand2.Clear();
                 }
@@ -761,7 +761,7 @@ namespace Features.Gameplay
                             _handCards[CardPlacementType.Hand_2.GetHumanizedIndex()],
                             AddCardAnimationType.OneByOne, fromDeckToHandCardSpeedMultiplier).FireAndForget();
                     moveSteps.Add(new MoveData.Step(new List<CardView>(cardViewsInHand3), CardPlacementType.Hand_3,
-                        CardPlacementType.Hand_2, null, fromDeckToHandCardSpeedMultiplier, AddCardAnimationType.AllInOne));
+                        CardPlacementType.Hand_2, cardToFlip: null, fromDeckToHandCardSpeedMultiplier, AddCardAnimationType.AllInOne));
 
                     cardViewsInHand3.Clear();
                 }

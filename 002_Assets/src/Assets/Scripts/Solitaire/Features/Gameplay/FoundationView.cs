@@ -26,7 +26,7 @@ namespace Features.Gameplay
 
         public CardPlacementView GetCardPlacementView(CardPlacementType cardPlacementType)
         {
-            if (cardPlacementType is >= CardPlacementType.FoundationHeartsColumn and <= CardPlacementType.FoundationCloverColumn)
+            if (cardPlacementType is >= CardPlacementType.Foundation_1 and <= CardPlacementType.Foundation_4)
             {
                 return foundationCardPlacements[cardPlacementType.GetHumanizedIndex()];
             }

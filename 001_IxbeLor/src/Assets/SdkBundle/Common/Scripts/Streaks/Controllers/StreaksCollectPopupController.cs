@@ -6,7 +6,7 @@ using IxbeLor.Core.Navigation;
 using IxbeLor.Managers;
 using IxbeLor.Streaks.Managers;
 using IxbeLor.Streaks.Views;
-using IxbeLor.Tournaments.Data.Reward;
+using static IxbeLor.Tournaments.Data.Reward;
 using IxbeLor.UserWallet.Managers;
 using UnityEngine;
 using Analytics = IxbeLor.Core.Analytics.Analytics;
@@ -59,7 +59,7 @@ namespace IxbeLor.Streaks.Controllers
                 if (response.InternalError != null)
                 {
                     _canCollect = true;
-                    ErrorHandler.HandleError(response.InternalError.Value, onRepeat: OnCollectClicked);
+                    ErrorHandler.HandleError(response.InternalError.Value, retryAction: OnCollectClicked);
                     
                     return;
                 }
@@ -78,8 +78,8 @@ namespace IxbeLor.Streaks.Controllers
 
                 Close();
                 
-                await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(updateCashBalance: true,
-                    updatedCashBalanceReason: "trophy_royale_prize");
+                await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(isNeedCurrencyAnimation: true,
+                    sourceForEvents: "trophy_royale_prize");
                 
                 Intent.OnCollect?.Invoke(isStreakActive);
                 

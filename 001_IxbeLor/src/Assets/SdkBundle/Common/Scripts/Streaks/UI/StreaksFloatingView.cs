@@ -8,7 +8,6 @@ using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Sound;
 using IxbeLor.RemoteSettings;
 using IxbeLor.RemoteSettings.AppLaunchPopupOrdering;
-using IxbeLor.Tournaments.Controllers.StreakBonus;
 using IxbeLor.Tournaments.Data;
 using IxbeLor.Tournaments.Managers;
 using UnityEngine;

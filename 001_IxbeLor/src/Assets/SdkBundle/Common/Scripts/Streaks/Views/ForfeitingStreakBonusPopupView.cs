@@ -5,7 +5,6 @@ using IxbeLor.Core.Navigation;
 using IxbeLor.Streaks.UI;
 using IxbeLor.Tournaments.Communication;
 using IxbeLor.Tournaments.UI;
-using IxbeLor.Tournaments.UI.Rewards;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -11,7 +11,6 @@ using IxbeLor.Tournaments.Communication;
 using IxbeLor.Tournaments.Data;
 using IxbeLor.Tournaments.UI;
 using IxbeLor.UserWallet.Data;
-using IxbeLor.ViewsDeclaration;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -175,7 +174,7 @@ namespace IxbeLor.Leaderboard.Views
 
             if (!Intent.IsAdTournament)
             {
-                _ = trBooster.Initialize(Intent.TRResultsData,
+                trBooster.Initialize(Intent.TRResultsData,
                     Intent.TRBoosterEndAt,
                     Intent.TRPoints,
                     Intent.StartedWhileBooster,

@@ -19,12 +19,12 @@ namespace IxbeLor.DepositingCash.Controllers
         {
             SetControllerIntent(intent);
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "viewed",
-                parameter: "pop_up",
-                parameter2: "store",
-                parameter3: "bonus_cash_information",
-                parameter4: Intent.ProductID,
-                queryString: new System.Text.StringBuilder("")
+                action: "viewed",
+                @object: "pop_up",
+                screen: "store",
+                value1: "bonus_cash_information",
+                value2: Intent.ProductID,
+                misc: new System.Text.StringBuilder("")
                     .Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
                     .Append(Analytics.ToKvpFormat("VIP_Only", UserManager.Instance.UserData.IsVip)).ToString());
 

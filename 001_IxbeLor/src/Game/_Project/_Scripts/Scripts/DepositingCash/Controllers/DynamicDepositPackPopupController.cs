@@ -8,7 +8,6 @@ using IxbeLor.DepositingCash.Data;
 using IxbeLor.DepositingCash.Managers;
 using IxbeLor.DepositingCash.Views;
 using IxbeLor.RemoteSettings.AppLaunchPopupOrdering;
-using IxbeLor.RemoteSettings.FlashEventsSettings;
 using UnityEngine;
 
 namespace IxbeLor.DepositingCash.Controllers
@@ -47,15 +46,15 @@ namespace IxbeLor.DepositingCash.Controllers
         private async void OnCloseClicked()
         {
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "closed",
-                parameter: "pop_up",
-                parameter2: Intent.SourceForEvents,
-                parameter3: "dynamic_pack",
-                parameter4: "deposit_package",
-                valueToSend: $"{Intent.PackData.CashAmount}",
-                valueToSend2: $"{Intent.PackData.BonusCashAmount}",
-                valueToSend3: $"{Intent.PackData.VirtualCurrencyAmount}",
-                queryString: "{" + $"\"{"deposit_id"}\": \"{Intent.DepositSessionGuid}\"" + "}");
+                action: "closed",
+                @object: "pop_up",
+                screen: Intent.SourceForEvents,
+                value1: "dynamic_pack",
+                value2: "deposit_package",
+                realCash: $"{Intent.PackData.CashAmount}",
+                bonusCash: $"{Intent.PackData.BonusCashAmount}",
+                token: $"{Intent.PackData.VirtualCurrencyAmount}",
+                misc: "{" + $"\"{"deposit_id"}\": \"{Intent.DepositSessionGuid}\"" + "}");
             await CloseAsync();
             Complete(PurchaseStatus.DidNotBuy);
         }
@@ -69,7 +68,7 @@ namespace IxbeLor.DepositingCash.Controllers
                 "deposit_package", null, Intent.PackData.Id,
                 $"{Intent.PackData.CashAmount}", $"{Intent.PackData.BonusCashAmount}",
                 $"{Intent.PackData.VirtualCurrencyAmount}",
-                queryString: "{" + $"\"{"deposit_id"}\": \"{Intent.DepositSessionGuid}\"" + "}");
+                misc: "{" + $"\"{"deposit_id"}\": \"{Intent.DepositSessionGuid}\"" + "}");
 
             NotifyAppLaunchFloatingStatusChanged(Intent.PackData.Id);
             ShowView(new DynamicDepositPopupViewIntent

@@ -77,7 +77,7 @@ namespace IxbeLor.DepositingCash.Controllers
         {
             Analytics.Instance.LogEvent("closed", "pop_up", "store", "credit_card_details",
                 Intent.ProductId,
-                additionalDataMapFormat: new StringBuilder().Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
+                misc: new StringBuilder().Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
                     .Append(Analytics.ToKvpFormat("VIP_Only", LazySingleton<UserManager>.Instance.UserData.IsVip)).ToString());
             base.OnViewUnloadStarted();
         }
@@ -90,7 +90,7 @@ namespace IxbeLor.DepositingCash.Controllers
             
             Analytics.Instance.LogEvent("viewed", "pop_up", "store", "credit_card_details",
                 Intent.ProductId,
-                additionalDataMapFormat: new StringBuilder().Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
+                misc: new StringBuilder().Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
                     .Append(Analytics.ToKvpFormat("VIP_Only", LazySingleton<UserManager>.Instance.UserData.IsVip)).ToString());
 
             _rememberCard = true;
@@ -147,6 +147,19 @@ namespace IxbeLor.DepositingCash.Controllers
 
             _cardNumber = string.Empty;
             _cardType = CreditCardType.None;
+        }
+
+        private void OnCardNumberValueChanged(string fieldValue)
+        {
+            var spaceCharCount = fieldValue.Count(char.IsWhiteSpace);
+            var maxCharWithSpaces = RegularCardCharCount + spaceCharCount;
+
+            if (fieldValue.Length > maxCharWithSpaces)
+            {
+                fieldValue = fieldValue.Substring(0, maxCharWithSpaces);
+            }
+
+            View.SetCardNumberValue(fieldValue);
         }
 
         private void OnCardExpirationEndEdit(string fieldValue)

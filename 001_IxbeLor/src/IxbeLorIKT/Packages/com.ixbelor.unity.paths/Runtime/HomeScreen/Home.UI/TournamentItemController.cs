@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using IxbeLor.API.Data.Dto.Admin.Response;
-using IxbeLor.API.Data.Dto.Tournament.Response;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.UI;
@@ -16,7 +14,7 @@ using IxbeLor.UserWallet.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static IxbeLor.Core.UI.DynamicVerticalScrollRect;
+using IxbeLor.Core.UI.DynamicVerticalScrollRect;
 
 namespace IxbeLor.HomeScreen.Home.UI
 {
@@ -360,7 +358,7 @@ namespace IxbeLor.HomeScreen.Home.UI
                 var entryFeeText = "";
                 for (int i = 0; i < entryFees.Count; i++)
                 {
-                    entryFeeText += entryFees[i].CurrencyType.GetHumanizedBalanceAmountText(entryFees[i].Balance, decimalOutput: true);
+                    entryFeeText += entryFees[i].CurrencyType.GetHumanizedBalanceAmountText(entryFees[i].Balance, true);
 
                     if (i < entryFees.Count - 1)
                     {
@@ -413,7 +411,7 @@ namespace IxbeLor.HomeScreen.Home.UI
             this.replayInfoButton.gameObject.SetActive(replayData?.IsReplayAvailable ?? false);
         }
 
-        public async Task SetSpecialHeaderImageAsync(string url, bool enableTimer, DateTime endDate, Sprite challengeHeaderImage)
+        public async Task SetSpecialHeaderImageAsync(string url, bool enableTimer, DateTime endDate, Sprite challengeHeaderImage = null)
         {
             var showCountdown = enableTimer && endDate - DateTime.UtcNow < TimeSpan.Zero;
             if (challengeHeaderImage != null && !showCountdown)

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using IxbeLor.Alert.Managers;
 using IxbeLor.Alert.Popups;
 using IxbeLor.Core.Common;
-using IxbeLor.UI;
 using UnityEngine;
 
 namespace IxbeLor.Core.Navigation

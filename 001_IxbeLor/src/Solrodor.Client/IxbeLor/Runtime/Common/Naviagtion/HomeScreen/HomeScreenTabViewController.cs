@@ -65,7 +65,7 @@ namespace IxbeLor.HomeScreen.Naviagtion
 
         protected virtual void OnInfoUpdatedOnLogin()
         {
-            _ = UpdateTabContent().FireAndForget("OnLoggedIn");
+            UpdateTabContent().FireAndForget("OnLoggedIn");
         }
 
         public override void Show(object intent)
@@ -74,11 +74,11 @@ namespace IxbeLor.HomeScreen.Naviagtion
 
             if (Intent.PreloadTabStatus.IsPreload)
             {
-                _ = UpdateTabContentOnStartup(Intent.PreloadTabStatus.IsActiveTab).FireAndForget();
+                UpdateTabContentOnStartup(Intent.PreloadTabStatus.IsActiveTab).FireAndForget();
             }
             else
             {
-                _ = UpdateTabContent().FireAndForget();
+                UpdateTabContent().FireAndForget();
             }
         }
 
@@ -109,7 +109,7 @@ namespace IxbeLor.HomeScreen.Naviagtion
                 Debug.LogError(errInfo);
                 ErrorHandler.HandleError(errInfo.Error, () =>
                 {
-                    _ = UpdateTabContentOnStartup(isActiveTab).FireAndForget();
+                    UpdateTabContentOnStartup(isActiveTab).FireAndForget();
                 }, null, errInfo.SourceForEvents);
             }
             catch (Exception e)
@@ -160,7 +160,7 @@ namespace IxbeLor.HomeScreen.Naviagtion
             {
                 ErrorHandler.HandleError(errInfo.Error, () =>
                 {
-                    _ = UpdateTabContent().FireAndForget();
+                    UpdateTabContent().FireAndForget();
                 }, null, errInfo.SourceForEvents);
 
                 return false;
@@ -170,7 +170,7 @@ namespace IxbeLor.HomeScreen.Naviagtion
                 Debug.LogError(e);
                 ErrorHandler.HandleError(ErrorCodeHelper.GetHumanizedInternalError(0), () =>
                 {
-                    _ = UpdateTabContent().FireAndForget();
+                    UpdateTabContent().FireAndForget();
                 }, null, "");
                 
                 return false;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IxbeLor.Core.Common.Data;
 using IxbeLor.Tournaments.Data;
 using TMPro;
 using UnityEngine;

@@ -58,7 +58,7 @@ namespace Features.Gameplay
             {
                 case CardPlacementPlaceholderType.Default:
                 case CardPlacementPlaceholderType.Refresh:
-                case CardPlacementPlaceholderType.PlaceFoundation:
+                case CardPlacementPlaceholderType.Ace:
                     placementSprite = placementSprites[(int) placementPlaceholderType];
                     placementColor = Color.white;
                     break;

@@ -28,8 +28,8 @@ namespace Features.Gameplay
         
         public CardPlacementView GetCardPlacementView(CardPlacementType cardPlacementType)
         {
-            if (cardPlacementType >= CardPlacementType.PlaceColumn0 
-                && cardPlacementType <= CardPlacementType.PlaceColumn6)
+            if (cardPlacementType >= CardPlacementType.Column_1 
+                && cardPlacementType <= CardPlacementType.Column_7)
                 return columnCardPlacements[cardPlacementType.GetHumanizedIndex()];
 
             throw new ArgumentException("Unsupported CardPlacementType for ColumnsView");

@@ -3,8 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Core.Navigation.Managers;
 using Features.Gameplay.Data;
-using Features.Gameplay.Logic;
-using Features.Gameplay.Managers;
+using Managers;
 using Features.GameplayFinalScore;
 using Features.GameplayHowToPlay;
 using Features.GameplaySettings;
@@ -260,9 +259,9 @@ namespace Features.Gameplay{
                 GameplayOnboardingStatus = GameplayOnboardingStatus.TutorialTournament
             });
 
-            MonoSingleton<Analytics>.Instance.LogEvent(eventAction: "started",
-                eventCategory: "tutorial",
-                source: "onboarding");
+            MonoSingleton<Analytics>.Instance.LogEvent(action: "started",
+                @object: "tutorial",
+                screen: "onboarding");
         }
 
 
@@ -431,9 +430,9 @@ namespace Features.Gameplay{
 
         private async void FinishWelcomeGame()
         {
-            MonoSingleton<Analytics>.Instance.LogEvent(eventAction: "completed",
-                eventCategory: "welcome_tournament",
-                source: "onboarding");
+            MonoSingleton<Analytics>.Instance.LogEvent(action: "completed",
+                @object: "welcome_tournament",
+                screen: "onboarding");
 
             await GameplayPopupNavManager.Instance.ShowPopupAndWaitResultAsync<GameplayFinalScorePopupController, bool>(
                 new GameplayFinalScoreIntent
@@ -483,7 +482,7 @@ namespace Features.Gameplay{
             View.PauseTimer(true);
             _isGamePaused = true;
             SaveGameResults();
-            _=LazySingleton<TournamentsManager>.Instance.PauseTournament(Intent.Tournament.TournamentId).FireAndForget();
+            LazySingleton<TournamentsManager>.Instance.PauseTournament(Intent.Tournament.TournamentId).FireAndForget();
         }
 
         private void ResumeGameplay()
@@ -514,7 +513,7 @@ namespace Features.Gameplay{
                 }
             }
 
-            _=LazySingleton<SolitaireGameplayManager>.Instance.UpdateGameResults(Intent.Tournament.TournamentId,
+            LazySingleton<SolitaireGameplayManager>.Instance.UpdateGameResults(Intent.Tournament.TournamentId,
                 _currentScore,
                 new List<CardData>(View.DeckCards),
                 CopyCardsInTable(View.ColumnCards),
@@ -543,20 +542,20 @@ namespace Features.Gameplay{
                 View.OnBoardReadyToResolve();
                 StartSubmitFlow();
 
-                MonoSingleton<Analytics>.Instance.LogEvent(eventAction: "viewed",
-                    eventCategory: "pop_up",
-                    source: "game",
-                    success: "submit_early",
-                    value: View.GetTimeLeftSec().ToString(),
-                    metadataValue1: $"final_score = {_currentScore + _timeBonusScore}");
+                MonoSingleton<Analytics>.Instance.LogEvent(action: "viewed",
+                    @object: "pop_up",
+                    screen: "game",
+                    value1: "submit_early",
+                    value2: View.GetTimeLeftSec().ToString(),
+                    misc: $"final_score = {_currentScore + _timeBonusScore}");
             }
         }
 
         private void SkipOnboardingClicked()
         {
-            MonoSingleton<Analytics>.Instance.LogEvent(eventAction: "clicked",
-                eventCategory: "skip",
-                source: "onboarding");
+            MonoSingleton<Analytics>.Instance.LogEvent(action: "clicked",
+                @object: "skip",
+                screen: "onboarding");
             View.OnBoardReadyToResolve();
             StartSubmitFlow();
         }
@@ -619,10 +618,10 @@ namespace Features.Gameplay{
 
         private void OnReadyToFinish()
         {
-            MonoSingleton<Analytics>.Instance.LogEvent(eventAction: "solved",
-                eventCategory: "deck",
-                source: "game",
-                metadataValue1: $"final_score = {_currentScore + _timeBonusScore}");
+            MonoSingleton<Analytics>.Instance.LogEvent(action: "solved",
+                @object: "deck",
+                screen: "game",
+                misc: $"final_score = {_currentScore + _timeBonusScore}");
             FinishGame();
         }
 
@@ -671,7 +670,7 @@ namespace Features.Gameplay{
         private void ResumeGameplayAndTournament()
         {
             ResumeGameplay();
-            _=LazySingleton<TournamentsManager>.Instance.ResumeTournamentAsync(Intent.Tournament.TournamentId).FireAndForget();
+            LazySingleton<TournamentsManager>.Instance.ResumeTournamentAsync(Intent.Tournament.TournamentId).FireAndForget();
         }
         
         private static async Task<ServerResponseMessage<SubmitTournamentScoreResponse>> SubmitTournemantScore()

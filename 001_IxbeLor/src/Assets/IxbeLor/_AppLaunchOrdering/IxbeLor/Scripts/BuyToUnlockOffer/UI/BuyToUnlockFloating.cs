@@ -41,7 +41,7 @@ namespace IxbeLor.BuyToUnlockOffer.UI
             OnRootClickTask().FireAndForget();
         }
 
-        public override void Show(BuyToUnlockData dynamicFloatingData, bool isNeedToUpdateFloatingUi)
+        public override void Show(BuyToUnlockData dynamicFloatingData, bool isNeedToUpdateFloatingUi = true)
         {
             if (isNeedToUpdateFloatingUi)
             {

@@ -59,10 +59,10 @@ namespace IxbeLor.DepositingCash.Controllers
             MonoSingleton<Analytics>.Instance.LogEvent("viewed", "pop_up", Intent.SourceForEvents,
                 GetDepositPackageName(),
                 "deposit_package", null,
-                parameter6: Intent.ProductId,
-                valueToSend: $"{Intent.DepositAmount}", valueToSend2: $"{Intent.BonusAmount}",
-                valueToSend3: $"{Intent.VirtualCurrencyAmount}",
-                queryString: new System.Text.StringBuilder("")
+                idString: Intent.ProductId,
+                realCash: $"{Intent.DepositAmount}", bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.VirtualCurrencyAmount}",
+                misc: new System.Text.StringBuilder("")
                     .Append(Analytics.ToKvpFormat("deposit_id", _depositSessionID))
                     .Append(Analytics.ToKvpFormat("VIP_Only", UserManager.Instance.UserData.IsVip)).ToString());
 
@@ -84,15 +84,15 @@ namespace IxbeLor.DepositingCash.Controllers
         private async void OnCloseClicked()
         {
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "closed",
-                parameter: "pop_up",
-                parameter2: Intent.SourceForEvents,
-                parameter3: GetDepositPackageName(),
-                parameter4: "deposit_package",
-                valueToSend: $"{Intent.DepositAmount}",
-                valueToSend2: $"{Intent.BonusAmount}",
-                valueToSend3: $"{Intent.VirtualCurrencyAmount}",
-                queryString: "{" + $"\"{"deposit_id"}\": \"{_depositSessionID}\"" + "}");
+                action: "closed",
+                @object: "pop_up",
+                screen: Intent.SourceForEvents,
+                value1: GetDepositPackageName(),
+                value2: "deposit_package",
+                realCash: $"{Intent.DepositAmount}",
+                bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.VirtualCurrencyAmount}",
+                misc: "{" + $"\"{"deposit_id"}\": \"{_depositSessionID}\"" + "}");
             await CloseAsync();
             
             Complete(false);
@@ -110,10 +110,7 @@ namespace IxbeLor.DepositingCash.Controllers
                         Intent.NewBalanceAmount, Intent.IsAmexAvailable, GetDepositPackageName(),
                         Intent.AvailablePaymentSystemTypes,
                         depositSessionGuid: _depositSessionID),
-                    true,
-                    playHaptic: false,
-                    consumePurchase: false,
-                    skipAlreadyPurchased: true
+                    true
                 );
                 Complete(result.IsSuccess);
             }

@@ -46,26 +46,26 @@ namespace IxbeLor.DepositingCash.Controllers
             SetControllerIntent(intent);
             Analytics.Instance.LogEvent("clicked", "deposit", "pop_up", Intent.DepositPackageName,
                 "deposit_package",
-                valueToSend: $"{Intent.DepositAmount}", valueToSend2: $"{Intent.BonusAmount}",
-                valueToSend3: $"{Intent.TokensAmount}",
-                queryString: new System.Text.StringBuilder("")
+                realCash: $"{Intent.DepositAmount}", bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.TokensAmount}",
+                misc: new System.Text.StringBuilder("")
                     .Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
                     .Append(Analytics.ToKvpFormat("VIP_Only", UserManager.Instance.UserData.IsVip)).ToString());
 
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "clicked_deposit");
+                action: "clicked_deposit");
             
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "viewed",
-                parameter: "pop_up",
-                parameter2: "store",
-                parameter3: "deposit_information",
-                parameter4: "deposit_package",
-                parameter6: Intent.ProductId,
-                valueToSend: $"{Intent.DepositAmount}",
-                valueToSend2: $"{Intent.BonusAmount}",
-                valueToSend3: $"{Intent.TokensAmount}",
-                queryString: new System.Text.StringBuilder("")
+                action: "viewed",
+                @object: "pop_up",
+                screen: "store",
+                value1: "deposit_information",
+                value2: "deposit_package",
+                idString: Intent.ProductId,
+                realCash: $"{Intent.DepositAmount}",
+                bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.TokensAmount}",
+                misc: new System.Text.StringBuilder("")
                     .Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
                     .Append(Analytics.ToKvpFormat("VIP_Only", UserManager.Instance.UserData.IsVip)).ToString());
             
@@ -123,15 +123,15 @@ namespace IxbeLor.DepositingCash.Controllers
         private void CloseClicked()
         {
             MonoSingleton<Analytics>.Instance.LogEvent(
-                eventName: "closed",
-                parameter: "pop_up",
-                parameter2: "store",
-                parameter3: "deposit_information",
-                parameter4: "deposit_package",
-                valueToSend: $"{Intent.DepositAmount}",
-                valueToSend2: $"{Intent.BonusAmount}",
-                valueToSend3: $"{Intent.TokensAmount}",
-                queryString: new System.Text.StringBuilder("")
+                action: "closed",
+                @object: "pop_up",
+                screen: "store",
+                value1: "deposit_information",
+                value2: "deposit_package",
+                realCash: $"{Intent.DepositAmount}",
+                bonusCash: $"{Intent.BonusAmount}",
+                token: $"{Intent.TokensAmount}",
+                misc: new System.Text.StringBuilder("")
                     .Append(Analytics.ToKvpFormat("deposit_id", Intent.DepositSessionGuid))
                     .Append(Analytics.ToKvpFormat("VIP_Only", UserManager.Instance.UserData.IsVip)).ToString());
             

@@ -75,7 +75,7 @@ namespace IxbeLor.DepositingCash.Controllers
         {
             LazySingleton<LoadingHUDManager>.Instance.Show();
             ServerResponseMessage<PostPurchaseStartResponse> response =
-                await LazySingleton<DepositingCashManager>.Instance.StartPurchaseAsync(Intent.SessionId, productId: "",
+                await LazySingleton<DepositingCashManager>.Instance.StartPurchaseAsync(Intent.SessionId, oneTimePurchaseToken: "",
                     Intent.IsSavePaymentInstrument);
             LazySingleton<LoadingHUDManager>.Instance.Hide();
 

@@ -19,7 +19,7 @@ namespace IxbeLor.RemoteSettings.AppLaunchPopupOrdering
             if (execute)
             {
                 await LazySingleton<DepositPackageManager>.Instance
-                    .TryToShowStarterPackDepositFlow()
+                    .TryToShowStarterPackDepositFlow(false, null, null)
                     .FireWithScreenBlocker(hideScreenTimeOutMils);
             }
 

@@ -410,7 +410,7 @@ namespace IxbeLor.CurrencyAnimation.Views
         private async Task ProgressionShowAnim(bool singlePrize, int delay = 0)
         {
             QuestsProgressAnimType animName = singlePrize ?
-                QuestsProgressAnimType.SingleRewardIconPop
+                QuestsProgressAnimType.RewardIconPop
                 : QuestsProgressAnimType.RewardIconPop;
             
             await Task.Delay(delay, _cancellationToken);

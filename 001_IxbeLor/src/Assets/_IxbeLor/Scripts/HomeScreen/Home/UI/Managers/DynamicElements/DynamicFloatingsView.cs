@@ -192,7 +192,7 @@ namespace IxbeLor.HomeScreen.Home.UI
 
             var endlessDepositFloatingView = Instantiate(endlessDepositFloatingPrefab, gameObject.transform);
             endlessDepositFloatingView.gameObject.transform.SetSiblingIndex(_indexedFloatingViews.Count + 1);
-            endlessDepositFloatingView.Show(endlessPacksData);
+            endlessDepositFloatingView.Show(endlessPacksData, true);
 
             _indexedFloatingViews.Add((AppLaunchPopupType.EndlessPack,
                 GetFloatingOrderIndex(AppLaunchPopupType.EndlessPack),
@@ -216,7 +216,7 @@ namespace IxbeLor.HomeScreen.Home.UI
 
             BuyToUnlockFloating floatingView = Instantiate(buyToUnlockFloatingPrefab, gameObject.transform);
             floatingView.gameObject.transform.SetSiblingIndex(_indexedFloatingViews.Count + 1);
-            floatingView.Show(buyToUnlockData);
+            floatingView.Show(buyToUnlockData, true);
 
             _indexedFloatingViews.Add((AppLaunchPopupType.BuyToUnlockOffer,
                 GetFloatingOrderIndex(AppLaunchPopupType.BuyToUnlockOffer),
@@ -238,7 +238,7 @@ namespace IxbeLor.HomeScreen.Home.UI
 
             var pickOneOfferFloatingView = Instantiate(pickOneOfferFloatingPrefab, gameObject.transform);
             pickOneOfferFloatingView.gameObject.transform.SetSiblingIndex(_indexedFloatingViews.Count + 1);
-            pickOneOfferFloatingView.Show(data);
+            pickOneOfferFloatingView.Show(data, true);
 
             _indexedFloatingViews.Add((AppLaunchPopupType.PickOneOffer,
                 GetFloatingOrderIndex(AppLaunchPopupType.PickOneOffer),
@@ -523,7 +523,7 @@ namespace IxbeLor.HomeScreen.Home.UI
             if (LazySingleton<AppLaunchPopupOrderingManager>.Instance.PopupOrder
                 .TryGetValue(popupType, out var orderInfo))
             {
-                return orderInfo.order;
+                return orderInfo.orderIndex;
             }
 
             Debug.LogError(

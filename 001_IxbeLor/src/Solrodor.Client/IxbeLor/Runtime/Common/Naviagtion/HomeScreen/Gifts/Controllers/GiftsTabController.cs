@@ -230,7 +230,7 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
                             $"{dailyBonusResultResponseMessage.Response.Data.Bonuses.FirstOrDefault(b => b != null)?.Amount}");
                     }
                     
-                    _ = UserWalletManager.Instance.UpdateUserWallet(true, "gift").FireAndForget("no name");
+                    UserWalletManager.Instance.UpdateUserWallet(true, "gift").FireAndForget("no name");
 
                     await UpdateDailyAdBonusStatus();
                 }
@@ -279,7 +279,7 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
 
                     Analytics.Instance.LogEvent(
                         "collected_daily_bonus");
-                    _ = UserWalletManager.Instance.UpdateUserWallet(true, "gift").FireAndForget("no name");
+                    UserWalletManager.Instance.UpdateUserWallet(true, "gift").FireAndForget("no name");
 
                     await UpdateDailyBonusStatus();
                 }

@@ -5,7 +5,7 @@ using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Sound;
 using IxbeLor.DepositingCash.Data;
 using IxbeLor.DepositingCash.Managers;
-using IxbeLor.Progression.Communication.UserProgressionResponse;
+using static IxbeLor.Progression.Communication.UserProgressionResponse;
 using IxbeLor.Progression.Managers;
 using IxbeLor.User.Managers;
 using UnityEngine;
@@ -73,7 +73,7 @@ namespace IxbeLor.HomeScreen.Home.UI
             {
                 MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
 
-                await LazySingleton<DepositPackageManager>.Instance.TryToShowStarterPackDepositFlow(false, null);
+                await LazySingleton<DepositPackageManager>.Instance.TryToShowStarterPackDepositFlow(false, null, null);
             }
             catch (System.Exception)
             {

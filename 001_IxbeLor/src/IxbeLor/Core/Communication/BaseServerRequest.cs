@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace IxbeLor.Core.Communication
+{
+    [DataContract]
+    public class BaseServerRequest
+    {
+    }
+}
