@@ -4,7 +4,7 @@ namespace IxbeLor.Core.Utils {
     using System.Threading.Tasks;
     using UnityEngine;
     public class TaskHelper {
-        public static async Task ProgressInTime(float time, Action<float> act, bool increase) {
+        public static async Task ProgressInTime(float time, Action<float> act, bool increase = true) {
             float t = 0;
             while (t < time) {
                 t += Time.deltaTime;

@@ -1,7 +1,7 @@
 // Stand-in for the AppsFlyer Unity SDK (AppsFlyerSDK): prints what it is sent. An invite link is made
 // at once (a OneLink URL holding the link's parameters). A link the app is opened with
-// (Application.deepLinkActivated) is reported as an app-open attribution with the link's query parameters,
-// as OneLink deep links are.
+// (Application.deepLinkActivated) is reported as an app-open attribution with the link's query parameters
+// (its pid as media_source), as OneLink deep links are.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -120,6 +120,11 @@ namespace AppsFlyerSDK
                     var parts = pair.Split('=', 2);
                     data[Uri.UnescapeDataString(parts[0])] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : string.Empty;
                 }
+            }
+
+            if (data.TryGetValue("pid", out var mediaSource) && !data.ContainsKey("media_source"))
+            {
+                data["media_source"] = mediaSource;
             }
 
             var attribution = JsonSerializer.Serialize(data);

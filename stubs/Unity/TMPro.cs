@@ -177,10 +177,22 @@ namespace TMPro
         public string GetLinkText() => _text ?? "";
     }
 
+    public struct TMP_MeshInfo
+    {
+        public Mesh mesh;
+        public int vertexCount;
+        public Vector3[] vertices;
+        public Vector2[] uvs0;
+        public Color32[] colors32;
+        public int[] triangles;
+    }
+
     public struct TMP_CharacterInfo
     {
         public char character;
         public int index;
+        public int vertexIndex;
+        public int materialReferenceIndex;
         public bool isVisible;
         public Vector3 bottomLeft;
         public Vector3 topRight;
@@ -207,6 +219,7 @@ namespace TMPro
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
+        public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[0];
 
         private static readonly Regex LinkRegex = new Regex("<link=\"?([^\">]*)\"?>(.*?)</link>", RegexOptions.Singleline);
         private static readonly Regex TagRegex = new Regex("<[^>]+>");
@@ -217,7 +230,28 @@ namespace TMPro
             text = text ?? "";
             string plain = TagRegex.Replace(text, "");
             characterCount = plain.Length;
-            characterInfo = plain.Select((c, i) => new TMP_CharacterInfo { character = c, index = i, isVisible = !char.IsWhiteSpace(c) }).ToArray();
+            characterInfo = plain.Select((c, i) => new TMP_CharacterInfo
+            {
+                character = c,
+                index = i,
+                isVisible = !char.IsWhiteSpace(c),
+                vertexIndex = i * 4,
+                materialReferenceIndex = 0
+            }).ToArray();
+            int vertexCount = plain.Length * 4;
+            Color32 white = new Color32(255, 255, 255, 255);
+            meshInfo = new[]
+            {
+                new TMP_MeshInfo
+                {
+                    mesh = new Mesh(),
+                    vertexCount = vertexCount,
+                    vertices = new Vector3[vertexCount],
+                    uvs0 = new Vector2[vertexCount],
+                    colors32 = Enumerable.Repeat(white, vertexCount).ToArray(),
+                    triangles = new int[plain.Length * 6]
+                }
+            };
             spaceCount = plain.Count(c => c == ' ');
             wordCount = plain.Split(new[] { ' ', '\n', '\t' }, StringSplitOptions.RemoveEmptyEntries).Length;
             string[] lines = plain.Split('\n');
@@ -309,14 +343,26 @@ namespace TMPro
         public bool isTextOverflowing => false;
         public bool isUsingBold => (fontStyle & FontStyles.Bold) != 0;
 
+        [NonSerialized]
+        private string _parsedText;
+
+        /// <summary>Parsed again when the text changed or ForceMeshUpdate is called.</summary>
         public TMP_TextInfo textInfo
         {
             get
             {
-                _textInfo ??= new TMP_TextInfo();
-                _textInfo.Parse(this, m_text);
+                if (_textInfo == null || _parsedText != m_text)
+                {
+                    _textInfo ??= new TMP_TextInfo();
+                    _textInfo.Parse(this, m_text);
+                    _parsedText = m_text;
+                }
                 return _textInfo;
             }
+        }
+
+        public virtual void UpdateGeometry(Mesh mesh, int index)
+        {
         }
 
         private static float Estimate(string s, float size) => s.Split('\n').Select(l => l.Length).DefaultIfEmpty(0).Max() * size * 0.5f;
@@ -375,9 +421,13 @@ namespace TMPro
                 return args[i].ToString("F" + decimals, CultureInfo.InvariantCulture);
             });
 
-        public void ForceMeshUpdate() => havePropertiesChanged = false;
+        public void ForceMeshUpdate() => ForceMeshUpdate(false);
 
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) => havePropertiesChanged = false;
+        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false)
+        {
+            havePropertiesChanged = false;
+            _parsedText = null;
+        }
 
         public void UpdateMeshPadding()
         {
@@ -578,11 +628,62 @@ namespace TMPro
 
         public TMP_Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
+        /// <summary>As in TMP, a content type sets the validation that goes with it.</summary>
+        public ContentType contentType
+        {
+            get => m_ContentType;
+            set
+            {
+                m_ContentType = value;
+                switch (value)
+                {
+                    case ContentType.Standard:
+                    case ContentType.Autocorrected:
+                    case ContentType.Password:
+                        m_CharacterValidation = CharacterValidation.None;
+                        break;
+                    case ContentType.IntegerNumber:
+                        m_CharacterValidation = CharacterValidation.Integer;
+                        break;
+                    case ContentType.DecimalNumber:
+                        m_CharacterValidation = CharacterValidation.Decimal;
+                        break;
+                    case ContentType.Alphanumeric:
+                        m_CharacterValidation = CharacterValidation.Alphanumeric;
+                        break;
+                    case ContentType.Name:
+                        m_CharacterValidation = CharacterValidation.Name;
+                        break;
+                    case ContentType.EmailAddress:
+                        m_CharacterValidation = CharacterValidation.EmailAddress;
+                        break;
+                    case ContentType.Pin:
+                        m_CharacterValidation = CharacterValidation.Digit;
+                        break;
+                }
+                if (value != ContentType.Custom)
+                {
+                    m_LineType = LineType.SingleLine;
+                }
+            }
+        }
         public InputType inputType { get => m_InputType; set => m_InputType = value; }
         public LineType lineType { get => m_LineType; set => m_LineType = value; }
         public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
-        public TMP_InputValidator inputValidator { get => m_InputValidator; set => m_InputValidator = value; }
+        /// <summary>As in TMP, setting a validator makes the validation custom.</summary>
+        public TMP_InputValidator inputValidator
+        {
+            get => m_InputValidator;
+            set
+            {
+                m_InputValidator = value;
+                if (value != null)
+                {
+                    m_CharacterValidation = CharacterValidation.CustomValidator;
+                    m_ContentType = ContentType.Custom;
+                }
+            }
+        }
         public string regexValue { get => m_RegexValue; set => m_RegexValue = value; }
         public TouchScreenKeyboardType keyboardType { get; set; }
         public bool readOnly { get; set; }

@@ -121,14 +121,17 @@ namespace UnityEngine
 
         internal static bool IsEngineType(Type t) => t.Assembly == EngineAssembly;
 
-        /// <summary>The fields Unity would serialize: public or [SerializeField], not static, const or [NonSerialized].</summary>
+        /// <summary>
+        /// The fields Unity would serialize: public or [SerializeField] (every field of the engine's own types),
+        /// not static, readonly, const or [NonSerialized], of a type Unity serializes.
+        /// </summary>
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (Type t = type; t != null && t != typeof(object) && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly && !IsEngineType(t) || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    if (f.IsNotSerialized || f.IsInitOnly || !IsSerializableType(f.FieldType))
                     {
                         continue;
                     }
@@ -138,6 +141,28 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>Primitives, enums, strings, engine objects, [Serializable] classes and structs, and arrays and lists of them.</summary>
+        internal static bool IsSerializableType(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t))
+            {
+                return true;
+            }
+            if (t.IsArray)
+            {
+                return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return IsSerializableType(t.GetGenericArguments()[0]);
+            }
+            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsPointer || (t.Namespace ?? "").StartsWith("System"))
+            {
+                return false;
+            }
+            return t.IsDefined(typeof(SerializableAttribute), false) || (IsEngineType(t) && t.IsValueType);
         }
 
         private static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
@@ -180,7 +205,7 @@ namespace UnityEngine
                 }
                 return list;
             }
-            if (depth < 10 && (type.IsSerializable || type.IsDefined(typeof(SerializableAttribute), false)) && !(value is Delegate))
+            if (depth < 10 && IsSerializableType(type))
             {
                 object copy = CreateInstance(type);
                 CopyFields(value, copy, map, depth + 1);

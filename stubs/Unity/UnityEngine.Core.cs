@@ -89,7 +89,7 @@ namespace UnityEngine
         public void LogFormat(LogType logType, Object context, string format, params object[] args)
         {
             string message = args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
-            Debug.Write(logType, message, Environment.StackTrace);
+            Debug.Write(logType, message, Application.HasLogListeners ? Environment.StackTrace : "");
         }
 
         public void LogException(Exception exception, Object context)
@@ -303,10 +303,54 @@ namespace UnityEngine
             QuitRequested = false;
         }
 
+        [ThreadStatic]
+        private static bool _inLogCallback;
+
+        internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (_inLogCallback)
+            {
+                return;
+            }
+            _inLogCallback = true;
+            try
+            {
+                Invoke(logMessageReceivedThreaded, condition, stackTrace, type);
+                if (System.Threading.Thread.CurrentThread == Runtime.MainThread)
+                {
+                    Invoke(logMessageReceived, condition, stackTrace, type);
+                }
+                else if (logMessageReceived != null)
+                {
+                    Runtime.Context.Post(_ => Invoke(logMessageReceived, condition, stackTrace, type), null);
+                }
+            }
+            finally
+            {
+                _inLogCallback = false;
+            }
+        }
+
+        /// <summary>A handler's exception is reported on standard error, as the engine does, and does not reach the logger.</summary>
+        private static void Invoke(LogCallback handlers, string condition, string stackTrace, LogType type)
+        {
+            if (handlers == null)
+            {
+                return;
+            }
+            foreach (LogCallback handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler(condition, stackTrace, type);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Exception in a log callback: " + e);
+                }
+            }
         }
 
         /// <summary>The system opens the app with a link.</summary>
@@ -642,6 +686,9 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>Forgets the loaded assets, so the next Load reads the files again (tests that change them).</summary>
+        public static void ClearCache() => Cache.Clear();
+
         public static AsyncOperation UnloadUnusedAssets()
         {
             AsyncOperation op = new AsyncOperation();
@@ -738,29 +785,52 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A reference to an engine object in JSON: a path under Resources (loaded), or the object written as null.</summary>
+        /// <summary>
+        /// A reference to an engine object in JSON: a string is a path under Resources; an object is a
+        /// ScriptableObject written inline; a Sprite with no path is a blank sprite.
+        /// </summary>
         private sealed class UnityObjectReferenceConverter : JsonConverter
         {
-            public override bool CanConvert(Type objectType) =>
-                typeof(Object).IsAssignableFrom(objectType) && !typeof(ScriptableObject).IsAssignableFrom(objectType);
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
 
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 JToken token = JToken.Load(reader);
                 if (token.Type == JTokenType.String)
                 {
-                    return Resources.Load(token.Value<string>(), objectType);
+                    return Resources.Load(token.Value<string>(), objectType) ?? (objectType == typeof(Sprite) ? Sprite.Blank(token.Value<string>()) : null);
                 }
-                if (objectType == typeof(Sprite))
+                if (token.Type == JTokenType.Object && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract)
                 {
-                    return Sprite.Create(new Texture2D(2, 2), new Rect(0f, 0f, 2f, 2f), new Vector2(0.5f, 0.5f));
+                    ScriptableObject so = (ScriptableObject)Activator.CreateInstance(objectType, true);
+                    using (JsonReader inner = token.CreateReader())
+                    {
+                        serializer.Populate(inner, so);
+                    }
+                    Runtime.ScriptableObjectCreated(so);
+                    return so;
+                }
+                if (objectType == typeof(Sprite) && token.Type != JTokenType.Null)
+                {
+                    return Sprite.Blank("");
                 }
                 return null;
             }
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
-                writer.WriteValue(value is Object o && o ? o.name : null);
+                if (value is ScriptableObject so && so)
+                {
+                    JObject o = new JObject();
+                    foreach (FieldInfo f in Cloner.SerializedFields(so.GetType()))
+                    {
+                        object v = f.GetValue(so);
+                        o[f.Name] = v == null ? JValue.CreateNull() : JToken.FromObject(v, serializer);
+                    }
+                    o.WriteTo(writer);
+                    return;
+                }
+                writer.WriteValue(value is Object obj && obj ? obj.name : null);
             }
         }
     }

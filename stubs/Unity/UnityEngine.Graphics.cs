@@ -105,7 +105,23 @@ namespace UnityEngine
             return true;
         }
 
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
+        public bool LoadImage(byte[] data) => LoadImage(data, false);
+
+        /// <summary>Reads the width and height of a PNG; other data leave the size as it is.</summary>
+        public bool LoadImage(byte[] data, bool markNonReadable)
+        {
+            if (data == null || data.Length == 0)
+            {
+                return false;
+            }
+            if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
+            {
+                width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+                height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+                _pixels = new Color[0];
+            }
+            return true;
+        }
 
         public byte[] EncodeToPNG() => new byte[0];
 
@@ -317,9 +333,19 @@ namespace UnityEngine
             triangles = new int[0];
         }
 
+        public Color32[] colors32
+        {
+            get => colors.Select(c => (Color32)c).ToArray();
+            set => colors = value.Select(c => (Color)c).ToArray();
+        }
+
         public void SetVertices(List<Vector3> inVertices) => _vertices = inVertices.ToArray();
+        public void SetVertices(Vector3[] inVertices) => _vertices = (Vector3[])inVertices.Clone();
         public void SetUVs(int channel, List<Vector2> uvs) => uv = uvs.ToArray();
+        public void SetUVs(int channel, Vector2[] uvs) => uv = (Vector2[])uvs.Clone();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
+        public void SetColors(Color[] inColors) => colors = (Color[])inColors.Clone();
+        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
         public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
         public void SetTriangles(int[] inTriangles, int submesh) => triangles = (int[])inTriangles.Clone();
 
@@ -558,6 +584,53 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>
+    /// A state machine without clips: a trigger moves the current state along a transition and the state it
+    /// reaches ends at once. From "*" means from any state. A trigger with no transition stays set.
+    /// </summary>
+    public sealed class AnimatorController : RuntimeAnimatorController
+    {
+        public string DefaultState = "Idle";
+
+        public List<(string from, string trigger, string to)> Transitions = new List<(string, string, string)>();
+
+        public AnimatorController Add(string from, string trigger, string to)
+        {
+            Transitions.Add((from, trigger, to));
+            return this;
+        }
+
+        internal string Next(string state, string trigger) =>
+            Transitions.Where(t => t.trigger == trigger && t.from == state).Select(t => t.to).FirstOrDefault()
+            ?? Transitions.Where(t => t.trigger == trigger && t.from == "*").Select(t => t.to).FirstOrDefault();
+
+        /// <summary>
+        /// Used when an Animator has no controller: the states and triggers the game's files name (popups
+        /// Open/Close to Idle/Off, currency animations Show to End and End back to Idle, daily reward days,
+        /// unlocks).
+        /// </summary>
+        public static AnimatorController Universal { get; } = new AnimatorController()
+            .Add("*", "Open", "Idle")
+            .Add("*", "Close", "Off")
+            .Add("Idle", "Show", "End")
+            .Add("End", "End", "Idle")
+            .Add("*", "Hide", "HideEnd")
+            .Add("HideEnd", "End", "Idle")
+            .Add("*", "Playback", "DayEnd")
+            .Add("*", "Skip", "DayEnd")
+            .Add("*", "DayPop", "DayPop")
+            .Add("*", "StopDayPop", "Idle")
+            .Add("*", "Unlock", "Unlock")
+            .Add("*", "UnlockCompleted", "Idle");
+
+        /// <summary>Used when an Animator without a controller sits on a Selectable (the home screen's tab buttons).</summary>
+        public static AnimatorController TabButton { get; } = new AnimatorController()
+            .Add("Idle", "Show", "ShowEnd")
+            .Add("ShowEnd", "End", "ShowEnd")
+            .Add("*", "Hide", "HideEnd")
+            .Add("HideEnd", "End", "Idle");
+    }
+
     public sealed class AnimationClip : Object
     {
         public float length { get; set; }
@@ -618,7 +691,9 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
         private readonly Dictionary<int, string> _names = new Dictionary<int, string>();
-        private AnimatorStateInfo _state = new AnimatorStateInfo { normalizedTime = 1f };
+        private AnimatorStateInfo _state;
+        private readonly HashSet<int> _triggers = new HashSet<int>();
+        private string _stateName;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -642,7 +717,19 @@ namespace UnityEngine
 
         public int parameterCount => _parameters.Count;
 
+        private static readonly Dictionary<int, string> KnownNames = new Dictionary<int, string>();
+
         public static int StringToHash(string name)
+        {
+            int hash = Hash(name);
+            lock (KnownNames)
+            {
+                KnownNames[hash] = name ?? "";
+            }
+            return hash;
+        }
+
+        private static int Hash(string name)
         {
             unchecked
             {
@@ -652,6 +739,18 @@ namespace UnityEngine
                     hash = (hash ^ c) * 16777619;
                 }
                 return hash;
+            }
+        }
+
+        private bool TryName(int id, out string name)
+        {
+            if (_names.TryGetValue(id, out name))
+            {
+                return true;
+            }
+            lock (KnownNames)
+            {
+                return KnownNames.TryGetValue(id, out name);
             }
         }
 
@@ -667,10 +766,29 @@ namespace UnityEngine
 
         public void SetTrigger(string name) => SetTrigger(Key(name));
 
+        private AnimatorController Controller =>
+            runtimeAnimatorController as AnimatorController
+            ?? (gameObject != null && gameObject.GetComponent<UI.Selectable>() != null ? AnimatorController.TabButton : AnimatorController.Universal);
+
+        private string CurrentStateName => _stateName ?? Controller.DefaultState;
+
         public void SetTrigger(int id)
         {
             _parameters[id] = "trigger";
-            History.Add("trigger:" + (_names.TryGetValue(id, out string n) ? n : id.ToString()));
+            string trigger = TryName(id, out string n) ? n : id.ToString();
+            History.Add("trigger:" + trigger);
+            string next = Controller.Next(CurrentStateName, trigger);
+            if (next != null)
+            {
+                _parameters.Remove(id);
+                SetState(next);
+            }
+        }
+
+        private void SetState(string stateName)
+        {
+            _stateName = stateName;
+            _state = new AnimatorStateInfo { _hash = StringToHash(stateName), _name = stateName, normalizedTime = 1f };
         }
 
         public void ResetTrigger(string name) => ResetTrigger(Key(name));
@@ -696,7 +814,7 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            _state = new AnimatorStateInfo { _hash = StringToHash(stateName), _name = stateName, normalizedTime = 1f };
+            SetState(stateName);
             History.Add("play:" + stateName);
         }
 
@@ -705,7 +823,15 @@ namespace UnityEngine
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
-            _state = new AnimatorStateInfo { _hash = stateNameHash, normalizedTime = 1f };
+            if (TryName(stateNameHash, out string known))
+            {
+                SetState(known);
+            }
+            else
+            {
+                _stateName = stateNameHash.ToString();
+                _state = new AnimatorStateInfo { _hash = stateNameHash, normalizedTime = 1f };
+            }
             History.Add("play:" + stateNameHash);
         }
 
@@ -714,14 +840,23 @@ namespace UnityEngine
         public void CrossFade(int stateHashName, float transitionDuration) => Play(stateHashName);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => Play(stateName);
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => _state;
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => _state;
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            if (_stateName == null)
+            {
+                SetState(Controller.DefaultState);
+            }
+            return _state;
+        }
+
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
         public bool IsInTransition(int layerIndex) => false;
         public bool HasState(int layerIndex, int stateID) => true;
 
         public void Rebind()
         {
-            _state = new AnimatorStateInfo { normalizedTime = 1f };
+            _stateName = null;
+            _parameters.Clear();
         }
 
         public void Update(float deltaTime)

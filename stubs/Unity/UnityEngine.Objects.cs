@@ -776,7 +776,21 @@ namespace UnityEngine
             set => localPosition = value;
         }
 
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        /// <summary>Unity's formula: the anchors' share of the parent's size (the screen's at the root) plus sizeDelta.</summary>
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size = sizeDelta;
+                Vector2 span = anchorMax - anchorMin;
+                if (span.x != 0f || span.y != 0f)
+                {
+                    Vector2 parentSize = _parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
+                    size += Vector2.Scale(parentSize, span);
+                }
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
 
         public Vector2 offsetMin
         {
@@ -802,8 +816,10 @@ namespace UnityEngine
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
+            int i = (int)axis;
+            Vector2 parentSize = _parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
             Vector2 s = sizeDelta;
-            s[(int)axis] = size;
+            s[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
             sizeDelta = s;
         }
 

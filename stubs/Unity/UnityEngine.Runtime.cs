@@ -58,7 +58,7 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             FrameCount++;
-            Context.Pump();
+            RunInvokes();
             RunStarts();
             foreach (MonoBehaviour b in _behaviours.ToList())
             {
@@ -67,9 +67,8 @@ namespace UnityEngine
                     Call(b, "Update");
                 }
             }
-            RunInvokes();
-            StepCoroutines();
             Context.Pump();
+            StepCoroutines();
             foreach (MonoBehaviour b in _behaviours.ToList())
             {
                 if (b.isActiveAndEnabled && _started.Contains(b))
@@ -78,7 +77,6 @@ namespace UnityEngine
                 }
             }
             FlushDestroys();
-            Context.Pump();
         }
 
         private static void RunStarts()
@@ -134,8 +132,7 @@ namespace UnityEngine
             {
                 return gos.Cast<Object>().ToList();
             }
-            return gos.SelectMany(g => g.LiveComponents).Where(c => type.IsInstanceOfType(c)
-                && (includeInactive || !(c is Behaviour b) || b.enabled)).Cast<Object>().ToList();
+            return gos.SelectMany(g => g.LiveComponents).Where(type.IsInstanceOfType).Cast<Object>().ToList();
         }
 
         // ---- messages ----
@@ -528,14 +525,15 @@ namespace UnityEngine
 
         public bool HasWork => !_queue.IsEmpty;
 
-        /// <summary>Runs the work posted so far (and what that work posts, up to a bound).</summary>
+        /// <summary>Runs the work posted before this call (work posted while it runs waits for the next pump, as in Unity).</summary>
         public void Pump()
         {
             SynchronizationContext previous = Current;
             SetSynchronizationContext(this);
             try
             {
-                for (int i = 0; i < 10000 && _queue.TryDequeue(out (SendOrPostCallback callback, object state) item); i++)
+                int count = _queue.Count;
+                for (int i = 0; i < count && _queue.TryDequeue(out (SendOrPostCallback callback, object state) item); i++)
                 {
                     try
                     {

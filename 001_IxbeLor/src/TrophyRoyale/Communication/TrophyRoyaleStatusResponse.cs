@@ -13,6 +13,9 @@ namespace IxbeLor.TrophyRoyale.Communication
         [DataMember(Name = "data")]
         public CommonData Data { get; set; }
 
+        [DataMember(Name = "serverTime")]
+        public DateTime ServerTime { get; set; }
+
         [DataContract]
         public class CommonData
         {

@@ -442,7 +442,7 @@ namespace IxbeLor.User.Managers
                     return;
                 }
 
-                if (challengeData.UserProgressStatus == ChallengeStatus.NotStarted &&
+                if (challengeData.UserProgressStatus == ChallengeStatus.Created &&
                     challengeData.Type == ChallengeType.OnboardingSecond3xCashTimes)
                 {
                     LazySingleton<Preferences>.Instance.SecondStagedChallengeRequested = true;

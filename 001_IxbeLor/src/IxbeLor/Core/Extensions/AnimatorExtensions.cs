@@ -17,7 +17,7 @@ namespace IxbeLor.Core.Extensions
             return animatorGameObject != null && animatorGameObject.activeSelf;
         }
 
-        public static async Task AsyncCheckAnimationState(Animator animator, int checkedState)
+        public static async Task AsyncCheckAnimationState(this Animator animator, int checkedState)
         {
             while (IsAnimatorInValidState(animator))
             {

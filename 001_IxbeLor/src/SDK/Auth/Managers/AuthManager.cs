@@ -9,6 +9,7 @@ using IxbeLor.Core.Common;
 using IxbeLor.Core.Communication;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
+using IxbeLor.Core.Utils;
 using IxbeLor.LoadingHUD.Managers;
 using IxbeLor.Managers;
 using IxbeLor.RemoteSettings;
@@ -174,7 +175,7 @@ namespace IxbeLor.Auth.Managers
 
                     if (serverResponse.InternalError.HasValue)
                     {
-                        if (serverResponse.InternalError.Value.ErrorCode == 2000)
+                        if (serverResponse.InternalError.Value.ErrorCode == (int)InternalErrorCode.InvalidGrant)
                         {
                             if (UserManager.Instance.UserData?.IsRegistered == true)
                             {

@@ -162,7 +162,7 @@ namespace IxbeLor.LevelUpBonus.UI
                 timerView.gameObject.SetActive(!_isLocked);
                 if (wasLocked)
                 {
-                   MonoSingleton<Analytics>.Instance.LogEvent(" unlocked_first_level_up_bonus");
+                   MonoSingleton<Analytics>.Instance.LogEvent("unlocked_first_level_up_bonus");
                    await stateAnimation.PlayAsync(IdleLockToUncloked);
                 }
                 lockContent.SetActive(_isLocked);

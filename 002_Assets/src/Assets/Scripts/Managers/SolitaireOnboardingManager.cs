@@ -250,7 +250,7 @@ namespace Managers
                         },
                         Self = new TournamentUser()
                         {
-                            GameSessionStatus = GameSessionStatus.Finished,
+                            GameSessionStatus = GameSessionStatus.Completed,
                             Rank = 1,
                             Score = _tutorialTournamentScore,
                             TiedRank = 1,
@@ -260,7 +260,7 @@ namespace Managers
                         {
                             new()
                             {
-                                GameSessionStatus = GameSessionStatus.Finished,
+                                GameSessionStatus = GameSessionStatus.Completed,
                                 Rank = 1,
                                 Score = _tutorialTournamentScore,
                                 TiedRank = 1,
@@ -268,7 +268,7 @@ namespace Managers
                             },
                             new()
                             {
-                                GameSessionStatus = GameSessionStatus.Finished,
+                                GameSessionStatus = GameSessionStatus.Completed,
                                 Rank = 2,
                                 Score = score2,
                                 TiedRank = 2,
@@ -280,7 +280,7 @@ namespace Managers
                             },
                             new()
                             {
-                                GameSessionStatus = GameSessionStatus.Finished,
+                                GameSessionStatus = GameSessionStatus.Completed,
                                 Rank = 3,
                                 Score = score3,
                                 TiedRank = 3,
@@ -292,7 +292,7 @@ namespace Managers
                             },
                             new()
                             {
-                                GameSessionStatus = GameSessionStatus.Finished,
+                                GameSessionStatus = GameSessionStatus.Completed,
                                 Rank = 4,
                                 Score = score4,
                                 TiedRank = 4,
@@ -304,7 +304,7 @@ namespace Managers
                             },
                             new()
                             {
-                                GameSessionStatus = GameSessionStatus.Finished,
+                                GameSessionStatus = GameSessionStatus.Completed,
                                 Rank = 5,
                                 Score = score5,
                                 TiedRank = 5,
@@ -414,7 +414,7 @@ namespace Managers
                     },
                     Self = new TournamentUser()
                     {
-                        GameSessionStatus = GameSessionStatus.Finished,
+                        GameSessionStatus = GameSessionStatus.Completed,
                         Rank = 1,
                         Score = _welcomeTournamentScore,
                         TiedRank = 1,
@@ -424,7 +424,7 @@ namespace Managers
                     {
                         new()
                         {
-                            GameSessionStatus = GameSessionStatus.Finished,
+                            GameSessionStatus = GameSessionStatus.Completed,
                             Rank = 1,
                             Score = _welcomeTournamentScore,
                             TiedRank = 1,
@@ -432,7 +432,7 @@ namespace Managers
                         },
                         new()
                         {
-                            GameSessionStatus = GameSessionStatus.Finished,
+                            GameSessionStatus = GameSessionStatus.Completed,
                             Rank = 2,
                             Score = score2,
                             TiedRank = 2,
@@ -444,7 +444,7 @@ namespace Managers
                         },
                         new()
                         {
-                            GameSessionStatus = GameSessionStatus.Finished,
+                            GameSessionStatus = GameSessionStatus.Completed,
                             Rank = 3,
                             Score = score3,
                             TiedRank = 3,
@@ -456,7 +456,7 @@ namespace Managers
                         },
                         new()
                         {
-                            GameSessionStatus = GameSessionStatus.Finished,
+                            GameSessionStatus = GameSessionStatus.Completed,
                             Rank = 4,
                             Score = score4,
                             TiedRank = 4,
@@ -468,7 +468,7 @@ namespace Managers
                         },
                         new()
                         {
-                            GameSessionStatus = GameSessionStatus.Finished,
+                            GameSessionStatus = GameSessionStatus.Completed,
                             Rank = 5,
                             Score = score5,
                             TiedRank = 5,

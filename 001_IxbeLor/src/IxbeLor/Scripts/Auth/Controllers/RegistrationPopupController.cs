@@ -8,7 +8,7 @@ using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Core.Sound;
 using IxbeLor.Core.Utils;
-using IxbeLor.Core.Utils.Country;
+using static IxbeLor.Core.Utils.Country;
 using IxbeLor.LoadingHUD.Managers;
 using IxbeLor.Managers;
 using IxbeLor.User.Communication;

@@ -6,6 +6,7 @@ using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
+using IxbeLor.Core.Utils;
 using IxbeLor.CrashlyticsManagement;
 using IxbeLor.Managers;
 using IxbeLor.UserWallet.Managers;

@@ -87,7 +87,7 @@ namespace IxbeLor.HomeScreen.Home.UI
                     DepositSessionGuid = guid,
                     SourceForEvents = "home",
                 });
-            if(screenResult==PurchaseStatus.Success ||
+            if(screenResult==PurchaseStatus.Bought ||
                screenResult==PurchaseStatus.DepositExpired)
                 LazySingleton<DepositPackageManager>.Instance.DynamicDepositHelper.UpdateData().FireAndForget();
         }

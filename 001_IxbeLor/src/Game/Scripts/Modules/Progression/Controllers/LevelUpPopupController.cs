@@ -76,6 +76,7 @@ namespace IxbeLor.Progression.Controllers
 
                 if (respMessage.InternalError != null)
                 {
+                    _canCollect = true;
                     ErrorHandler.HandleError(respMessage.InternalError.Value, CollectRewards, null, "level_up");
                     return;
                 }

@@ -443,7 +443,7 @@ namespace IxbeLor.DailyReward.Views
                     case 8:
                     case 15:
                     case 22:
-                    case 30:
+                    case 29:
                         progressSliderValue += 2f;
                         continue;
                     case 9:

@@ -71,7 +71,7 @@ namespace IxbeLor.DepositingCash.Controllers
                     depositPackData.VirtualCurrencyAmount,
                     newBalanceAmount: LazySingleton<UserWalletManager>.Instance.GetCashBalanceWithAddition,
                     settings.IsAmexAvailable,
-                    "pick_one",
+                    "keep_playing",
                     settings.PaymentSystemTypes,
                     depositSessionGuid: _depositSessionID,
                     tournamentTemplateId: Intent.TournamentTemplateId

@@ -1,5 +1,7 @@
 using IxbeLor.BuyToUnlockOffer.Controllers;
 using IxbeLor.BuyToUnlockOffer.Data;
+using IxbeLor.Core.Common;
+using IxbeLor.DepositingCash.Communication;
 using IxbeLor.DepositingCash.Data;
 using IxbeLor.DepositingCash.Managers;
 using IxbeLor.Core.Extensions;

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
+using IxbeLor.Core.Communication;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Managers;

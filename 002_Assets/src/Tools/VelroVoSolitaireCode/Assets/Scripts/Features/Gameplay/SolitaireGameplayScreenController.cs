@@ -13,7 +13,6 @@ using IxbeLor;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Communication;
-using IxbeLor.Core.Communication.Exceptions;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
