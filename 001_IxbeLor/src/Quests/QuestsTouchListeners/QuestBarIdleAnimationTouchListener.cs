@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using IxbeLor.Managers;
 using IxbeLor.Core.UI;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Quests.UI.AnimationUi;
 
 namespace IxbeLor.Quests.UI
 {

@@ -353,13 +353,13 @@ namespace IxbeLor.VIP.Managers
                 {
                     ProgressBarUpdateDataList = progressBarUpdateDataList,
                     FloatingStartAnimation = prevBattlePassProgression.HasPendingRewards
-                        ? VipBattlePassFloatingAnimationState.StartPendingShow
-                        : VipBattlePassFloatingAnimationState.StartShow,
+                        ? VipBattlePassFloatingAnimationState.CollectToProgressAnimation
+                        : VipBattlePassFloatingAnimationState.TimerToProgressAnimation,
                     FloatingFinalAnimation = battlePassProgression.HasPendingRewards
-                        ? VipBattlePassFloatingAnimationState.StartPendingHide
+                        ? VipBattlePassFloatingAnimationState.ProgressToCollectAnimation
                         : prevBattlePassProgression.HasPendingRewards
-                            ? VipBattlePassFloatingAnimationState.StartPendingHide
-                            : VipBattlePassFloatingAnimationState.StartHide,
+                            ? VipBattlePassFloatingAnimationState.ProgressToCollectAnimation
+                            : VipBattlePassFloatingAnimationState.ProgressToTimerAnimation,
                     AutoAnimateToFinalState = !prevBattlePassProgression.HasPendingRewards && !battlePassProgression.HasPendingRewards,
                     FloatingAnimationTcs = floatingFinalAnimationTcs,
                     Points = progressBarUpdateDataList.Sum(d => d.FinalAmount - d.StartAmount)

@@ -2,7 +2,7 @@ using System;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Tournaments.Data;
-using IxbeLor.Tournaments.Data.Reward;
+using static IxbeLor.Tournaments.Data.Reward;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,7 +46,7 @@ namespace IxbeLor.Stamps.Views
 
             if (Intent.Reward != null)
             {
-                prizeAmountText.text = RewardType.Cash.GetHumanizedBalanceAmountText(Intent.Reward.Amount, true);
+                prizeAmountText.text = Intent.Reward.RewardType.GetHumanizedBalanceAmountText(Intent.Reward.Amount, true);
             }
         }
         #endregion

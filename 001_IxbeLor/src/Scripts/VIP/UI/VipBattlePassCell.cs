@@ -10,6 +10,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using VipManager = IxbeLor.VIP.Managers.VipManager;
+using DynamicVerticalScrollRect = IxbeLor.Core.UI.DynamicVerticalScrollRect;
 
 namespace IxbeLor.VIP.UI
 {

@@ -7,7 +7,6 @@ using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Core.Utils;
 using IxbeLor.Tournaments.Data;
-using IxbeLor.Tournaments.Scripts;
 using IxbeLor.VIP.Communication;
 using TMPro;
 using UnityEngine;
@@ -150,8 +149,8 @@ namespace IxbeLor.VIP.UI
                 case VipBattlePassStatus.Revealed:
                     tooltipTarget = collectedBottomLeft;
                     tooltipType = _itemType == VipBattlePassItemType.Free
-                        ? VipBattlePassTooltipType.CollectedBottomLeftFree
-                        : VipBattlePassTooltipType.CollectedBottomLeftVip;
+                        ? VipBattlePassTooltipType.CollectedBottomLeft
+                        : VipBattlePassTooltipType.CollectedBottomRight;
                     break;
             }
 
@@ -185,8 +184,8 @@ namespace IxbeLor.VIP.UI
                 case VipBattlePassStatus.Revealed:
                     tooltipTarget = collectedBottomLeft;
                     tooltipType = _itemType == VipBattlePassItemType.Free
-                        ? VipBattlePassTooltipType.CollectedBottomLeftFree
-                        : VipBattlePassTooltipType.CollectedBottomLeftVip;
+                        ? VipBattlePassTooltipType.CollectedBottomLeft
+                        : VipBattlePassTooltipType.CollectedBottomRight;
                     break;
             }
 

@@ -82,7 +82,7 @@ namespace IxbeLor.VIP.Views
                     var v = Mathf.Clamp(p, 0.2f, 1);
                     (winPoints[i] as Component).transform.localScale = new Vector3(v, v, v);
                 }
-            }, ct: ct);
+            }, true, ct);
             await Task.Delay(200, ct);
             
             for (var i = 0; i < winPoints.Count; i++)

@@ -67,7 +67,7 @@ namespace IxbeLor.Challenges.Controllers
 
 			analytics.LogEvent(AnalyticsEventName.Closed,AnalyticsParameterName.Challenge,AnalyticsParameterValue.Home,AnalyticsParameterValue.Challenge,
 			                   null,null,null,null,_bonusCashAmount.ToString(),_tokensAmount.ToString(),_xpAmount.ToString(),
-			                   additionalParameters: new StringBuilder("")
+			                   misc: new StringBuilder("")
 				                                         .Append(Analytics.ToKvpFormat(AnalyticsParameterName.TotalChallengeCount, Intent.ChallengeData.Metagame?.AmountOfTimes ?? 1))
 				                                         .Append(Analytics.ToKvpFormat(AnalyticsParameterName.CompletedChallengeCount, Intent.ChallengeData.UserProgressMetagame?.AmountOfTimes ?? 0))
 				                                         .Append(Analytics.ToKvpFormat(AnalyticsParameterName.ChallengeMission, _challengeTitlePreAmountText + " " + _challengeTitleAmountText + " " + _challengeTitlePostAmountText + " " + Intent.ChallengeData.Name))
@@ -168,7 +168,7 @@ namespace IxbeLor.Challenges.Controllers
 			
 			analytics.LogEvent(AnalyticsEventName.Viewed,AnalyticsParameterName.Challenge,AnalyticsParameterValue.Home,AnalyticsParameterValue.Challenge,
 			                   null,null,null,null,_bonusCashAmount.ToString(),_tokensAmount.ToString(),_xpAmount.ToString(),
-			                   additionalParameters: new StringBuilder("")
+			                   misc: new StringBuilder("")
 				                   .Append(Analytics.ToKvpFormat(AnalyticsParameterName.TotalChallengeCount, Intent.ChallengeData.Metagame?.AmountOfTimes ?? 1))
 				                   .Append(Analytics.ToKvpFormat(AnalyticsParameterName.CompletedChallengeCount, Intent.ChallengeData.UserProgressMetagame?.AmountOfTimes ?? 0))
 				                   .Append(Analytics.ToKvpFormat(AnalyticsParameterName.ChallengeMission, titlePreText + " " + titleCounterText + " " + titlePostText + " " + Intent.ChallengeData.Name))
@@ -221,7 +221,7 @@ namespace IxbeLor.Challenges.Controllers
 				if (!Intent.ChallengeData.TournamentId.IsNullOrEmpty())
 				{
 					MonoSingleton<Analytics>.Instance.LogEvent(AnalyticsEventName.Clicked, AnalyticsParameterName.PlayNow, AnalyticsParameterValue.Home, AnalyticsParameterValue.Challenge,
-					                                           null,null,Intent.ChallengeData.TournamentId,null,_bonusCashAmount.ToString(),_tokensAmount.ToString(),_xpAmount.ToString(), additionalParameters: 
+					                                           null,null,Intent.ChallengeData.TournamentId,null,_bonusCashAmount.ToString(),_tokensAmount.ToString(),_xpAmount.ToString(), misc: 
 					                                           new StringBuilder("")
 						                                           .Append(Analytics.ToKvpFormat(AnalyticsParameterName.TotalChallengeCount, Intent.ChallengeData.Metagame?.AmountOfTimes ?? 1))
 						                                           .Append(Analytics.ToKvpFormat(AnalyticsParameterName.CompletedChallengeCount, Intent.ChallengeData.UserProgressMetagame?.AmountOfTimes ?? 0))
@@ -248,7 +248,7 @@ namespace IxbeLor.Challenges.Controllers
 						await CloseAsync();
 
 						MonoSingleton<Analytics>.Instance.LogEvent(AnalyticsEventName.Collected,AnalyticsParameterName.Challenge,AnalyticsParameterValue.Home,AnalyticsParameterValue.Challenge,
-						                                           null,AnalyticsParameterValue.Credit,null,null,_bonusCashAmount.ToString(),_tokensAmount.ToString(),_xpAmount.ToString(), additionalParameters: 
+						                                           null,AnalyticsParameterValue.Credit,null,null,_bonusCashAmount.ToString(),_tokensAmount.ToString(),_xpAmount.ToString(), misc: 
 						                                           new StringBuilder("")
 							                                           .Append(Analytics.ToKvpFormat(AnalyticsParameterName.TotalChallengeCount, Intent.ChallengeData.Metagame?.AmountOfTimes ?? 1))
 							                                           .Append(Analytics.ToKvpFormat(AnalyticsParameterName.CompletedChallengeCount, Intent.ChallengeData.UserProgressMetagame?.AmountOfTimes ?? 0))

@@ -1,9 +1,7 @@
 using System.Threading.Tasks;
 using IxbeLor.Core.Communication;
 using Newtonsoft.Json;
-using IxbeLor.Stamps.Data;
 using UnityEngine.Networking;
-using WebRequestFactory = IxbeLor.Core.Communication.WebRequestFactory;
 
 namespace IxbeLor.Stamps.Communication
 {

@@ -191,7 +191,7 @@ namespace IxbeLor.Quests.Managers
             }
         }
 
-        public async Task ShowQuests(bool isStartupFlow, ActiveQuestData? activeQuestData = null,
+        public async Task ShowQuests(bool isStartupFlow = false, ActiveQuestData? activeQuestData = null,
             QuestsUserProgressionResponse? progression = null)
         {
             var tempActiveQuestData = activeQuestData ?? ActiveQuestData;

@@ -14,7 +14,6 @@ using IxbeLor.Quests.Communication;
 using IxbeLor.Quests.Managers;
 using IxbeLor.Quests.Views;
 using IxbeLor.RemoteSettings.AppLaunchPopupOrdering;
-using IxbeLor.Routing;
 using IxbeLor.Tournaments.Data;
 using UnityEngine;
 
@@ -80,24 +79,24 @@ namespace IxbeLor.Quests.Controllers
                     questUserProgress.Find(questProgress => questProgress.QuestNumber == metaGame.QuestNumber);
                 if (progress != null)
                 {
-                    decimal? amount = progress.Status > QuestMetagameStatus.Locked
+                    decimal? amount = progress.Status > QuestMetagameStatus.InProgress
                         ? null
                         : metaGame.Reward.Amount;
-                    RewardType? type = progress.Status > QuestMetagameStatus.Locked
+                    RewardType? type = progress.Status > QuestMetagameStatus.InProgress
                         ? null
                         : metaGame.Reward.Type;
                     questItemDatas.Add(new Data.QuestItemData(
                         progress.Status == QuestMetagameStatus.InProgress,
-                        progress.Status > QuestMetagameStatus.Locked,
-                        metaGame.QuestNumber, displayedRewardAmount: amount,
-                        displayedRewardType: type));
+                        progress.Status > QuestMetagameStatus.InProgress,
+                        metaGame.QuestNumber, rewardAmount: amount,
+                        rewardType: type));
                     isCompleted = activeData.MetaGames[lastMetaGameIndex].QuestNumber == progress.QuestNumber &&
-                                  progress.Status > QuestMetagameStatus.Locked;
+                                  progress.Status > QuestMetagameStatus.InProgress;
                 }
                 else {
                     questItemDatas.Add(new Data.QuestItemData(false, false, metaGame.QuestNumber,
-                        displayedRewardAmount: metaGame.Reward.Amount,
-                        displayedRewardType: metaGame.Reward.Type));
+                        rewardAmount: metaGame.Reward.Amount,
+                        rewardType: metaGame.Reward.Type));
                 }
             }
 
@@ -173,7 +172,7 @@ namespace IxbeLor.Quests.Controllers
                 if (questUserData.InternalError != null)
                 {
                     ErrorHandler.HandleError(questUserData.InternalError.Value, LoadDataAndShow,
-                        screenName: "quests");
+                        sourceForEvents: "quests");
                     return;
                 }
 
@@ -181,7 +180,7 @@ namespace IxbeLor.Quests.Controllers
                 {
                     ErrorHandler.HandleError(
                         ErrorCodeHelper.GetHumanizedInternalError(-1), LoadDataAndShow,
-                        screenName: "quests");
+                        sourceForEvents: "quests");
                     return;
                 }
 
@@ -196,26 +195,26 @@ namespace IxbeLor.Quests.Controllers
                             questProgress.QuestNumber == metaGame.QuestNumber);
                     if (progress != null)
                     {
-                        decimal? amount = progress.Status > QuestMetagameStatus.Locked
+                        decimal? amount = progress.Status > QuestMetagameStatus.InProgress
                             ? null
                             : metaGame.Reward.Amount;
-                        RewardType? type = progress.Status > QuestMetagameStatus.Locked
+                        RewardType? type = progress.Status > QuestMetagameStatus.InProgress
                             ? null
                             : metaGame.Reward.Type;
                         questItemDatas.Add(new Data.QuestItemData(
                             progress.Status == QuestMetagameStatus.InProgress,
-                            progress.Status > QuestMetagameStatus.Locked,
+                            progress.Status > QuestMetagameStatus.InProgress,
                             metaGame.QuestNumber, activeData.NumberBackground, activeData.RectangleBackground,
-                            displayedRewardAmount: amount, displayedRewardType: type));
+                            rewardAmount: amount, rewardType: type));
                         isCompleted = activeData.MetaGames[lastMetaGameIndex].QuestNumber ==
-                                      progress.QuestNumber && progress.Status > QuestMetagameStatus.Locked;
+                                      progress.QuestNumber && progress.Status > QuestMetagameStatus.InProgress;
                     }
                     else
                     {
                         questItemDatas.Add(new Data.QuestItemData(false, false, metaGame.QuestNumber,
                             activeData.NumberBackground, activeData.RectangleBackground,
-                            displayedRewardAmount: metaGame.Reward.Amount,
-                            displayedRewardType: metaGame.Reward.Type));
+                            rewardAmount: metaGame.Reward.Amount,
+                            rewardType: metaGame.Reward.Type));
                     }
                 }
 

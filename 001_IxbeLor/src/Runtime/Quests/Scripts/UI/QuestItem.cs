@@ -1,9 +1,7 @@
 using System;
-using IxbeLor.Common.Extensions;
 using IxbeLor.Core.Extensions;
 using IxbeLor.CurrencyAnimation;
 using IxbeLor.Quests.Data;
-using IxbeLor.SlotMachine.Utils;
 using IxbeLor.Tournaments.Data;
 using TMPro;
 using UnityEngine;
@@ -41,7 +39,7 @@ namespace IxbeLor.Quests.UI
                 amountText.text =
                     $"<size={rewardFontSize * rewardIconSizeMultiplier}>{questItemData.RewardType.Value.GetBalanceIcon()}</size>" +
                     questItemData.RewardType.Value.GetHumanizedBalanceAmountText(
-                        questItemData.RewardAmount.Value, half: true);
+                        questItemData.RewardAmount.Value, isIconNeed: false);
             }
             else
             {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Threading;
 using System.Threading.Tasks;
-using IxbeLor.Common.Extensions;
 using IxbeLor.Core.Extensions;
 using IxbeLor.CurrencyAnimation.Data;
 using IxbeLor.Tournaments.Data;

@@ -222,7 +222,7 @@ namespace IxbeLor.VIP.Views
                                      mockCrownMoveAnimationCurve.Evaluate(t);
                     mockCrown.transform.localScale = lerpScale;
                     mockCrown.transform.localPosition = lerpMoveValue;
-                }, cancellationToken: Intent.Ct);
+                }, true, Intent.Ct);
                 mockCrown.gameObject.SetActive(false);
             }
 
@@ -538,7 +538,7 @@ namespace IxbeLor.VIP.Views
                 var progressString = string.Format(progressBar.ProgressBarFormat, Mathf.CeilToInt(amount), updateData.MaxAmount);
                 var percent = amount / updateData.MaxAmount;
                 progressBar.SetProgress(progressString, percent);
-            }, cancellationToken: ct);
+            }, true, ct);
         }
 
         public void UpdateContent(VipBattlePassUserProgressData vipBattlePassUserProgressData)

@@ -3,12 +3,10 @@ using UnityEngine;
 using System.Linq;
 using System.Threading;
 using System.Collections;
-using IxbeLor.Ui.Extensions;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using IxbeLor.Core.Extensions;
 using IxbeLor.Tournaments.Data;
-using IxbeLor.Quests.UI.AnimationUi;
 
 namespace IxbeLor.Quests.UI
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IxbeLor.Tournaments.Data.Reward;
+using static IxbeLor.Tournaments.Data.Reward;
 
 namespace IxbeLor.Stamps.Communication
 {

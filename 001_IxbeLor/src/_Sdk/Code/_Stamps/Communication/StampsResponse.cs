@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using JetBrains.Annotations;
 using IxbeLor.Core.Communication;
-using IxbeLor.Tournaments.Data.Reward;
+using static IxbeLor.Tournaments.Data.Reward;
 
 namespace IxbeLor.Stamps.Communication
 {

@@ -8,7 +8,6 @@ using IxbeLor.Core.Common;
 using IxbeLor.Core.Communication;
 using IxbeLor.Core.Data;
 using IxbeLor.Core.Extensions;
-using IxbeLor.Core.Managers;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Stamps.Communication;
 using IxbeLor.Stamps.Controllers;

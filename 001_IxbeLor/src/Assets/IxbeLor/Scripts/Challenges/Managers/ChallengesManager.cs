@@ -16,6 +16,7 @@ using IxbeLor.Core.Utils;
 using IxbeLor.HomeScreen.Home.Data;
 using IxbeLor.HomeScreen.Home.UI;
 using IxbeLor.Managers;
+using IxbeLor.User.Data;
 using IxbeLor.User.Managers;
 using UnityEngine;
 
@@ -255,14 +256,14 @@ namespace IxbeLor.Challenges.Managers
                     try
                     {
                         await Task.WhenAll(
-                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.PopUp, ct: ct),
-                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.FloatingIcon, ct: ct),
-                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.HeaderTournament, ct: ct),
-                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.ChestIcon, ct: ct));
-                        var popupSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.PopUp, ct: ct);
-                        var floatingSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.FloatingIcon, ct: ct);
-                        var headerTournamentSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.HeaderTournament, ct: ct);
-                        var chestIconSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.ChestIcon, ct: ct);
+                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.PopUp, cancellationToken: ct),
+                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.FloatingIcon, cancellationToken: ct),
+                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.HeaderTournament, cancellationToken: ct),
+                            FileLoader.Instance.DownloadFileAsync(challengeModel.Assets.ChestIcon, cancellationToken: ct));
+                        var popupSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.PopUp, cancellationToken: ct);
+                        var floatingSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.FloatingIcon, cancellationToken: ct);
+                        var headerTournamentSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.HeaderTournament, cancellationToken: ct);
+                        var chestIconSprite = await FileLoader.Instance.DownloadSpriteAsync(challengeModel.Assets.ChestIcon, cancellationToken: ct);
 
                         challenges.Add(
                             new DynamicChallengeData(
@@ -358,7 +359,7 @@ namespace IxbeLor.Challenges.Managers
         {
             try
             {
-                if (LazySingleton<UserOnboardingManager>.Instance.UserOnboardingStatus < UserOnboardingStatus.Personalized || LazySingleton<UserOnboardingManager>.Instance.IsOnboardingCompleted)
+                if (LazySingleton<UserOnboardingManager>.Instance.UserOnboardingStatus < UserOnboardingStatus.ChallengeUnlocked || LazySingleton<UserOnboardingManager>.Instance.IsOnboardingCompleted)
                     return null;
 
                 var response = await _challengesService.GetStagedChallengeAsync();
@@ -370,7 +371,7 @@ namespace IxbeLor.Challenges.Managers
 
                 if (response.Response.Data == null)
                 {
-                    _challengesData = null;
+                    _stagedChallengeData = null;
                     return null;
                 }
 

@@ -139,14 +139,14 @@ namespace IxbeLor.Quests.Controllers
 
                 if (response.InternalError != null)
                 {
-                    ErrorHandler.HandleError(response.InternalError.Value, LoadDataAndShow, sourceOseName:"quests");
+                    ErrorHandler.HandleError(response.InternalError.Value, LoadDataAndShow, sourceForEvents:"quests");
                     return;
                 }
 
                 if (response.Response.Data == null)
                 {
                     var error = ErrorCodeHelper.GetHumanizedInternalError(-1);
-                    ErrorHandler.HandleError(error, LoadDataAndShow, sourceOseName:"quests");
+                    ErrorHandler.HandleError(error, LoadDataAndShow, sourceForEvents:"quests");
                     return;
                 }
 
@@ -235,17 +235,17 @@ namespace IxbeLor.Quests.Controllers
                               .Append(Analytics.ToKvpFormat("total_quest_count", _questsAmountFOrEvents))
                               .Append(Analytics.ToKvpFormat("symbol_collected", _currentPointsAmountForEvents))
                               .Append(Analytics.ToKvpFormat("symbol_needed", _neededPointsAmountFoEvents))
-                              .Append(Analytics.ToKvpFormat("time_left", (_initialEndTime - DateTime.UtcNow).GetTimeDefaultFormatted()))
+                              .Append(Analytics.ToKvpFormat("time_left", TimeManager.GetTimeDefaultFormatted(_initialEndTime - DateTime.UtcNow)))
                               .Append(Analytics.ToKvpFormat("quest_theme_name", Intent.ActiveQuestData?.Name ?? ""))
                               .ToString();
             
             Analytics.Instance.LogEvent(
                 action: action,
-                obj: obj,
+                @object: obj,
                 screen: screen,
                 value1: value1,
                 value2: value2,
-                misc_json: miscJson);
+                misc: miscJson);
         }
 
         public void NotifyAppLaunchFloatingStatusChanged(string id)

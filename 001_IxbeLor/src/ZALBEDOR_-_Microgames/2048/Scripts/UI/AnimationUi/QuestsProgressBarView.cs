@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using IxbeLor.Ui.Extensions;
 
 namespace IxbeLor.Quests.UI
 {

@@ -10,7 +10,7 @@ using IxbeLor.Managers;
 using IxbeLor.Stamps.Managers;
 using IxbeLor.Stamps.Views;
 using IxbeLor.Tournaments.Data;
-using IxbeLor.Tournaments.Data.Reward;
+using static IxbeLor.Tournaments.Data.Reward;
 using Newtonsoft.Json;
 using UnityEngine;
 

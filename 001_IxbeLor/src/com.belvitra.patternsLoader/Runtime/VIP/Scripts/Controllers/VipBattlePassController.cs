@@ -219,11 +219,11 @@ namespace IxbeLor.VIP.Controllers
 						return;
 					}
 					
-					ErrorHandler.HandleError(result.InternalError.Value, null, failAction: () =>
+					ErrorHandler.HandleError(result.InternalError.Value, null, closeAction: () =>
 					{
 						VipManager.Instance.UpdateBattlePassData(true).FireAndForget();
 						Close();
-					}, clientName: nameof(VipBattlePassController));
+					}, sourceForEvents: nameof(VipBattlePassController));
 
 					return;
 				}

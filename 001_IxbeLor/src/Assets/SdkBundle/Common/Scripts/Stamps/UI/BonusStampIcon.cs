@@ -1,5 +1,4 @@
 using IxbeLor.Core.Common;
-using IxbeLor.MissionGoal.Managers;
 using IxbeLor.Stamps.Communication;
 using IxbeLor.Stamps.Managers;
 using IxbeLor.User.Data;
@@ -28,7 +27,7 @@ namespace IxbeLor.Stamps.UI
 
         private void UpdateActiveStampIcon(ActiveUserStampsData data)
         {
-            iconImage.gameObject.SetActive(data is { Status: > StampMetagameStatus.StampingForfeitedHintAvailable and < StampMetagameStatus.StampingFinishedJackpotCollected } && LazySingleton<UserOnboardingManager>.Instance.IsOnboardingCompleted);
+            iconImage.gameObject.SetActive(data is { Status: > StampMetagameStatus.Created and < StampMetagameStatus.Revealed } && LazySingleton<UserOnboardingManager>.Instance.IsOnboardingCompleted);
         }
 
         private void OnOnboardingDataUpdated(BaseOnboardingData data)

@@ -10,7 +10,7 @@ using IxbeLor.UserWallet.Managers;
 
 namespace IxbeLor.Stamps.Controllers
 {
-    public class StampsPopupController : NavViewControllerWithResult<StampsPopupView, StampsPopupControllerIntent, bool>
+    public partial class StampsPopupController : NavViewControllerWithResult<StampsPopupView, StampsPopupControllerIntent, bool>
     {
         protected override void SubscribeToEvents()
         {

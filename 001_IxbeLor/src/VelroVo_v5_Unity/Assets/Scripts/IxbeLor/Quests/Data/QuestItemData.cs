@@ -17,7 +17,7 @@ namespace IxbeLor.Quests.Data
         public Sprite LockImageSprite { get; set; }
         public TMP_ColorGradient AmountColorGradient { get; set; }
         
-        public QuestItemData(bool isCurrentQuest, bool isCollectedQuest, int number, Sprite numberSprite, Sprite itemBackgroundSprite,
+        public QuestItemData(bool isCurrentQuest, bool isCollectedQuest, int number, Sprite numberSprite = null, Sprite itemBackgroundSprite = null,
             decimal? rewardAmount = null, Tournaments.Data.RewardType? rewardType = null, TMP_ColorGradient amountColorGradient = null,
             Sprite numberLightSprite = null, Sprite collectedImageSprite = null, Sprite lockImageSprite = null)
         {

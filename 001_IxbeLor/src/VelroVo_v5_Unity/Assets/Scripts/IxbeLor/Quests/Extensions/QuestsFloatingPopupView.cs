@@ -94,7 +94,7 @@ namespace IxbeLor.Quests.Views
         {
             popupBackground.sprite = Intent.IsStaged ? stagedQuestSpritesData.popupBackground : Intent.PopupBackground;
             grandPrizeAmount.text = Intent.GrandPrizeRewardType.GetBalanceIcon(0)
-                                    + Intent.GrandPrizeRewardType.GetHumanizedBalanceAmountText(Intent.GrandPrizeAmount, generateCurrencyMark: true);
+                                    + Intent.GrandPrizeRewardType.GetHumanizedBalanceAmountText(Intent.GrandPrizeAmount, isIconNeed: false);
             collectTitleLeftText.text = $"Collect {Intent.AmountOfPointsForCurrentQuest}";
             
             var currencySprite = Intent.IsStaged ? stagedQuestSpritesData.iconSprite : Intent.IconSprite;

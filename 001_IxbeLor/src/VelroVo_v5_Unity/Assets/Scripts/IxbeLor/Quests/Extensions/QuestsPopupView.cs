@@ -117,7 +117,7 @@ namespace IxbeLor.Quests.Views
         {
             popupBackground.sprite = Intent.IsStaged ? stagedQuestSpritesData.popupBackground : Intent.PopupBackground;
             grandPrizeAmount.text = Intent.GrandPrizeRewardType.GetBalanceIcon(0)
-                                    + Intent.GrandPrizeRewardType.GetHumanizedBalanceAmountText(Intent.GrandPrizeAmount, generateCurrencyMark: true);
+                                    + Intent.GrandPrizeRewardType.GetHumanizedBalanceAmountText(Intent.GrandPrizeAmount, isIconNeed: false);
             switch (Intent.GrandPrizeRewardType)
             {
                 case Tournaments.Data.RewardType.Cash:

@@ -7,7 +7,6 @@ using IxbeLor.Core.Sound;
 using IxbeLor.Core.UI;
 using IxbeLor.Core.Utils;
 using IxbeLor.HomeScreen.Home.UI;
-using IxbeLor.Services.Logging.General;
 using IxbeLor.VIP.Managers;
 using TMPro;
 using UnityEngine;

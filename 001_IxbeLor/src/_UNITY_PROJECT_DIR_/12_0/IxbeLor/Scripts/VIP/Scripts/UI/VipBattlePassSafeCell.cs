@@ -8,6 +8,7 @@ using IxbeLor.VIP.Managers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using DynamicVerticalScrollRect = IxbeLor.Core.UI.DynamicVerticalScrollRect;
 
 namespace IxbeLor.VIP.UI
 {
