@@ -1,10 +1,16 @@
+using System;
+using UnityEngine;
+
 namespace Start
 {
     public static class Program
     {
+        /// <summary>Builds the scene (`--scene NorriTro` for the SDK's test game, else Solitaire) and runs the player on the console.</summary>
         public static int Main(string[] args)
         {
-            return 0;
+            int scene = Array.IndexOf(args, "--scene");
+            string sceneName = scene >= 0 && scene + 1 < args.Length ? args[scene + 1] : "Solitaire";
+            return Player.Run(() => Scene.Build(sceneName));
         }
     }
 }

@@ -158,7 +158,8 @@ namespace GameServer
                     Template = template,
                     JoinedAt = DateTime.UtcNow,
                     Opponents = opponents.OrderBy(o => State.Random.Next()).Take(Math.Max(0, template.NumberOfParticipants - 1)).ToList(),
-                    EntryFees = paid
+                    EntryFees = paid,
+                    BoostMultiplier = BoostMultiplier(user)
                 };
                 user.Tournaments.Add(run);
                 return new JoinTournamentResponse
@@ -379,20 +380,13 @@ namespace GameServer
             Api("POST", "tournaments/location/validate", call =>
             {
                 var request = call.Read<ValidateLocationRequest>();
-                var location = State.Seed.Raw["location"] as JObject ?? new JObject();
-                var blocked = (location["blockedAreas"] as JArray ?? new JArray()).OfType<JObject>().FirstOrDefault(a =>
-                    request != null &&
-                    request.Latitude >= a.Value<float>("minLatitude") && request.Latitude <= a.Value<float>("maxLatitude") &&
-                    request.Longitude >= a.Value<float>("minLongitude") && request.Longitude <= a.Value<float>("maxLongitude"));
+                var location = LocationOf(request?.Latitude ?? 0, request?.Longitude ?? 0);
                 return new ValidateLocationResponse
                 {
                     Data = new ValidateLocationResponse.CommonData
                     {
-                        IsApproved = blocked == null,
-                        Location = new ValidateLocationResponse.Location
-                        {
-                            CountryCode = blocked?.Value<string>("countryCode") ?? location.Value<string>("countryCode") ?? "US"
-                        }
+                        IsApproved = location.Approved,
+                        Location = new ValidateLocationResponse.Location { CountryCode = location.CountryCode }
                     }
                 };
             });

@@ -1,11 +1,18 @@
 // Stand-in for the game's backend server: `dotnet run --project stubs/GameServer` (address: appsettings.json `Urls` or `--urls`).
+using System;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Hosting;
+
 namespace GameServer
 {
     public static class Program
     {
         public static void Main(string[] args)
         {
-            GameServer.Create(null, null, args).App.Run();
+            var server = GameServer.Create(null, null, args);
+            server.App.Start();
+            Console.WriteLine($"Game server stand-in listening on {server.Url}");
+            server.App.WaitForShutdown();
         }
     }
 }

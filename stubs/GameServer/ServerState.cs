@@ -57,6 +57,7 @@ namespace GameServer
         public bool Refunded;
         public bool ExpiredUnseen;
         public bool GameSubmitted;
+        public int BoostMultiplier = 1;
         public List<UserWalletDto> EntryFees = new List<UserWalletDto>();
         public Features.Gameplay.Communication.GameResultsData Game;
     }
@@ -90,6 +91,8 @@ namespace GameServer
         public decimal TotalWithdraw;
         public bool IsVip;
         public bool IsVipBattlePass;
+        public readonly Dictionary<string, Features.Gameplay.Communication.GameResultsData> WelcomeGames = new Dictionary<string, Features.Gameplay.Communication.GameResultsData>();
+        public readonly HashSet<int> LevelRewardsClaimed = new HashSet<int>();
 
         public TournamentRun ActiveTournament => Tournaments.FirstOrDefault(t => !t.Submitted);
 

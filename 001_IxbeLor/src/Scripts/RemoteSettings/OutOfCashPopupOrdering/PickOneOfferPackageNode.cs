@@ -13,7 +13,7 @@ namespace IxbeLor.RemoteSettings.OutOfCashPopupOrdering
     {
         public override OutOfCashPopUpType PopupType => OutOfCashPopUpType.PickOneOffer;
         public override bool CanExecute =>
-            DepositPackageManager.Instance.BuyToUnlockDepositHelper.HasValidData;
+            DepositPackageManager.Instance.PickOneDepositHelper.HasValidData;
 
         public override async Task<SequenceNodeResult<OutOfCashPopUpType, SequenceNodeFilter<OutOfCashPopUpType>>>
             Execute(bool execute, int hideScreenTimeOutMils)

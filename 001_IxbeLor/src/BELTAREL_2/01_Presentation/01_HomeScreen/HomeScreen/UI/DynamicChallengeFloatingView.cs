@@ -93,7 +93,7 @@ namespace IxbeLor.HomeScreen.Home.UI
                 "clicked",
                 "floating_icon",
                 "home",
-                "сhallenge",
+                "challenge",
                 null,
                 null,
                 null,

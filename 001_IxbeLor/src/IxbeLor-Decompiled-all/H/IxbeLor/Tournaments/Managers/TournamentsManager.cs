@@ -83,12 +83,14 @@ namespace IxbeLor.Tournaments.Managers
     public void StartTournamentFlow(Tournament tournament, GameplayUserData gameplayUserData, BestScore bestScore, List<BonusGiftDto> bonusGiftDtos, bool isPlayAgain = false)
     {
       LastTournamentStartDate = (tournament.Settings.TemplateId, DateTime.UtcNow);
+      TournamentManager.JoinedTournamentId = tournament.TournamentId;
       IsUserInsideTournament = true;
       OnTournamentJoined(tournament, gameplayUserData, bestScore, bonusGiftDtos, isPlayAgain);
     }
 
     public void RestoreTournamentFlow(Tournament tournament, GameplayUserData gameplayUserData, BestScore bestScore, TaskCompletionSource<bool> tcs)
     {
+      TournamentManager.JoinedTournamentId = tournament.TournamentId;
       IsUserInsideTournament = true;
       OnTournamentShouldBeRestored(tournament, gameplayUserData, bestScore, tcs);
     }

@@ -1,0 +1,217 @@
+// The scene as code: the objects the Unity scene would hold, their components and serialized settings.
+// Scene.Build creates them (the engine stand-in's SceneFill gives every view its objects); Program runs the player.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Configuration;
+using Core.Navigation.Managers;
+using Core.Sound;
+using Features.Gameplay;
+using Features.GameplayFinalScore;
+using Features.GameplayHowToPlay;
+using Features.GameplayOnboarding;
+using Features.GameplaySettings;
+using Features.GameplaySubmit;
+using Features.Home;
+using Features.Landing;
+using Features.Leaderboard;
+using Features.Loading;
+using IxbeLor.Alert.Popups;
+using IxbeLor.Auth.Controllers;
+using IxbeLor.BonusGift.Controllers;
+using IxbeLor.BuyToUnlockOffer.Controllers;
+using IxbeLor.CashBox.Controllers;
+using IxbeLor.Challenges.Controllers;
+using IxbeLor.Configuration;
+using IxbeLor.Core.Analytics;
+using IxbeLor.Core.Navigation;
+using IxbeLor.Core.Sound;
+using IxbeLor.Core.Timing;
+using IxbeLor.CurrencyAnimation.Controllers;
+using IxbeLor.DailyReward.Controllers;
+using IxbeLor.DailyReward.Managers;
+using IxbeLor.DeepLinks.Controllers;
+using IxbeLor.DepositingCash.Controllers;
+using IxbeLor.DepositWheelOffer.Controllers;
+using IxbeLor.EndlessDepositPackages.Controllers;
+using IxbeLor.FollowUs.Controllers;
+using IxbeLor.HomeScreen.Controllers;
+using IxbeLor.HomeScreen.Gifts.Controllers;
+using IxbeLor.HomeScreen.Home.Controllers;
+using IxbeLor.HomeScreen.Naviagtion;
+using IxbeLor.HomeScreen.Profile.Controllers;
+using IxbeLor.HomeScreen.Profile.Views;
+using IxbeLor.HomeScreen.Results.Controllers;
+using IxbeLor.HomeScreen.Store.Controllers;
+using IxbeLor.HomeScreen.Views;
+using IxbeLor.HowToWin.Controllers;
+using IxbeLor.InviteFriends.Controllers;
+using IxbeLor.Leaderboard.Controllers;
+using IxbeLor.LevelUpBonus.Controllers;
+using IxbeLor.LoadingHUD.Controllers;
+using IxbeLor.Managers;
+using IxbeLor.PausedGameplay.Controllers;
+using IxbeLor.Payment.Withdraw;
+using IxbeLor.Progression.Controllers;
+using IxbeLor.Quests.Controllers;
+using IxbeLor.RateUs.Controllers;
+using IxbeLor.Stamps.Controllers;
+using IxbeLor.Streaks.Controllers;
+using IxbeLor.Tournaments.Controllers;
+using IxbeLor.TrophyRoyale.Controllers;
+using IxbeLor.User.Controllers;
+using IxbeLor.VIP.Controllers;
+using IxbeLor.WebView.Coontrollers;
+using Managers;
+using NorriTro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Start
+{
+    public static class Scene
+    {
+        /// <summary>The game server's address, set into both services configurations (SOLITAIRE_SERVER_URL overrides it; tests set it).</summary>
+        public static string ServerUrl = Environment.GetEnvironmentVariable("SOLITAIRE_SERVER_URL") ?? "http://localhost:5080";
+
+        // The controllers each nav manager shows (its ShowScreen/ShowPopup/ShowPopupAndWaitResultAsync call sites).
+        private static readonly Type[] SdkPopups =
+        {
+            typeof(AlertPopupController), typeof(BonusCashBoxPopupController), typeof(BonusGiftPopupController),
+            typeof(BuyToUnlockOfferPopupController), typeof(ChallengePopupController), typeof(ChooseAvatarPopupController),
+            typeof(CollectPrizePopupController), typeof(CreditCardDetailsPopupController), typeof(DailyRewardPopupController),
+            typeof(DailyRewardPrizeCollectPopupController), typeof(DeleteAccountPopupController), typeof(DepositCustomPackPopupController),
+            typeof(DepositInfoCardPopupController), typeof(DepositInformationPopupController), typeof(DepositInnerInformationPopupController),
+            typeof(DepositPayPalPopupController), typeof(DepositWheelOfferPopupController), typeof(DynamicDepositPackPopupController),
+            typeof(EditProfilePopupController), typeof(EmailRewardPopupController), typeof(EndlessDepositPopupController),
+            typeof(EnteringPromoCodeController), typeof(EntryFeeRefundPopupController), typeof(FollowUsPopupController),
+            typeof(ForfeitingStreakBonusPopupController), typeof(HamburgerMenuPopupController), typeof(HelpPopupController),
+            typeof(HowToWinPopupController), typeof(InAppModalResultsPopupController), typeof(InviteFriendsCongratsPopupController),
+            typeof(InviteFriendsInfoPopupController), typeof(InviteFriendsPopupController), typeof(KeepPlayingOfferPopupController),
+            typeof(LeaderboardPopupController), typeof(LevelUpBonusPopupController), typeof(LevelUpPopupController),
+            typeof(LoadingHUDController), typeof(NeedMoreFundsPopupController), typeof(NeedMoreTokensPopupController),
+            typeof(PausedGameplayPopupController), typeof(PickOneOfferPopupController), typeof(ProgressionMenuPopupController),
+            typeof(QuestsFloatingPopupController), typeof(QuestsProgressionPopupController), typeof(RateUsPopupController),
+            typeof(RegistrationPopupController), typeof(ScreenTakeoverOfferPopupController), typeof(SettingsDisplayController),
+            typeof(SignInPopupController), typeof(SignOutPopupController), typeof(SignUpPopupController),
+            typeof(StagedChallengePopupController), typeof(StampsInfoPopupController), typeof(StampsPopupController),
+            typeof(StampsRevealPopupController), typeof(StreaksCollectPopupController), typeof(StreaksPopupController),
+            typeof(TournamentPlayInfoPopupController), typeof(TournamentReplayInfoPopupController), typeof(TrophyRoyaleBoosterPopupController),
+            typeof(TrophyRoyaleBoosterTooltipPopupController), typeof(TrophyRoyaleCollectController), typeof(TrophyRoyaleInactivePopupController),
+            typeof(TrophyRoyalePendingPopupController), typeof(TrophyRoyaleRevealPopupController), typeof(VipActivateController),
+            typeof(VipBattlePassActivateController), typeof(VipBattlePassController), typeof(VipBattlePassFinishedController),
+            typeof(VipBattlePassPrizeCollectPopupController), typeof(VirtualCurrencyInfoPopupController), typeof(WebPopupController),
+            typeof(WinnerTipsPopupController), typeof(WithdrawalPopupController)
+        };
+
+        private static readonly Type[] SolitairePopups = { typeof(SolitaireLeaderboardPopupController), typeof(GameplayWelcomeTournamentOnboardingPopupController) };
+
+        private static readonly Type[] CurrencyAnimations =
+        {
+            typeof(CurrencyAnimationController), typeof(TrophyRoyaleWinPointsAnimationController), typeof(VipBattlePassPointsAnimationController)
+        };
+
+        private static readonly Type[] HomeTabs =
+        {
+            typeof(HomeTabController), typeof(ResultsController), typeof(GiftsTabController), typeof(ProfileController), typeof(StoreController)
+        };
+
+        private static readonly Type[] GameplayPopups =
+        {
+            typeof(AlertPopupController), typeof(GamePlayHowToPlayPopupViewController), typeof(GameplayFinalScorePopupController),
+            typeof(GameplaySettingsPopupViewController), typeof(GameplaySubmitPopupController), typeof(PausedGameplayPopupController)
+        };
+
+        /// <summary>Creates the scene's objects: "Solitaire" (the game) or "NorriTro" (the SDK's test game).</summary>
+        public static void Build(string sceneName)
+        {
+            bool norriTro = sceneName == "NorriTro";
+            List<GameObject> roots = new List<GameObject>();
+            T Add<T>(params Type[] controllers) where T : Component
+            {
+                GameObject go = SceneData.CreateInactive(typeof(T).Name, null, typeof(T));
+                roots.Add(go);
+                AddControllers(go.GetComponent<T>(), controllers);
+                return go.GetComponent<T>();
+            }
+
+            SDKConfigurationObject sdkConfiguration = Resources.Load<SDKConfigurationObject>("SDKConfiguration");
+            foreach (object environment in SceneData.Get<IList>(sdkConfiguration.configurationData.ServicesConfiguration, "environments"))
+            {
+                SceneData.Set(SceneData.Get<object>(environment, "gatewayConfiguration"), "serverAddressUrl", ServerUrl);
+            }
+            SceneData.Set(Add<GameServiceManager>(), "sdkConfigurationObject", sdkConfiguration);
+            IxbeLor.Core.Analytics.Analytics analytics = Add<IxbeLor.Core.Analytics.Analytics>();
+            SceneData.Set(analytics, "trackers", new List<AnalyticsTracker>
+            {
+                analytics.gameObject.AddComponent<SegmentAnalyticsTracker>(), analytics.gameObject.AddComponent<FirebaseAnalyticsTracker>()
+            });
+            SceneData.Set(Add<SoundManager>(), "mainMixer", new AudioMixer());
+            Add<AudioPlaybackManager>();
+            Add<DailyRewardAudioPlaybackManager>();
+            Add<TimeManager>();
+            Add<ScreenInputBlocker>();
+            Add<ScreenNavManager>(norriTro
+                ? new[] { typeof(DebugScreenController), typeof(HomeScreenController) }
+                : new[] { typeof(SolitaireLoadingScreenController), typeof(SolitaireLandingScreenController), typeof(SolitaireHomeScreenController) });
+            Add<PopupNavManager>(norriTro ? SdkPopups : SdkPopups.Concat(SolitairePopups).ToArray());
+            Add<CurrencyAnimationNavManager>(CurrencyAnimations);
+            if (norriTro)
+            {
+                GameManager gameManager = Add<GameManager>();
+                TestGameplayDisplayController display = SceneData.Get<TestGameplayDisplayController>(gameManager, "testGameplayDisplayController");
+                display.gameObject.SetActive(false);
+                Buttons(display, "OnSubmitClicked", "OnAddOnePointClicked");
+                Buttons(roots.SelectMany(r => r.GetComponentsInChildren<DebugScreenView>(true)).First(),
+                    "OnSignUpClicked", "OnSignOutClicked", "OnRegisterClicked", "OnRateUsClicked", "OnHomeClicked", "OnCrashAppClicked", "OnApplyClicked", "OnResetClicked");
+            }
+            else
+            {
+                SolitaireConfigurationObject solitaireConfiguration = Resources.Load<SolitaireConfigurationObject>("SolitaireConfiguration");
+                SceneData.Set(solitaireConfiguration.configurationData.SolitaireServicesConfiguration.GetConfiguration(sdkConfiguration.configurationData.CurrentEnvironment),
+                    "serverAddressUrl", ServerUrl);
+                SceneData.Set(Add<SolitaireGameManager>(), "solitaireConfigurationObject", solitaireConfiguration);
+                Add<SolitaireAudioPlaybackManager>();
+                Add<GameplayScreenNavManager>(typeof(SolitaireGameplayScreenController));
+                Add<GameplayPopupNavManager>(GameplayPopups);
+            }
+            foreach (HomeScreenView homeScreen in roots.SelectMany(r => r.GetComponentsInChildren<HomeScreenView>(true)))
+            {
+                AddControllers(homeScreen.Navigation, HomeTabs);
+                Buttons(homeScreen.GetComponentInChildren<ProfileView>(true), "OnDepositClicked", "OnRegisterClicked", "OnWithdrawClicked", "OnSignInClicked", "OnEditProfileClicked");
+            }
+            roots.ForEach(r => r.SetActive(true));
+        }
+
+        /// <summary>The nav manager's controllers, each on its own object with its view (hidden until shown).</summary>
+        private static void AddControllers(Component navManager, Type[] controllers)
+        {
+            List<BaseViewController> list = controllers.Select(type =>
+            {
+                GameObject go = new GameObject(type.Name);
+                go.transform.SetParent(navManager.transform, false);
+                BaseViewController controller = (BaseViewController)go.AddComponent(type);
+                SceneData.Get<Component>(controller, "view").gameObject.SetActive(false);
+                return controller;
+            }).ToList();
+            if (list.Count > 0)
+            {
+                SceneData.Set(navManager, "viewControllers", list);
+            }
+        }
+
+        /// <summary>Buttons the scene wires to a behaviour's public click methods: "OnSignUpClicked" gets the child "SignUpButton".</summary>
+        private static void Buttons(MonoBehaviour target, params string[] methods)
+        {
+            foreach (string method in methods)
+            {
+                GameObject go = new GameObject(method.Substring(2).Replace("Clicked", "Button"));
+                go.transform.SetParent(target.transform, false);
+                go.AddComponent<Button>().onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method));
+            }
+        }
+    }
+}
