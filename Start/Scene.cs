@@ -8,6 +8,7 @@ using Configuration;
 using Core.Navigation.Managers;
 using Core.Sound;
 using Features.Gameplay;
+using Features.Gameplay.Data;
 using Features.GameplayFinalScore;
 using Features.GameplayHowToPlay;
 using Features.GameplayOnboarding;
@@ -19,6 +20,8 @@ using Features.Leaderboard;
 using Features.Loading;
 using IxbeLor.Alert.Popups;
 using IxbeLor.Auth.Controllers;
+using IxbeLor.Auth.Views;
+using IxbeLor.Content;
 using IxbeLor.BonusGift.Controllers;
 using IxbeLor.BuyToUnlockOffer.Controllers;
 using IxbeLor.CashBox.Controllers;
@@ -28,6 +31,7 @@ using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Navigation;
 using IxbeLor.Core.Sound;
 using IxbeLor.Core.Timing;
+using IxbeLor.Core.UI;
 using IxbeLor.CurrencyAnimation.Controllers;
 using IxbeLor.DailyReward.Controllers;
 using IxbeLor.DailyReward.Managers;
@@ -44,6 +48,7 @@ using IxbeLor.HomeScreen.Profile.Controllers;
 using IxbeLor.HomeScreen.Profile.Views;
 using IxbeLor.HomeScreen.Results.Controllers;
 using IxbeLor.HomeScreen.Store.Controllers;
+using IxbeLor.HomeScreen.UI;
 using IxbeLor.HomeScreen.Views;
 using IxbeLor.HowToWin.Controllers;
 using IxbeLor.InviteFriends.Controllers;
@@ -75,7 +80,7 @@ namespace Start
     public static class Scene
     {
         /// <summary>The game server's address, set into both services configurations (SOLITAIRE_SERVER_URL overrides it; tests set it).</summary>
-        public static string ServerUrl = Environment.GetEnvironmentVariable("SOLITAIRE_SERVER_URL") ?? "http://localhost:5080";
+        public static string ServerUrl = (Environment.GetEnvironmentVariable("SOLITAIRE_SERVER_URL") ?? "http://localhost:5080").TrimEnd('/');
 
         // The controllers each nav manager shows (its ShowScreen/ShowPopup/ShowPopupAndWaitResultAsync call sites).
         private static readonly Type[] SdkPopups =
@@ -114,9 +119,10 @@ namespace Start
             typeof(CurrencyAnimationController), typeof(TrophyRoyaleWinPointsAnimationController), typeof(VipBattlePassPointsAnimationController)
         };
 
+        // In HomeScreenTab order: the home screen's scroll pages.
         private static readonly Type[] HomeTabs =
         {
-            typeof(HomeTabController), typeof(ResultsController), typeof(GiftsTabController), typeof(ProfileController), typeof(StoreController)
+            typeof(StoreController), typeof(ResultsController), typeof(HomeTabController), typeof(GiftsTabController), typeof(ProfileController)
         };
 
         private static readonly Type[] GameplayPopups =
@@ -137,6 +143,7 @@ namespace Start
                 AddControllers(go.GetComponent<T>(), controllers);
                 return go.GetComponent<T>();
             }
+            IEnumerable<T> All<T>() => roots.SelectMany(r => r.GetComponentsInChildren<T>(true));
 
             SDKConfigurationObject sdkConfiguration = Resources.Load<SDKConfigurationObject>("SDKConfiguration");
             foreach (object environment in SceneData.Get<IList>(sdkConfiguration.configurationData.ServicesConfiguration, "environments"))
@@ -153,7 +160,7 @@ namespace Start
             Add<AudioPlaybackManager>();
             Add<DailyRewardAudioPlaybackManager>();
             Add<TimeManager>();
-            Add<ScreenInputBlocker>();
+            SceneData.Get<GameObject>(Add<ScreenInputBlocker>(), "view").SetActive(false);
             Add<ScreenNavManager>(norriTro
                 ? new[] { typeof(DebugScreenController), typeof(HomeScreenController) }
                 : new[] { typeof(SolitaireLoadingScreenController), typeof(SolitaireLandingScreenController), typeof(SolitaireHomeScreenController) });
@@ -165,7 +172,7 @@ namespace Start
                 TestGameplayDisplayController display = SceneData.Get<TestGameplayDisplayController>(gameManager, "testGameplayDisplayController");
                 display.gameObject.SetActive(false);
                 Buttons(display, "OnSubmitClicked", "OnAddOnePointClicked");
-                Buttons(roots.SelectMany(r => r.GetComponentsInChildren<DebugScreenView>(true)).First(),
+                Buttons(All<DebugScreenView>().First(),
                     "OnSignUpClicked", "OnSignOutClicked", "OnRegisterClicked", "OnRateUsClicked", "OnHomeClicked", "OnCrashAppClicked", "OnApplyClicked", "OnResetClicked");
             }
             else
@@ -175,25 +182,38 @@ namespace Start
                     "serverAddressUrl", ServerUrl);
                 SceneData.Set(Add<SolitaireGameManager>(), "solitaireConfigurationObject", solitaireConfiguration);
                 Add<SolitaireAudioPlaybackManager>();
-                Add<GameplayScreenNavManager>(typeof(SolitaireGameplayScreenController));
+                Board(Add<GameplayScreenNavManager>(typeof(SolitaireGameplayScreenController)).gameObject);
                 Add<GameplayPopupNavManager>(GameplayPopups);
             }
-            foreach (HomeScreenView homeScreen in roots.SelectMany(r => r.GetComponentsInChildren<HomeScreenView>(true)))
+            foreach (HomeScreenView homeScreen in All<HomeScreenView>().ToList())
             {
-                AddControllers(homeScreen.Navigation, HomeTabs);
+                ScrollSwipeController swipe = SceneData.Get<ScrollSwipeController>(homeScreen, "scrollSwipeController");
+                AddControllers(homeScreen.Navigation, HomeTabs, swipe.ScrollRect.content);
+                SceneData.Set(swipe, "tabCanvases", HomeTabs.Select((tab, i) => swipe.ScrollRect.content.GetChild(i).gameObject.AddComponent<Canvas>()).ToList());
+                homeScreen.GetComponentInChildren<BottomNavView>(true).GetComponentsInChildren<Button>(true).ToList().ForEach(tab => tab.gameObject.AddComponent<Animator>());
                 Buttons(homeScreen.GetComponentInChildren<ProfileView>(true), "OnDepositClicked", "OnRegisterClicked", "OnWithdrawClicked", "OnSignInClicked", "OnEditProfileClicked");
             }
+            ChooseAvatarPopupView chooseAvatar = All<ChooseAvatarPopupView>().First();
+            List<Button> avatars = Resources.Load<AvatarImagesContainer>("AvatarImages").AvatarElements
+                .Select(avatar => Child(chooseAvatar, avatar.Name).AddComponent<Button>()).ToList();
+            SceneData.Set(chooseAvatar, "avatarsButton", avatars);
+            SceneData.Set(chooseAvatar, "avatarsBorder", avatars.Select(avatar => Child(avatar, "border")).ToList());
             roots.ForEach(r => r.SetActive(true));
         }
 
+        private static GameObject Child(Component parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
         /// <summary>The nav manager's controllers, each on its own object with its view (hidden until shown).</summary>
-        private static void AddControllers(Component navManager, Type[] controllers)
+        private static void AddControllers(Component navManager, Type[] controllers, Transform parent = null)
         {
             List<BaseViewController> list = controllers.Select(type =>
             {
-                GameObject go = new GameObject(type.Name);
-                go.transform.SetParent(navManager.transform, false);
-                BaseViewController controller = (BaseViewController)go.AddComponent(type);
+                BaseViewController controller = (BaseViewController)Child(parent ?? navManager.transform, type.Name).AddComponent(type);
                 SceneData.Get<Component>(controller, "view").gameObject.SetActive(false);
                 return controller;
             }).ToList();
@@ -203,14 +223,47 @@ namespace Start
             }
         }
 
+        /// <summary>The board's card placements (4 foundations, the deck, 3 hands, 7 columns) and the card's faces, named "Ace of Hearts".</summary>
+        private static void Board(GameObject gameplay)
+        {
+            FoundationView foundations = gameplay.GetComponentInChildren<FoundationView>(true);
+            DeckView deck = gameplay.GetComponentInChildren<DeckView>(true);
+            ColumnsView columns = gameplay.GetComponentInChildren<ColumnsView>(true);
+            CardPlacementView[] Placements(Component owner, CardPlacementType first, int count) => Enumerable.Range(0, count)
+                .Select(i => Placement(Child(owner, (first + i).ToString()).AddComponent<CardPlacementView>(), first + i)).ToArray();
+            SceneData.Set(foundations, "foundationCardPlacements", Placements(foundations, CardPlacementType.Foundation_1, 4));
+            SceneData.Set(deck, "handCardPlacements", Placements(deck, CardPlacementType.Hand_1, 3));
+            CardPlacementView deckPlacement = Placement(SceneData.Get<CardPlacementView>(deck, "deckCardPlacement"), CardPlacementType.Deck);
+            SceneData.Set(columns, "columnCardPlacements", Placements(columns, CardPlacementType.Column_1, 7));
+            SceneData.Set(SceneData.Get<CardView>(deckPlacement, "cardViewPrefab"), "cardFrontImageSprites", Enum.GetValues<CardType>().Select(type =>
+            {
+                CardSpriteData faces = new CardSpriteData();
+                SceneData.Set(faces, "type", type);
+                SceneData.Set(faces, "cardFrontImageSprites", Enum.GetValues<CardValue>().Select(value => Sprite.Blank(value + " of " + type)).ToArray());
+                SceneData.Set(faces, "cardFrontImageTextures", Enum.GetValues<CardValue>().Select(value => new Texture2D(2, 2)).ToArray());
+                return faces;
+            }).ToArray());
+        }
+
+        private static CardPlacementView Placement(CardPlacementView placement, CardPlacementType type)
+        {
+            SceneData.Set(placement, "cardPlacementType", type);
+            SceneData.Set(placement, "placementSprites", new[] { Sprite.Blank("placement"), Sprite.Blank("ace"), Sprite.Blank("refresh") });
+            if (type >= CardPlacementType.Column_1)
+            {
+                SceneData.Set(placement, "stackCardDirection", StackCardDirection.Down);
+                SceneData.Set(placement, "spaceBetweenClosedCardsInStack", 10f);
+                SceneData.Set(placement, "spaceBetweenOpenedCardsInStack", 30f);
+            }
+            return placement;
+        }
+
         /// <summary>Buttons the scene wires to a behaviour's public click methods: "OnSignUpClicked" gets the child "SignUpButton".</summary>
         private static void Buttons(MonoBehaviour target, params string[] methods)
         {
             foreach (string method in methods)
             {
-                GameObject go = new GameObject(method.Substring(2).Replace("Clicked", "Button"));
-                go.transform.SetParent(target.transform, false);
-                go.AddComponent<Button>().onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method));
+                Child(target, method.Substring(2).Replace("Clicked", "Button")).AddComponent<Button>().onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method));
             }
         }
     }

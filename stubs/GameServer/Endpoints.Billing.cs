@@ -1,5 +1,6 @@
 // Game server stand-in: deposits (products, settings, payment instruments, checkout), withdrawal and payment history.
-// Billing is unpaid: checkout init and start succeed, finish answers an error unless a test called MakePurchasesSucceed;
+// Billing is unpaid: checkout init and start succeed, finish answers an error unless a test called MakePurchasesSucceed
+// (a free pack, paid with the Free system, needs no payment);
 // the PayPal checkout page returns the cancel status.
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer
+namespace GameServerStub
 {
     public class CheckoutSession
     {
@@ -187,6 +188,10 @@ namespace GameServer
                 {
                     throw new ApiError(100, "This offer is no longer available.");
                 }
+                if (request.PaymentSystemType == DepositPaymentSystemType.Free && product.Cash > 0)
+                {
+                    throw new ApiError(100, "This product is not free.");
+                }
                 var location = LocationOf(request.UserLocation?.Latitude ?? 0, request.UserLocation?.Longitude ?? 0);
                 var session = new CheckoutSession
                 {
@@ -243,7 +248,8 @@ namespace GameServer
                 }
                 if (!session.Finished)
                 {
-                    if (!State.PurchasesSucceed)
+                    var free = session.PaymentSystemType == DepositPaymentSystemType.Free && AllProducts().First(p => p.Id == session.ProductId).Cash == 0;
+                    if (!free && !State.PurchasesSucceed)
                     {
                         throw new ApiError(1002, "The payment was not completed.");
                     }

@@ -16,7 +16,7 @@ using IxbeLor.UserWallet.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer
+namespace GameServerStub
 {
     public partial class User
     {
@@ -62,13 +62,21 @@ namespace GameServer
 
         // ---- bonus gifts ----
 
-        /// <summary>Gifts the user has earned and not claimed: a first-tournament gift for non-depositors, the onboarding cash box once unlocked.</summary>
+        /// <summary>Gifts the user has earned and not claimed: a first-tournament gift for non-depositors, a come-back gift for depositors
+        /// who have not played for the seeded number of days, the onboarding cash box once unlocked.</summary>
         private List<BonusGiftDto> AvailableGifts(User user)
         {
             var gifts = new List<BonusGiftDto>();
-            if (user.TotalDeposit == 0 && user.Tournaments.Any(t => t.Submitted && !t.Refunded))
+            var played = user.Tournaments.Where(t => t.Submitted && !t.Refunded).ToList();
+            if (user.TotalDeposit == 0 && played.Count > 0)
             {
                 gifts.Add(new BonusGiftDto { Type = BonusGiftType.FirstTournamentAsNonDepositorGift });
+            }
+            var churnDays = State.Seed.Raw.Value<double?>("churnDays") ?? 7;
+            var lastPlayed = played.Select(t => t.FinishedAt ?? t.JoinedAt).DefaultIfEmpty(user.CreatedAt).Max();
+            if (user.TotalDeposit > 0 && DateTime.UtcNow - lastPlayed > TimeSpan.FromDays(churnDays))
+            {
+                gifts.Add(new BonusGiftDto { Type = BonusGiftType.ChurnPreventionAsDepositorGift });
             }
             if (OnboardingStatus(user) >= UserOnboardingStatus.CashBoxUnlocked)
             {

@@ -22,7 +22,7 @@ using IxbeLor.VIP.Communication;
 using Newtonsoft.Json.Linq;
 using Reward = IxbeLor.Tournaments.Data.Reward;
 
-namespace GameServer
+namespace GameServerStub
 {
     public partial class User
     {
@@ -31,6 +31,7 @@ namespace GameServer
         public int StreakProgress;
         public string StreakId;
         public DateTime? BoosterStart;
+        public DateTime? BoosterEnd;
         public string ReferrerCode;
         public readonly List<string> Referrals = new List<string>();
         public int? LevelUpStartLevel;
@@ -330,12 +331,16 @@ namespace GameServer
 
         private void MapStreaks()
         {
-            Api("GET", "streaks/active", call => new StreaksResponse
+            Api("GET", "streaks/active", call =>
             {
-                Data = new StreaksResponse.CommonData
+                call.User.StreakId ??= Guid.NewGuid().ToString();
+                return new StreaksResponse
                 {
-                    StreakId = Guid.TryParse(call.User.StreakId, out var id) ? id : Guid.Empty, StartAt = FeatureStart("streak"), EndAt = FeatureEnd("streak")
-                }
+                    Data = new StreaksResponse.CommonData
+                    {
+                        StreakId = Guid.Parse(call.User.StreakId), StartAt = FeatureStart("streak"), EndAt = FeatureEnd("streak")
+                    }
+                };
             });
 
             Api("POST", "streaks/forfeit", call =>
@@ -601,7 +606,7 @@ namespace GameServer
                         Duration = minutes,
                         Multiplier = booster.Value<int?>("multiplier") ?? 2,
                         StartAt = user.BoosterStart,
-                        EndAt = user.BoosterStart?.AddMinutes(minutes)
+                        EndAt = BoosterEnd(user)
                     }
                 };
             }
@@ -616,18 +621,21 @@ namespace GameServer
                     throw new ApiError(100, "The booster is already active.");
                 }
                 call.User.BoosterStart = DateTime.UtcNow;
+                call.User.BoosterEnd = call.Read<ActivateTrophyRoyaleBoosterRequest>()?.TrophyRoyaleEndDate;
                 return Booster(call.User, call.Route("id"));
             });
         }
 
-        /// <summary>The booster multiplier a tournament joined now gets.</summary>
-        private int BoostMultiplier(User user)
+        /// <summary>An activated booster runs its seeded minutes, at most until the trophy royale round it was activated for ends.</summary>
+        private DateTime? BoosterEnd(User user)
         {
-            var booster = Feature("trophyRoyaleBooster");
-            return user.BoosterStart.HasValue && user.BoosterStart.Value.AddMinutes(booster.Value<int?>("durationMinutes") ?? 30) > DateTime.UtcNow
-                ? booster.Value<int?>("multiplier") ?? 2
-                : 1;
+            var end = user.BoosterStart?.AddMinutes(Feature("trophyRoyaleBooster").Value<int?>("durationMinutes") ?? 30);
+            return end.HasValue && user.BoosterEnd.HasValue && user.BoosterEnd.Value < end.Value ? user.BoosterEnd : end;
         }
+
+        /// <summary>The booster multiplier a tournament joined now gets.</summary>
+        private int BoostMultiplier(User user) =>
+            BoosterEnd(user) > DateTime.UtcNow ? Feature("trophyRoyaleBooster").Value<int?>("multiplier") ?? 2 : 1;
 
         // ---- level-up bonus: a reward for each seeded level the user reaches while it runs ----
 

@@ -7,7 +7,7 @@ using IxbeLor.Progression.Communication;
 using IxbeLor.Tournaments.Data;
 using Newtonsoft.Json;
 
-namespace GameServer
+namespace GameServerStub
 {
     public class LevelStep
     {

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer
+namespace GameServerStub
 {
     public partial class GameServer
     {
@@ -69,8 +69,8 @@ namespace GameServer
             }
         };
 
-        /// <summary>Reads a save: the game must be the user's, for a running tournament, whole (52 cards) and carry the right checksum.</summary>
-        private (TournamentRun Run, GameResultsData Game) ReadSave(Call call)
+        /// <summary>Reads a save: the game must be the user's and carry the right checksum; a save in play must hold the 52 cards.</summary>
+        private (TournamentRun Run, GameResultsData Game) ReadSave(Call call, bool whole)
         {
             var request = call.Read<UpdateGameRequest>();
             var game = request?.GameResults;
@@ -91,7 +91,7 @@ namespace GameServer
                         + new[] { game.ColumnCards.Column1, game.ColumnCards.Column2, game.ColumnCards.Column3, game.ColumnCards.Column4, game.ColumnCards.Column5, game.ColumnCards.Column6, game.ColumnCards.Column7 }.Sum(c => c.Count)
                         + new[] { game.FoundationCards.Foundation1, game.FoundationCards.Foundation2, game.FoundationCards.Foundation3, game.FoundationCards.Foundation4 }.Sum(c => c.Count)
                         + new[] { game.HandCards.Hand1, game.HandCards.Hand2, game.HandCards.Hand3 }.Sum(c => c.Count);
-            if (count != 52)
+            if (whole && count != 52)
             {
                 throw new ApiError(100, "Invalid game: 52 cards expected.");
             }
@@ -127,7 +127,7 @@ namespace GameServer
 
             Api("POST", "solitaire/game/membership", call =>
             {
-                var (run, game) = ReadSave(call);
+                var (run, game) = ReadSave(call, true);
                 if (run.Submitted || run.GameSubmitted)
                 {
                     throw new ApiError((int)IxbeLor.Core.Utils.ServerResponseErrorCode.TournamentSaveScoreDuplicate, "The game is already over.");
@@ -139,7 +139,7 @@ namespace GameServer
 
             Api("POST", "solitaire/game/submit", call =>
             {
-                var (run, game) = ReadSave(call);
+                var (run, game) = ReadSave(call, false);
                 if (run.GameSubmitted)
                 {
                     throw new ApiError((int)IxbeLor.Core.Utils.ServerResponseErrorCode.TournamentSaveScoreDuplicate, "The game was already submitted.");
@@ -170,7 +170,7 @@ namespace GameServer
                 var passed = call.ReadObject().Value<bool?>("isPassedOnboarding") ?? false;
                 if (call.User.SolitaireOnboardingDone)
                 {
-                    throw new ApiError(100, "The onboarding is already finished.");
+                    return new BaseResponse();
                 }
                 call.User.SolitaireOnboardingDone = true;
                 foreach (var reward in passed ? OnboardingRewards() : new List<GetUserOnboardingResponse.Reward>())

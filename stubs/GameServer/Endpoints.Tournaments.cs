@@ -9,11 +9,37 @@ using IxbeLor.User.Communication;
 using IxbeLor.UserWallet.Data;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer
+namespace GameServerStub
 {
     public partial class GameServer
     {
         private List<TournamentTemplate> Templates() => State.Seed.Get<List<TournamentTemplate>>("tournaments") ?? new List<TournamentTemplate>();
+
+        /// <summary>The templates the user is offered (by depositor status), with the entries left where a template limits games.</summary>
+        private List<TournamentTemplate> TemplatesFor(User user)
+        {
+            var list = Templates().Where(t => t.PlayerType switch
+            {
+                TournamentPlayerType.Deposits => user.TotalDeposit > 0,
+                TournamentPlayerType.NoDeposits => user.TotalDeposit == 0,
+                _ => true
+            }).ToList();
+            foreach (var template in list)
+            {
+                var runs = user.Tournaments.Where(r => r.Template.TemplateId == template.TemplateId && !r.Refunded).ToList();
+                var left = new List<int>();
+                if (template.LimitGames > 0)
+                {
+                    left.Add(template.LimitGames - runs.Count);
+                }
+                if (template.LimitGamesPerDay > 0)
+                {
+                    left.Add(template.LimitGamesPerDay - runs.Count(r => r.JoinedAt.Date == DateTime.UtcNow.Date));
+                }
+                template.AvailableLimitGames = left.Count == 0 ? 0 : Math.Max(0, left.Min());
+            }
+            return list;
+        }
 
         private TournamentRun Run(User user, string tournamentId)
         {
@@ -125,17 +151,25 @@ namespace GameServer
         {
             Api("GET", "tournaments", call => new TournamentTemplatesResponse
             {
-                Data = new TournamentTemplatesResponse.CommonData { Templates = Templates() }
+                Data = new TournamentTemplatesResponse.CommonData { Templates = TemplatesFor(call.User) }
             });
 
             Api("POST", "tournaments/join", call =>
             {
                 var user = call.User;
                 var request = call.Read<JoinTournamentRequest>();
-                var template = Templates().FirstOrDefault(t => t.TemplateId == request?.TournamentTemplateId);
+                var template = TemplatesFor(user).FirstOrDefault(t => t.TemplateId == request?.TournamentTemplateId);
                 if (template == null)
                 {
                     throw new ApiError(100, "Tournament not found.");
+                }
+                if ((template.LimitGames > 0 || template.LimitGamesPerDay > 0) && template.AvailableLimitGames == 0)
+                {
+                    throw new ApiError(100, "No entries left for this tournament.");
+                }
+                if (template.IsVip && !user.IsVip)
+                {
+                    throw new ApiError(100, "This tournament is for VIP players.");
                 }
                 foreach (var active in user.Tournaments.Where(t => !t.Submitted).ToList())
                 {
@@ -407,9 +441,10 @@ namespace GameServer
             });
         }
 
-        /// <summary>Entry fees: a cash fee is taken from bonus cash first, the rest from cash.</summary>
+        /// <summary>Entry fees: a cash fee is taken from bonus cash first, the rest from cash; free and ad entries cost nothing.</summary>
         private List<UserWalletDto> PayEntryFees(User user, List<UserWalletDto> fees)
         {
+            fees = fees.Where(f => f.CurrencyType != CurrencyType.Nothing && f.CurrencyType != CurrencyType.Ad).ToList();
             foreach (var fee in fees)
             {
                 var total = fee.CurrencyType == CurrencyType.Cash ? user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash) : user.Balance(fee.CurrencyType);

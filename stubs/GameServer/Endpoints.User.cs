@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer
+namespace GameServerStub
 {
     public partial class GameServer
     {
@@ -164,7 +164,7 @@ namespace GameServer
             Api("GET", "user-info/username", call => new UsernameResponse
             {
                 Data = new UsernameResponse.CommonData { Username = State.GenerateUserName() }
-            });
+            }, anonymous: true);
 
             Api("PUT", "user-info/username", call =>
             {

@@ -3,7 +3,7 @@ using System;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Hosting;
 
-namespace GameServer
+namespace GameServerStub
 {
     public static class Program
     {

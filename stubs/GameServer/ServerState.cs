@@ -9,7 +9,7 @@ using IxbeLor.UserWallet.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace GameServer
+namespace GameServerStub
 {
     public class Seed
     {

@@ -27,8 +27,17 @@ namespace UnityEngine
         /// <summary>The running player (the last one started).</summary>
         public static Player Current { get; private set; }
 
-        /// <summary>Paces the frames to the wall clock (about 60 a second); false runs them as fast as possible.</summary>
+        /// <summary>
+        /// Paces the frames to the wall clock (about 60 a second). False runs them <see cref="SpeedUp"/> times faster,
+        /// and a frame waits (up to <see cref="NetworkWaitSeconds"/>) while web requests are in flight, so that the
+        /// game's clock does not outrun the network.
+        /// </summary>
         public bool RealTime { get; set; } = true;
+
+        /// <summary>How many times faster than the wall clock the frames run when not <see cref="RealTime"/>.</summary>
+        public double SpeedUp { get; set; } = 10;
+
+        public double NetworkWaitSeconds { get; set; } = 5;
 
         /// <summary>Where the commands' answers go (standard output unless changed).</summary>
         public TextWriter Output { get; set; } = Console.Out;
@@ -109,15 +118,21 @@ namespace UnityEngine
         /// <summary>Runs one frame (and waits for its time when <see cref="RealTime"/>).</summary>
         public void Frame()
         {
-            if (RealTime)
+            double interval = RealTime ? FrameSeconds : SpeedUp > 0 ? FrameSeconds / SpeedUp : 0;
+            double now = _clock.Elapsed.TotalSeconds;
+            if (_nextFrameAt > now)
             {
-                double now = _clock.Elapsed.TotalSeconds;
-                if (_nextFrameAt > now)
-                {
-                    Thread.Sleep(TimeSpan.FromSeconds(_nextFrameAt - now));
-                }
-                _nextFrameAt = Math.Max(_nextFrameAt, now) + FrameSeconds;
+                Thread.Sleep(TimeSpan.FromSeconds(_nextFrameAt - now));
             }
+            if (!RealTime)
+            {
+                double until = _clock.Elapsed.TotalSeconds + NetworkWaitSeconds;
+                while (Networking.UnityWebRequest.InFlight > 0 && _clock.Elapsed.TotalSeconds < until)
+                {
+                    Thread.Sleep(1);
+                }
+            }
+            _nextFrameAt = Math.Max(_nextFrameAt, _clock.Elapsed.TotalSeconds) + interval;
             Runtime.Frame(FrameSeconds);
         }
 

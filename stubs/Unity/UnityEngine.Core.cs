@@ -787,7 +787,8 @@ namespace UnityEngine
 
         /// <summary>
         /// A reference to an engine object in JSON: a string is a path under Resources; an object is a
-        /// ScriptableObject written inline; a Sprite with no path is a blank sprite.
+        /// ScriptableObject written inline ("m_Script" names its class where the field's type is abstract); a Sprite with
+        /// no path is a blank sprite.
         /// </summary>
         private sealed class UnityObjectReferenceConverter : JsonConverter
         {
@@ -799,6 +800,13 @@ namespace UnityEngine
                 if (token.Type == JTokenType.String)
                 {
                     return Resources.Load(token.Value<string>(), objectType) ?? (objectType == typeof(Sprite) ? Sprite.Blank(token.Value<string>()) : null);
+                }
+                if (token.Type == JTokenType.Object && token["m_Script"] != null)
+                {
+                    // the asset's script, as Unity's asset files name it: a class of that name deriving from the field's type
+                    string script = token.Value<string>("m_Script");
+                    objectType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
+                        .First(t => (t.Name == script || t.FullName == script) && objectType.IsAssignableFrom(t) && !t.IsAbstract);
                 }
                 if (token.Type == JTokenType.Object && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract)
                 {
@@ -815,6 +823,18 @@ namespace UnityEngine
                     return Sprite.Blank("");
                 }
                 return null;
+            }
+
+            private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+            {
+                try
+                {
+                    return assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    return e.Types.Where(t => t != null);
+                }
             }
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -224,6 +224,10 @@ namespace UnityEngine.Networking
         public const string kHttpVerbDELETE = "DELETE";
 
         private static readonly HttpClient Client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        private static int _inFlight;
+
+        /// <summary>Requests sent whose answer has not come in yet (the player waits for them when it runs faster than real time).</summary>
+        public static int InFlight => Volatile.Read(ref _inFlight);
 
         private readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -433,6 +437,7 @@ namespace UnityEngine.Networking
                 Finish(Result.ConnectionError, 0, e.Message, null, null);
                 return _operation;
             }
+            Interlocked.Increment(ref _inFlight);
             Task.Run(async () =>
             {
                 Result r;
@@ -476,6 +481,7 @@ namespace UnityEngine.Networking
                     err = e.Message;
                 }
                 context.Post(_ => Finish(r, code, err, bytes, headers), null);
+                Interlocked.Decrement(ref _inFlight);
             });
             return _operation;
         }

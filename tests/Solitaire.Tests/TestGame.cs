@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GameServerStub;
+using UnityEngine;
+
+namespace Solitaire.Tests
+{
+    /// <summary>
+    /// The program as a user runs it: the game server stand-in in-process on a free port, the scene built by the
+    /// start's own code pointed at it, and the player driven with its console commands.
+    /// </summary>
+    public sealed class TestGame : IDisposable
+    {
+        public GameServer Server { get; }
+
+        public Player Player { get; }
+
+        public TestGame(string scene = "Solitaire", string dataPath = null)
+        {
+            ResetSingletons();
+            Server = GameServer.Create("http://127.0.0.1:0");
+            Server.StartAsync().GetAwaiter().GetResult();
+            Start.Scene.ServerUrl = Server.Url.TrimEnd('/');
+            DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "solitaire-tests", Path.GetRandomFileName());
+            Application.SetPersistentDataPath(DataPath);
+            Player = new Player { RealTime = false, Output = TextWriter.Null };
+            Player.Start(() => Start.Scene.Build(scene));
+        }
+
+        public string DataPath { get; }
+
+        public string Screen() => Player.Screen();
+
+        public string Do(string command) => Player.Execute(command);
+
+        /// <summary>Lets frames run until the screen shows <paramref name="text"/>; fails the test after <paramref name="seconds"/>.</summary>
+        public string WaitFor(string text, float seconds = 15)
+        {
+            if (!Player.WaitUntil(() => Player.Screen().Contains(text), seconds))
+            {
+                throw new Xunit.Sdk.XunitException($"'{text}' not on screen after {seconds} s:\n{Player.Screen()}");
+            }
+
+            return Player.Screen();
+        }
+
+        public void Dispose()
+        {
+            Player.Quit();
+            Player.Shutdown();
+            Player.Reset();
+            Server.StopAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>The SDK's LazySingleton managers live for the process; a new program start begins without them.</summary>
+        private static void ResetSingletons()
+        {
+            foreach (Type type in typeof(IxbeLor.Core.Common.LazySingleton<>).Assembly.GetTypes())
+            {
+                for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    if (t.IsGenericType && !t.ContainsGenericParameters && t.GetGenericTypeDefinition() == typeof(IxbeLor.Core.Common.LazySingleton<>))
+                    {
+                        t.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
+                    }
+                }
+            }
+        }
+    }
+}
