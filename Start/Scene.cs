@@ -48,6 +48,7 @@ using IxbeLor.HomeScreen.Profile.Controllers;
 using IxbeLor.HomeScreen.Profile.Views;
 using IxbeLor.HomeScreen.Results.Controllers;
 using IxbeLor.HomeScreen.Store.Controllers;
+using IxbeLor.HomeScreen.Store.Views;
 using IxbeLor.HomeScreen.UI;
 using IxbeLor.HomeScreen.Views;
 using IxbeLor.HowToWin.Controllers;
@@ -192,13 +193,55 @@ namespace Start
                 SceneData.Set(swipe, "tabCanvases", HomeTabs.Select((tab, i) => swipe.ScrollRect.content.GetChild(i).gameObject.AddComponent<Canvas>()).ToList());
                 homeScreen.GetComponentInChildren<BottomNavView>(true).GetComponentsInChildren<Button>(true).ToList().ForEach(tab => tab.gameObject.AddComponent<Animator>());
                 Buttons(homeScreen.GetComponentInChildren<ProfileView>(true), "OnDepositClicked", "OnRegisterClicked", "OnWithdrawClicked", "OnSignInClicked", "OnEditProfileClicked");
+                StoreView store = homeScreen.GetComponentInChildren<StoreView>(true);
+                SceneData.Set(store, "depositPackages", Enumerable.Range(1, 3).Select(i => Child(store, "depositPackage" + i)).Select(package => new StoreView.DepositPackage
+                {
+                    depositAmountText = Child(package.transform, "depositAmountText").AddComponent<TMPro.TextMeshProUGUI>(),
+                    bonusAmountText = Child(package.transform, "bonusAmountText").AddComponent<TMPro.TextMeshProUGUI>(),
+                    depositButton = Child(package.transform, "depositButton").AddComponent<Button>(),
+                    banner = Child(package.transform, "banner").AddComponent<Image>()
+                }).ToList());
+                HomeLists(homeScreen);
             }
+            // a stamps card starts with its first stamp slot and adds the rest from its stamp prefab
+            All<IxbeLor.Stamps.UI.StampsView>().ToList().ForEach(card =>
+            {
+                Child(SceneData.Get<GameObject>(card, "stampsContent").transform, "stampItem").AddComponent<IxbeLor.Stamps.UI.StampItem>();
+                SceneData.Get<GameObject>(card, "stampPrefab").AddComponent<IxbeLor.Stamps.UI.StampItem>();
+            });
             ChooseAvatarPopupView chooseAvatar = All<ChooseAvatarPopupView>().First();
             List<Button> avatars = Resources.Load<AvatarImagesContainer>("AvatarImages").AvatarElements
                 .Select(avatar => Child(chooseAvatar, avatar.Name).AddComponent<Button>()).ToList();
             SceneData.Set(chooseAvatar, "avatarsButton", avatars);
             SceneData.Set(chooseAvatar, "avatarsBorder", avatars.Select(avatar => Child(avatar, "border")).ToList());
             roots.ForEach(r => r.SetActive(true));
+        }
+
+        /// <summary>The top bar's balances (cash, tokens) and the tab lists: each list its own scroll rect, its items made from prefabs with their sprites and colours.</summary>
+        private static void HomeLists(HomeScreenView homeScreen)
+        {
+            // the tab pages stay active side by side in the scroll content (HomeScreenTabNavView never hides them)
+            SceneData.Get<List<BaseViewController>>(homeScreen.Navigation, "viewControllers").ForEach(tab => SceneData.Get<Component>(tab, "view").gameObject.SetActive(true));
+            TopBarView topBar = homeScreen.GetComponentInChildren<TopBarView>(true);
+            SceneData.Set(SceneData.Get<Component>(topBar, "virtualCurrencyBalance"), "balanceType", IxbeLor.UserWallet.Data.CurrencyType.VirtualCurrency);
+            SceneData.Set(SceneData.Get<Component>(topBar, "cashBalance"), "balanceType", IxbeLor.UserWallet.Data.CurrencyType.Cash);
+            GameObject Prefab<T>(params (string field, object value)[] fields) where T : Component
+            {
+                GameObject prefab = SceneData.CreateInactive(typeof(T).Name, SceneFill.PrefabRoot.transform, typeof(T));
+                fields.ToList().ForEach(f => SceneData.Set(prefab.GetComponent<T>(), f.field, f.value));
+                return prefab;
+            }
+            TMPro.TMP_ColorGradient[] Gradients(int count) => Enumerable.Range(0, count).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray();
+            foreach (IxbeLor.Core.UI.DynamicVerticalScrollRect.DynamicVerticalScrollRect list in homeScreen.GetComponentsInChildren<IxbeLor.Core.UI.DynamicVerticalScrollRect.DynamicVerticalScrollRect>(true))
+            {
+                SceneData.Set(list, "scrollRect", Child(list, "scrollRect").AddComponent<ScrollRect>());
+                SceneData.Set(list, "itemPrefabs", new List<GameObject>
+                {
+                    Prefab<IxbeLor.HomeScreen.Home.UI.TournamentItemController>(("buttonSprites", new List<Sprite> { Sprite.Blank("play"), Sprite.Blank("play cash") }),
+                        ("prizePoolColors", Gradients(2).ToList())),
+                    Prefab<IxbeLor.HomeScreen.Results.UI.ResultElement>(("textColours", Gradients(4)))
+                });
+            }
         }
 
         private static GameObject Child(Component parent, string name)
@@ -235,6 +278,11 @@ namespace Start
             SceneData.Set(deck, "handCardPlacements", Placements(deck, CardPlacementType.Hand_1, 3));
             CardPlacementView deckPlacement = Placement(SceneData.Get<CardPlacementView>(deck, "deckCardPlacement"), CardPlacementType.Deck);
             SceneData.Set(columns, "columnCardPlacements", Placements(columns, CardPlacementType.Column_1, 7));
+            BoardView board = gameplay.GetComponentInChildren<BoardView>(true);
+            foreach (string speed in new[] { "fromDeckToHandCardSpeedMultiplier", "autoResolveCardSpeedMultiplier", "startAnimationCardSpeedMultiplier", "onClickCardSpeedMultiplier" })
+            {
+                SceneData.Set(board, speed, 4f);
+            }
             SceneData.Set(SceneData.Get<CardView>(deckPlacement, "cardViewPrefab"), "cardFrontImageSprites", Enum.GetValues<CardType>().Select(type =>
             {
                 CardSpriteData faces = new CardSpriteData();

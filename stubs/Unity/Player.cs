@@ -265,6 +265,10 @@ namespace UnityEngine
                 }
                 foreach (Transform t in root.transform.SelfAndDescendants(false))
                 {
+                    if (UnderDisabledCanvas(t))
+                    {
+                        continue;
+                    }
                     string description = Describe(t.gameObject);
                     if (description != null)
                     {
@@ -273,6 +277,20 @@ namespace UnityEngine
                 }
             }
             return sb.ToString().TrimEnd('\n');
+        }
+
+        /// <summary>A disabled Canvas draws none of its objects (the home screen's tab pages off screen).</summary>
+        private static bool UnderDisabledCanvas(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                Canvas canvas = t.GetComponent<Canvas>();
+                if (canvas != null && !canvas.enabled)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static string Describe(GameObject go)
@@ -329,6 +347,17 @@ namespace UnityEngine
             if (items.Count == 0)
             {
                 return null;
+            }
+            if (text == null)
+            {
+                // what a control without text shows: the sprite of its Image, or of a plain child's (a card's face)
+                Image shown = go.GetComponent<Image>() is Image own && own.sprite != null ? own
+                    : go.transform.Cast<Transform>().Where(c => c.gameObject.activeSelf && c.GetComponent<Selectable>() == null)
+                        .Select(c => c.GetComponent<Image>()).FirstOrDefault(i => i != null && i.enabled && i.sprite != null && !string.IsNullOrEmpty(i.sprite.name));
+                if (shown != null && !string.IsNullOrEmpty(shown.sprite.name))
+                {
+                    items.Add("[image: " + shown.sprite.name + "]");
+                }
             }
             string hidden = IsHidden(go) ? " (hidden)" : "";
             return ": " + string.Join(" ", items.Distinct()) + hidden;

@@ -638,9 +638,10 @@ namespace UnityEngine.UI
             set => m_Navigation = value;
         }
 
+        /// <summary>The button's Image: its target graphic, as the editor sets it to the Image on the same object.</summary>
         public Image image
         {
-            get => m_TargetGraphic as Image;
+            get => (m_TargetGraphic ?? (m_TargetGraphic = GetComponent<Image>() ?? gameObject.AddComponent<Image>())) as Image;
             set => m_TargetGraphic = value;
         }
 

@@ -15,18 +15,35 @@ namespace Solitaire.Tests
     {
         public GameServer Server { get; }
 
-        public Player Player { get; }
+        public Player Player { get; private set; }
+
+        private readonly string _scene;
 
         public TestGame(string scene = "Solitaire", string dataPath = null)
         {
-            ResetSingletons();
             Server = GameServer.Create("http://127.0.0.1:0");
             Server.StartAsync().GetAwaiter().GetResult();
             Start.Scene.ServerUrl = Server.Url.TrimEnd('/');
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "solitaire-tests", Path.GetRandomFileName());
+            _scene = scene;
+            Launch();
+        }
+
+        private void Launch()
+        {
+            ResetSingletons();
             Application.SetPersistentDataPath(DataPath);
             Player = new Player { RealTime = false, Output = TextWriter.Null };
-            Player.Start(() => Start.Scene.Build(scene));
+            Player.Start(() => Start.Scene.Build(_scene));
+        }
+
+        /// <summary>The user quits the program and starts it again (same device data, same server).</summary>
+        public void Restart()
+        {
+            Player.Quit();
+            Player.Shutdown();
+            Player.Reset();
+            Launch();
         }
 
         public string DataPath { get; }

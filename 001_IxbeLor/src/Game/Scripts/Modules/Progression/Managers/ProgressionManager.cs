@@ -58,16 +58,18 @@ namespace IxbeLor.Progression.Managers
 
         public XpUpdateData GetXpUpdateData()
         {
+            var current = _userProgression ?? new UserProgressionResponse.UserProgression();
+            var prev = _prevUserProgression ?? current;
             return new XpUpdateData
             {
-                PrevLevel = _prevUserProgression.Level,
-                PrevCurrentXp = _prevUserProgression.CurrentXp,
-                PrevToNextLevelXp = _prevUserProgression.NextLevelXp,
-                PrevCurrentXpPercentage = _prevUserProgression.CurrentXpPercentage,
-                CurrentLevel = _userProgression.Level,
-                CurrentXp = _userProgression.CurrentXp,
-                CurrentToNextLevelXp = _userProgression.NextLevelXp,
-                CurrentXpPercentage = _userProgression.CurrentXpPercentage
+                PrevLevel = prev.Level,
+                PrevCurrentXp = prev.CurrentXp,
+                PrevToNextLevelXp = prev.NextLevelXp,
+                PrevCurrentXpPercentage = prev.CurrentXpPercentage,
+                CurrentLevel = current.Level,
+                CurrentXp = current.CurrentXp,
+                CurrentToNextLevelXp = current.NextLevelXp,
+                CurrentXpPercentage = current.CurrentXpPercentage
             };
         }
 

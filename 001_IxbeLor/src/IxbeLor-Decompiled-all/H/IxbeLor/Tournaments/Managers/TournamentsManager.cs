@@ -524,7 +524,7 @@ namespace IxbeLor.Tournaments.Managers
       var sortedTournaments = new List<TournamentTemplate>();
       var templates = response.Response.Data.Templates;
 
-      var playerLevel = LazySingleton<ProgressionManager>.Instance.UserProgression.Level;
+      var playerLevel = LazySingleton<ProgressionManager>.Instance.UserProgression?.Level ?? 0;
       if (playerLevel >= 0 && playerLevel < LevelForUnlockUnlimitedTournaments)
       {
         AddTournaments(templates.FindAll(tournament =>
