@@ -39,6 +39,8 @@ using IxbeLor.DeepLinks.Controllers;
 using IxbeLor.DepositingCash.Controllers;
 using IxbeLor.DepositWheelOffer.Controllers;
 using IxbeLor.EndlessDepositPackages.Controllers;
+using IxbeLor.EndlessDepositPackages.UI;
+using IxbeLor.EndlessDepositPackages.Views;
 using IxbeLor.FollowUs.Controllers;
 using IxbeLor.HomeScreen.Controllers;
 using IxbeLor.HomeScreen.Gifts.Controllers;
@@ -165,7 +167,8 @@ namespace Start
             Add<ScreenNavManager>(norriTro
                 ? new[] { typeof(DebugScreenController), typeof(HomeScreenController) }
                 : new[] { typeof(SolitaireLoadingScreenController), typeof(SolitaireLandingScreenController), typeof(SolitaireHomeScreenController) });
-            Add<PopupNavManager>(norriTro ? SdkPopups : SdkPopups.Concat(SolitairePopups).ToArray());
+            // the popups' canvas (the web popup sizes its web view by the canvas' scale factor)
+            Add<PopupNavManager>(norriTro ? SdkPopups : SdkPopups.Concat(SolitairePopups).ToArray()).gameObject.AddComponent<Canvas>();
             Add<CurrencyAnimationNavManager>(CurrencyAnimations);
             if (norriTro)
             {
@@ -209,11 +212,19 @@ namespace Start
                 Child(SceneData.Get<GameObject>(card, "stampsContent").transform, "stampItem").AddComponent<IxbeLor.Stamps.UI.StampItem>();
                 SceneData.Get<GameObject>(card, "stampPrefab").AddComponent<IxbeLor.Stamps.UI.StampItem>();
             });
+            TournamentPopups(roots);
+            // the help popup's ticket categories (the ticket's subject)
+            All<HelpPopupView>().ToList().ForEach(help => SceneData.Get<TMPro.TMP_Dropdown>(help, "categoryDropdown")
+                .AddOptions(new List<string> { "Account", "Payments and withdrawals", "Tournaments", "Other" }));
+            Elements(All<IxbeLor.DailyReward.Views.DailyRewardPopupView>().First(), "days", 6);
+            CurrencyPaths(All<IxbeLor.CurrencyAnimation.Views.CurrencyAnimationView>().First());
             ChooseAvatarPopupView chooseAvatar = All<ChooseAvatarPopupView>().First();
             List<Button> avatars = Resources.Load<AvatarImagesContainer>("AvatarImages").AvatarElements
                 .Select(avatar => Child(chooseAvatar, avatar.Name).AddComponent<Button>()).ToList();
             SceneData.Set(chooseAvatar, "avatarsButton", avatars);
             SceneData.Set(chooseAvatar, "avatarsBorder", avatars.Select(avatar => Child(avatar, "border")).ToList());
+            EndlessDepositPopupView endless = All<EndlessDepositPopupView>().First();
+            SceneData.Set(endless, "endlessDepositPackages", Enumerable.Range(1, 4).Select(i => Child(endless, "package" + i).AddComponent<EndlessDepositPackitem>()).ToArray());
             roots.ForEach(r => r.SetActive(true));
         }
 
@@ -222,6 +233,18 @@ namespace Start
         {
             // the tab pages stay active side by side in the scroll content (HomeScreenTabNavView never hides them)
             SceneData.Get<List<BaseViewController>>(homeScreen.Navigation, "viewControllers").ForEach(tab => SceneData.Get<Component>(tab, "view").gameObject.SetActive(true));
+            // ... a screen's width apart (the content's horizontal layout), so a swipe goes from one page to the next
+            // (the swipe controller and its scroll rect on one object, as in the prefab, so both get the page drags)
+            ScrollSwipeController swipe = SceneData.Get<ScrollSwipeController>(homeScreen, "scrollSwipeController");
+            ScrollRect pagesRect = swipe.gameObject.AddComponent<ScrollRect>();
+            pagesRect.content = swipe.ScrollRect.content;
+            UnityEngine.Object.DestroyImmediate(swipe.ScrollRect);
+            SceneData.Set(swipe, "scrollRect", pagesRect);
+            Transform pages = pagesRect.content;
+            for (int i = 0; i < pages.childCount; i++)
+            {
+                pages.GetChild(i).localPosition = new Vector3(i * 1080f, 0f, 0f);
+            }
             TopBarView topBar = homeScreen.GetComponentInChildren<TopBarView>(true);
             SceneData.Set(SceneData.Get<Component>(topBar, "virtualCurrencyBalance"), "balanceType", IxbeLor.UserWallet.Data.CurrencyType.VirtualCurrency);
             SceneData.Set(SceneData.Get<Component>(topBar, "cashBalance"), "balanceType", IxbeLor.UserWallet.Data.CurrencyType.Cash);
@@ -242,6 +265,49 @@ namespace Start
                     Prefab<IxbeLor.HomeScreen.Results.UI.ResultElement>(("textColours", Gradients(4)))
                 });
             }
+        }
+
+        /// <summary>A list of [Serializable] elements the view indexes: each element's references are children of "field N", named after them.</summary>
+        private static void Elements(Component owner, string field, int count)
+        {
+            IList list = SceneData.Get<IList>(owner, field);
+            Type type = list.GetType().GetGenericArguments()[0];
+            for (int i = 0; i < count; i++)
+            {
+                object element = Activator.CreateInstance(type);
+                GameObject parent = Child(owner, field + " " + (i + 1));
+                foreach (System.Reflection.FieldInfo f in type.GetFields())
+                {
+                    GameObject go = Child(parent.transform, f.Name);
+                    f.SetValue(element, f.FieldType == typeof(GameObject) ? go : go.AddComponent(f.FieldType));
+                }
+                list.Add(element);
+            }
+        }
+
+        /// <summary>The currency animation's paths and items, in CurrencyAnimationType order (cash, tokens, xp, quest points).</summary>
+        private static void CurrencyPaths(IxbeLor.CurrencyAnimation.Views.CurrencyAnimationView view)
+        {
+            Type[] steps =
+            {
+                typeof(IxbeLor.Core.UI.CurrencyBalanceController), typeof(IxbeLor.Core.UI.CurrencyBalanceController),
+                typeof(IxbeLor.Core.UI.ProgressionValueAnimationController), typeof(IxbeLor.Quests.UI.QuestsProgressBarView)
+            };
+            SceneData.Set(view, "currencyItems", steps.Select((step, i) => Child(view, "currencyItem " + i).AddComponent<IxbeLor.CurrencyAnimation.UI.CurrencyItemView>()).ToArray());
+            SceneData.Set(view, "animationsData", steps.Select((step, i) =>
+            {
+                GameObject holder = Child(view, "animationData " + i);
+                Component apply = holder.AddComponent(step);
+                if (i < 2)
+                {
+                    SceneData.Set(apply, "balanceType", i == 0 ? IxbeLor.UserWallet.Data.CurrencyType.Cash : IxbeLor.UserWallet.Data.CurrencyType.VirtualCurrency);
+                }
+                IxbeLor.CurrencyAnimation.Views.CurrencyPathAnimationData data = new IxbeLor.CurrencyAnimation.Views.CurrencyPathAnimationData();
+                SceneData.Set(data, "applyStepController", apply);
+                SceneData.Set(data, "particlesParent", holder.GetComponent<RectTransform>());
+                SceneData.Set(data, "icons", Enumerable.Range(0, 5).Select(n => Child(holder.transform, "icon " + n).AddComponent<Image>()).ToArray());
+                return data;
+            }).ToArray());
         }
 
         private static GameObject Child(Component parent, string name)
@@ -278,6 +344,31 @@ namespace Start
             SceneData.Set(deck, "handCardPlacements", Placements(deck, CardPlacementType.Hand_1, 3));
             CardPlacementView deckPlacement = Placement(SceneData.Get<CardPlacementView>(deck, "deckCardPlacement"), CardPlacementType.Deck);
             SceneData.Set(columns, "columnCardPlacements", Placements(columns, CardPlacementType.Column_1, 7));
+            // the layout: foundations in the top row, the hands and the deck at its right, the seven columns below; cards 100 x 140
+            void Lay(Component view, float x, float y, float width, float height)
+            {
+                RectTransform rect = (RectTransform)view.transform;
+                SceneData.Set(view, "rectTransform", rect);
+                rect.localPosition = new Vector3(x, y, 0f);
+                rect.sizeDelta = new Vector2(width, height);
+            }
+            Lay(foundations, 0f, 0f, 1000f, 160f);
+            Lay(deck, 0f, 0f, 1000f, 160f);
+            Lay(columns, 0f, -700f, 1000f, 1000f);
+            foundations.FoundationCardPlacements.Select((placement, i) => (placement, i)).ToList().ForEach(p => Lay(p.placement, -420f + 120f * p.i, 0f, 100f, 140f));
+            SceneData.Get<CardPlacementView[]>(deck, "handCardPlacements").Select((placement, i) => (placement, i)).ToList().ForEach(p => Lay(p.placement, 120f + 30f * p.i, 0f, 100f, 140f));
+            Lay(deckPlacement, 420f, 0f, 100f, 140f);
+            columns.ColumnCardPlacements.Select((placement, i) => (placement, i)).ToList().ForEach(p => Lay(p.placement, -360f + 120f * p.i, 500f, 100f, 140f));
+            Lay(SceneData.Get<CardView>(deckPlacement, "cardViewPrefab"), 0f, 0f, 100f, 140f);
+            SolitaireGameplayScreenView screen = gameplay.GetComponentInChildren<SolitaireGameplayScreenView>(true);
+            GameObject onboarding = SceneData.Get<GameObject>(screen, "onboardingGO");
+            foreach (GameObject step in Enumerable.Range(1, 6).Select(i => SceneData.Get<GameObject>(screen, "onboardingGOStep" + i)))
+            {
+                step.transform.SetParent(onboarding.transform, false);
+                step.SetActive(false);
+            }
+            SceneData.Get<Button>(screen, "onboardingSkipButton").transform.SetParent(onboarding.transform, false);
+            onboarding.SetActive(false);
             BoardView board = gameplay.GetComponentInChildren<BoardView>(true);
             foreach (string speed in new[] { "fromDeckToHandCardSpeedMultiplier", "autoResolveCardSpeedMultiplier", "startAnimationCardSpeedMultiplier", "onClickCardSpeedMultiplier" })
             {
@@ -291,6 +382,27 @@ namespace Start
                 SceneData.Set(faces, "cardFrontImageTextures", Enum.GetValues<CardValue>().Select(value => new Texture2D(2, 2)).ToArray());
                 return faces;
             }).ToArray());
+        }
+
+        /// <summary>The tournament info popup's three podium prizes and colours; the game's leaderboard view and the rows' rank colours.</summary>
+        private static void TournamentPopups(List<GameObject> roots)
+        {
+            IxbeLor.Tournaments.Views.TournamentPlayInfoPopupView playInfo = roots.SelectMany(r => r.GetComponentsInChildren<IxbeLor.Tournaments.Views.TournamentPlayInfoPopupView>(true)).First();
+            SceneData.Set(playInfo, "amountsText", new[] { "firstPlace", "secondPlace", "thirdPlace" }
+                .Select(place => Child(SceneData.Get<GameObject>(playInfo, place).transform, "amountText").AddComponent<TMPro.TextMeshProUGUI>()).ToList());
+            SceneData.Set(playInfo, "colorsForAmounts", Enumerable.Range(0, 2).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToList());
+            SceneData.Set(playInfo, "playButtonSprites", new List<Sprite> { Sprite.Blank("greenButton"), Sprite.Blank("yellowButton") });
+            foreach (SolitaireLeaderboardPopupController leaderboard in roots.SelectMany(r => r.GetComponentsInChildren<SolitaireLeaderboardPopupController>(true)))
+            {
+                Component baseView = SceneData.Get<Component>(leaderboard, "view");
+                GameObject view = SceneData.CreateInactive("view", leaderboard.transform, typeof(SolitaireLeaderboardPopupView));
+                SceneData.Set(leaderboard, "view", view.GetComponent<SolitaireLeaderboardPopupView>());
+                UnityEngine.Object.DestroyImmediate(baseView.gameObject);
+            }
+            foreach (IxbeLor.Leaderboard.UI.LeaderboardItem item in roots.Append(SceneFill.PrefabRoot).SelectMany(r => r.GetComponentsInChildren<IxbeLor.Leaderboard.UI.LeaderboardItem>(true)))
+            {
+                SceneData.Set(item, "textColours", Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray());
+            }
         }
 
         private static CardPlacementView Placement(CardPlacementView placement, CardPlacementType type)

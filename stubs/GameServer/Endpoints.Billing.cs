@@ -223,7 +223,7 @@ namespace GameServerStub
                         OneTimePurchaseToken = request.OneTimePurchaseToken,
                         PaymentSystemType = session.PaymentSystemType,
                         LastUsedAt = DateTime.UtcNow,
-                        MaskedValue = "**** " + request.OneTimePurchaseToken.Substring(Math.Max(0, request.OneTimePurchaseToken.Length - 4)),
+                        MaskedValue = request.OneTimePurchaseToken.Substring(Math.Max(0, request.OneTimePurchaseToken.Length - 4)),
                         CreditCardType = CreditCardType.Visa
                     });
                 }
@@ -251,7 +251,7 @@ namespace GameServerStub
                     var free = session.PaymentSystemType == DepositPaymentSystemType.Free && AllProducts().First(p => p.Id == session.ProductId).Cash == 0;
                     if (!free && !State.PurchasesSucceed)
                     {
-                        throw new ApiError(1002, "The payment was not completed.");
+                        throw new ApiError(402, "The payment was not completed.");
                     }
                     CompletePurchase(call.User, session);
                 }

@@ -19,6 +19,7 @@ using IxbeLor.Tournaments.Data;
 using IxbeLor.TrophyRoyale.Communication;
 using IxbeLor.UserWallet.Data;
 using IxbeLor.VIP.Communication;
+using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using Reward = IxbeLor.Tournaments.Data.Reward;
 
@@ -791,8 +792,13 @@ namespace GameServerStub
             });
         }
 
+        /// <summary>The features' pictures (seed.json names them "/assets/NAME"; answers carry them as this server's URLs): a 1x1 PNG.</summary>
+        private static readonly byte[] AssetPng = Convert.FromBase64String(
+            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+
         private void MapMeta()
         {
+            App.MapGet("/assets/{name}", (string name) => Microsoft.AspNetCore.Http.Results.Bytes(AssetPng, "image/png"));
             MapProgression();
             MapBonuses();
             MapQuests();

@@ -173,6 +173,7 @@ namespace GameServerStub
                         JToken token => token.ToString(Formatting.None),
                         _ => ToJson(result)
                     };
+                    json = json.Replace("\"/assets/", $"\"{http.Request.Scheme}://{http.Request.Host}/assets/");
                     return Results.Content(json, "application/json");
                 }
                 catch (ApiError error)

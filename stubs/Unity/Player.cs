@@ -28,16 +28,17 @@ namespace UnityEngine
         public static Player Current { get; private set; }
 
         /// <summary>
-        /// Paces the frames to the wall clock (about 60 a second). False runs them <see cref="SpeedUp"/> times faster,
-        /// and a frame waits (up to <see cref="NetworkWaitSeconds"/>) while web requests are in flight, so that the
-        /// game's clock does not outrun the network.
+        /// Paces the frames to the wall clock (about 60 a second). False runs them as fast as possible, or
+        /// <see cref="SpeedUp"/> times faster than the wall clock when set; with <see cref="NetworkWaitSeconds"/> set, a
+        /// frame also waits while a web request younger than that is in flight, so the game's clock does not outrun the network.
         /// </summary>
         public bool RealTime { get; set; } = true;
 
-        /// <summary>How many times faster than the wall clock the frames run when not <see cref="RealTime"/>.</summary>
+        /// <summary>How many times faster than the wall clock the frames run when not <see cref="RealTime"/> (0: no limit; default 10).</summary>
         public double SpeedUp { get; set; } = 10;
 
-        public double NetworkWaitSeconds { get; set; } = 5;
+        /// <summary>How long (real seconds) the frames wait for a request's answer when not <see cref="RealTime"/> (0: they do not wait; default 2).</summary>
+        public double NetworkWaitSeconds { get; set; } = 2;
 
         /// <summary>Where the commands' answers go (standard output unless changed).</summary>
         public TextWriter Output { get; set; } = Console.Out;
@@ -126,9 +127,11 @@ namespace UnityEngine
             }
             if (!RealTime)
             {
-                double until = _clock.Elapsed.TotalSeconds + NetworkWaitSeconds;
-                while (Networking.UnityWebRequest.InFlight > 0 && _clock.Elapsed.TotalSeconds < until)
+                // the network's answers come in before the clock moves on (a request older than NetworkWaitSeconds is not waited for)
+                // (work posted to the main thread meanwhile runs, so that nothing the answer needs waits for a frame)
+                while (Networking.UnityWebRequest.HasFreshRequests(NetworkWaitSeconds))
                 {
+                    Runtime.Context.Pump();
                     Thread.Sleep(1);
                 }
             }
@@ -421,14 +424,14 @@ namespace UnityEngine
 
         // ---- finding objects ----
 
-        /// <summary>The active object whose path is PATH or ends with "/PATH"; prefers those with the wanted component.</summary>
+        /// <summary>The active object whose path is PATH or ends with "/PATH" ("Name#N": the Nth of same-named siblings); prefers those with the wanted component.</summary>
         public GameObject Find(string path, Func<GameObject, bool> prefer = null)
         {
             path = (path ?? "").Trim().Trim('/');
             List<GameObject> matches = Runtime.AllGameObjects().Where(g => g.activeInHierarchy)
                 .Where(g =>
                 {
-                    string full = g.transform.GetPath();
+                    string full = path.Contains('#') ? IndexedPath(g.transform) : g.transform.GetPath();
                     return full == path || full.EndsWith("/" + path);
                 }).ToList();
             if (matches.Count > 1 && prefer != null)
@@ -453,6 +456,19 @@ namespace UnityEngine
                 throw new InvalidOperationException("no active object at " + path);
             }
             return matches[0];
+        }
+
+        /// <summary>The path where a name shared by siblings carries its place among them: "Item#2" is the second "Item".</summary>
+        private static string IndexedPath(Transform t)
+        {
+            string name = t.name;
+            if (t.parent != null)
+            {
+                List<Transform> same = t.parent.Cast<Transform>().Where(c => c.name == t.name).ToList();
+                name += same.Count > 1 ? "#" + (same.IndexOf(t) + 1) : "";
+                return IndexedPath(t.parent) + "/" + name;
+            }
+            return name;
         }
 
         private static PointerEventData Pointer(GameObject target)
@@ -619,11 +635,14 @@ namespace UnityEngine
             Application.Quit(Application.ExitCode);
         }
 
-        /// <summary>OnApplicationQuit, Application.quitting, then every object destroyed; returns the exit code.</summary>
+        /// <summary>OnApplicationQuit, Application.quitting (not after a crash), then every object destroyed; returns the exit code.</summary>
         public int Shutdown()
         {
-            Runtime.Broadcast("OnApplicationQuit", null);
-            Application.RaiseQuitting();
+            if (!Application.Crashed)
+            {
+                Runtime.Broadcast("OnApplicationQuit", null);
+                Application.RaiseQuitting();
+            }
             Runtime.DestroyAll();
             Runtime.Context.Pump();
             Output.Flush();

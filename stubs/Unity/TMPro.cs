@@ -457,16 +457,6 @@ namespace TMPro
         }
     }
 
-    public class TextMeshPro : TMP_Text
-    {
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-    }
-
-    public class TMP_SubMeshUI : MaskableGraphic
-    {
-    }
-
     public static class TMP_TextUtilities
     {
         /// <summary>No glyph layout here: a point inside the text's rect hits its first link.</summary>
@@ -1160,10 +1150,5 @@ namespace TMPro
             base.Start();
             RefreshShownValue();
         }
-    }
-
-    public static class TMP_Settings
-    {
-        public static TMP_FontAsset defaultFontAsset => null;
     }
 }

@@ -1,8 +1,11 @@
 // Stand-in for the Unity engine's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy,
 // AndroidJNI, AndroidJNIHelper). There is no Java here: objects keep the fields set on them, calls are
 // recorded in AndroidJavaObject.Calls and answer the default value (an empty object for object results).
+// A plugin's Java class that a stand-in replaces (stubs/Sdks) is the loaded C# class of the same full name:
+// calls on it go to that class's method of the same name.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -19,14 +22,22 @@ namespace UnityEngine
         /// <summary>Every call made on a Java object: "class.method".</summary>
         public static List<string> Calls { get; } = new List<string>();
 
+        private readonly object _standIn;
+
         public AndroidJavaObject(string className, params object[] args)
         {
             ClassName = className;
+            Type standIn = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
+            _standIn = standIn != null ? Activator.CreateInstance(standIn) : null;
         }
 
         public string ClassName { get; }
 
-        public void Call(string methodName, params object[] args) => Calls.Add(ClassName + "." + methodName);
+        public void Call(string methodName, params object[] args)
+        {
+            Calls.Add(ClassName + "." + methodName);
+            _standIn?.GetType().GetMethod(methodName)?.Invoke(_standIn, args);
+        }
 
         public T Call<T>(string methodName, params object[] args)
         {

@@ -298,8 +298,18 @@ namespace UnityEngine
             ExitCode = exitCode;
         }
 
+        /// <summary>Set by a forced crash (Diagnostics.Utils.ForceCrash): the process ends without the quit messages.</summary>
+        public static bool Crashed { get; private set; }
+
+        internal static void Crash(int exitCode)
+        {
+            Crashed = true;
+            Quit(exitCode);
+        }
+
         internal static void ResetQuit()
         {
+            Crashed = false;
             QuitRequested = false;
         }
 
@@ -447,12 +457,6 @@ namespace UnityEngine
         public static bool autorotateToLandscapeRight { get; set; }
     }
 
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
-    }
-
     public enum DeviceType
     {
         Unknown = 0,
@@ -471,13 +475,6 @@ namespace UnityEngine
         public static int systemMemorySize => 4096;
         public static string graphicsDeviceName => "stand-in";
         public static bool supportsVibration => true;
-    }
-
-    public static class Handheld
-    {
-        public static void Vibrate()
-        {
-        }
     }
 
     public static class GUIUtility

@@ -81,7 +81,10 @@ namespace UnityEngine
                 }
                 if (!more)
                 {
-                    _stack.Pop();
+                    if (!IsDone) // a routine may stop its own coroutine (StopAllCoroutines) in its last step
+                    {
+                        _stack.Pop();
+                    }
                     continue;
                 }
                 object y = top.Current;
@@ -117,10 +120,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -132,59 +131,6 @@ namespace UnityEngine
         public virtual void Reset()
         {
         }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float _until = -1f;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (_until < 0f)
-                {
-                    _until = Time.realtimeSinceStartup + waitTime;
-                }
-                bool waiting = Time.realtimeSinceStartup < _until;
-                if (!waiting)
-                {
-                    _until = -1f;
-                }
-                return waiting;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
     }
 
     /// <summary>An operation that completes later (on the main thread); yieldable in a coroutine and awaitable.</summary>

@@ -222,14 +222,6 @@ namespace UnityEngine.EventSystems
             Middle = 2
         }
 
-        public enum FramePressState
-        {
-            Pressed = 0,
-            Released = 1,
-            PressedAndReleased = 2,
-            NotChanged = 3
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
             eligibleForClick = false;
@@ -292,10 +284,6 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    public class StandaloneInputModule : BaseInputModule
-    {
-    }
-
     public abstract class BaseRaycaster : UIBehaviour
     {
         public virtual Camera eventCamera => null;
@@ -303,10 +291,6 @@ namespace UnityEngine.EventSystems
         public virtual void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
         }
-    }
-
-    public class PhysicsRaycaster : BaseRaycaster
-    {
     }
 
     public class EventSystem : UIBehaviour
@@ -448,13 +432,6 @@ namespace UnityEngine.EventSystems
                 }
             }
             return null;
-        }
-    }
-
-    public class EventTrigger : MonoBehaviour, IPointerClickHandler
-    {
-        public void OnPointerClick(PointerEventData eventData)
-        {
         }
     }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -73,31 +71,6 @@ namespace UnityEngine.Events
             foreach (UnityAction<T0> call in Listeners.ToArray())
             {
                 call(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        [NonSerialized]
-        private List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
-
-        private List<UnityAction<T0, T1>> Listeners => _listeners ??= new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call) => Listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0, T1> call) => Listeners.Remove(call);
-
-        public override void RemoveAllListeners() => Listeners.Clear();
-
-        public override int ListenerCount => Listeners.Count;
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (UnityAction<T0, T1> call in Listeners.ToArray())
-            {
-                call(arg0, arg1);
             }
         }
     }

@@ -128,13 +128,6 @@ namespace UnityEngine
         public byte[] EncodeToJPG() => new byte[0];
     }
 
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data) => tex.LoadImage(data);
-
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodeToPNG();
-    }
-
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth)
@@ -408,12 +401,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-    }
-
     public struct SortingLayer
     {
         private static readonly List<string> Layers = new List<string> { "Default" };
@@ -578,10 +565,6 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-    }
-
-    public class AnimatorOverrideController : RuntimeAnimatorController
-    {
     }
 
     /// <summary>
@@ -1149,10 +1132,6 @@ namespace UnityEngine
         public bool IsAlive(bool withChildren) => isPlaying;
     }
 
-    public sealed class ParticleSystemRenderer : Renderer
-    {
-    }
-
     // ---- Audio ----
 
     public sealed class AudioClip : Object
@@ -1203,11 +1182,5 @@ namespace UnityEngine
         public void Pause() => isPlaying = false;
 
         public void UnPause() => isPlaying = clip != null;
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -129,46 +129,6 @@ namespace UnityEngine.Networking
         public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
-    public sealed class DownloadHandlerTexture : DownloadHandler
-    {
-        public DownloadHandlerTexture()
-        {
-        }
-
-        public DownloadHandlerTexture(bool readable)
-        {
-        }
-
-        public Texture2D texture { get; private set; }
-
-        internal override void Receive(byte[] bytes)
-        {
-            base.Receive(bytes);
-            texture = new Texture2D(2, 2);
-            texture.LoadImage(bytes);
-        }
-
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
-    }
-
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        private readonly string _path;
-
-        public DownloadHandlerFile(string path)
-        {
-            _path = path;
-        }
-
-        public bool removeFileOnAbort { get; set; }
-
-        internal override void Receive(byte[] bytes)
-        {
-            base.Receive(bytes);
-            System.IO.File.WriteAllBytes(_path, _data);
-        }
-    }
-
     public class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
@@ -228,6 +188,16 @@ namespace UnityEngine.Networking
 
         /// <summary>Requests sent whose answer has not come in yet (the player waits for them when it runs faster than real time).</summary>
         public static int InFlight => Volatile.Read(ref _inFlight);
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<UnityWebRequest, long> Pending =
+            new System.Collections.Concurrent.ConcurrentDictionary<UnityWebRequest, long>();
+
+        /// <summary>True while a request sent less than <paramref name="maxAgeSeconds"/> ago (real time) waits for its answer.</summary>
+        public static bool HasFreshRequests(double maxAgeSeconds)
+        {
+            long now = System.Diagnostics.Stopwatch.GetTimestamp();
+            return Pending.Values.Any(start => (now - start) / (double)System.Diagnostics.Stopwatch.Frequency < maxAgeSeconds);
+        }
 
         private readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -438,6 +408,7 @@ namespace UnityEngine.Networking
                 return _operation;
             }
             Interlocked.Increment(ref _inFlight);
+            Pending[this] = System.Diagnostics.Stopwatch.GetTimestamp();
             Task.Run(async () =>
             {
                 Result r;
@@ -481,6 +452,7 @@ namespace UnityEngine.Networking
                     err = e.Message;
                 }
                 context.Post(_ => Finish(r, code, err, bytes, headers), null);
+                Pending.TryRemove(this, out _);
                 Interlocked.Decrement(ref _inFlight);
             });
             return _operation;
@@ -550,13 +522,6 @@ namespace UnityEngine.Networking
                 uploadHandler?.Dispose();
             }
         }
-    }
-
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(), null);
-
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
     }
 }
 

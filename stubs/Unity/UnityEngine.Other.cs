@@ -167,13 +167,6 @@ namespace UnityEngine.Rendering
         GreaterEqual = 7,
         Always = 8
     }
-
-    public class SortingGroup : Behaviour
-    {
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingOrder { get; set; }
-    }
 }
 
 namespace UnityEngine.Diagnostics
@@ -189,11 +182,11 @@ namespace UnityEngine.Diagnostics
 
     public static class Utils
     {
-        /// <summary>The app crashes: logged, and the application quits with a failure code.</summary>
+        /// <summary>The app crashes: logged, and the process ends after this frame with the abort code, without the quit messages.</summary>
         public static void ForceCrash(ForcedCrashCategory crashCategory)
         {
             Debug.LogError("ForceCrash: " + crashCategory);
-            Application.Quit(134);
+            Application.Crash(134);
         }
 
         public static void NativeAssert(string message) => Debug.LogAssertion(message);

@@ -42,12 +42,16 @@ namespace UnityEngine
 
         public static Thread MainThread { get; private set; }
 
-        public static MainThreadContext Context { get; }
+        public static MainThreadContext Context { get; private set; }
 
-        /// <summary>Makes the calling thread the main thread (installs the SynchronizationContext on it).</summary>
+        /// <summary>
+        /// Makes the calling thread the main thread (installs the SynchronizationContext on it). A new program start gets a
+        /// new context: work a previous program left pending (in the same process) does not run in this one.
+        /// </summary>
         public static void Init()
         {
             MainThread = Thread.CurrentThread;
+            Context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(Context);
         }
 

@@ -187,13 +187,6 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic, ILayoutElement
     {
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3
-        }
 
         public enum FillMethod
         {
@@ -202,42 +195,6 @@ namespace UnityEngine.UI
             Radial90 = 2,
             Radial180 = 3,
             Radial360 = 4
-        }
-
-        public enum OriginHorizontal
-        {
-            Left = 0,
-            Right = 1
-        }
-
-        public enum OriginVertical
-        {
-            Bottom = 0,
-            Top = 1
-        }
-
-        public enum Origin90
-        {
-            BottomLeft = 0,
-            TopLeft = 1,
-            TopRight = 2,
-            BottomRight = 3
-        }
-
-        public enum Origin180
-        {
-            Bottom = 0,
-            Left = 1,
-            Top = 2,
-            Right = 3
-        }
-
-        public enum Origin360
-        {
-            Bottom = 0,
-            Right = 1,
-            Top = 2,
-            Left = 3
         }
 
         [SerializeField]
@@ -1533,37 +1490,6 @@ namespace UnityEngine.UI
     {
     }
 
-    public class GridLayoutGroup : LayoutGroup
-    {
-        public enum Corner
-        {
-            UpperLeft = 0,
-            UpperRight = 1,
-            LowerLeft = 2,
-            LowerRight = 3
-        }
-
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
-        public enum Constraint
-        {
-            Flexible = 0,
-            FixedColumnCount = 1,
-            FixedRowCount = 2
-        }
-
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-        public Vector2 spacing { get; set; }
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
-    }
-
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
         public enum FitMode
@@ -1591,102 +1517,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
-    {
-        public enum AspectMode
-        {
-            None = 0,
-            WidthControlsHeight = 1,
-            HeightControlsWidth = 2,
-            FitInParent = 3,
-            EnvelopeParent = 4
-        }
-
-        public AspectMode aspectMode { get; set; }
-        public float aspectRatio { get; set; } = 1f;
-
-        public virtual void SetLayoutHorizontal()
-        {
-        }
-
-        public virtual void SetLayoutVertical()
-        {
-        }
-    }
-
-    public class LayoutElement : UIBehaviour, ILayoutElement
-    {
-        public virtual bool ignoreLayout { get; set; }
-        public virtual float minWidth { get; set; } = -1f;
-        public virtual float minHeight { get; set; } = -1f;
-        public virtual float preferredWidth { get; set; } = -1f;
-        public virtual float preferredHeight { get; set; } = -1f;
-        public virtual float flexibleWidth { get; set; } = -1f;
-        public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
-
-        public virtual void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public virtual void CalculateLayoutInputVertical()
-        {
-        }
-    }
-
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-        }
-
-        public static void MarkLayoutForRebuild(RectTransform rect)
-        {
-        }
-    }
-
-    public static class LayoutUtility
-    {
-        public static float GetPreferredWidth(RectTransform rect) => rect.sizeDelta.x;
-        public static float GetPreferredHeight(RectTransform rect) => rect.sizeDelta.y;
-        public static float GetMinWidth(RectTransform rect) => 0f;
-        public static float GetMinHeight(RectTransform rect) => 0f;
-    }
-
-    public class Mask : UIBehaviour
-    {
-        public bool showMaskGraphic { get; set; } = true;
-        public RectTransform rectTransform => (RectTransform)transform;
-        public Graphic graphic => GetComponent<Graphic>();
-    }
-
-    public class RectMask2D : UIBehaviour, IClippable
-    {
-        public Vector4 padding { get; set; }
-        public Vector2Int softness { get; set; }
-        public RectTransform rectTransform => (RectTransform)transform;
-
-        public void RecalculateClipping()
-        {
-        }
-    }
-
-    public abstract class BaseMeshEffect : UIBehaviour
-    {
-        protected Graphic graphic => GetComponent<Graphic>();
-    }
-
-    public class Shadow : BaseMeshEffect
-    {
-        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
-    }
-
-    public class Outline : Shadow
-    {
-    }
-
     public class GraphicRaycaster : BaseRaycaster
     {
         public enum BlockingObjects
@@ -1699,30 +1529,6 @@ namespace UnityEngine.UI
 
         public bool ignoreReversedGraphics { get; set; } = true;
         public BlockingObjects blockingObjects { get; set; }
-    }
-
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode
-        {
-            ConstantPixelSize = 0,
-            ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2
-        }
-
-        public enum ScreenMatchMode
-        {
-            MatchWidthOrHeight = 0,
-            Expand = 1,
-            Shrink = 2
-        }
-
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(1080f, 1920f);
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
     }
 }
 

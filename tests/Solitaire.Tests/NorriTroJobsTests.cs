@@ -11,6 +11,8 @@ namespace Solitaire.Tests
     {
         private const string Debug = "DebugScreenController/view/";
 
+        private const string Display = "GameManager/testGameplayDisplayController/";
+
         private static TestGame Start()
         {
             TestGame game = new TestGame("NorriTro");
@@ -23,6 +25,17 @@ namespace Solitaire.Tests
             game.Do("click " + Debug + "SignUpButton");
             game.Do("click SignUpPopupController/view/applyButton");
             Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains("SignUpPopupController"), 15), game.Screen());
+        }
+
+        /// <summary>Home from the debug screen, then "play" on the tournament named so: the test gameplay display opens.</summary>
+        private static TournamentRun Join(TestGame game, string tournament = "Free Roll")
+        {
+            game.Do("click " + Debug + "HomeButton");
+            string[] names = game.WaitFor("tournamentNameText: \"" + tournament + "\"").Split('\n').Where(l => l.Contains("/tournamentNameText: ")).ToArray();
+            int item = System.Array.FindIndex(names, l => l.EndsWith("\"" + tournament + "\"")) + 1;
+            game.Do($"click TournamentItemController(Clone)#{item}/playButton");
+            game.WaitFor(Display + "timerText");
+            return Assert.Single(Assert.Single(game.Server.State.Users.Values).Tournaments);
         }
 
         [Fact]
@@ -44,7 +57,7 @@ namespace Solitaire.Tests
         }
 
         [Fact]
-        public void RegisterAndHomeAskASignedOutUserToAuthorizeFirst()
+        public void RegisterAsksASignedOutUserToAuthorizeFirstThenRegistersTheGuest()
         {
             using TestGame game = Start();
             game.Do("click " + Debug + "RegisterButton");
@@ -54,9 +67,75 @@ namespace Solitaire.Tests
 
             SignUp(game);
             game.Do("click " + Debug + "RegisterButton");
-            game.WaitFor("RegistrationPopupController/view/sendCodeButton");
-            game.Do("click RegistrationPopupController/view/closeButton");
-            Assert.DoesNotContain("RegistrationPopupController", game.Screen());
+            const string Reg = "RegistrationPopupController/view/";
+            game.WaitFor(Reg + "sendCodeButton");
+            foreach ((string field, string text) in new[] { ("firstName", "Nora"), ("lastName", "Tro"), ("email", "nora@example.com"), ("phone", "2025550190"), ("zipCode", "10001") })
+            {
+                game.Do($"type {Reg}{field}InputField {text}");
+            }
+            game.Do($"select {Reg}yearDropDown 30");
+            game.Do($"select {Reg}monthDropDown 2");
+            game.Do($"select {Reg}dayDropDown 9");
+            game.Do($"click {Reg}sendCodeButton");
+            Assert.True(game.Player.WaitUntil(() => game.Server.State.SmsCodes.ContainsKey("+12025550190"), 5), game.Screen());
+            game.Do($"type {Reg}codeInputField {game.Server.State.SmsCodes["+12025550190"]}");
+            Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains(Reg), 10), game.Screen());
+            User user = Assert.Single(game.Server.State.Users.Values);
+            Assert.True(user.IsRegistered);
+            Assert.Equal(("Nora", "+12025550190"), (user.FirstName, user.Phone));
+        }
+
+        [Fact]
+        public void ATournamentJoinedFromHomeOpensTheTestDisplayWhoseScoreReachesTheServer()
+        {
+            using TestGame game = Start();
+            SignUp(game);
+            TournamentRun run = Join(game);
+            Assert.Contains(Display + "currentScoreText: \"0\"", game.Screen());
+
+            game.Do("type " + Display + "scoreAmountInputField 57");
+            game.Do("click " + Display + "AddOnePointButton");
+            Assert.True(game.Player.WaitUntil(() => run.Score == 1, 5));
+            game.Do("click " + Display + "SubmitButton");
+            game.WaitFor("LeaderboardPopupController/view/currentUserItem/scoreText: \"57\"");
+            Assert.True(run.Submitted);
+            Assert.Equal(57, run.Score);
+            Assert.Contains("LeaderboardPopupController/view/eventTitle: \"Free Roll\"", game.Screen());
+            Assert.DoesNotContain(Display, game.Screen());
+        }
+
+        [Fact]
+        public void SubmitWithoutATypedScoreSubmitsNothing()
+        {
+            using TestGame game = Start();
+            SignUp(game);
+            TournamentRun run = Join(game);
+            game.Do("click " + Display + "SubmitButton");
+            game.Do("wait 2");
+            Assert.False(run.Submitted);
+            Assert.Contains(Display + "SubmitButton", game.Screen());
+            Assert.DoesNotContain("LeaderboardPopupController", game.Screen());
+        }
+
+        [Fact]
+        public void AGameLeftOpenIsRestoredAtStartInTheTestDisplay()
+        {
+            using TestGame game = Start();
+            SignUp(game);
+            TournamentRun run = Join(game);
+            game.Do("click " + Display + "AddOnePointButton");
+            Assert.True(game.Player.WaitUntil(() => run.Score == 1, 5));
+
+            game.Restart();
+            string screen = game.WaitFor(Display + "timerText");
+            Assert.Contains(Display + "currentScoreText: \"1\"", screen);
+            Assert.DoesNotContain("DebugScreenController/view", screen);
+            game.Do("type " + Display + "scoreAmountInputField 30");
+            game.Do("click " + Display + "SubmitButton");
+            game.WaitFor("LeaderboardPopupController/view/currentUserItem/scoreText: \"30\"");
+            Assert.True(run.Submitted);
+            Assert.Equal(30, run.Score);
+            Assert.Single(Assert.Single(game.Server.State.Users.Values).Tournaments);
         }
 
         [Fact]
@@ -73,8 +152,9 @@ namespace Solitaire.Tests
         {
             using TestGame game = Start();
             game.Do("click " + Debug + "CrashAppButton");
+            Assert.True(Application.Crashed);
             Assert.True(Application.QuitRequested);
-            Assert.Equal(134, Application.ExitCode);
+            Assert.Equal(134, game.Player.Shutdown());
         }
 
         [Fact]
@@ -82,7 +162,7 @@ namespace Solitaire.Tests
         {
             using TestGame game = Start();
             GameServer other = GameServer.Create("http://127.0.0.1:0");
-            other.StartAsync().GetAwaiter().GetResult();
+            System.Threading.Tasks.Task.Run(() => other.StartAsync()).GetAwaiter().GetResult();
             try
             {
                 void Apply(string url)
@@ -112,7 +192,7 @@ namespace Solitaire.Tests
             }
             finally
             {
-                other.StopAsync().GetAwaiter().GetResult();
+                System.Threading.Tasks.Task.Run(() => other.StopAsync()).GetAwaiter().GetResult();
             }
         }
     }

@@ -22,7 +22,8 @@ namespace Solitaire.Tests
         public TestGame(string scene = "Solitaire", string dataPath = null)
         {
             Server = GameServer.Create("http://127.0.0.1:0");
-            Server.StartAsync().GetAwaiter().GetResult();
+            // Off the player's main-thread context: the server's own awaits must not wait for a frame.
+            System.Threading.Tasks.Task.Run(() => Server.StartAsync()).GetAwaiter().GetResult();
             Start.Scene.ServerUrl = Server.Url.TrimEnd('/');
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "solitaire-tests", Path.GetRandomFileName());
             _scene = scene;
@@ -68,7 +69,7 @@ namespace Solitaire.Tests
             Player.Quit();
             Player.Shutdown();
             Player.Reset();
-            Server.StopAsync().GetAwaiter().GetResult();
+            System.Threading.Tasks.Task.Run(() => Server.StopAsync()).GetAwaiter().GetResult();
         }
 
         /// <summary>The SDK's LazySingleton managers live for the process; a new program start begins without them.</summary>

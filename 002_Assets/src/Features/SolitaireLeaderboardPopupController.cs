@@ -40,7 +40,15 @@ namespace Features.Leaderboard
             Close();
             
             Intent.OnCollect?.Invoke();
-            base.OnCollectClicked();
+            switch (Intent.TournamentId)
+            {
+                case "TutorialTournament":
+                case "WelcomeTournament":
+                    break;
+                default:
+                    base.OnCollectClicked();
+                    break;
+            }
         }
 
         private async Task TryToShowStarterPack()

@@ -40,7 +40,7 @@ namespace IxbeLor.CurrencyAnimation.Controllers
 
         private void OnSkipAnimation()
         {
-            
+            _localCts?.Cancel();
         }
 
         private CancellationToken Ct => _linkedCts.Token;

@@ -41,7 +41,7 @@ namespace Managers
                     string mainText = error.Message;
                     MonoSingleton<Analytics>.Instance.LogEvent("viewed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
 
-                    GameplayPopupNavManager.Instance.ShowInfoPopup("Error", error.Message, "Continue", null, false, () =>
+                    GameplayPopupNavManager.Instance.ShowInfoPopup("Error", error.Message, "Continue", closeAction, false, () =>
                     {
                         MonoSingleton<Analytics>.Instance.LogEvent("closed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
                         closeAction?.Invoke();
@@ -53,7 +53,7 @@ namespace Managers
                     string mainText = error.Message;
                     MonoSingleton<Analytics>.Instance.LogEvent("viewed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
 
-                    GameplayPopupNavManager.Instance.ShowInfoPopup("Oops...", error.Message, "Continue", null, false, () =>
+                    GameplayPopupNavManager.Instance.ShowInfoPopup("Oops...", error.Message, "Continue", closeAction, false, () =>
                     {
                         MonoSingleton<Analytics>.Instance.LogEvent("closed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
                         closeAction?.Invoke();
@@ -66,7 +66,7 @@ namespace Managers
                     string mainText = error.Message;
                     MonoSingleton<Analytics>.Instance.LogEvent("viewed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
 
-                    GameplayPopupNavManager.Instance.ShowInfoPopup("Location", error.Message, "Continue", null, false, () =>
+                    GameplayPopupNavManager.Instance.ShowInfoPopup("Location", error.Message, "Continue", closeAction, false, () =>
                     {
                         MonoSingleton<Analytics>.Instance.LogEvent("closed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
                         closeAction?.Invoke();
@@ -79,7 +79,7 @@ namespace Managers
                     string mainText = error.Message;
                     MonoSingleton<Analytics>.Instance.LogEvent("viewed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
 
-                    GameplayPopupNavManager.Instance.ShowInfoPopup("Error", error.Message, "Got it", null, false, () =>
+                    GameplayPopupNavManager.Instance.ShowInfoPopup("Error", error.Message, "Got it", closeAction, false, () =>
                     {
                         MonoSingleton<Analytics>.Instance.LogEvent("closed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
                         closeAction?.Invoke();
@@ -114,7 +114,7 @@ namespace Managers
             HandleError(error, () =>
             {
                 tcs.TrySetResult(true);
-            }, null, sourceForEvents);
+            }, () => tcs.TrySetResult(false), sourceForEvents);
             bool success = await tcs.Task;
             return success ? await taskToRetry() : null;
         }
@@ -126,7 +126,7 @@ namespace Managers
             HandleError(error, () =>
             {
                 tcs.TrySetResult(true);
-            }, null, sourceForEvents);
+            }, () => tcs.TrySetResult(false), sourceForEvents);
             bool success = await tcs.Task;
             return success && await taskToRetry();
         }

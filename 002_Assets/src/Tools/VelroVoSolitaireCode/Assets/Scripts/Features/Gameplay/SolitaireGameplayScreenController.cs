@@ -6,6 +6,7 @@ using Features.Gameplay.Data;
 using Managers;
 using Features.GameplayFinalScore;
 using Features.GameplayHowToPlay;
+using Features.GameplayOnboarding;
 using Features.GameplaySettings;
 using Features.GameplaySubmit;
 using Features.Leaderboard;
@@ -422,7 +423,12 @@ namespace Features.Gameplay{
                 ClaimReward = true,
                 ParentTcs = Intent.ParentTcs,
                 IsPostTournament = true,
-                CurrentPlayerAmount = 5
+                CurrentPlayerAmount = 5,
+                OnCollect = () =>
+                {
+                    LazySingleton<SolitaireOnboardingManager>.Instance.FinishTutorialTournament();
+                    PopupNavManager.Instance.ShowPopup<GameplayWelcomeTournamentOnboardingPopupController>();
+                }
             });
             Close();
         }
@@ -449,7 +455,8 @@ namespace Features.Gameplay{
                 ClaimReward = true,
                 ParentTcs = Intent.ParentTcs,
                 IsPostTournament = true,
-                CurrentPlayerAmount = 5
+                CurrentPlayerAmount = 5,
+                OnCollect = LazySingleton<SolitaireOnboardingManager>.Instance.FinishWelcomeTournament
             });
             Close();
         }
