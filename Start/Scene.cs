@@ -213,11 +213,17 @@ namespace Start
                 SceneData.Get<GameObject>(card, "stampPrefab").AddComponent<IxbeLor.Stamps.UI.StampItem>();
             });
             TournamentPopups(roots);
+            // the rate-us popup's five stars
+            All<IxbeLor.RateUs.Views.RateUsPopupView>().ToList().ForEach(rateUs => SceneData.Set(rateUs, "stars", Enumerable.Range(1, 5)
+                .Select(i => Child(SceneData.Get<GameObject>(rateUs, "starsPopup").transform, "star" + i).AddComponent<IxbeLor.RateUs.UI.StarElement>()).ToArray()));
             // the help popup's ticket categories (the ticket's subject)
             All<HelpPopupView>().ToList().ForEach(help => SceneData.Get<TMPro.TMP_Dropdown>(help, "categoryDropdown")
                 .AddOptions(new List<string> { "Account", "Payments and withdrawals", "Tournaments", "Other" }));
             Elements(All<IxbeLor.DailyReward.Views.DailyRewardPopupView>().First(), "days", 6);
             CurrencyPaths(All<IxbeLor.CurrencyAnimation.Views.CurrencyAnimationView>().First());
+            // the trophy royale rows' text colours: white, gold, silver, bronze
+            All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>().Concat(SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>(true)).ToList().ForEach(item => SceneData.Set(item, "textColours",
+                Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray()));
             ChooseAvatarPopupView chooseAvatar = All<ChooseAvatarPopupView>().First();
             List<Button> avatars = Resources.Load<AvatarImagesContainer>("AvatarImages").AvatarElements
                 .Select(avatar => Child(chooseAvatar, avatar.Name).AddComponent<Button>()).ToList();
@@ -384,7 +390,7 @@ namespace Start
             }).ToArray());
         }
 
-        /// <summary>The tournament info popup's three podium prizes and colours; the game's leaderboard view and the rows' rank colours.</summary>
+        /// <summary>The tournament info popup's three podium prizes and colours; the four How to play pages; the game's leaderboard view and the rows' rank colours.</summary>
         private static void TournamentPopups(List<GameObject> roots)
         {
             IxbeLor.Tournaments.Views.TournamentPlayInfoPopupView playInfo = roots.SelectMany(r => r.GetComponentsInChildren<IxbeLor.Tournaments.Views.TournamentPlayInfoPopupView>(true)).First();
@@ -392,6 +398,10 @@ namespace Start
                 .Select(place => Child(SceneData.Get<GameObject>(playInfo, place).transform, "amountText").AddComponent<TMPro.TextMeshProUGUI>()).ToList());
             SceneData.Set(playInfo, "colorsForAmounts", Enumerable.Range(0, 2).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToList());
             SceneData.Set(playInfo, "playButtonSprites", new List<Sprite> { Sprite.Blank("greenButton"), Sprite.Blank("yellowButton") });
+            foreach (GamePlayHowToPlayPopupView howToPlay in roots.SelectMany(r => r.GetComponentsInChildren<GamePlayHowToPlayPopupView>(true)))
+            {
+                SceneData.Set(howToPlay, "stepGameObjects", Enumerable.Range(1, 4).Select(i => Child(howToPlay, "step" + i)).ToList());
+            }
             foreach (SolitaireLeaderboardPopupController leaderboard in roots.SelectMany(r => r.GetComponentsInChildren<SolitaireLeaderboardPopupController>(true)))
             {
                 Component baseView = SceneData.Get<Component>(leaderboard, "view");

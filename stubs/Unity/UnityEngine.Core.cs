@@ -162,32 +162,6 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
-    public enum SystemLanguage
-    {
-        English = 10,
-        Unknown = 43
-    }
-
     public static class Application
     {
         private static string _persistentDataPath;
@@ -218,8 +192,6 @@ namespace UnityEngine
 
         public static bool isFocused { get; private set; } = true;
 
-        public static RuntimePlatform platform => RuntimePlatform.Android;
-
         public static string version { get; set; } = "1.0.0";
 
         public static string identifier { get; set; } = "com.solitaire.game";
@@ -235,10 +207,6 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
 
         public static bool runInBackground { get; set; }
-
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static string dataPath => AppContext.BaseDirectory;
 
@@ -425,44 +393,18 @@ namespace UnityEngine
         internal static void LevelLoaded() => _levelLoadTime = time;
     }
 
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
-    }
-
-    public struct Resolution
-    {
-        public int width;
-        public int height;
-        public int refreshRate;
-    }
-
     public static class Screen
     {
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;
         public static float dpi => 440f;
         public static Rect safeArea => new Rect(0f, 0f, width, height);
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static bool fullScreen { get; set; } = true;
         public static int sleepTimeout { get; set; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static bool autorotateToPortrait { get; set; }
         public static bool autorotateToPortraitUpsideDown { get; set; }
         public static bool autorotateToLandscapeLeft { get; set; }
         public static bool autorotateToLandscapeRight { get; set; }
-    }
-
-    public enum DeviceType
-    {
-        Unknown = 0,
-        Handheld = 1,
-        Console = 2,
-        Desktop = 3
     }
 
     public static class SystemInfo
@@ -471,7 +413,6 @@ namespace UnityEngine
         public static string deviceName => "stand-in";
         public static string operatingSystem => "Android OS 13 / API-33 (stand-in)";
         public static string deviceUniqueIdentifier { get; set; } = "00000000-stand-in-device";
-        public static DeviceType deviceType => DeviceType.Handheld;
         public static int systemMemorySize => 4096;
         public static string graphicsDeviceName => "stand-in";
         public static bool supportsVibration => true;
@@ -872,16 +813,6 @@ namespace UnityEngine
         public int tapCount { get; set; }
     }
 
-    public enum KeyCode
-    {
-        None = 0,
-        Backspace = 8,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Mouse0 = 323
-    }
-
     public static class Input
     {
         private static readonly List<Touch> Touches = new List<Touch>();
@@ -901,9 +832,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
         public static bool anyKeyDown => false;
 
         /// <summary>The touches of the current frame (the player sets them).</summary>

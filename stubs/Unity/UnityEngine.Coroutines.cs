@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's coroutines and yield instructions (Coroutine, YieldInstruction,
-// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitUntil, WaitWhile, CustomYieldInstruction,
+// WaitForSeconds, WaitForEndOfFrame, CustomYieldInstruction,
 // AsyncOperation, ResourceRequest).
 using System;
 using System.Collections;

@@ -489,16 +489,8 @@ namespace UnityEngine
         public Vector3 ViewportToWorldPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
     }
 
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
@@ -655,13 +647,6 @@ namespace UnityEngine
         public int nameHash => Animator.StringToHash(name);
     }
 
-    public enum AnimatorUpdateMode
-    {
-        Normal = 0,
-        AnimatePhysics = 1,
-        UnscaledTime = 2
-    }
-
     public enum AnimatorCullingMode
     {
         AlwaysAnimate = 0,
@@ -681,7 +666,6 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public bool keepAnimatorStateOnDisable { get; set; }
         public bool isInitialized => gameObject != null && gameObject.activeInHierarchy;
@@ -864,12 +848,6 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
     }
 
-    public enum PlayMode
-    {
-        StopSameLayer = 0,
-        StopAll = 4
-    }
-
     /// <summary>The legacy Animation component: clips by name; playing one ends at once.</summary>
     public sealed class Animation : Behaviour, IEnumerable
     {
@@ -923,10 +901,6 @@ namespace UnityEngine
             state.time = state.length;
             return true;
         }
-
-        public bool Play(PlayMode mode) => Play();
-
-        public bool Play(string animation, PlayMode mode) => Play(animation);
 
         public void CrossFade(string animation) => Play(animation);
 

@@ -150,15 +150,6 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class CertificateHandler : IDisposable
-    {
-        protected virtual bool ValidateCertificate(byte[] certificateData) => true;
-
-        public void Dispose()
-        {
-        }
-    }
-
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
@@ -258,8 +249,6 @@ namespace UnityEngine.Networking
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
-
-        public CertificateHandler certificateHandler { get; set; }
 
         public DownloadHandler downloadHandler { get; set; }
 

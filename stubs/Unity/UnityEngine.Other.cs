@@ -107,15 +107,6 @@ namespace UnityEngine.Audio
         public AudioMixer audioMixer { get; set; }
     }
 
-    public class AudioMixerSnapshot : Object
-    {
-        public AudioMixer audioMixer { get; set; }
-
-        public void TransitionTo(float timeToReach)
-        {
-        }
-    }
-
     /// <summary>Keeps its exposed parameters.</summary>
     public class AudioMixer : Object
     {
@@ -134,8 +125,6 @@ namespace UnityEngine.Audio
         public bool ClearFloat(string name) => _values.Remove(name);
 
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
-
-        public AudioMixerSnapshot FindSnapshot(string name) => new AudioMixerSnapshot { name = name, audioMixer = this };
     }
 }
 

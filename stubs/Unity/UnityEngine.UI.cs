@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.UI: Graphic, Image, RawImage, Text, Selectable, Button, Toggle, ToggleGroup,
-// Slider, Scrollbar, ScrollRect, layout groups and fitters, Mask, GraphicRaycaster, CanvasScaler,
-// LayoutRebuilder. They keep their state and raise their events; no layout is computed, nothing drawn.
+// Slider, Scrollbar, ScrollRect, layout groups, ContentSizeFitter, GraphicRaycaster. They keep their state and raise their events; no layout is computed, nothing drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;

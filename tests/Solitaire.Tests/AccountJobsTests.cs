@@ -96,16 +96,16 @@ namespace Solitaire.Tests
             Assert.Empty(OnServer(game, s => s.Users.Values.ToList()));
         }
 
-        /// <summary>The user goes to the profile tab (tapping it again if the first tap only scrolled to it).</summary>
-        private static string OpenProfile(TestGame game)
+        /// <summary>The user goes to a home tab (the profile unless named), tapping it again if the first tap only scrolled to it.</summary>
+        private static string OpenTab(TestGame game, string tab = "profileButton", string shown = "ProfileController/view/userName")
         {
-            game.WaitFor("bottomNavController/view/profileButton");
-            foreach (string tab in new[] { "profileButton", "homeButton", "profileButton" })
+            game.WaitFor("bottomNavController/view/" + tab);
+            foreach (string button in new[] { tab, "homeButton", tab })
             {
-                game.Do("click " + tab);
+                game.Do("click " + button);
                 game.Do("wait 2");
             }
-            return game.WaitFor("ProfileController/view/userName");
+            return game.WaitFor(shown);
         }
 
         /// <summary>A registered user on the server (as if from another device).</summary>
@@ -157,7 +157,7 @@ namespace Solitaire.Tests
             const string Reg = "RegistrationPopupController/view/";
             using var game = new TestGame();
             SignUpGuest(game, "Regina");
-            OpenProfile(game);
+            OpenTab(game);
             game.Do("click ProfileController/view/RegisterButton");
             game.WaitFor(Reg + "sendCodeButton");
             game.Do($"type {Reg}firstNameInputField Regina");
@@ -260,7 +260,7 @@ namespace Solitaire.Tests
             const string Edit = "EditProfilePopupController/view/";
             using var game = new TestGame();
             SignUpGuest(game, "Eddie");
-            OpenProfile(game);
+            OpenTab(game);
             game.Do("click ProfileController/view/EditProfileButton");
             game.WaitFor(Edit + "applyButton");
             game.Do($"type {Edit}nameInputField Edwina");
@@ -305,7 +305,7 @@ namespace Solitaire.Tests
             game.WaitFor(SignUp + "loginButton");
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550188", "+12025550188");
-            OpenProfile(game);
+            OpenTab(game);
             game.Do("click ProfileController/view/WithdrawButton");
             game.WaitFor(Withdraw + "submitButton");
             game.Do($"type {Withdraw}withdrawAmountInputField 20");
@@ -370,7 +370,7 @@ namespace Solitaire.Tests
             game.WaitFor(SignUp + "loginButton");
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550199", "+12025550199");
-            string profile = OpenProfile(game);
+            string profile = OpenTab(game);
             string rows = string.Join("|", Regex.Matches(game.WaitFor("transactionValue"), "transaction(?:Type|Value): (.*)").Select(m => m.Groups[1].Value));
             Assert.Equal("\"Tournament Entered\"|\"-$4\"|\"Deposit\"|\"+$25\"", rows);
             Assert.Contains("ProfileController/view/withdrawalButton: [button]", profile);
@@ -383,7 +383,7 @@ namespace Solitaire.Tests
             User user = RegisteredUser(game, "Rita", "+12025550166");
             OnServer(game, s =>
             {
-                var template = s.Seed.Get<System.Collections.Generic.List<IxbeLor.Tournaments.Data.TournamentTemplate>>("tournaments")[1];
+                var template = s.Seed.Get<System.Collections.Generic.List<IxbeLor.Tournaments.Communication.TournamentTemplate>>("tournaments")[1];
                 user.Tournaments.Add(new TournamentRun { Id = "done", Template = template, JoinedAt = DateTime.UtcNow.AddHours(-3), FinishedAt = DateTime.UtcNow.AddHours(-2),
                     Submitted = true, Rank = 1, Score = 900, NeedToClaim = true, Opponents = new System.Collections.Generic.List<Opponent>() });
                 return 0;
@@ -391,11 +391,17 @@ namespace Solitaire.Tests
             game.WaitFor(SignUp + "loginButton");
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550166", "+12025550166");
-            game.WaitFor("bottomNavController/view/resultsButton");
-            game.Do("wait 2");
-            game.Do("click resultsButton");
-            game.Do("wait 3");
-            File.WriteAllText("/tmp/jobsAccount-screen.txt", game.Screen());
+            OpenTab(game, "resultsButton", "ResultsController/view/collectAllButton");
+            game.Do("click ResultsController/view/collectAllButton");
+            game.Do("click CollectPrizePopupController/view/collectButton");
+            game.Do("click CurrencyAnimationController/view/skipAnimationButton");
+            game.WaitFor("RateUsPopupController/view/starsPopup/star4");
+            game.Do("click RateUsPopupController/view/starsPopup/star4/button");
+            game.Do("click RateUsPopupController/view/starsSendButton");
+            game.Do("type RateUsPopupController/view/suggestionInputField More card backs");
+            game.Do("click RateUsPopupController/view/reviewSendButton");
+            Assert.True(game.Player.WaitUntil(() => OnServer(game, s => user.RateUs?.Suggestion != null), 5));
+            Assert.Equal((4, "More card backs"), OnServer(game, s => (user.RateUs.Rate, user.RateUs.Suggestion)));
         }
     }
 }

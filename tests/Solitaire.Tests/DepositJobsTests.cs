@@ -179,14 +179,12 @@ namespace Solitaire.Tests
             string screen = game.WaitFor("CurrencyAnimationController/view/skipAnimationButton: [button]");
             Assert.Contains("CurrencyAnimationController/view/animationData 0: \"$", screen);
             game.Do("click CurrencyAnimationController/view/skipAnimationButton");
-            game.Do("wait 1");
-            screen = game.Screen();
-            Assert.DoesNotContain("CurrencyAnimationController", screen);
-            Assert.Contains("topBarController/view/cashBalance: \"$24\"", screen);
+            Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains("CurrencyAnimationController"), 10));
+            game.WaitFor("topBarController/view/cashBalance: \"$24\"");
         }
 
         [Fact]
-        public void HomeTabRefreshShowsTheEndlessOfferWhoseFreeItemIsTakenWithoutPayment()
+        public void HomeTabRefreshShowsTheEndlessOfferWhoseFreeItemIsTakenWithoutPaymentThenThePaidOneReachesTheDeposit()
         {
             using var game = new TestGame();
             User user = PaidStoreDeposit(game);
@@ -204,25 +202,10 @@ namespace Solitaire.Tests
             Assert.Equal(4.5m, user.Balance(CurrencyType.BonusCash));
             Assert.Equal(150m, user.Balance(CurrencyType.VirtualCurrency));
             Assert.DoesNotContain(Info, game.Screen());
-        }
-
-        private static void Save(TestGame game, string name) => System.IO.File.WriteAllText("/tmp/jobsDeposits-scratch/" + name + ".txt",
-            string.Join("\n", game.Screen().Split('\n').Where(l => !l.Contains("cardViewPrefab") && !l.Contains("TournamentItem"))));
-
-        [Fact]
-        public void Scratch()
-        {
-            System.Console.SetError(new System.IO.StreamWriter("/tmp/jobsDeposits-scratch/err.txt") { AutoFlush = true });
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            game.WaitFor("EndlessDepositPopupController/view/package1/countText: \"1/1\"");
             game.Do("wait 2");
-            Save(game, "h-home");
-            game.Do("click starterPackFloatingView/rootButton");
-            game.Do("wait 3");
-            Save(game, "j-starter");
-            game.Do("click DepositCustomPackPopupController/view/buyButton");
-            game.Do("wait 3");
-            Save(game, "n-buy");
+            game.Do("click EndlessDepositPopupController/view/package2/buyButton");
+            Assert.Contains("DepositInfoCardPopupController/view/depositAmountText: \"$5\"", game.WaitFor("DepositInfoCardPopupController/view/completePaymentButton"));
         }
     }
 }

@@ -129,7 +129,7 @@ namespace Solitaire.Tests
         private static string Line(TestGame game, string path) => game.Screen().Split('\n').First(l => l.Contains(path));
 
         [Fact]
-        public void ARestartedProgramRestoresTheServersBoardWhichPlaysOnAndKeepsTime()
+        public void ARestartedProgramRestoresTheServersBoardWhichPlaysOnAndIsSavedEvery30Seconds()
         {
             using var game = new TestGame();
             User user = ReturningUser(game);
@@ -149,8 +149,14 @@ namespace Solitaire.Tests
             game.Do("wait 2");
             Assert.Matches("deckView/Hand_3/cardsObject/.*\\[image: (?!backSprite)", game.Screen());
             Assert.Contains("Foundation_1/cardsObject/cardViewPrefab(Clone): [draggable] [image: Ace of Spades]", game.Screen());
+            Assert.Equal("100", Score(game));
+            TournamentRun run = user.Tournaments.Single();
+            Assert.Empty(run.Game.FoundationCards.Foundation1);
             game.Do("wait 31");
             Assert.NotEqual(timer, Line(game, Game + "timerView/timerText"));
+            Assert.Equal(100, run.Score);
+            Assert.Equal(CardValue.Ace, run.Game.FoundationCards.Foundation1.Single().Value);
+            Assert.Equal(3, run.Game.HandCards.Hand1.Count + run.Game.HandCards.Hand2.Count + run.Game.HandCards.Hand3.Count);
         }
 
         [Fact]
@@ -174,6 +180,42 @@ namespace Solitaire.Tests
             game.Do("wait 5");
             Assert.Equal(116, user.Balance(CurrencyType.VirtualCurrency));
             Assert.DoesNotContain(Game + "submitButton", game.Screen());
+        }
+
+        [Fact]
+        public void SettingsHowToPlayPagesThenEndNowEndTheGameWithTheFinalScore()
+        {
+            using var game = new TestGame();
+            User user = ReturningUser(game);
+            TournamentRun run = Join(game, user, 1);
+            game.Do("click " + Game + "settingsButton");
+            game.Do("wait 1");
+            game.Do("click GameplaySettingsPopupViewController/view/howToPlayButton");
+            game.WaitFor("GamePlayHowToPlayPopupViewController/view/nextButtonText: \"Next\"");
+            for (int page = 2; page <= 4; page++)
+            {
+                game.Do("click GamePlayHowToPlayPopupViewController/view/nextButton");
+            }
+            Assert.Contains("nextButtonText: \"Play now\"", game.Screen());
+            game.Do("click GamePlayHowToPlayPopupViewController/view/nextButton");
+            game.Do("wait 1");
+            Assert.DoesNotContain("GameplaySettingsPopupViewController/view/endNowButton", game.Screen());
+            game.Do("click " + Game + "settingsButton");
+            game.Do("wait 1");
+            game.Do("click GameplaySettingsPopupViewController/view/endNowButton");
+            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
+            Assert.True(game.Player.WaitUntil(() => run.GameSubmitted, 10));
+        }
+
+        [Fact]
+        public void TheTimerRunningOutEndsTheGameAndSubmitsIt()
+        {
+            using var game = new TestGame();
+            User user = ReturningUser(game);
+            TournamentRun run = Join(game, user, 1);
+            game.Do("wait 302");
+            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
+            Assert.True(game.Player.WaitUntil(() => run.GameSubmitted, 10));
         }
 
         [Fact]

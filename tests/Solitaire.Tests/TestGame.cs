@@ -33,6 +33,7 @@ namespace Solitaire.Tests
         private void Launch()
         {
             ResetSingletons();
+            DropSceneSubscribers();
             Application.SetPersistentDataPath(DataPath);
             Player = new Player { RealTime = false, Output = TextWriter.Null };
             Player.Start(() => Start.Scene.Build(_scene));
@@ -70,6 +71,28 @@ namespace Solitaire.Tests
             Player.Shutdown();
             Player.Reset();
             System.Threading.Tasks.Task.Run(() => Server.StopAsync()).GetAwaiter().GetResult();
+        }
+
+        /// <summary>Static events (BoardView.ScoreUpdated ...) outlive the scene in one process; a new program start has no scene object subscribed.</summary>
+        private static void DropSceneSubscribers()
+        {
+            foreach (Type type in typeof(IxbeLor.Core.Common.LazySingleton<>).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            {
+                try
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                                 .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral))
+                    {
+                        if (field.GetValue(null) is Delegate handlers)
+                        {
+                            field.SetValue(null, Delegate.Combine(handlers.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object)).ToArray()));
+                        }
+                    }
+                }
+                catch (TypeInitializationException)
+                {
+                }
+            }
         }
 
         /// <summary>The SDK's LazySingleton managers live for the process; a new program start begins without them.</summary>
