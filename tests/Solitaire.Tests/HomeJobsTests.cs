@@ -96,6 +96,9 @@ namespace Solitaire.Tests
             game.Do("click EnteringPromoCodeController/view/closeButton");
             game.Do("click fanPageButton");
             game.WaitFor("FollowUsPopupController/view/facebookButton");
+            UnityEngine.Application.OpenedUrls.Clear();
+            game.Do("click FollowUsPopupController/view/facebookButton");
+            Assert.Equal(new[] { "fb://page/solitaire", "https://facebook.com/solitaire" }, UnityEngine.Application.OpenedUrls);
         }
 
         [Fact]
