@@ -326,6 +326,11 @@ namespace GameServerStub
                     throw new ApiError(100, "A PayPal email is required.");
                 }
                 State.Debit(call.User, CurrencyType.Cash, request.Amount, TransactionType.Withdrawal);
+                // a withdrawal forfeits all bonus cash (the client's confirmation says so)
+                if (call.User.Balance(CurrencyType.BonusCash) > 0)
+                {
+                    State.Debit(call.User, CurrencyType.BonusCash, call.User.Balance(CurrencyType.BonusCash), TransactionType.SubtractAsset);
+                }
                 call.User.TotalWithdraw += request.Amount;
                 var order = new HistoryResponse.OrdersData.Order
                 {

@@ -318,6 +318,7 @@ namespace Solitaire.Tests
             game.Do("click AlertPopupController/view/acceptButton");
             Assert.True(game.Player.WaitUntil(() => OnServer(game, s => user.Orders.Count == 1), 10));
             Assert.Equal(30m, OnServer(game, s => user.Balance(IxbeLor.UserWallet.Data.CurrencyType.Cash)));
+            Assert.Equal(0m, OnServer(game, s => user.Balance(IxbeLor.UserWallet.Data.CurrencyType.BonusCash)));
             Assert.Equal("wanda@example.com", OnServer(game, s => user.Orders[0].PaymentEmail));
             game.WaitFor("ProfileController/view/withdrawalButton: [button (not interactable)]");
         }
