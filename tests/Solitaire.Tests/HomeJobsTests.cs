@@ -14,20 +14,9 @@ namespace Solitaire.Tests
     {
         private const string Home = "SolitaireHomeScreenController/view/";
 
-        /// <summary>A user who signed up and finished the game's onboarding on the server starts the program again.</summary>
         private static TestGame Returning(Action<User> onServer = null)
         {
-            TestGame game = new TestGame();
-            game.WaitFor("SignUpPopupController/view/applyButton");
-            game.Player.WaitUntil(() => !game.Screen().Contains("nameInputField: [input: ]"), 30);
-            game.Do("wait 1");
-            game.Do("click SignUpPopupController/view/applyButton");
-            game.WaitFor("onboardingSkipButton", 60);
-            User user = game.Server.State.Users.Values.Single();
-            user.SolitaireOnboardingDone = true;
-            onServer?.Invoke(user);
-            game.Restart();
-            game.WaitFor(Home + "bottomNavController/view/homeButton", 60);
+            TestGame game = TestGame.Returning(onServer);
             game.Do("wait 1");
             return game;
         }

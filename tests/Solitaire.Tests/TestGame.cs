@@ -50,6 +50,32 @@ namespace Solitaire.Tests
 
         public string DataPath { get; }
 
+        /// <summary>
+        /// A user who signed up as a guest and whose game onboarding the server then marks done (plus what
+        /// <paramref name="onServer"/> sets) starts the program again and reaches the home screen.
+        /// </summary>
+        public static TestGame Returning(Action<User> onServer = null)
+        {
+            TestGame game = new TestGame();
+            game.WaitFor("SignUpPopupController/view/applyButton");
+            game.Player.WaitUntil(() =>
+            {
+                game.Do("wait 2");
+                game.Do("click SignUpPopupController/view/applyButton");
+                game.Do("wait 3");
+                return game.Server.State.Users.Values.Any(u => u.OnboardingStarted);
+            }, 60);
+            User user = game.User;
+            user.SolitaireOnboardingDone = true;
+            onServer?.Invoke(user);
+            game.Restart();
+            game.WaitFor("SolitaireHomeScreenController/view/bottomNavController/view/homeButton", 60);
+            return game;
+        }
+
+        /// <summary>The one user the server holds.</summary>
+        public User User => Server.State.Users.Values.Single();
+
         public string Screen() => Player.Screen();
 
         public string Do(string command) => Player.Execute(command);
