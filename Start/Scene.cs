@@ -220,9 +220,15 @@ namespace Start
             All<HelpPopupView>().ToList().ForEach(help => SceneData.Get<TMPro.TMP_Dropdown>(help, "categoryDropdown")
                 .AddOptions(new List<string> { "Account", "Payments and withdrawals", "Tournaments", "Other" }));
             Elements(All<IxbeLor.DailyReward.Views.DailyRewardPopupView>().First(), "days", 6);
+            // the progressive track's prize boxes (the track's first day is its start, each later day a box) and the prize popup's box pictures
+            Elements(All<IxbeLor.DailyReward.Views.DailyRewardPopupView>().First(), "streakPrizes", 4);
+            All<DailyRewardPrizeCollectPopupView>().ToList().ForEach(prize => new[] { "prizesOpenedSprites", "prizesClosedSprites" }.ToList()
+                .ForEach(field => SceneData.Set(prize, field, Enumerable.Range(1, 4).Select(i => Sprite.Blank(field + i)).ToArray())));
             CurrencyPaths(All<IxbeLor.CurrencyAnimation.Views.CurrencyAnimationView>().First());
-            // the trophy royale rows' text colours: white, gold, silver, bronze
+            // the trophy royale rows' and prize popup's text colours: white, gold, silver, bronze
             All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>().Concat(SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>(true)).ToList().ForEach(item => SceneData.Set(item, "textColours",
+                Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray()));
+            All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleCollectView>().ToList().ForEach(collect => SceneData.Set(collect, "textColours",
                 Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray()));
             ChooseAvatarPopupView chooseAvatar = All<ChooseAvatarPopupView>().First();
             List<Button> avatars = Resources.Load<AvatarImagesContainer>("AvatarImages").AvatarElements
@@ -231,6 +237,44 @@ namespace Start
             SceneData.Set(chooseAvatar, "avatarsBorder", avatars.Select(avatar => Child(avatar, "border")).ToList());
             EndlessDepositPopupView endless = All<EndlessDepositPopupView>().First();
             SceneData.Set(endless, "endlessDepositPackages", Enumerable.Range(1, 4).Select(i => Child(endless, "package" + i).AddComponent<EndlessDepositPackitem>()).ToArray());
+            // the offers' pack slots; a buy-to-unlock pack shows one reward row per reward type; the deposit wheel's sections and their colours
+            Elements(All<IxbeLor.DepositingCash.Views.PickOneOfferPopupView>().First(), "pickOneOfferViews", 3);
+            Elements(All<IxbeLor.DepositingCash.Views.KeepPlayingOfferPopupView>().First(), "keepPlayingOfferViews", 3);
+            Component buyToUnlock = All<IxbeLor.BuyToUnlockOffer.Views.BuyToUnlockOfferPopupView>().First();
+            SceneData.Set(buyToUnlock, "items", Enumerable.Range(1, 3).Select(i => Child(buyToUnlock, "package" + i).AddComponent<IxbeLor.BuyToUnlockOffer.UI.BuyToUnlockPackItem>()).ToList());
+            SceneData.Get<List<IxbeLor.BuyToUnlockOffer.UI.BuyToUnlockPackItem>>(buyToUnlock, "items").ForEach(item => Elements(item, "rewards", 4,
+                (reward, i) => SceneData.Set(reward, "rewardType", (IxbeLor.Tournaments.Data.RewardType)(i + 1))));
+            Component wheel = All<IxbeLor.DepositWheelOffer.Views.DepositWheelOfferPopupView>().First();
+            Elements(wheel, "items", 4);
+            SceneData.Set(SceneData.Get<Component>(wheel, "spinningPart"), "animationCurves", new List<AnimationCurve> { new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) });
+            Array colours = Enum.GetValues(typeof(IxbeLor.DepositingCash.Data.DepositWheelSectionColor));
+            Elements(wheel, "colors", colours.Length, (colour, i) => SceneData.Set(colour, "prizeColor", colours.GetValue(i)));
+            // the points that fly from a finished tournament to the trophy royale icon (its target) and to the battle pass keys bar
+            IxbeLor.TrophyRoyale.Views.TrophyRoyaleWinPointsAnimationView trophyPoints = All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleWinPointsAnimationView>().First();
+            SceneData.Set(trophyPoints, "winPoints", Enumerable.Range(1, 8).Select(i => Child(trophyPoints, "winPoint" + i).AddComponent<IxbeLor.TrophyRoyale.UI.TrophyRoyaleWinPoint>()).ToList());
+            SceneData.Set(trophyPoints, "applyStepController", All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleFloatingView>().First());
+            IxbeLor.VIP.Views.VipBattlePassPointsAnimationView keys = All<IxbeLor.VIP.Views.VipBattlePassPointsAnimationView>().First();
+            SceneData.Set(keys, "winPoints", Enumerable.Range(1, 8).Select(i => Child(keys, "winPoint" + i).AddComponent<IxbeLor.VIP.UI.VipBattlePassWinPoint>()).ToList());
+            // each floating icon's "new today" dot: the popup it stands for, one dot per offer, quest or challenge id
+            var dots = new Dictionary<Type, IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType>
+            {
+                [typeof(IxbeLor.LevelUpBonus.UI.LevelUpBonusFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.LevelUpBonusMetagame,
+                [typeof(IxbeLor.Features.DepositWheelOffer.UI.DepositWheelOfferFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.DepositWheelOffer,
+                [typeof(IxbeLor.Quests.UI.QuestsFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.Quests,
+                [typeof(IxbeLor.VIP.UI.VipBattlePassFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.VipBattlePass,
+                [typeof(IxbeLor.Streaks.UI.StreaksFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.StreakBonus,
+                [typeof(IxbeLor.BuyToUnlockOffer.UI.BuyToUnlockFloating)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.BuyToUnlockOffer,
+                [typeof(IxbeLor.EndlessDepositPackages.UI.EndlessDepositFloating)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.EndlessPack,
+                [typeof(IxbeLor.HomeScreen.Home.UI.DynamicChallengeFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.Challenges,
+                [typeof(IxbeLor.HomeScreen.Home.UI.DynamicDepositFloatingView)] = IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchPopupType.DynamicDepositPackages
+            };
+            foreach (MonoBehaviour floating in All<MonoBehaviour>().Concat(SceneFill.PrefabRoot.GetComponentsInChildren<MonoBehaviour>(true)).Where(f => dots.ContainsKey(f.GetType())).ToList())
+            {
+                IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchFloatingNotificationView dot =
+                    floating.GetComponentInChildren<IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchFloatingNotificationView>(true);
+                SceneData.Set(dot, "notificationType", dots[floating.GetType()]);
+                SceneData.Set(dot, "uniqueIdRequired", true);
+            }
             roots.ForEach(r => r.SetActive(true));
         }
 
@@ -271,10 +315,12 @@ namespace Start
                     Prefab<IxbeLor.HomeScreen.Results.UI.ResultElement>(("textColours", Gradients(4)))
                 });
             }
+            // a card's trophy royale booster icon sorts itself above the list on its own canvas while its tooltip shows
+            SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleBoosterIcon>(true).ToList().ForEach(icon => icon.gameObject.AddComponent<Canvas>());
         }
 
         /// <summary>A list of [Serializable] elements the view indexes: each element's references are children of "field N", named after them.</summary>
-        private static void Elements(Component owner, string field, int count)
+        private static void Elements(Component owner, string field, int count, Action<object, int> values = null)
         {
             IList list = SceneData.Get<IList>(owner, field);
             Type type = list.GetType().GetGenericArguments()[0];
@@ -282,11 +328,18 @@ namespace Start
             {
                 object element = Activator.CreateInstance(type);
                 GameObject parent = Child(owner, field + " " + (i + 1));
-                foreach (System.Reflection.FieldInfo f in type.GetFields())
+                foreach (System.Reflection.FieldInfo f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                             .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.FieldType.IsValueType))
                 {
+                    if (f.FieldType == typeof(Sprite))
+                    {
+                        f.SetValue(element, Sprite.Blank(f.Name));
+                        continue;
+                    }
                     GameObject go = Child(parent.transform, f.Name);
                     f.SetValue(element, f.FieldType == typeof(GameObject) ? go : go.AddComponent(f.FieldType));
                 }
+                values?.Invoke(element, i);
                 list.Add(element);
             }
         }
@@ -380,6 +433,7 @@ namespace Start
             {
                 SceneData.Set(board, speed, 4f);
             }
+            SceneData.Set(board, "endAnimationCrownSprites", Enumerable.Range(1, 4).Select(i => Sprite.Blank("crown" + i)).ToArray());
             SceneData.Set(SceneData.Get<CardView>(deckPlacement, "cardViewPrefab"), "cardFrontImageSprites", Enum.GetValues<CardType>().Select(type =>
             {
                 CardSpriteData faces = new CardSpriteData();

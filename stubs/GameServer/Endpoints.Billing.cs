@@ -141,10 +141,11 @@ namespace GameServerStub
             if (product.WheelInfo?.Items?.Count > 0)
             {
                 var item = product.WheelInfo.Items[State.Random.Next(product.WheelInfo.Items.Count)];
+                // the deposit first, then the wheel's prize (the client reads them in this order)
                 user.UnclaimedDeposits.Add(new UnclaimedDeposit
                 {
                     PackageType = product.PackageType, ProductId = product.Id, ActionToken = session.ActionToken,
-                    WheelInfo = product.WheelInfo, Rewards = new List<DepositReward> { item.Reward }
+                    WheelInfo = product.WheelInfo, Rewards = new List<DepositReward> { new DepositReward { Type = DepositRewardType.Cash, Amount = product.Cash }, item.Reward }
                 });
             }
         }
@@ -162,6 +163,13 @@ namespace GameServerStub
                 foreach (var p in products)
                 {
                     p.CurrentAvailableAmount = p.MaxAvailableAmount.HasValue ? Math.Max(0, p.MaxAvailableAmount.Value - Purchased(user, p.Id)) : (int?)null;
+                    if (p.Assets != null)
+                    {
+                        // seeded asset paths are on this server
+                        string Absolute(string path) => path != null && path.StartsWith("/") ? $"{call.Http.Request.Scheme}://{call.Http.Request.Host}{path}" : path;
+                        (p.Assets.MainBackground, p.Assets.ButtonBackground, p.Assets.FloatingBackground, p.Assets.MoreValueSprite) =
+                            (Absolute(p.Assets.MainBackground), Absolute(p.Assets.ButtonBackground), Absolute(p.Assets.FloatingBackground), Absolute(p.Assets.MoreValueSprite));
+                    }
                 }
                 return new GetProductsResponse { Data = products.Where(p => p.CurrentAvailableAmount != 0).ToList() };
             });
@@ -261,6 +269,10 @@ namespace GameServerStub
                 };
             });
 
+            // offer pictures: a 1x1 PNG for any name
+            App.MapGet("/offer-assets/{name}.png", (string name) => Results.Bytes(Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="), "image/png"));
+
             App.MapGet("/paypal/checkout/{sessionId}", (string sessionId) =>
             {
                 var link = $"{State.Seed.Raw.Value<string>("appScheme") ?? "solitaire"}://paypalStatus=204";
@@ -309,8 +321,9 @@ namespace GameServerStub
                     throw new ApiError(100, "Nothing to claim.");
                 }
                 call.User.UnclaimedDeposits.Remove(deposit);
-                PayDepositRewards(call.User, deposit.Rewards);
-                return new ClaimDepositRewardsResponse { Data = new ClaimDepositRewardsResponse.CommonData { Rewards = deposit.Rewards } };
+                var prize = deposit.Rewards.Skip(1).ToList(); // the deposit itself was paid at the checkout's finish
+                PayDepositRewards(call.User, prize);
+                return new ClaimDepositRewardsResponse { Data = new ClaimDepositRewardsResponse.CommonData { Rewards = prize } };
             });
 
             Api("POST", "payment/withdrawal", call =>

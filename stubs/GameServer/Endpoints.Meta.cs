@@ -230,9 +230,10 @@ namespace GameServerStub
                 };
             });
 
+            // the user's current onboarding challenge comes first: the first one not yet revealed
             Api("GET", "challenges/onboarding", call => new GetChallengesResponse
             {
-                Data = new GetChallengesResponse.CommonData { Challenges = Challenges(call.User, true) }
+                Data = new GetChallengesResponse.CommonData { Challenges = Challenges(call.User, true).OrderBy(c => c.UserProgressStatus == ChallengeStatus.Revealed).ToList() }
             });
 
             Api("POST", "challenges/{id}/onboarding/unlock", call =>
@@ -462,8 +463,9 @@ namespace GameServerStub
                 var request = call.Read<VipBattlePassCollectRequest>();
                 var pass = BattlePass(call.User);
                 var vip = request?.PrizeType != BattlePassRewardType.Free;
-                var stage = pass.BattlePassProgress.FirstOrDefault(s => s.MetagameNumber == (request?.Number ?? 0));
-                var prize = stage == null ? pass.GrandPrizeModel : vip ? stage.VipReward : stage.FreeReward;
+                // the client numbers the stages by their place in the progress list (from 0); no number is the grand prize
+                var stage = request?.Number is int index ? pass.BattlePassProgress.ElementAtOrDefault(index) : null;
+                var prize = request?.Number == null ? pass.GrandPrizeModel : stage == null ? null : vip ? stage.VipReward : stage.FreeReward;
                 if (prize == null || prize.Status != VipBattlePassStatus.Completed)
                 {
                     throw new ApiError(100, "Nothing to collect.");
@@ -701,10 +703,11 @@ namespace GameServerStub
                 RewardedInvitesLeft = Math.Max(0, max - user.Referrals.Count),
                 InviteSettings = new InviteFriendsUserStatusModel.Settings { InviteRewards = rewards },
                 ReferrerPromoCode = user.ReferrerCode,
-                ReferralPendingRewards = user.ReferrerCode != null && !user.Claimed.Contains("invite:referral")
+                // as the client reads them: "referrer" rewards are the user's own for the code it entered, "referral" rewards one per friend who entered its code
+                ReferrerPendingRewards = user.ReferrerCode != null && !user.Claimed.Contains("invite:referral")
                     ? new List<InviteFriendsUserStatusModel.InviteReward> { new InviteFriendsUserStatusModel.InviteReward { Rewards = rewards } }
                     : new List<InviteFriendsUserStatusModel.InviteReward>(),
-                ReferrerPendingRewards = rewarded.Where(id => !user.Claimed.Contains("invite:referrer:" + id))
+                ReferralPendingRewards = rewarded.Where(id => !user.Claimed.Contains("invite:referrer:" + id))
                     .Select(id => new InviteFriendsUserStatusModel.InviteReward { Rewards = rewards }).ToList()
             };
         }
@@ -742,14 +745,14 @@ namespace GameServerStub
                 }
                 if (self)
                 {
+                    user.Claimed.Add("invite:referral");
+                }
+                else
+                {
                     foreach (var id in user.Referrals.Take(Feature("inviteFriends").Value<int?>("maxRewardedInvites") ?? 5))
                     {
                         user.Claimed.Add("invite:referrer:" + id);
                     }
-                }
-                else
-                {
-                    user.Claimed.Add("invite:referral");
                 }
                 PayAll(user, pending.SelectMany(p => p.Rewards).Select(r => (r.Type, r.Amount)), TransactionType.ReferralReward);
                 return new BaseResponse();

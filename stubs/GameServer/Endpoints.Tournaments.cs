@@ -37,6 +37,12 @@ namespace GameServerStub
                     left.Add(template.LimitGamesPerDay - runs.Count(r => r.JoinedAt.Date == DateTime.UtcNow.Date));
                 }
                 template.AvailableLimitGames = left.Count == 0 ? 0 : Math.Max(0, left.Min());
+                if (template.Replay != null)
+                {
+                    // the first game unlocks the replays; each later game uses one replay entry
+                    template.Replay.IsReplayUnlocked = runs.Count > 0;
+                    template.Replay.RemainingEntries = Math.Max(0, template.Replay.Entries - Math.Max(0, runs.Count - 1));
+                }
             }
             return list;
         }
@@ -68,7 +74,7 @@ namespace GameServerStub
             if (TimeLeft(run) <= 0)
             {
                 Finish(user, run);
-                run.ExpiredUnseen = true;
+                run.ExpiredUnseen = !run.Refunded;
             }
         }
 
@@ -89,6 +95,13 @@ namespace GameServerStub
             run.Submitted = true;
             run.PausedAt = null;
             run.FinishedAt = DateTime.UtcNow;
+            if (run.Opponents.Count == 0)
+            {
+                // nobody else played: the tournament is cancelled and its entry fee goes back
+                Refund(user, run);
+                run.RefundUnseen = true;
+                return;
+            }
             run.Rank = 1 + run.Opponents.Count(o => o.Score > run.Score);
             run.NeedToClaim = PrizeOf(run).Count > 0;
             OnTournamentFinished(user, run);
@@ -183,7 +196,7 @@ namespace GameServerStub
                 {
                     throw new ApiError(100, $"This tournament unlocks at level {template.LevelUnlock.Value}.");
                 }
-                var fees = template.IsSaleAvailable ? template.SaleEntryFees : template.EntryFees;
+                var fees = template.IsSaleAvailable ? template.SaleEntryFees : template.Replay?.IsReplayInProgress == true ? template.Replay.EntryFees.ToList() : template.EntryFees;
                 var paid = PayEntryFees(user, fees ?? new List<UserWalletDto>());
                 var opponents = State.Seed.Get<List<Opponent>>("opponents") ?? new List<Opponent>();
                 var run = new TournamentRun
@@ -221,6 +234,11 @@ namespace GameServerStub
                 {
                     expired.ExpiredUnseen = false;
                 }
+                var refunded = user.Tournaments.FirstOrDefault(t => t.RefundUnseen);
+                if (refunded != null)
+                {
+                    refunded.RefundUnseen = false;
+                }
                 var run = user.ActiveTournament;
                 return new UserStatusResponse
                 {
@@ -230,7 +248,8 @@ namespace GameServerStub
                         GameplayUserData = run == null ? null : GameplayOf(run),
                         BestScore = run == null ? null : BestOf(user, run.Template.TemplateId),
                         ExpiredTournamentId = expired?.Id,
-                        NeedToClaimExpiredRewards = expired?.NeedToClaim ?? false
+                        NeedToClaimExpiredRewards = expired?.NeedToClaim ?? false,
+                        RefundMessage = refunded == null ? null : $"Not enough players joined {refunded.Template.Name}, so it was cancelled. Your entry fee has been refunded."
                     }
                 };
             });
@@ -429,16 +448,21 @@ namespace GameServerStub
             {
                 foreach (var run in call.User.Tournaments.Where(t => !t.Submitted).ToList())
                 {
-                    foreach (var fee in run.EntryFees)
-                    {
-                        State.Credit(call.User, fee.CurrencyType, fee.Balance, IxbeLor.UserWallet.Data.TransactionType.EntryFeeRefund);
-                    }
-                    run.Submitted = true;
-                    run.Refunded = true;
+                    Refund(call.User, run);
                     run.FinishedAt = DateTime.UtcNow;
                 }
                 return new BaseResponse();
             });
+        }
+
+        private void Refund(User user, TournamentRun run)
+        {
+            foreach (var fee in run.EntryFees)
+            {
+                State.Credit(user, fee.CurrencyType, fee.Balance, IxbeLor.UserWallet.Data.TransactionType.EntryFeeRefund);
+            }
+            run.Submitted = true;
+            run.Refunded = true;
         }
 
         /// <summary>Entry fees: a cash fee is taken from bonus cash first, the rest from cash; free and ad entries cost nothing.</summary>

@@ -34,12 +34,14 @@ namespace GameServerStub
             State = state;
         }
 
-        /// <summary>Builds the server. url null: the `Urls` setting (appsettings.json or --urls); seedPath null: seed.json beside the program.</summary>
-        public static GameServer Create(string url, string seedPath = null, string[] args = null)
+        /// <summary>Builds the server. url null: the `Urls` setting (appsettings.json or --urls); seedPath null: seed.json beside the program;
+        /// state: the state of an earlier server (the server comes back after an outage).</summary>
+        public static GameServer Create(string url, string seedPath = null, string[] args = null, ServerState state = null)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
-                Args = args ?? Array.Empty<string>(),
+                // no watching of the settings files: each server would hold file watchers for the life of the process
+                Args = (args ?? Array.Empty<string>()).Append("--hostBuilder:reloadConfigOnChange=false").ToArray(),
                 ContentRootPath = AppContext.BaseDirectory
             });
             if (url != null)
@@ -48,7 +50,7 @@ namespace GameServerStub
             }
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
 
-            var state = new ServerState(Seed.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            state ??= new ServerState(Seed.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
             var app = builder.Build();
             var server = new GameServer(app, state);
             server.MapAuth();

@@ -56,6 +56,7 @@ namespace GameServerStub
         public bool Claimed;
         public bool Refunded;
         public bool ExpiredUnseen;
+        public bool RefundUnseen;
         public bool GameSubmitted;
         public int BoostMultiplier = 1;
         public List<UserWalletDto> EntryFees = new List<UserWalletDto>();

@@ -27,20 +27,16 @@ namespace Solitaire.Tests
             return game.Server.State.Users.Values.Single();
         }
 
-        /// <summary>A user the server has taken through onboarding, back on the home screen after a restart.</summary>
-        private static User ReturningUser(TestGame game)
+        /// <summary>The returning user on the home screen, the level-up popup of the onboarding's XP collected.</summary>
+        private static User Home(TestGame game)
         {
-            User user = SignUp(game);
-            user.SolitaireOnboardingDone = true;
-            game.Restart();
-            game.WaitFor("SolitaireHomeScreenController/view/bottomNavController/view/homeButton");
             game.Do("wait 5");
             if (game.Screen().Contains("LevelUpPopupController/view/collectButton"))
             {
                 game.Do("click LevelUpPopupController/view/collectButton");
                 game.Do("wait 3");
             }
-            return user;
+            return game.User;
         }
 
         /// <summary>Joins the N-th tournament of the lobby with its Play button and waits for the dealt board.</summary>
@@ -49,6 +45,22 @@ namespace Solitaire.Tests
             game.Do($"click {Item}{item}/playButton");
             game.WaitFor(Game + "submitButton", 30);
             return user.Tournaments.Single();
+        }
+
+        /// <summary>Submit, then Submit in its confirmation popup.</summary>
+        private static void SubmitEarly(TestGame game)
+        {
+            game.Do("click " + Game + "submitButton");
+            game.Do("wait 1");
+            game.Do("click GameplaySubmitPopupController/view/submitButton");
+        }
+
+        /// <summary>Waits for the final score popup and continues from it; returns the screen it showed.</summary>
+        private static string FinalScore(TestGame game)
+        {
+            string screen = game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
+            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            return screen;
         }
 
         /// <summary>The face of the top card of each column, as the screen shows it.</summary>
@@ -67,8 +79,8 @@ namespace Solitaire.Tests
         [Fact]
         public void LobbyListsServerTournamentsWithFeesPrizesAndInfo()
         {
-            using var game = new TestGame();
-            ReturningUser(game);
+            using var game = TestGame.Returning();
+            Home(game);
             string lobby = game.Screen();
             foreach (string text in new[] { "\"Practice Duel\"", "entryFeeAmountText: \"20\"", "prizePoolAmountText: \"36\"", "\"Cash Duel\"", "entryFeeAmountText: \"$1\"", "prizePoolAmountText: \"$1.8\"" })
             {
@@ -83,10 +95,30 @@ namespace Solitaire.Tests
         }
 
         [Fact]
+        public void TheReplayInfoPopupNamesTheTournamentAndPlayJoinsIt()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            int item = 1 + game.Screen().Split('\n').Where(l => l.Contains("TournamentItemController(Clone)/tournamentNameText")).ToList().FindIndex(l => l.EndsWith("\"Replay Rally\""));
+            game.Do($"click {Item}{item}/replayInfoButton");
+            Assert.Contains("Replay Rally", Line(game, "TournamentReplayInfoPopupController/view/tournamentText"));
+            game.Do("click TournamentReplayInfoPopupController/view/closeButton");
+            game.Do("wait 2");
+            Assert.DoesNotContain("TournamentReplayInfoPopupController/view", game.Screen());
+            Assert.Empty(user.Tournaments);
+            game.Do($"click {Item}{item}/replayInfoButton");
+            game.Do("wait 1");
+            game.Do("click TournamentReplayInfoPopupController/view/playButton");
+            game.WaitFor(Game + "submitButton", 30);
+            Assert.Equal("Replay Rally", user.Tournaments.Single().Template.Name);
+            Assert.Equal(90, user.Balance(CurrencyType.VirtualCurrency));
+        }
+
+        [Fact]
         public void JoinTakesEntryFeeOnServerAndDealsTheServersBoard()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             TournamentRun run = Join(game, user, 1);
             game.Do("wait 3");
             Assert.Equal(80, user.Balance(CurrencyType.VirtualCurrency));
@@ -94,6 +126,26 @@ namespace Solitaire.Tests
             var dealt = new[] { columns.Column1, columns.Column2, columns.Column3, columns.Column4, columns.Column5, columns.Column6, columns.Column7 };
             Assert.Equal(dealt.Select(c => c.Last().Value + " of " + c.Last().Type), ColumnTops(game));
             Assert.Equal(28, game.Screen().Split('\n').Count(l => l.Contains("columnsView/Column_") && l.Contains("[image: ")));
+        }
+
+        [Fact]
+        public void ACashTournamentFromABlockedLocationShowsTheLocationPopupAndTakesNoFee()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            decimal cash = user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash);
+            UnityEngine.LocationService.Fix = new UnityEngine.LocationInfo { latitude = 56f, longitude = -106f };
+            try
+            {
+                game.Do($"click {Item}2/playButton");
+                Assert.Contains("Your location does not", game.WaitFor("PopupNavManager/AlertPopupController/view/descriptionText"));
+            }
+            finally
+            {
+                UnityEngine.LocationService.Fix = null;
+            }
+            Assert.Empty(user.Tournaments);
+            Assert.Equal(cash, user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash));
         }
 
         [Fact]
@@ -131,8 +183,8 @@ namespace Solitaire.Tests
         [Fact]
         public void ARestartedProgramRestoresTheServersBoardWhichPlaysOnAndIsSavedEvery30Seconds()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             var saved = Join(game, user, 1).Game;
             var piles = new[] { saved.DeckCards, saved.ColumnCards.Column2, saved.ColumnCards.Column3, saved.ColumnCards.Column4, saved.ColumnCards.Column5, saved.ColumnCards.Column6, saved.ColumnCards.Column7, saved.ColumnCards.Column1 };
             var pile = piles.First(p => p.Any(c => c.Type == CardType.Spades && c.Value == CardValue.Ace));
@@ -160,17 +212,41 @@ namespace Solitaire.Tests
         }
 
         [Fact]
+        public void TappingTheEmptyDeckRecyclesTheWasteFaceDownForMinusTwentyPoints()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            var saved = Join(game, user, 1).Game;
+            saved.DeckCards.ForEach(c => c.IsOpened = true);
+            saved.HandCards.Hand1.AddRange(saved.DeckCards.Take(22));
+            saved.HandCards.Hand2.Add(saved.DeckCards[22]);
+            saved.HandCards.Hand3.Add(saved.DeckCards[23]);
+            saved.DeckCards.Clear();
+            saved.Score = 100;
+            game.Restart();
+            game.WaitFor(Game + "submitButton", 30);
+            game.Do("wait 3");
+            int Pile(string pile) => game.Screen().Split('\n').Count(l => l.Contains($"deckView/{pile}/cardsObject/") && l.Contains("[image: "));
+            Assert.Equal((0, 24), (Pile("deckCardPlacement"), Pile("Hand_1") + Pile("Hand_2") + Pile("Hand_3")));
+            game.Do("click deckView/deckCardPlacement/button");
+            game.Do("wait 2");
+            Assert.Equal((24, 0), (Pile("deckCardPlacement"), Pile("Hand_1") + Pile("Hand_2") + Pile("Hand_3")));
+            Assert.DoesNotMatch("deckCardPlacement/.*\\[image: (?!backSprite)", game.Screen());
+            Assert.Equal("80", Score(game));
+            game.Do("click deckView/deckCardPlacement/button");
+            game.Do("wait 2");
+            Assert.Equal((21, 3), (Pile("deckCardPlacement"), Pile("Hand_1") + Pile("Hand_2") + Pile("Hand_3")));
+        }
+
+        [Fact]
         public void SubmitEarlyShowsFinalScoreSubmitsAndTheLeaderboardPrizeReachesTheWallet()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             TournamentRun run = Join(game, user, 1);
             run.Opponents.ForEach(o => o.Score = -1);
-            game.Do("click " + Game + "submitButton");
-            game.Do("wait 1");
-            game.Do("click GameplaySubmitPopupController/view/submitButton");
-            Assert.Contains("totalScoreAmountText: \"0\"", game.WaitFor("GameplayFinalScorePopupController/view/continueButton"));
-            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            SubmitEarly(game);
+            Assert.Contains("totalScoreAmountText: \"0\"", FinalScore(game));
             string board = game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Practice Duel\"");
             Assert.True(run.Submitted && run.GameSubmitted);
             Assert.Equal(1, run.Rank);
@@ -182,11 +258,141 @@ namespace Solitaire.Tests
             Assert.DoesNotContain(Game + "submitButton", game.Screen());
         }
 
+        /// <summary>The server's saved board for RUN: Ace to Jack on the foundations, each King with a Queen of the other colour in a column.</summary>
+        private static void NearlySolved(TournamentRun run)
+        {
+            var g = run.Game;
+            var suits = new[] { CardType.Spades, CardType.Hearts, CardType.Clubs, CardType.Diamonds };
+            var foundations = new[] { g.FoundationCards.Foundation1, g.FoundationCards.Foundation2, g.FoundationCards.Foundation3, g.FoundationCards.Foundation4 };
+            var columns = new[] { g.ColumnCards.Column1, g.ColumnCards.Column2, g.ColumnCards.Column3, g.ColumnCards.Column4, g.ColumnCards.Column5, g.ColumnCards.Column6, g.ColumnCards.Column7 };
+            foreach (var pile in foundations.Concat(columns).Append(g.DeckCards).Append(g.HandCards.Hand1).Append(g.HandCards.Hand2).Append(g.HandCards.Hand3))
+            {
+                pile.Clear();
+            }
+            for (int i = 0; i < 4; i++)
+            {
+                foundations[i].AddRange(Enumerable.Range(0, 11).Select(v => new CardData(suits[i], (CardValue)v, true)));
+                columns[i].Add(new CardData(suits[i], CardValue.King, true));
+                columns[i].Add(new CardData(suits[(i + 1) % 4], CardValue.Queen, true));
+            }
+        }
+
+        [Fact]
+        public void AnOpenBoardResolvesItselfWithTheTimeBonusAndTheResultsTabShowsTheTournament()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            TournamentRun run = Join(game, user, 1);
+            NearlySolved(run);
+            run.Opponents.ForEach(o => o.Score = -1);
+            game.Restart();
+            game.WaitFor(Game + "submitButton", 30);
+            game.Do("wait 3");
+            game.Do("click " + Card(game, "Queen of Hearts"));
+            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
+            game.Do("wait 5");
+            Assert.Contains("yourScoreAmountText: \"800\"", game.Screen());
+            int bonus = int.Parse(Line(game, "timeBonusAmountText").Split('"')[1]);
+            Assert.InRange(bonus, 700, 799);
+            Assert.Contains($"totalScoreAmountText: \"{800 + bonus:N0}\"", game.Screen());
+            Assert.Equal(800 + bonus, run.Score);
+            Assert.True(run.Submitted && run.GameSubmitted);
+            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            game.WaitFor("SolitaireLeaderboardPopupController/view/collectButton");
+            game.Do("wait 2");
+            game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
+            game.Do("wait 5");
+            game.Do("click resultsButton");
+            string results = game.WaitFor("ResultElement(Clone)/placeView/placeText: \"1\"", 60);
+            Assert.Contains("sectionTitle: \"Completed Tournaments\"", results);
+            Assert.Contains("ResultElement(Clone)/titleText: \"Practice Duel\"", results);
+        }
+
+        [Fact]
+        public void ATournamentNobodyElseJoinedIsRefundedWithTheRefundPopup()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            TournamentRun run = Join(game, user, 1);
+            run.Opponents.Clear();
+            SubmitEarly(game);
+            FinalScore(game);
+            Assert.Contains("Not enough players joined Practice Duel", game.WaitFor("EntryFeeRefundPopupController/view/entryFeeRefundText"));
+            Assert.True(run.Refunded);
+            Assert.Equal(100, user.Balance(CurrencyType.VirtualCurrency));
+            game.Do("wait 2");
+            game.Do("click EntryFeeRefundPopupController/view/continueButton");
+            Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains("EntryFeeRefundPopupController/view"), 60));
+            Assert.Contains("virtualCurrencyBalance: \"100\"", game.Screen());
+        }
+
+        [Fact]
+        public void ACashWinLeftOnTheLeaderboardIsCollectedWithCollectAllOnTheResultsTab()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            decimal cash = user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash);
+            TournamentRun run = Join(game, user, 2);
+            Assert.Equal("Cash Duel", run.Template.Name);
+            Assert.Equal(cash - 1, user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash));
+            run.Opponents.ForEach(o => o.Score = -1);
+            SubmitEarly(game);
+            FinalScore(game);
+            game.WaitFor("SolitaireLeaderboardPopupController/view/collectButton");
+            game.Do("wait 2");
+            game.Do("click SolitaireLeaderboardPopupController/view/closeButton");
+            game.WaitFor("ForfeitingStreakBonusPopupController/view/giveUpButton");
+            game.Do("click ForfeitingStreakBonusPopupController/view/giveUpButton");
+            Assert.True(run.NeedToClaim);
+            // the level-up popup of the follow-up chain comes first; the results tab then lists the prize to collect
+            Assert.True(game.Player.WaitUntil(() =>
+            {
+                game.Do("click LevelUpPopupController/view/collectButton");
+                game.Do("wait 10");
+                game.Do("click resultsButton");
+                game.Do("wait 5");
+                return game.Screen().Contains("ResultsController/view/collectAllButton: [button]");
+            }, 150));
+            game.Do("click ResultsController/view/collectAllButton");
+            string collect = game.WaitFor("CollectPrizePopupController/view/collectButton");
+            Assert.Contains("singlePrizeTextCash: \"$1.8\"", collect);
+            Assert.Contains("tournamentsAmount: \"In 1 tournament\"", collect);
+            game.Do("click CollectPrizePopupController/view/collectButton");
+            Assert.True(game.Player.WaitUntil(() => !run.NeedToClaim, 30));
+            Assert.Equal(cash + 0.8m, user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash));
+        }
+
+        [Fact]
+        public void SettingsTogglesTurnSoundMusicAndHapticsOffAndTheChoiceOutlivesARestart()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            Join(game, user, 1);
+            string Sliders() => string.Join(",", new[] { "sound", "music", "haptic" }.Select(s => Line(game, $"GameplaySettingsPopupViewController/view/{s}Slider").Split("[slider: ")[1].TrimEnd(']')));
+            game.Do("click " + Game + "settingsButton");
+            game.Do("wait 1");
+            Assert.Equal("1,1,1", Sliders());
+            game.Do("click GameplaySettingsPopupViewController/view/soundSlider");
+            game.Do("wait 1");
+            game.Do("click GameplaySettingsPopupViewController/view/hapticSlider");
+            game.Do("wait 1");
+            Assert.Equal("0,1,0", Sliders());
+            Assert.False(IxbeLor.Core.Common.MonoSingleton<IxbeLor.Core.Sound.SoundManager>.Instance.SfxVolumeEnabled);
+            Assert.False(IxbeLor.Core.Common.LazySingleton<IxbeLor.Core.Sound.HapticManager>.Instance.HapticEnabled);
+            game.Do("click GameplaySettingsPopupViewController/view/playOnButton");
+            game.Restart();
+            game.WaitFor(Game + "submitButton", 30);
+            game.Do("wait 3");
+            game.Do("click " + Game + "settingsButton");
+            game.Do("wait 1");
+            Assert.Equal("0,1,0", Sliders());
+        }
+
         [Fact]
         public void SettingsHowToPlayPagesThenEndNowEndTheGameWithTheFinalScore()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             TournamentRun run = Join(game, user, 1);
             game.Do("click " + Game + "settingsButton");
             game.Do("wait 1");
@@ -210,8 +416,8 @@ namespace Solitaire.Tests
         [Fact]
         public void TheTimerRunningOutEndsTheGameAndSubmitsIt()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             TournamentRun run = Join(game, user, 1);
             game.Do("wait 302");
             game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
@@ -221,8 +427,8 @@ namespace Solitaire.Tests
         [Fact]
         public void BackgroundPausesOnTheServerWithThePausedPopupAndARestartRestoresTheBoard()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             TournamentRun run = Join(game, user, 1);
             game.Do("wait 3");
             string[] tops = ColumnTops(game);
@@ -248,8 +454,7 @@ namespace Solitaire.Tests
             game.WaitFor("onboardingGO/onboardingSkipButton", 30);
             game.Do("wait 3");
             game.Do("click onboardingGO/onboardingSkipButton");
-            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
-            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            FinalScore(game);
             Assert.Contains("prizePoolAmountText: \"175\"", game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Tutorial\""));
             game.Do("wait 2");
             game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
@@ -257,11 +462,8 @@ namespace Solitaire.Tests
             Assert.False(user.SolitaireOnboardingDone);
             game.Do("click GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
             game.WaitFor(Game + "submitButton", 30);
-            game.Do("click " + Game + "submitButton");
-            game.Do("wait 1");
-            game.Do("click GameplaySubmitPopupController/view/submitButton");
-            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
-            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            SubmitEarly(game);
+            FinalScore(game);
             game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Welcome\"");
             game.Do("wait 2");
             game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
@@ -270,15 +472,39 @@ namespace Solitaire.Tests
         }
 
         [Fact]
+        public void ASubmitWithoutNetworkShowsRetryAndRetryingOnceTheServerIsBackSubmitsTheGame()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            TournamentRun run = Join(game, user, 1);
+            string url = game.Server.Url;
+            System.Threading.Tasks.Task.Run(() => game.Server.StopAsync()).GetAwaiter().GetResult();
+            SubmitEarly(game);
+            string alert = game.WaitFor("GameplayPopupNavManager/AlertPopupController/view/descriptionText: \"No internet connection", 30);
+            Assert.Contains("acceptButtonText: \"Retry\"", alert);
+            GameServer back = GameServer.Create(url, state: game.Server.State);
+            System.Threading.Tasks.Task.Run(() => back.StartAsync()).GetAwaiter().GetResult();
+            try
+            {
+                game.Do("click GameplayPopupNavManager/AlertPopupController/view/acceptButton");
+                game.Do("click GameplayFinalScorePopupController/view/continueButton");
+                game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Practice Duel\"", 30);
+                Assert.True(run.Submitted && run.GameSubmitted);
+            }
+            finally
+            {
+                System.Threading.Tasks.Task.Run(() => back.StopAsync()).GetAwaiter().GetResult();
+            }
+        }
+
+        [Fact]
         public void AFailedGameSubmitShowsTheGameErrorPopupAndContinueGoesOnToTheLeaderboard()
         {
-            using var game = new TestGame();
-            User user = ReturningUser(game);
+            using var game = TestGame.Returning();
+            User user = Home(game);
             TournamentRun run = Join(game, user, 1);
             run.Game = null;
-            game.Do("click " + Game + "submitButton");
-            game.Do("wait 1");
-            game.Do("click GameplaySubmitPopupController/view/submitButton");
+            SubmitEarly(game);
             string alert = game.WaitFor("GameplayPopupNavManager/AlertPopupController/view/descriptionText: \"The game was not started.\"");
             Assert.Contains("AlertPopupController/view/titleText: \"Oops...\"", alert);
             game.Do("click GameplayPopupNavManager/AlertPopupController/view/acceptButton");

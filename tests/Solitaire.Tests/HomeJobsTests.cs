@@ -4,6 +4,7 @@ using System.Linq;
 using IxbeLor.Tournaments.Communication;
 using IxbeLor.UserWallet.Data;
 using GameServerStub;
+using UnityEngine;
 using Xunit;
 
 namespace Solitaire.Tests
@@ -130,6 +131,113 @@ namespace Solitaire.Tests
             Assert.DoesNotContain("DailyRewardPopupController", game.Screen());
             CollectLevelUp(game);
             game.WaitFor("DailyRewardPopupController/view/days 1/title: \"Today\"");
+        }
+
+        /// <summary>The user closes each popup of the app-launch sequence in turn until the home tab is free (or a popup stays).</summary>
+        private static void CloseLaunchPopups(TestGame game)
+        {
+            string popups = null;
+            for (int i = 0, idle = 0; i < 30 && idle < 3; i++)
+            {
+                game.Do("wait 2");
+                List<string> lines = game.Screen().Split('\n').Where(l => l.StartsWith("PopupNavManager/")).ToList();
+                string button = lines.Select(l => l.Split(':')[0]).LastOrDefault(l => l.EndsWith("/closeButton") || l.EndsWith("/collectButton") || l.EndsWith("/mainButton"));
+                if (button == null || string.Join("\n", lines) == popups)
+                {
+                    idle++;
+                    continue;
+                }
+                idle = 0;
+                popups = string.Join("\n", lines);
+                game.Do("click " + button);
+            }
+        }
+
+        private const string PracticeDuelPlay = "HomeTabController/view/dynamicVerticalScrollRect/scrollRect/Content/TournamentItemController(Clone)#1/playButton";
+
+        [Fact]
+        public void PlayWithoutTheTokensStartsTheOutOfCashSequencesOffers()
+        {
+            using TestGame game = Returning(u =>
+            {
+                u.Wallet[CurrencyType.VirtualCurrency] = 5;
+                u.DailyRewardLastDay = DateTime.UtcNow.Date;
+                u.TotalDeposit = 10;
+            });
+            CloseLaunchPopups(game);
+            Assert.DoesNotContain("DynamicDepositPackPopupController", game.Screen());
+            game.Do("click " + PracticeDuelPlay);
+            Assert.Contains("DynamicDepositPackPopupController/view/cashAmount: \"$10\"", game.WaitFor("DynamicDepositPackPopupController/view/purchaseButton"));
+            // closed, the sequence goes on to its next offer
+            game.Do("click DynamicDepositPackPopupController/view/closeButton");
+            game.WaitFor("EndlessDepositPopupController/view/closeButton");
+            Assert.Equal(5, game.User.Balance(CurrencyType.VirtualCurrency));
+            Assert.Empty(game.User.Tournaments);
+        }
+
+        [Fact]
+        public void PlayWithoutTheTokensAndNoStarterPackShowsNeedMoreTokensWhichLeadsToTheStore()
+        {
+            using TestGame game = Returning(u =>
+            {
+                u.Wallet[CurrencyType.VirtualCurrency] = 5;
+                u.DailyRewardLastDay = DateTime.UtcNow.Date;
+                u.Purchases["starter-5"] = 1;
+            });
+            CloseLaunchPopups(game);
+            // before the onboarding ends, a store visit makes the starter pack the offer; bought already, the need-more-tokens popup stands in
+            game.Do("click storeButton");
+            game.Do("wait 1");
+            game.Do("click homeButton");
+            game.Do("wait 1");
+            game.Do("click " + PracticeDuelPlay);
+            game.WaitFor("NeedMoreTokensPopupController/view/getMoreButton");
+            game.Do("click NeedMoreTokensPopupController/view/getMoreButton");
+            game.WaitFor(Tab("StoreController") + "depositPackage1/depositAmountText");
+            Assert.Empty(game.User.Tournaments);
+        }
+
+        [Fact]
+        public void ATabTappedBeforeTheFirstScrollEndsOpensAndFreesTheBottomNav()
+        {
+            using TestGame game = TestGame.Returning(u => u.DailyRewardLastDay = DateTime.UtcNow.Date);
+            // tapped as the home screen shows: if the home tab's open animation has not run, its hide refuses (the code's own guard); the store's open frees the blocker
+            game.Do("click storeButton");
+            game.WaitFor(Tab("StoreController") + "depositPackage1/depositAmountText");
+            GameObject blocker = game.Player.Find("bottomNavController/view/storeButton").transform.parent.Find("inputBlocker").gameObject;
+            Assert.True(game.Player.WaitUntil(() => !blocker.activeSelf, 5));
+        }
+
+        [Fact]
+        public void CashBoxIconShowsTheRewardRangeOfTheServersRemoteSettings()
+        {
+            using TestGame game = Returning(u =>
+            {
+                // one finished tournament: the SDK onboarding reaches "trophy royale unlocked", where the cash box shows locked
+                u.Tournaments.Add(new TournamentRun { Id = "done", Template = Seed.Load("seed.json").Get<List<TournamentTemplate>>("tournaments")[0],
+                    JoinedAt = DateTime.UtcNow.AddHours(-3), FinishedAt = DateTime.UtcNow.AddHours(-2), Submitted = true, Rank = 1, Score = 900, Opponents = new List<Opponent>() });
+            });
+            game.Do("click cashBoxFloatingView/rootButton");
+            // the seed's settings Bonus/CashBox hold rewards of 50, 1 and 3
+            game.WaitFor("cashBoxFloatingView/tooltipText: \"Reach level 0 to win\\n$1 to $50.\"");
+        }
+
+        /// <summary>Whether the floating icon's "new today" dot shows.</summary>
+        private static bool Dot(string floating) => UnityEngine.Object.FindObjectsOfType<IxbeLor.RemoteSettings.AppLaunchPopupOrdering.AppLaunchFloatingNotificationView>()
+            .Single(dot => dot.transform.parent.name == floating).transform.Find("notificationImage").gameObject.activeSelf;
+
+        [Fact]
+        public void FloatingIconsShowTheNewTodayDotUntilTheirPopupWasOpenedToday()
+        {
+            using TestGame game = Returning(u =>
+            {
+                u.DailyRewardLastDay = DateTime.UtcNow.Date;
+                u.TotalDeposit = 10;
+            });
+            CloseLaunchPopups(game);
+            // the sequence opened the dynamic deposit offer; the quests popup was not opened
+            Assert.False(Dot("dynamicDepositFloatingPrefab(Clone)"));
+            Assert.True(Dot("questsFloatingView"));
         }
     }
 }

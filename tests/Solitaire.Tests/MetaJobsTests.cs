@@ -10,26 +10,12 @@ namespace Solitaire.Tests
     [Collection("Player")]
     public class MetaJobsTests
     {
-        /// <summary>A user signed up and (on the server) finished the game's onboarding and unlocked the live features, then starts the app again.</summary>
-        private static TestGame Returning(Action<User> onServer = null)
+        /// <summary>A returning user whose server holds the SDK onboarding as done too (the live features unlocked), back at the start.</summary>
+        private static TestGame Returning(Action<User> onServer = null) => TestGame.Returning(u =>
         {
-            TestGame game = new TestGame();
-            game.WaitFor("SignUpPopupController/view/applyButton");
-            game.Player.WaitUntil(() =>
-            {
-                game.Do("wait 2");
-                game.Do("click SignUpPopupController/view/applyButton");
-                game.Do("wait 3");
-                return game.Server.State.Users.Values.Any(u => u.OnboardingStarted);
-            }, 60);
-            User user = UserOf(game);
-            user.SolitaireOnboardingDone = true;
-            user.OnboardingStarted = true;
-            user.LiveOpsUnlocked = true;
-            onServer?.Invoke(user);
-            game.Restart();
-            return game;
-        }
+            u.LiveOpsUnlocked = true;
+            onServer?.Invoke(u);
+        });
 
         private static User UserOf(TestGame game) => game.Server.State.Users.Values.Single();
 
@@ -75,6 +61,204 @@ namespace Solitaire.Tests
             Press(game, "StreaksPopupController/view/closeButton");
             Press(game, "LevelUpBonusPopupController/view/mainButton");
             Press(game, "VipBattlePassActivateController/view/closeButton");
+        }
+
+        /// <summary>The follow-ups a finished tournament may bring that these tests answer in passing.</summary>
+        private static readonly string[] FollowUps =
+        {
+            "ForfeitingStreakBonusPopupController/view/giveUpButton", "RateUsPopupController/view/starsCloeButton", "LevelUpPopupController/view/collectButton",
+            "CurrencyAnimationController/view/skipAnimationButton", "ScreenTakeoverOfferPopupController/view/closeButton"
+        };
+
+        /// <summary>Answers the launch sequence's and the tournaments' follow-ups (plus <paramref name="more"/>) until <paramref name="until"/> shows.</summary>
+        private static string AnswerUntil(TestGame game, string until, params string[] more)
+        {
+            string[] buttons = FollowUps.Concat(more).Concat(new[]
+            {
+                "DailyRewardPopupController/view/bottomTextButton", "StreaksPopupController/view/closeButton", "LevelUpBonusPopupController/view/mainButton"
+            }).ToArray();
+            Assert.True(game.Player.WaitUntil(() =>
+            {
+                string screen = game.Screen();
+                string button = buttons.FirstOrDefault(b => screen.Contains(b + ": [button]"));
+                game.Do(button != null && !screen.Contains(until) ? "click " + button : "wait 1");
+                game.Do("wait 1");
+                return screen.Contains(until);
+            }, 90), until + " not on screen:\n" + game.Screen());
+            return game.Screen();
+        }
+
+        /// <summary>In a dealt game: submits it at once (the opponents scored less), then collects the first prize on the leaderboard.</summary>
+        private static void WinAndCollect(TestGame game)
+        {
+            game.WaitFor("SolitaireGameplayScreenController/view/submitButton", 30);
+            game.User.Tournaments.Last().Opponents.ForEach(o => o.Score = -1);
+            game.Do("click SolitaireGameplayScreenController/view/submitButton");
+            game.Do("wait 1");
+            game.Do("click GameplaySubmitPopupController/view/submitButton");
+            Press(game, "GameplayFinalScorePopupController/view/continueButton");
+            Press(game, "SolitaireLeaderboardPopupController/view/collectButton");
+        }
+
+        /// <summary>Plays the lobby's first tournament to first place, collects the prize, closes the leaderboard and answers the follow-ups until <paramref name="until"/> shows.</summary>
+        private static string PlayTournament(TestGame game, string until)
+        {
+            // the last tournament's follow-ups are over (its flow ends) and the home tab has updated
+            Assert.True(game.Player.WaitUntil(() =>
+            {
+                game.Do("wait 1");
+                string followUp = FollowUps.FirstOrDefault(b => game.Screen().Contains(b + ": [button]"));
+                game.Do(followUp != null ? "click " + followUp : "wait 1");
+                return followUp == null && !IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament;
+            }, 60), game.Screen());
+            game.Do("wait 5");
+            game.Do("click HomeTabController/view/dynamicVerticalScrollRect/scrollRect/Content/TournamentItemController(Clone)#1/playButton");
+            WinAndCollect(game);
+            Press(game, "SolitaireLeaderboardPopupController/view/closeButton");
+            Assert.True(game.Player.WaitUntil(() =>
+            {
+                string screen = game.Screen();
+                string followUp = FollowUps.FirstOrDefault(b => screen.Contains(b + ": [button]"));
+                game.Do(followUp != null && !screen.Contains(until) ? "click " + followUp : "wait 1");
+                return screen.Contains(until);
+            }, 90), until + " not on screen:\n" + game.Screen());
+            return game.Screen();
+        }
+
+        [Fact]
+        public void NewUserUnlocksTheCashBoxAndTheOnboardingChallengeTournamentByTournament()
+        {
+            using TestGame game = new TestGame();
+            game.Player.WaitUntil(() =>
+            {
+                game.Do("wait 2");
+                game.Do("click SignUpPopupController/view/applyButton");
+                game.Do("wait 3");
+                return game.Server.State.Users.Count == 1;
+            }, 60);
+            Press(game, "onboardingGO/onboardingSkipButton");
+            Press(game, "GameplayFinalScorePopupController/view/continueButton");
+            Press(game, "SolitaireLeaderboardPopupController/view/collectButton");
+            Press(game, "GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
+            Press(game, "SolitaireGameplayScreenController/view/submitButton");
+            game.Do("click GameplaySubmitPopupController/view/submitButton");
+            Press(game, "GameplayFinalScorePopupController/view/continueButton");
+            Press(game, "SolitaireLeaderboardPopupController/view/collectButton");
+            Assert.True(game.User.SolitaireOnboardingDone);
+            Assert.Contains("cashBoxFloatingView/cashBoxText", PlayTournament(game, "cashBoxFloatingView/cashBoxText"));
+            PlayTournament(game, "BonusCashBoxPopupController/view/collectButton");
+            decimal bonus = game.User.Balance(CurrencyType.BonusCash), tokens = game.User.Balance(CurrencyType.VirtualCurrency);
+            Press(game, "BonusCashBoxPopupController/view/collectButton");
+            Assert.True(game.User.Balance(CurrencyType.BonusCash) > bonus || game.User.Balance(CurrencyType.VirtualCurrency) > tokens);
+            string challenge = PlayTournament(game, "StagedChallengePopupController/view/playButtonText: \"Collect\"");
+            Assert.Contains("StagedChallengePopupController/view/challengeTitleNameText: \"Any Tournament\"", challenge);
+            Assert.Contains("stagedChallengeFloatingPrefab(Clone)/rootButton", challenge);
+            tokens = game.User.Balance(CurrencyType.VirtualCurrency);
+            Press(game, "StagedChallengePopupController/view/playButton");
+            Assert.Contains("challenge:onboarding-first", game.User.Claimed);
+            Assert.Equal(tokens + 50, game.User.Balance(CurrencyType.VirtualCurrency));
+            // the second onboarding challenge waits for the next start, which unlocks it
+            SkipAnimation(game);
+            game.Do("wait 3");
+            Assert.False(game.User.Unlocked.ContainsKey("challenge:onboarding-second"));
+            game.Restart();
+            Assert.True(game.Player.WaitUntil(() => game.User.Unlocked.ContainsKey("challenge:onboarding-second"), 30));
+        }
+
+        [Fact]
+        public void ThreeGamesInARowWinTheStreakBonusAndLeavingEarlyWarnsOfTheForfeit()
+        {
+            using TestGame game = Returning();
+            ThroughLaunch(game);
+            game.Do("click HomeTabController/view/dynamicVerticalScrollRect/scrollRect/Content/TournamentItemController(Clone)#1/playButton");
+            WinAndCollect(game);
+            Press(game, "SolitaireLeaderboardPopupController/view/closeButton");
+            Assert.Contains("ForfeitingStreakBonusPopupController/view/gamesAmountLeftText: \"2\"", game.Screen());
+            Press(game, "ForfeitingStreakBonusPopupController/view/playAgainButton");
+            WinAndCollect(game);
+            Press(game, "SolitaireLeaderboardPopupController/view/playAgainButton");
+            WinAndCollect(game);
+            // each game after the first was submitted as the streak's next one
+            Assert.Equal(3, game.User.StreakProgress);
+            Assert.Contains("StreaksCollectPopupController/view/", game.WaitFor("StreaksCollectPopupController/view/collectButton: [button]"));
+            decimal tokens = game.User.Balance(CurrencyType.VirtualCurrency);
+            Press(game, "StreaksCollectPopupController/view/collectButton");
+            Assert.Contains("streak:" + game.User.StreakId, game.User.Claimed);
+            Assert.Equal(tokens + 30, game.User.Balance(CurrencyType.VirtualCurrency));
+        }
+
+        [Fact]
+        public void BattlePassCollectsTheFreeTheVipAndTheGrandPrize()
+        {
+            using TestGame game = Returning(u =>
+            {
+                u.IsVipBattlePass = true;
+                u.Tournaments.AddRange(Enumerable.Range(0, 10).Select(i => new TournamentRun
+                {
+                    Id = Guid.NewGuid().ToString(), Opponents = new System.Collections.Generic.List<Opponent>(), Submitted = true, Rank = 1, Score = 100,
+                    JoinedAt = DateTime.UtcNow, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate { TemplateId = "practice-2", Name = "Practice Duel" }
+                }));
+            });
+            string pass = AnswerUntil(game, "VipBattlePassController/view/closeButton: [button]", "ChallengePopupController/view/closeButton", "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
+            Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", pass);
+            decimal tokens = game.User.Balance(CurrencyType.VirtualCurrency), cash = game.User.Balance(CurrencyType.Cash);
+            game.Do("click VipBattlePassCell#1/freeItem/collectButton");
+            SkipAnimation(game);
+            game.Do("click VipBattlePassCell#1/vipItem/collectButton");
+            SkipAnimation(game);
+            Assert.Contains("bp:battle-pass-1:1:free", game.User.Claimed);
+            Assert.Contains("bp:battle-pass-1:1:vip", game.User.Claimed);
+            Assert.Equal(tokens + 20, game.User.Balance(CurrencyType.VirtualCurrency));
+            // the grand prize opens its own collect popup, which pays it into the wallet
+            game.Do("click VipBattlePassSafeCell/collectButton");
+            SkipAnimation(game);
+            Assert.Contains("bp:battle-pass-1:0:vip", game.User.Claimed);
+            Assert.Equal(cash + 5, game.User.Balance(CurrencyType.Cash));
+        }
+
+        [Fact]
+        public void ShortBalanceBuysThePassThroughADepositAndATournamentOffersVipActivation()
+        {
+            using TestGame game = Returning(u =>
+            {
+                u.TotalDeposit = 50;
+                u.Wallet[CurrencyType.Cash] = 2;
+            });
+            AnswerUntil(game, "VipBattlePassActivateController/view/actionButton: [button]");
+            Press(game, "VipBattlePassActivateController/view/actionButton");
+            // $2 cash does not pay the $5 pass: a $5 deposit is offered first
+            Assert.Contains("DepositInformationPopupController/view/depositAmountText: \"$5\"", game.Screen());
+            Press(game, "DepositInformationPopupController/view/closeButton");
+            Assert.False(game.User.IsVipBattlePass);
+            Assert.Equal(2m, game.User.Balance(CurrencyType.Cash));
+            Press(game, "VipBattlePassActivateController/view/closeButton");
+            // a finished tournament brings a key to the pass and, the deposits being enough, the VIP activation
+            string activate = PlayTournament(game, "VipActivateController/view/activateButton: [button]");
+            Assert.Contains("vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"1/2\"", activate);
+            Press(game, "VipActivateController/view/activateButton");
+            Assert.True(game.User.IsVip);
+        }
+
+        [Fact]
+        public void QuestStageIsClaimedAndTheStageListShowsItsTip()
+        {
+            using TestGame game = Returning(u => u.Tournaments.Add(new TournamentRun
+            {
+                Id = Guid.NewGuid().ToString(), Opponents = new System.Collections.Generic.List<Opponent>(), Submitted = true, Rank = 1, Score = 100,
+                JoinedAt = DateTime.UtcNow, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate { TemplateId = "practice-2", Name = "Practice Duel" }
+            }));
+            AnswerUntil(game, "questsProgressBarView/button: [button]", "ChallengePopupController/view/closeButton", "VipBattlePassActivateController/view/closeButton", "QuestsFloatingPopupController/view/closeButton");
+            game.Do("wait 5");
+            // the first stage (30 points for a first place with a score) was claimed at the start and paid
+            Assert.Contains("quest:quest-weekly:1", game.User.Claimed);
+            Assert.Contains(game.User.Transactions, t => t.Type == TransactionType.QuestReward && t.Amount == 50);
+            Assert.Contains("questsProgressBarView/progressAmount: \"0/60\"", game.Screen());
+            Press(game, "questsProgressBarView/button");
+            string stages = game.Screen();
+            Assert.Contains("questItemPrefab(Clone)/numberText: \"2\"", stages);
+            Assert.Contains("QuestsProgressionPopupController/view/grandPrizeQuestItem/amountText: \"$1\"", stages);
+            Press(game, "QuestsProgressionPopupController/view/infoButton");
+            Assert.Fail(game.Screen());
         }
 
         [Fact]
@@ -194,5 +378,60 @@ namespace Solitaire.Tests
             Assert.Contains("ChallengePopupController/view/challengeTitleNameText: \"Win 3 Tournaments\"", screen);
             Assert.Contains("ChallengePopupController/view/progressText: \"0/3\"", screen);
         }
-    }
+    
+        [Fact]
+        public void ZzExplore()
+        {
+            if (Environment.GetEnvironmentVariable("META1_EXPLORE") == null) return;
+            var log = new System.IO.StreamWriter("/tmp/meta1-scratch/explore.txt") { AutoFlush = true };
+            var err = new System.IO.StreamWriter("/tmp/meta1-scratch/stderr.txt") { AutoFlush = true };
+            Console.SetError(err);
+            void Dump(string label, TestGame g) { log.WriteLine("==== " + label + " status=" + string.Join(",", g.Server.State.Users.Values.Select(u => u.Tournaments.Count(t => t.Submitted) + "/" + u.OnboardingStarted + "/" + u.LiveOpsUnlocked))); log.WriteLine(g.Screen()); }
+            UnityEngine.Application.logMessageReceivedThreaded += (c, st, t) => { if (t == UnityEngine.LogType.Error || t == UnityEngine.LogType.Exception) err.WriteLine("STACK " + c + "\n" + Environment.StackTrace); };
+            using TestGame game = new TestGame();
+            game.WaitFor("SignUpPopupController/view/applyButton");
+            game.Player.WaitUntil(() => { game.Do("wait 2"); game.Do("click SignUpPopupController/view/applyButton"); game.Do("wait 3"); return game.Server.State.Users.Count == 1; }, 60);
+            game.WaitFor("onboardingGO/onboardingSkipButton", 30);
+            game.Do("wait 3");
+            game.Do("click onboardingGO/onboardingSkipButton");
+            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
+            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            game.WaitFor("SolitaireLeaderboardPopupController/view/collectButton");
+            game.Do("wait 2");
+            game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
+            game.WaitFor("GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
+            game.Do("click GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
+            game.WaitFor("SolitaireGameplayScreenController/view/submitButton", 30);
+            game.Do("click SolitaireGameplayScreenController/view/submitButton");
+            game.Do("wait 1");
+            game.Do("click GameplaySubmitPopupController/view/submitButton");
+            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
+            game.Do("click GameplayFinalScorePopupController/view/continueButton");
+            game.WaitFor("SolitaireLeaderboardPopupController/view/collectButton");
+            game.Do("wait 2");
+            game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
+            foreach (var line in System.IO.File.ReadAllLines("/tmp/meta1-scratch/script.txt"))
+            {
+                log.WriteLine(">>> " + line + " | tournaments=" + game.User.Tournaments.Count(x => x.Submitted) + " claimed=" + string.Join(",", game.User.Claimed) + " wallet=" + string.Join(",", game.User.Wallet.Select(w => w.Key + ":" + w.Value)));
+                if (line == "dump") { foreach (var l in game.Screen().Split('\n').Where(l => !l.Contains("HomeScreenController/view/scrollSwipeController/scrollRect/Content/HomeTabController/view/dynamicVerticalScrollRect") && !l.Contains("SolitaireLeaderboardPopupController/view/scrollRect") && !l.Contains("bottomNavController") && !l.Contains("topBarController"))) log.WriteLine(l); }
+                else if (line == "restart") game.Restart();
+                else if (line.StartsWith("auto "))
+                {
+                    string last = null;
+                    for (int k = 0; k < int.Parse(line.Substring(5)); k++)
+                    {
+                        game.Do("wait 2");
+                        var scr = game.Screen();
+                        var pop = string.Join("\n", scr.Split('\n').Where(l => (l.StartsWith("PopupNavManager/") || l.StartsWith("CurrencyAnimationNavManager/") || l.Contains("homeTabTopBar") || l.Contains("FloatingsContainer") || l.Contains("Floating")) && !l.Contains("scrollRect/Content/leaderboardItem")));
+                        if (pop != last) { log.WriteLine("-- k" + k + " tournaments=" + game.User.Tournaments.Count(x => x.Submitted) + " claimed=" + string.Join(",", game.User.Claimed) + " wallet=" + string.Join(",", game.User.Wallet.Select(w => w.Key + ":" + w.Value))); log.WriteLine(pop); last = pop; }
+                        var known = System.IO.File.ReadAllLines("/tmp/meta1-scratch/known.txt").FirstOrDefault(b => b.Length > 0 && scr.Contains(b + ": [button]"));
+                        if (known != null) { log.WriteLine("AUTO click " + known); game.Do("click " + known); }
+                    }
+                }
+                else if (line == "win") game.User.Tournaments.Last().Opponents.ForEach(o => o.Score = -1);
+                else if (line.StartsWith("waitfor ")) { try { game.WaitFor(line.Substring(8), 30); } catch (Exception e) { log.WriteLine("WAITFOR FAILED"); } }
+                else log.WriteLine(game.Do(line));
+            }
+        }
+}
 }

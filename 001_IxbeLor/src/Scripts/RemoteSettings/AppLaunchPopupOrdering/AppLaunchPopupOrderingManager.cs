@@ -24,6 +24,7 @@ namespace IxbeLor.RemoteSettings.AppLaunchPopupOrdering
             _appLaunchConfig = GameServiceManager.Instance.SDKConfiguration.AppLaunchConfigurationObject
                 .configurationData;
             await OrderDataPreloader.PreloadDataObject();
+            CreatePopupOrder(null);
         }
 
         public void CreatePopupOrder(AppLaunchPopupType[] excludeTypes)

@@ -178,7 +178,7 @@ namespace IxbeLor.BuyToUnlockOffer.Controllers
 
                 await UpdateBuyToUnlockOffer();
 
-                closeAfterFlow = Intent.Packages == null && !isLastItem;
+                closeAfterFlow = Intent.Packages == null && isLastItem;
                 depositPackage = Intent.Packages?[itemIndex] ?? depositPackage;
 
                 View.HideButton(itemIndex);

@@ -119,7 +119,7 @@ namespace IxbeLor.BuyToUnlockOffer.Views
 
         public void UpdatePackages(int[] skipIndexes = null)
         {
-            for (int i = 0; i < Intent.Packages.Count; i++)
+            for (int i = 0; i < (Intent.Packages?.Count ?? 0); i++)
             {
                 if (skipIndexes.IsNullOrEmpty() || !skipIndexes.Contains(i))
                 {

@@ -124,7 +124,7 @@ namespace Managers
                 default:
                     try
                     {
-                        if (LazySingleton<UserManager>.Instance.UserData.IsRegistered)
+                        if (LazySingleton<UserManager>.Instance.UserData?.IsRegistered == true)
                         {
                             await LazySingleton<InviteFriendsManager>.Instance.TrySubmitInvitePromoCode(false);
                         }

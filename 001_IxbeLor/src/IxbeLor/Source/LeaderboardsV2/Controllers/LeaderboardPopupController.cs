@@ -305,7 +305,7 @@ namespace IxbeLor.Leaderboard.Controllers
         }
         if (Intent.PlayAgainData?.ProgressCountGames > 0)
         {
-          string entryFee = "Entry Fee " + string.Join(" + ", _tournamentTemplate.EntryFees.Select<UserWalletDto, string>(dto => dto.CurrencyType.GetHumanizedBalanceAmountText(dto.Balance)));
+          string entryFee = "Entry Fee " + string.Join(" + ", (_tournamentTemplate?.EntryFees ?? _responseData.Settings.EntryFees).Select<UserWalletDto, string>(dto => dto.CurrencyType.GetHumanizedBalanceAmountText(dto.Balance)));
           await PopupNavManager.Instance.ShowPopupAndWaitResultAsync<ForfeitingStreakBonusPopupController, bool>(new ForfeitingStreakBonusPopupControllerIntent()
           {
             PlayAgainData = Intent.PlayAgainData,

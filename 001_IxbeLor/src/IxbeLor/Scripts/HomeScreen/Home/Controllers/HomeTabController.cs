@@ -226,9 +226,9 @@ namespace IxbeLor.HomeScreen.Home.Controllers
             await LazySingleton<EmailRewardManager>.Instance.CheckSavedReward();
             await LazySingleton<InviteFriendsManager>.Instance.TryToShowCongratsPopup("home");
             await LazySingleton<LevelUpBonusManager>.Instance.UpdateLevelUpBonusStatus();
-            await LazySingleton<UserOnboardingManager>.Instance.UpdateOnboardingStates();
             if (!LazySingleton<TournamentsManager>.Instance.IsUserInsideTournament)
             {
+                await LazySingleton<UserOnboardingManager>.Instance.UpdateOnboardingStates();
                 await LazySingleton<UserOnboardingManager>.Instance.Handle();
             }
 
