@@ -212,6 +212,15 @@ namespace Start
                 Child(SceneData.Get<GameObject>(card, "stampsContent").transform, "stampItem").AddComponent<IxbeLor.Stamps.UI.StampItem>();
                 SceneData.Get<GameObject>(card, "stampPrefab").AddComponent<IxbeLor.Stamps.UI.StampItem>();
             });
+            // the stamp popup's content fades in after the stamp: its text and action button show
+            All<IxbeLor.Stamps.Views.StampsPopupView>().ToList().ForEach(popup =>
+            {
+                AnimationClip fadeIn = new AnimationClip();
+                new[] { "infoText", "actionButton" }.ToList().ForEach(path => fadeIn.SetCurve(path, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, 1f))));
+                Animation content = popup.gameObject.AddComponent<Animation>();
+                content.AddClip(fadeIn, "FadeIn");
+                SceneData.Set(popup, "contentAnimation", content);
+            });
             TournamentPopups(roots);
             // the rate-us popup's five stars
             All<IxbeLor.RateUs.Views.RateUsPopupView>().ToList().ForEach(rateUs => SceneData.Set(rateUs, "stars", Enumerable.Range(1, 5)
@@ -420,6 +429,12 @@ namespace Start
             columns.ColumnCardPlacements.Select((placement, i) => (placement, i)).ToList().ForEach(p => Lay(p.placement, -360f + 120f * p.i, 500f, 100f, 140f));
             Lay(SceneData.Get<CardView>(deckPlacement, "cardViewPrefab"), 0f, 0f, 100f, 140f);
             SolitaireGameplayScreenView screen = gameplay.GetComponentInChildren<SolitaireGameplayScreenView>(true);
+            // the game's timer text is the one its TimerView counts down in (m:ss, as the view first writes it)
+            IxbeLor.Core.UI.TimerView timer = SceneData.Get<IxbeLor.Core.UI.TimerView>(screen, "timerView");
+            UnityEngine.Object.DestroyImmediate(SceneData.Get<TMPro.TextMeshProUGUI>(timer, "timerText").gameObject);
+            SceneData.Set(timer, "timerText", SceneData.Get<TMPro.TextMeshProUGUI>(screen, "timerText"));
+            SceneData.Set(timer, "isShowZeroHours", false);
+            SceneData.Set(timer, "timerFormat", @"m\:ss");
             GameObject onboarding = SceneData.Get<GameObject>(screen, "onboardingGO");
             foreach (GameObject step in Enumerable.Range(1, 6).Select(i => SceneData.Get<GameObject>(screen, "onboardingGOStep" + i)))
             {

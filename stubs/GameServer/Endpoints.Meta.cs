@@ -40,7 +40,8 @@ namespace GameServerStub
 
     public partial class ServerState
     {
-        public readonly DateTime StartDay = DateTime.UtcNow.Date;
+        /// <summary>The day the features' current rounds began (their dates count from it; a test may move it back).</summary>
+        public DateTime StartDay = DateTime.UtcNow.Date;
     }
 
     public partial class GameServer
@@ -259,13 +260,13 @@ namespace GameServerStub
             });
         }
 
-        // ---- stamps: one stamp per finished tournament ----
+        // ---- stamps: one stamp per deposit (the client shows the stamp card after a deposit) ----
 
         private UserStampsResponse.UserProgress StampProgress(User user)
         {
             var stamp = Feature("stamp");
             var count = stamp.Value<int?>("countOfStamps") ?? 5;
-            var collected = Math.Min(count, FinishedSince(user, FeatureStart("stamp")).Count());
+            var collected = Math.Min(count, user.Purchases.Values.Sum());
             return new UserStampsResponse.UserProgress
             {
                 CountOfStamps = count,
@@ -442,7 +443,9 @@ namespace GameServerStub
                 }
             });
 
-            Api("GET", "battle-pass/user-progress", call => new VipBattlePassUserProgressResponse { Data = BattlePass(call.User) });
+            Api("GET", "battle-pass/user-progress", call => DateTime.UtcNow > FeatureEnd("battlePass")
+                ? throw new ApiError(652, "The battle pass is over.")
+                : new VipBattlePassUserProgressResponse { Data = BattlePass(call.User) });
 
             Api("POST", "battle-pass/activate", call =>
             {

@@ -76,7 +76,8 @@ namespace GameServerStub
 
             Api("GET", "progression/rewards", call => new UserProgressionRewardsResponse
             {
-                Data = new UserProgressionRewardsResponse.CommonData { Rewards = UnclaimedLevelRewards(call.User) }
+                // no unclaimed level: no rewards at all, so the client shows no level-up popup
+                Data = new UserProgressionRewardsResponse.CommonData { Rewards = UnclaimedLevelRewards(call.User) is { Count: > 0 } rewards ? rewards : null }
             });
 
             Api("POST", "progression/rewards", call =>

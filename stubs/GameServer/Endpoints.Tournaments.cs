@@ -55,7 +55,28 @@ namespace GameServerStub
                 throw new ApiError(100, "Tournament not found.");
             }
             Tick(user, run);
+            Settle(user);
             return run;
+        }
+
+        /// <summary>Templates whose seeded opponents play along with the user (seed `opponentsPlayAlong`): ranked once the tournament's time is up, not at submit.</summary>
+        private bool OpponentsPlayAlong(TournamentTemplate template) =>
+            State.Seed.Raw["tournaments"]?.Any(t => t.Value<string>("templateId") == template.TemplateId && t.Value<bool?>("opponentsPlayAlong") == true) == true;
+
+        /// <summary>Ranks the user's submitted runs whose opponents have finished playing.</summary>
+        private void Settle(User user)
+        {
+            foreach (var run in user.Tournaments.Where(t => t.Submitted && t.ResultsAt <= State.Clock()).ToList())
+            {
+                run.ResultsAt = null;
+                Rank(run);
+            }
+        }
+
+        private void Rank(TournamentRun run)
+        {
+            run.Rank = 1 + run.Opponents.Count(o => o.Score > run.Score);
+            run.NeedToClaim = PrizeOf(run).Count > 0;
         }
 
         /// <summary>Lets the clock act on a run: an overlong pause ends; a run whose time is up is finished with its score.</summary>
@@ -102,8 +123,12 @@ namespace GameServerStub
                 run.RefundUnseen = true;
                 return;
             }
-            run.Rank = 1 + run.Opponents.Count(o => o.Score > run.Score);
-            run.NeedToClaim = PrizeOf(run).Count > 0;
+            if (!(run.ResultsAt > State.Clock()))
+            {
+                // else its opponents still play: Settle ranks it when they are done
+                run.ResultsAt = null;
+                Rank(run);
+            }
             OnTournamentFinished(user, run);
         }
 
@@ -206,7 +231,8 @@ namespace GameServerStub
                     JoinedAt = DateTime.UtcNow,
                     Opponents = opponents.OrderBy(o => State.Random.Next()).Take(Math.Max(0, template.NumberOfParticipants - 1)).ToList(),
                     EntryFees = paid,
-                    BoostMultiplier = BoostMultiplier(user)
+                    BoostMultiplier = BoostMultiplier(user),
+                    ResultsAt = OpponentsPlayAlong(template) ? State.Clock().AddSeconds(template.Duration) : (DateTime?)null
                 };
                 user.Tournaments.Add(run);
                 return new JoinTournamentResponse
@@ -346,12 +372,13 @@ namespace GameServerStub
                 {
                     Tick(user, active);
                 }
+                Settle(user);
                 return new UserResultsResponse
                 {
                     Data = new UserResultsResponse.CommonData
                     {
-                        CurrentTournaments = user.Tournaments.Where(t => !t.Submitted).Select(ExtendedOf).ToList(),
-                        CompletedTournaments = user.Tournaments.Where(t => t.Submitted && !t.Refunded).OrderByDescending(t => t.FinishedAt).Select(ExtendedOf).ToList()
+                        CurrentTournaments = user.Tournaments.Where(t => !t.Submitted || t.ResultsAt.HasValue).Select(ExtendedOf).ToList(),
+                        CompletedTournaments = user.Tournaments.Where(t => t.Submitted && !t.Refunded && !t.ResultsAt.HasValue).OrderByDescending(t => t.FinishedAt).Select(ExtendedOf).ToList()
                     }
                 };
             });
@@ -362,18 +389,20 @@ namespace GameServerStub
                 var run = Run(user, call.Route("id"));
                 var settings = JObject.FromObject(run.Template).ToObject<LeaderboardWinnersResponse.TournamentSettings>();
                 settings.Status = TournamentTemplateStatus.Active;
+                // opponents who play along show no score until they are done
+                int Seen(Opponent o) => run.ResultsAt.HasValue ? 0 : o.Score;
                 var self = new TournamentUser
                 {
                     User = UserData(user), Score = run.Score, GameSessionStatus = SessionStatus(run),
-                    Rank = 1 + run.Opponents.Count(o => o.Score > run.Score)
+                    Rank = 1 + run.Opponents.Count(o => Seen(o) > run.Score)
                 };
                 self.TiedRank = self.Rank;
                 var others = run.Opponents.Select(o => new TournamentUser
                 {
                     User = new UserCommonData { UserId = "opponent-" + o.UserName, UserName = o.UserName, AvatarId = o.AvatarId },
-                    Score = o.Score,
-                    GameSessionStatus = GameSessionStatus.Completed,
-                    Rank = 1 + run.Opponents.Count(p => p.Score > o.Score) + (run.Score > o.Score ? 1 : 0)
+                    Score = Seen(o),
+                    GameSessionStatus = run.ResultsAt.HasValue ? GameSessionStatus.InProgress : GameSessionStatus.Completed,
+                    Rank = 1 + run.Opponents.Count(p => Seen(p) > Seen(o)) + (run.Score > Seen(o) ? 1 : 0)
                 });
                 var top = others.Append(self).OrderBy(u => u.Rank).ThenBy(u => u == self ? 0 : 1).ToList();
                 for (var i = 0; i < top.Count; i++)
@@ -416,6 +445,7 @@ namespace GameServerStub
 
             Api("GET", "tournaments/results/unclaimed", call =>
             {
+                Settle(call.User);
                 var unclaimed = call.User.Tournaments.Where(t => t.Submitted && t.NeedToClaim).ToList();
                 bool Has(TournamentRun t, RewardType type) => PrizeOf(t).Any(r => r.RewardType == type);
                 return new UnclaimedTournamentsResponse
@@ -457,6 +487,7 @@ namespace GameServerStub
 
         private void Refund(User user, TournamentRun run)
         {
+            run.ResultsAt = null;
             foreach (var fee in run.EntryFees)
             {
                 State.Credit(user, fee.CurrencyType, fee.Balance, IxbeLor.UserWallet.Data.TransactionType.EntryFeeRefund);

@@ -61,6 +61,8 @@ namespace GameServerStub
         public int BoostMultiplier = 1;
         public List<UserWalletDto> EntryFees = new List<UserWalletDto>();
         public Features.Gameplay.Communication.GameResultsData Game;
+        /// <summary>Set while a submitted run waits for its opponents who play along: when (on <see cref="ServerState.Clock"/>) it is ranked.</summary>
+        public DateTime? ResultsAt;
     }
 
     public partial class User
@@ -109,6 +111,9 @@ namespace GameServerStub
         public readonly Dictionary<string, string> RefreshTokens = new Dictionary<string, string>();
         public readonly Dictionary<string, string> SmsCodes = new Dictionary<string, string>();
         public bool PurchasesSucceed;
+
+        /// <summary>The time the tournaments' opponents play by (the wall clock; a test points it at the player's clock).</summary>
+        public Func<DateTime> Clock = () => DateTime.UtcNow;
 
         public ServerState(Seed seed)
         {

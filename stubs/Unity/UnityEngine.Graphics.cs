@@ -612,6 +612,11 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; } = true;
         public float frameRate { get; set; } = 60f;
+
+        /// <summary>The clip's curves: the object (a path under the animation's object), its type, the property animated.</summary>
+        internal readonly List<(string path, Type type, string property, AnimationCurve curve)> Curves = new List<(string, Type, string, AnimationCurve)>();
+
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => Curves.Add((relativePath, type, propertyName, curve));
     }
 
     public struct AnimatorStateInfo
@@ -899,6 +904,11 @@ namespace UnityEngine
             AnimationState state = this[animation];
             state.normalizedTime = 1f;
             state.time = state.length;
+            // the clip ends at once: the objects it turns on or off take their last key's state
+            foreach (var curve in state.clip.Curves.Where(c => c.type == typeof(GameObject) && c.property == "m_IsActive" && c.curve.length > 0))
+            {
+                transform.Find(curve.path)?.gameObject.SetActive(curve.curve.keys.Last().value > 0.5f);
+            }
             return true;
         }
 

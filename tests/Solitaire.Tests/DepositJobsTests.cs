@@ -177,8 +177,7 @@ namespace Solitaire.Tests
         {
             using var game = PaidStoreDeposit();
             User user = game.User;
-            game.WaitFor("skipAnimationButton");
-            game.Do("click skipAnimationButton");
+            TakeStamp(game);
             game.Do("click homeButton");
             game.WaitFor("endlessDepositFloatingPrefab(Clone)/rootButton");
             game.Do("click endlessDepositFloatingPrefab(Clone)/rootButton");
@@ -191,6 +190,7 @@ namespace Solitaire.Tests
             Assert.Equal(4.5m, user.Balance(CurrencyType.BonusCash));
             Assert.Equal(150m, user.Balance(CurrencyType.VirtualCurrency));
             Assert.DoesNotContain(Info, game.Screen());
+            TakeStamp(game);
             game.WaitFor("EndlessDepositPopupController/view/package1/countText: \"1/1\"");
             game.Do("wait 2");
             game.Do("click EndlessDepositPopupController/view/package2/buyButton");
@@ -268,15 +268,30 @@ namespace Solitaire.Tests
             Assert.Contains(Info + "bonusAmountText: \"$5\"", game.WaitFor(Info + "depositAmountText: \"$10\""));
         }
 
-        /// <summary>The saved card's confirmation paid (the test made purchases succeed), then the wallet's animation skipped.</summary>
+        /// <summary>The saved card's confirmation paid (the test made purchases succeed), then the wallet's animation skipped and the deposit's stamp taken.</summary>
         private static void PaySavedCard(TestGame game)
         {
             game.WaitFor("DepositInfoCardPopupController/view/completePaymentButton");
             game.Do("click DepositInfoCardPopupController/view/completePaymentButton");
             game.WaitFor(Alert + "descriptionText: \"Your deposit is complete!\"");
             game.Do($"click {Alert}acceptButton");
-            game.WaitFor("skipAnimationButton");
-            game.Do("click skipAnimationButton");
+            TakeStamp(game);
+        }
+
+        /// <summary>After a deposit: the wallet's animation skipped, then the stamp card's popup (a stamp for the deposit, where the server gives one) closed.</summary>
+        private static void TakeStamp(TestGame game)
+        {
+            const string Stamp = "StampsPopupController/view/actionButton";
+            if (game.Player.WaitUntil(() =>
+            {
+                string screen = game.Screen();
+                game.Do(screen.Contains("skipAnimationButton: [button]") ? "click skipAnimationButton" : "wait 0.5");
+                return screen.Contains(Stamp + ": [button]");
+            }, 20))
+            {
+                game.Do("click " + Stamp);
+            }
+            game.Do("wait 1");
         }
 
         [Fact]
@@ -297,8 +312,7 @@ namespace Solitaire.Tests
             game.Do($"click {Unlock}2/itemButton");
             Assert.True(game.Player.WaitUntil(() => user.Purchases.ContainsKey("unlock-free-1"), 10));
             Assert.Equal(DepositPaymentSystemType.Free, game.Server.State.Checkouts.Values.Single(c => c.ProductId == "unlock-free-1").PaymentSystemType);
-            game.WaitFor("skipAnimationButton");
-            game.Do("click skipAnimationButton");
+            TakeStamp(game);
             game.Do("wait 3");
             game.Do($"click {Unlock}3/itemButton");
             PaySavedCard(game);
@@ -336,8 +350,9 @@ namespace Solitaire.Tests
             using var game = LaunchedHome(u =>
             {
                 u.Wallet[CurrencyType.BonusCash] = 0;
-                u.LiveOpsUnlocked = true;
+                u.TotalDeposit = 10;
             });
+            game.WaitFor("topBarController/view/cashBalance: \"$0\"");
             game.Do("click TournamentItemController(Clone)#2/playButton");
             game.WaitFor("DynamicDepositPackPopupController/view/closeButton", 60);
             const string KeepPlaying = "KeepPlayingOfferPopupController/view/keepPlayingOfferViews ";

@@ -47,6 +47,10 @@ namespace Solitaire.Tests
             return user.Tournaments.Single();
         }
 
+        /// <summary>The lobby's number of the tournament named NAME.</summary>
+        private static int ItemOf(TestGame game, string name) =>
+            1 + game.Screen().Split('\n').Where(l => l.Contains("TournamentItemController(Clone)/tournamentNameText")).ToList().FindIndex(l => l.EndsWith($"\"{name}\""));
+
         /// <summary>Submit, then Submit in its confirmation popup.</summary>
         private static void SubmitEarly(TestGame game)
         {
@@ -99,7 +103,7 @@ namespace Solitaire.Tests
         {
             using var game = TestGame.Returning();
             User user = Home(game);
-            int item = 1 + game.Screen().Split('\n').Where(l => l.Contains("TournamentItemController(Clone)/tournamentNameText")).ToList().FindIndex(l => l.EndsWith("\"Replay Rally\""));
+            int item = ItemOf(game, "Replay Rally");
             game.Do($"click {Item}{item}/replayInfoButton");
             Assert.Contains("Replay Rally", Line(game, "TournamentReplayInfoPopupController/view/tournamentText"));
             game.Do("click TournamentReplayInfoPopupController/view/closeButton");
@@ -195,7 +199,8 @@ namespace Solitaire.Tests
             game.Restart();
             game.WaitFor(Game + "submitButton", 30);
             game.Do("wait 3");
-            string timer = Line(game, Game + "timerView/timerText");
+            string timer = Line(game, Game + "timerText");
+            Assert.Matches("timerText: \"4:[0-5][0-9]\"", timer);
             game.Do("click deckView/deckCardPlacement/button");
             game.Do("click " + Card(game, "Ace of Spades"));
             game.Do("wait 2");
@@ -205,7 +210,7 @@ namespace Solitaire.Tests
             TournamentRun run = user.Tournaments.Single();
             Assert.Empty(run.Game.FoundationCards.Foundation1);
             game.Do("wait 31");
-            Assert.NotEqual(timer, Line(game, Game + "timerView/timerText"));
+            Assert.NotEqual(timer, Line(game, Game + "timerText"));
             Assert.Equal(100, run.Score);
             Assert.Equal(CardValue.Ace, run.Game.FoundationCards.Foundation1.Single().Value);
             Assert.Equal(3, run.Game.HandCards.Hand1.Count + run.Game.HandCards.Hand2.Count + run.Game.HandCards.Hand3.Count);
@@ -360,6 +365,40 @@ namespace Solitaire.Tests
             game.Do("click CollectPrizePopupController/view/collectButton");
             Assert.True(game.Player.WaitUntil(() => !run.NeedToClaim, 30));
             Assert.Equal(cash + 0.8m, user.Balance(CurrencyType.Cash) + user.Balance(CurrencyType.BonusCash));
+        }
+
+        [Fact]
+        public void ALiveDuelIsRankedOnceItsOpponentsHavePlayedAndTheResultsReadyPopupCollectsThePrize()
+        {
+            using var game = TestGame.Returning();
+            User user = Home(game);
+            TournamentRun run = Join(game, user, ItemOf(game, "Live Duel"));
+            run.Opponents.ForEach(o => o.Score = -1);
+            SubmitEarly(game);
+            FinalScore(game);
+            game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Live Duel\"");
+            Assert.True(run.Submitted && !run.NeedToClaim);
+            game.Do("wait 2");
+            // the follow-ups of the leaderboard and of the app's launch are answered; then time passes on the home tab
+            string[] answers = { "ForfeitingStreakBonusPopupController/view/giveUpButton", "DailyRewardPopupController/view/bottomTextButton" };
+            const string Modal = "InAppModalResultsPopupController/view/collectButton";
+            Assert.True(game.Player.WaitUntil(() =>
+            {
+                string screen = game.Screen();
+                string button = answers.FirstOrDefault(b => screen.Contains(b + ": [button]")) ?? screen.Split('\n')
+                    .Where(l => l.StartsWith("PopupNavManager/") && !l.Contains(Modal) && new[] { "close", "collect", "dimmingBackground" }.Any(b => l.EndsWith($"/view/{b}Button: [button]"))).Select(l => l.Split(':')[0]).FirstOrDefault();
+                game.Do(button != null ? "click " + button : "wait 1");
+                game.Do("wait 1");
+                return screen.Contains(Modal);
+            }, 400));
+            Assert.True(run.NeedToClaim);
+            game.Do("click " + Modal);
+            Assert.Contains("tournamentsAmount: \"In 1 tournament\"", game.WaitFor("CollectPrizePopupController/view/collectButton: [button]"));
+            game.Do("wait 1");
+            decimal tokens = user.Balance(CurrencyType.VirtualCurrency);
+            game.Do("click CollectPrizePopupController/view/collectButton");
+            Assert.True(game.Player.WaitUntil(() => !run.NeedToClaim, 30));
+            Assert.Equal(tokens + 18, user.Balance(CurrencyType.VirtualCurrency));
         }
 
         [Fact]

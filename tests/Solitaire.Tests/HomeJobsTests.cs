@@ -22,14 +22,6 @@ namespace Solitaire.Tests
             return game;
         }
 
-        /// <summary>The user collects the app-launch sequence's first popup (the level-up reward) and lets the sequence go on.</summary>
-        private static void CollectLevelUp(TestGame game)
-        {
-            game.WaitFor("LevelUpPopupController/view/collectButton");
-            game.Do("click LevelUpPopupController/view/collectButton");
-            Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains("LevelUpPopupController"), 15), game.Screen());
-        }
-
         private static string Tab(string tab) => Home + "scrollSwipeController/scrollRect/Content/" + tab + "/view/";
 
         [Fact]
@@ -43,7 +35,6 @@ namespace Solitaire.Tests
             string screen = game.WaitFor(Home + "topBarController/view/virtualCurrencyBalance: \"250\"");
             Assert.Contains(Home + "topBarController/view/cashBalance: \"$7\"", screen);
             Assert.Contains("topBarLevelText: \"1\"", screen);
-            CollectLevelUp(game);
             screen = game.Screen();
             Assert.Contains(Tab("HomeTabController"), screen);
             game.Do("click storeButton");
@@ -66,7 +57,6 @@ namespace Solitaire.Tests
         {
             using TestGame game = Returning();
             User user = game.Server.State.Users.Values.Single();
-            CollectLevelUp(game);
             game.Do("click giftButton");
             game.WaitFor(Tab("GiftsTabController") + "dailyBonusAmount: \"+ 25\"");
             game.Do("wait 2");
@@ -125,11 +115,11 @@ namespace Solitaire.Tests
         [Fact]
         public void AppLaunchSequenceShowsItsPopupsInTheDefaultOrderOverTheHomeTab()
         {
-            using TestGame game = Returning();
-            Assert.Contains("LevelUpPopupController/view/levelText: \"1\"", game.WaitFor("LevelUpPopupController/view/collectButton"));
+            using TestGame game = Returning(u => u.Xp = 60);
+            Assert.Contains("LevelUpPopupController/view/levelText: \"2\"", game.WaitFor("LevelUpPopupController/view/collectButton"));
             Assert.Contains(Tab("HomeTabController") + "dynamicVerticalScrollRect", game.Screen());
             Assert.DoesNotContain("DailyRewardPopupController", game.Screen());
-            CollectLevelUp(game);
+            game.Do("click LevelUpPopupController/view/collectButton");
             game.WaitFor("DailyRewardPopupController/view/days 1/title: \"Today\"");
         }
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Solitaire.Tests
 {
-    /// <summary>The meta features a returning user meets in the app-launch sequence and on the home tab (levels, daily reward, streaks, level-up bonus, VIP battle pass, challenges, quests).</summary>
+    /// <summary>The meta features a user meets in the app-launch sequence, after tournaments and on the home tab (onboarding progression, levels, daily reward, streaks, level-up bonus, VIP and battle pass, challenges, quests).</summary>
     [Collection("Player")]
     public class MetaJobsTests
     {
@@ -55,7 +55,6 @@ namespace Solitaire.Tests
         /// <summary>Answers the launch sequence's popups: level up, daily reward, streaks, level-up bonus, battle pass offer.</summary>
         private static void ThroughLaunch(TestGame game)
         {
-            Press(game, "LevelUpPopupController/view/collectButton");
             CollectDailyReward(game);
             SkipAnimation(game);
             Press(game, "StreaksPopupController/view/closeButton");
@@ -67,24 +66,31 @@ namespace Solitaire.Tests
         private static readonly string[] FollowUps =
         {
             "ForfeitingStreakBonusPopupController/view/giveUpButton", "RateUsPopupController/view/starsCloeButton", "LevelUpPopupController/view/collectButton",
-            "CurrencyAnimationController/view/skipAnimationButton", "ScreenTakeoverOfferPopupController/view/closeButton"
+            "CurrencyAnimationController/view/skipAnimationButton", "ScreenTakeoverOfferPopupController/view/closeButton", "TrophyRoyaleBoosterPopupController/view/activateButton"
         };
 
         /// <summary>Answers the launch sequence's and the tournaments' follow-ups (plus <paramref name="more"/>) until <paramref name="until"/> shows.</summary>
-        private static string AnswerUntil(TestGame game, string until, params string[] more)
+        private static string AnswerUntil(TestGame game, string until, params string[] more) => AnswerUntil(game, until, () => true, more);
+
+        private static string AnswerUntil(TestGame game, string until, Func<bool> also, params string[] more)
         {
             string[] buttons = FollowUps.Concat(more).Concat(new[]
             {
-                "DailyRewardPopupController/view/bottomTextButton", "StreaksPopupController/view/closeButton", "LevelUpBonusPopupController/view/mainButton"
+                "DailyRewardPopupController/view/bottomTextButton", "StreaksPopupController/view/closeButton", "LevelUpBonusPopupController/view/mainButton",
+                "InviteFriendsPopupController/view/closeButton", "BonusGiftPopupController/view/collectButton"
             }).ToArray();
             Assert.True(game.Player.WaitUntil(() =>
             {
                 string screen = game.Screen();
-                string button = buttons.FirstOrDefault(b => screen.Contains(b + ": [button]"));
-                game.Do(button != null && !screen.Contains(until) ? "click " + button : "wait 1");
+                // and any other popup of the launch sequence is closed (or collected)
+                string button = buttons.FirstOrDefault(b => screen.Contains(b + ": [button]")) ?? screen.Split('\n')
+                    .Where(l => l.StartsWith("PopupNavManager/") && (l.EndsWith("/view/closeButton: [button]") || l.EndsWith("/view/collectButton: [button]")) && !until.Contains(l.Split('/')[1]))
+                    .Select(l => l.Substring(0, l.IndexOf(':'))).FirstOrDefault();
+                bool done = screen.Contains(until) && also();
+                game.Do(button != null && !done ? "click " + button : "wait 1");
                 game.Do("wait 1");
-                return screen.Contains(until);
-            }, 90), until + " not on screen:\n" + game.Screen());
+                return done;
+            }, 90), until + " not on screen (claimed " + string.Join(",", game.User.Claimed) + "):\n" + game.Screen());
             return game.Screen();
         }
 
@@ -115,14 +121,7 @@ namespace Solitaire.Tests
             game.Do("click HomeTabController/view/dynamicVerticalScrollRect/scrollRect/Content/TournamentItemController(Clone)#1/playButton");
             WinAndCollect(game);
             Press(game, "SolitaireLeaderboardPopupController/view/closeButton");
-            Assert.True(game.Player.WaitUntil(() =>
-            {
-                string screen = game.Screen();
-                string followUp = FollowUps.FirstOrDefault(b => screen.Contains(b + ": [button]"));
-                game.Do(followUp != null && !screen.Contains(until) ? "click " + followUp : "wait 1");
-                return screen.Contains(until);
-            }, 90), until + " not on screen:\n" + game.Screen());
-            return game.Screen();
+            return AnswerUntil(game, until);
         }
 
         [Fact]
@@ -187,10 +186,10 @@ namespace Solitaire.Tests
             Assert.Equal(tokens + 30, game.User.Balance(CurrencyType.VirtualCurrency));
         }
 
-        [Fact]
-        public void BattlePassCollectsTheFreeTheVipAndTheGrandPrize()
+        /// <summary>A VIP pass holder with ten tournaments won this round opens the battle pass from the home icon.</summary>
+        private static TestGame FullPassOpen()
         {
-            using TestGame game = Returning(u =>
+            TestGame game = Returning(u =>
             {
                 u.IsVipBattlePass = true;
                 u.Tournaments.AddRange(Enumerable.Range(0, 10).Select(i => new TournamentRun
@@ -201,6 +200,13 @@ namespace Solitaire.Tests
             });
             string pass = AnswerUntil(game, "VipBattlePassController/view/closeButton: [button]", "ChallengePopupController/view/closeButton", "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
             Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", pass);
+            return game;
+        }
+
+        [Fact]
+        public void BattlePassCollectsTheFreeTheVipAndTheGrandPrize()
+        {
+            using TestGame game = FullPassOpen();
             decimal tokens = game.User.Balance(CurrencyType.VirtualCurrency), cash = game.User.Balance(CurrencyType.Cash);
             game.Do("click VipBattlePassCell#1/freeItem/collectButton");
             SkipAnimation(game);
@@ -214,6 +220,23 @@ namespace Solitaire.Tests
             SkipAnimation(game);
             Assert.Contains("bp:battle-pass-1:0:vip", game.User.Claimed);
             Assert.Equal(cash + 5, game.User.Balance(CurrencyType.Cash));
+        }
+
+        [Fact]
+        public void OverBattlePassShowsTheFinishedPopupOnCollectAndFromTheHomeIcon()
+        {
+            using TestGame game = FullPassOpen();
+            // the pass's days end while it is open: its prize is not paid, the finished popup takes its place
+            game.Server.State.StartDay = DateTime.UtcNow.Date.AddDays(-100);
+            game.Do("click VipBattlePassCell#1/freeItem/collectButton");
+            string screen = game.WaitFor("VipBattlePassFinishedController/view/continueButton: [button]");
+            Assert.Contains($"VipBattlePassFinishedController/view/nameText: \"{game.User.UserName}\"", screen);
+            Assert.DoesNotContain("VipBattlePassController/view", screen);
+            Assert.DoesNotContain(game.User.Claimed, c => c.StartsWith("bp:"));
+            Press(game, "VipBattlePassFinishedController/view/continueButton");
+            Assert.DoesNotContain("VipBattlePassFinishedController", game.Screen());
+            Press(game, "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
+            game.WaitFor("VipBattlePassFinishedController/view/continueButton: [button]");
         }
 
         [Fact]
@@ -242,23 +265,34 @@ namespace Solitaire.Tests
         [Fact]
         public void QuestStageIsClaimedAndTheStageListShowsItsTip()
         {
-            using TestGame game = Returning(u => u.Tournaments.Add(new TournamentRun
-            {
-                Id = Guid.NewGuid().ToString(), Opponents = new System.Collections.Generic.List<Opponent>(), Submitted = true, Rank = 1, Score = 100,
-                JoinedAt = DateTime.UtcNow, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate { TemplateId = "practice-2", Name = "Practice Duel" }
-            }));
-            AnswerUntil(game, "questsProgressBarView/button: [button]", "ChallengePopupController/view/closeButton", "VipBattlePassActivateController/view/closeButton", "QuestsFloatingPopupController/view/closeButton");
-            game.Do("wait 5");
-            // the first stage (30 points for a first place with a score) was claimed at the start and paid
+            using TestGame game = Returning();
+            AnswerUntil(game, "questsProgressBarView/progressAmount: \"0/30\"", () => !game.Screen().Contains("PopupNavManager/"),
+                "VipBattlePassActivateController/view/closeButton", "ProgressionMenuPopupController/view/dimmingBackgroundButton");
+            // a first place brings 20 points (a game submitted at once scores none): the second one completes the first stage
+            PlayTournament(game, "questsProgressBarView/progressAmount: \"20/30\"");
+            PlayTournament(game, "questsProgressBarView/progressAmount: \"10/60\"");
+            // the completed stage is claimed after the tournament and paid
             Assert.Contains("quest:quest-weekly:1", game.User.Claimed);
             Assert.Contains(game.User.Transactions, t => t.Type == TransactionType.QuestReward && t.Amount == 50);
-            Assert.Contains("questsProgressBarView/progressAmount: \"0/60\"", game.Screen());
             Press(game, "questsProgressBarView/button");
             string stages = game.Screen();
             Assert.Contains("questItemPrefab(Clone)/numberText: \"2\"", stages);
             Assert.Contains("QuestsProgressionPopupController/view/grandPrizeQuestItem/amountText: \"$1\"", stages);
             Press(game, "QuestsProgressionPopupController/view/infoButton");
-            Assert.Fail(game.Screen());
+            Assert.Contains("QuestsProgressionPopupController/view/howToWinQuestTipView/pointsForFirstPlaceText: \"20\"", game.Screen());
+        }
+
+        [Fact]
+        public void FiveTournamentsIntoTheOnboardingTheHomeShowsTheOnboardingQuestIcon()
+        {
+            using TestGame game = TestGame.Returning(u => u.Tournaments.AddRange(Enumerable.Range(0, 5).Select(i => new TournamentRun
+            {
+                Id = Guid.NewGuid().ToString(), Opponents = new System.Collections.Generic.List<Opponent>(), Submitted = true, Rank = 1, Score = 100,
+                JoinedAt = DateTime.UtcNow, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate { TemplateId = "practice-2", Name = "Practice Duel" }
+            })));
+            // the server's onboarding has unlocked the quest: the onboarding quest's icon runs its timer
+            string home = AnswerUntil(game, "stagedQuestFloatingView/timerView/timerText");
+            Assert.DoesNotContain("stagedQuestFloatingView/lockedStateText", home);
         }
 
         [Fact]
@@ -276,7 +310,6 @@ namespace Solitaire.Tests
         public void DailyRewardPopupCollectsTodayAndTheProgressivePrize()
         {
             using TestGame game = Returning();
-            Press(game, "LevelUpPopupController/view/collectButton");
             string screen = game.WaitFor("DailyRewardPopupController/view/bottomTextButton");
             Assert.Contains("DailyRewardPopupController/view/days 1/title: \"Today\"", screen);
             Assert.Contains("DailyRewardPopupController/view/cashAmount: \"$1\"", screen);
@@ -289,7 +322,6 @@ namespace Solitaire.Tests
         public void StreaksLevelUpBonusAndBattlePassFollowInTheLaunchSequence()
         {
             using TestGame game = Returning(u => u.Wallet[CurrencyType.Cash] = 10);
-            Press(game, "LevelUpPopupController/view/collectButton");
             CollectDailyReward(game);
             SkipAnimation(game);
             Press(game, "StreaksPopupController/view/continueButton");
@@ -357,6 +389,36 @@ namespace Solitaire.Tests
         }
 
         [Fact]
+        public void DepositStampsTheCardAndTheFullCardRevealsItsPrize()
+        {
+            // four deposits made: the fifth fills the card
+            using TestGame game = Returning(u =>
+            {
+                u.IsRegistered = true;
+                u.Purchases["deposit-20"] = 4;
+                u.PaymentInstruments.Add(new IxbeLor.DepositingCash.Communication.PaymentInstrumentsResponse.PaymentInstrument
+                {
+                    OneTimePurchaseToken = "saved-token-4242", PaymentSystemType = IxbeLor.DepositingCash.Data.DepositPaymentSystemType.CreditCard, LastUsedAt = DateTime.UtcNow
+                });
+            });
+            ThroughLaunch(game);
+            Press(game, "bottomNavController/view/storeButton");
+            game.Server.MakePurchasesSucceed();
+            Press(game, "depositPackage2/depositButton");
+            Press(game, "DepositInfoCardPopupController/view/completePaymentButton");
+            Press(game, "AlertPopupController/view/acceptButton");
+            SkipAnimation(game);
+            // the new stamp is put on the card, then the full card reveals its prize
+            Assert.Contains("StampsPopupController/view/infoText: \"You just earned a stamp with your deposit!\"", game.WaitFor("StampsPopupController/view/actionButton: [button]", 40));
+            Press(game, "StampsPopupController/view/actionButton");
+            Assert.Contains("StampsRevealPopupController/view/prizeAmountText: \"$1\"", game.Screen());
+            decimal bonus = game.User.Balance(CurrencyType.BonusCash);
+            Press(game, "StampsRevealPopupController/view/actionButton");
+            Assert.Contains("stamp:stamp-card-1", game.User.Claimed);
+            Assert.Equal(bonus + 1, game.User.Balance(CurrencyType.BonusCash));
+        }
+
+        [Fact]
         public void StoreStampCardOpensTheStampsInfo()
         {
             using TestGame game = Returning();
@@ -378,60 +440,5 @@ namespace Solitaire.Tests
             Assert.Contains("ChallengePopupController/view/challengeTitleNameText: \"Win 3 Tournaments\"", screen);
             Assert.Contains("ChallengePopupController/view/progressText: \"0/3\"", screen);
         }
-    
-        [Fact]
-        public void ZzExplore()
-        {
-            if (Environment.GetEnvironmentVariable("META1_EXPLORE") == null) return;
-            var log = new System.IO.StreamWriter("/tmp/meta1-scratch/explore.txt") { AutoFlush = true };
-            var err = new System.IO.StreamWriter("/tmp/meta1-scratch/stderr.txt") { AutoFlush = true };
-            Console.SetError(err);
-            void Dump(string label, TestGame g) { log.WriteLine("==== " + label + " status=" + string.Join(",", g.Server.State.Users.Values.Select(u => u.Tournaments.Count(t => t.Submitted) + "/" + u.OnboardingStarted + "/" + u.LiveOpsUnlocked))); log.WriteLine(g.Screen()); }
-            UnityEngine.Application.logMessageReceivedThreaded += (c, st, t) => { if (t == UnityEngine.LogType.Error || t == UnityEngine.LogType.Exception) err.WriteLine("STACK " + c + "\n" + Environment.StackTrace); };
-            using TestGame game = new TestGame();
-            game.WaitFor("SignUpPopupController/view/applyButton");
-            game.Player.WaitUntil(() => { game.Do("wait 2"); game.Do("click SignUpPopupController/view/applyButton"); game.Do("wait 3"); return game.Server.State.Users.Count == 1; }, 60);
-            game.WaitFor("onboardingGO/onboardingSkipButton", 30);
-            game.Do("wait 3");
-            game.Do("click onboardingGO/onboardingSkipButton");
-            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
-            game.Do("click GameplayFinalScorePopupController/view/continueButton");
-            game.WaitFor("SolitaireLeaderboardPopupController/view/collectButton");
-            game.Do("wait 2");
-            game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
-            game.WaitFor("GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
-            game.Do("click GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
-            game.WaitFor("SolitaireGameplayScreenController/view/submitButton", 30);
-            game.Do("click SolitaireGameplayScreenController/view/submitButton");
-            game.Do("wait 1");
-            game.Do("click GameplaySubmitPopupController/view/submitButton");
-            game.WaitFor("GameplayFinalScorePopupController/view/continueButton");
-            game.Do("click GameplayFinalScorePopupController/view/continueButton");
-            game.WaitFor("SolitaireLeaderboardPopupController/view/collectButton");
-            game.Do("wait 2");
-            game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
-            foreach (var line in System.IO.File.ReadAllLines("/tmp/meta1-scratch/script.txt"))
-            {
-                log.WriteLine(">>> " + line + " | tournaments=" + game.User.Tournaments.Count(x => x.Submitted) + " claimed=" + string.Join(",", game.User.Claimed) + " wallet=" + string.Join(",", game.User.Wallet.Select(w => w.Key + ":" + w.Value)));
-                if (line == "dump") { foreach (var l in game.Screen().Split('\n').Where(l => !l.Contains("HomeScreenController/view/scrollSwipeController/scrollRect/Content/HomeTabController/view/dynamicVerticalScrollRect") && !l.Contains("SolitaireLeaderboardPopupController/view/scrollRect") && !l.Contains("bottomNavController") && !l.Contains("topBarController"))) log.WriteLine(l); }
-                else if (line == "restart") game.Restart();
-                else if (line.StartsWith("auto "))
-                {
-                    string last = null;
-                    for (int k = 0; k < int.Parse(line.Substring(5)); k++)
-                    {
-                        game.Do("wait 2");
-                        var scr = game.Screen();
-                        var pop = string.Join("\n", scr.Split('\n').Where(l => (l.StartsWith("PopupNavManager/") || l.StartsWith("CurrencyAnimationNavManager/") || l.Contains("homeTabTopBar") || l.Contains("FloatingsContainer") || l.Contains("Floating")) && !l.Contains("scrollRect/Content/leaderboardItem")));
-                        if (pop != last) { log.WriteLine("-- k" + k + " tournaments=" + game.User.Tournaments.Count(x => x.Submitted) + " claimed=" + string.Join(",", game.User.Claimed) + " wallet=" + string.Join(",", game.User.Wallet.Select(w => w.Key + ":" + w.Value))); log.WriteLine(pop); last = pop; }
-                        var known = System.IO.File.ReadAllLines("/tmp/meta1-scratch/known.txt").FirstOrDefault(b => b.Length > 0 && scr.Contains(b + ": [button]"));
-                        if (known != null) { log.WriteLine("AUTO click " + known); game.Do("click " + known); }
-                    }
-                }
-                else if (line == "win") game.User.Tournaments.Last().Opponents.ForEach(o => o.Score = -1);
-                else if (line.StartsWith("waitfor ")) { try { game.WaitFor(line.Substring(8), 30); } catch (Exception e) { log.WriteLine("WAITFOR FAILED"); } }
-                else log.WriteLine(game.Do(line));
-            }
-        }
-}
+    }
 }

@@ -23,9 +23,9 @@ namespace Solitaire.Tests
         private static void Press(TestGame game, string button)
         {
             game.WaitFor(button + ": [button]", 40);
-            game.Do("wait 3");
+            game.Do("wait 2");
             game.Do("click " + button);
-            game.Do("wait 3");
+            game.Do("wait 2");
         }
 
         /// <summary>How a user who only looks answers the launch sequence: rewards and gifts are collected, every other popup is closed.</summary>
@@ -110,7 +110,6 @@ namespace Solitaire.Tests
         public void DailyRewardOpensThePrizeBoxOnTheProgressiveTracksNextBoxDay()
         {
             using TestGame game = Returning(u => u.DailyRewardProgress = 7);
-            Press(game, "LevelUpPopupController/view/collectButton");
             Assert.Contains("DailyRewardPopupController/view/streakPrizes 1/dayAmountText: \"8\"", game.WaitFor("DailyRewardPopupController/view/currentDayText: \"7\""));
             TapDailyReward(game);
             game.Do("click CurrencyAnimationController/view/skipAnimationButton");
@@ -123,7 +122,6 @@ namespace Solitaire.Tests
         public void DailyRewardCashDayAsksAGuestToRegisterAndExitGivesTheDayUp()
         {
             using TestGame game = Returning(u => (u.DailyRewardStreak, u.DailyRewardLastDay) = (3, DateTime.UtcNow.Date.AddDays(-1)));
-            Press(game, "LevelUpPopupController/view/collectButton");
             Assert.Contains("DailyRewardPopupController/view/days 4/title: \"Today\"", game.WaitFor("DailyRewardPopupController/view/bottomTextButton"));
             TapDailyReward(game);
             Press(game, "RegistrationPopupController/view/closeButton");
@@ -139,7 +137,6 @@ namespace Solitaire.Tests
         {
             const string Reg = "RegistrationPopupController/view/";
             using TestGame game = Returning(u => (u.DailyRewardStreak, u.DailyRewardLastDay) = (3, DateTime.UtcNow.Date.AddDays(-1)));
-            Press(game, "LevelUpPopupController/view/collectButton");
             TapDailyReward(game);
             game.Do("wait 2");
             foreach (string step in new[] { "type firstNameInputField Regina", "type lastNameInputField Stone", "type emailInputField regina@example.com",

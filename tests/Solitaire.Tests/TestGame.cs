@@ -25,6 +25,10 @@ namespace Solitaire.Tests
             // Off the player's main-thread context: the server's own awaits must not wait for a frame.
             System.Threading.Tasks.Task.Run(() => Server.StartAsync()).GetAwaiter().GetResult();
             Start.Scene.ServerUrl = Server.Url.TrimEnd('/');
+            // the opponents' play on the server follows the player's clock, which `wait` advances
+            DateTime start = DateTime.UtcNow;
+            float startedAt = Time.realtimeSinceStartup;
+            Server.State.Clock = () => start.AddSeconds(Time.realtimeSinceStartup - startedAt);
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "solitaire-tests", Path.GetRandomFileName());
             _scene = scene;
             Launch();

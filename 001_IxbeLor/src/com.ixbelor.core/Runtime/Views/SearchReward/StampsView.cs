@@ -219,7 +219,7 @@ namespace IxbeLor.Stamps.UI
             {
                 return;
             }
-            var startedItems = stampsContent.GetComponentsInChildren<StampItem>();
+            var startedItems = stampsContent.GetComponentsInChildren<StampItem>(true);
             
             if(!startedItems.IsNullOrEmpty())
             {
