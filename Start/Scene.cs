@@ -234,6 +234,9 @@ namespace Start
             All<DailyRewardPrizeCollectPopupView>().ToList().ForEach(prize => new[] { "prizesOpenedSprites", "prizesClosedSprites" }.ToList()
                 .ForEach(field => SceneData.Set(prize, field, Enumerable.Range(1, 4).Select(i => Sprite.Blank(field + i)).ToArray())));
             CurrencyPaths(All<IxbeLor.CurrencyAnimation.Views.CurrencyAnimationView>().First());
+            // the trophy royale inactive popup's three prize rows
+            All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleInactivePopupView>().ToList().ForEach(inactive => SceneData.Set(inactive, "trophyRoyaleItems",
+                Enumerable.Range(1, 3).Select(i => Child(inactive, "trophyRoyaleItem" + i).AddComponent<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>()).ToArray()));
             // the trophy royale rows' and prize popup's text colours: white, gold, silver, bronze
             All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>().Concat(SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>(true)).ToList().ForEach(item => SceneData.Set(item, "textColours",
                 Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray()));

@@ -543,7 +543,8 @@ namespace GameServerStub
                         TrophyRoyaleId = TrophyId(round),
                         IsLocked = Level(call.User) < (settings.Value<int?>("levelUnlock") ?? 1),
                         Level = Level(call.User),
-                        Rank = TrophyTable(call.User, round).First(r => r.User.UserId == call.User.Id).Rank,
+                        // no trophies yet this round: not ranked (the client shows the inactive state)
+                        Rank = TrophyScore(call.User, round) > 0 ? TrophyTable(call.User, round).First(r => r.User.UserId == call.User.Id).Rank : 0,
                         Rewards = settings["rewards"]?.ToObject<List<TrophyRoyaleResultsResponse.RewardData>>(),
                         ConsolationPrize = settings["consolationPrize"]?.ToObject<TrophyRoyaleResultsResponse.TrophyRoyaleConsolationPrizeData>(),
                         StartDate = round.Start,

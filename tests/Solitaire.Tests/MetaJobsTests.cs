@@ -352,12 +352,24 @@ namespace Solitaire.Tests
         [Fact]
         public void TrophyRoyaleFloatingIconOpensTheStandings()
         {
-            using TestGame game = Returning();
+            using TestGame game = Returning(u => u.Tournaments.Add(new TournamentRun
+            {
+                Submitted = true, Rank = 1, Score = 100, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate()
+            }));
             ThroughLaunch(game);
             Press(game, "trophyRoyaleFloatingView/unlockedStateButton");
             string screen = game.WaitFor("TrophyRoyalePendingPopupController/view/closeButton");
             Assert.Contains("trophyRoyaleItemPrefab(Clone)/nameText: \"TrophyTina\"", screen);
             Assert.Contains("trophyRoyaleItemPrefab(Clone)/nameText: \"You\"", screen);
+        }
+
+        [Fact]
+        public void TrophyRoyaleFloatingIconWithoutTrophiesThisRoundOpensTheInactivePopup()
+        {
+            using TestGame game = Returning();
+            ThroughLaunch(game);
+            Press(game, "trophyRoyaleFloatingView/unlockedStateButton");
+            Assert.DoesNotContain("TrophyRoyalePendingPopupController", game.WaitFor("TrophyRoyaleInactivePopupController/view/continueButton"));
         }
 
         [Fact]

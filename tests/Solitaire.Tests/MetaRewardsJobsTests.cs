@@ -309,7 +309,7 @@ namespace Solitaire.Tests
         }
 
         [Fact]
-        public void AWinWithTheBoosterOnFliesDoubleTrophyPointsToTheFloatingIconWhichRanksUp()
+        public void AWinWithTheBoosterOnFliesDoubleTrophyPointsToTheFloatingIconWhichGetsItsRank()
         {
             User me = null;
             using TestGame game = Returning(u => me = u);
@@ -322,8 +322,7 @@ namespace Solitaire.Tests
             game.Do("wait 1");
             game.Do("click GameplaySubmitPopupController/view/submitButton");
             Press(game, "GameplayFinalScorePopupController/view/continueButton");
-            string points = Until(game, "TrophyRoyaleWinPointsAnimationController/view/winPoint2/scoreText: \"20\"");
-            Assert.Contains("trophyRoyaleFloatingView/rankText: \"5\"", points);
+            Until(game, "TrophyRoyaleWinPointsAnimationController/view/winPoint2/scoreText: \"20\"");
             game.WaitFor("trophyRoyaleFloatingView/rankText: \"3\"");
             Assert.Equal((1, 2), (me.Tournaments.Single().Rank, me.Tournaments.Single().BoostMultiplier));
         }
