@@ -27,15 +27,10 @@ namespace Solitaire.Tests
             return game.Server.State.Users.Values.Single();
         }
 
-        /// <summary>The returning user on the home screen, the level-up popup of the onboarding's XP collected.</summary>
+        /// <summary>The returning user on the home screen, once its start has settled.</summary>
         private static User Home(TestGame game)
         {
             game.Do("wait 5");
-            if (game.Screen().Contains("LevelUpPopupController/view/collectButton"))
-            {
-                game.Do("click LevelUpPopupController/view/collectButton");
-                game.Do("wait 3");
-            }
             return game.User;
         }
 
