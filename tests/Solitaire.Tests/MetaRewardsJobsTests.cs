@@ -278,9 +278,10 @@ namespace Solitaire.Tests
             Assert.Contains("TrophyRoyaleBoosterPopupController/view/infoText: \"2X your trophy wins for\\n 30 minutes!\"", offer);
             Press(game, "TrophyRoyaleBoosterPopupController/view/activateButton");
             Assert.True(me.BoosterStart <= DateTime.UtcNow);
-            Assert.Contains("TournamentItemController(Clone)/trophyRoyaleBoosterIcon/timerView/timerText: \"00:29:", Until(game, "trophyRoyaleBoosterIcon/iconButton"));
+            // the booster runs 30 minutes, or less when the daily round ends sooner
+            Assert.Matches("TournamentItemController\\(Clone\\)/trophyRoyaleBoosterIcon/timerView/timerText: \"00:[0-2][0-9]:", Until(game, "trophyRoyaleBoosterIcon/iconButton"));
             Assert.Contains(Enumerable.Range(1, 6), n => !game.Do($"click TournamentItemController(Clone)#{n}/trophyRoyaleBoosterIcon/iconButton").StartsWith("!"));
-            Assert.Contains("TrophyRoyaleBoosterTooltipPopupController/view/timerView/timerText: \"00:29:", game.WaitFor("TrophyRoyaleBoosterTooltipPopupController/view/closeButton"));
+            Assert.Matches("TrophyRoyaleBoosterTooltipPopupController/view/timerView/timerText: \"00:[0-2][0-9]:", game.WaitFor("TrophyRoyaleBoosterTooltipPopupController/view/closeButton"));
             Press(game, "TrophyRoyaleBoosterTooltipPopupController/view/closeButton");
             Assert.DoesNotContain("TrophyRoyaleBoosterTooltipPopupController", game.Screen());
         }
