@@ -70,11 +70,11 @@ namespace Solitaire.Tests
             onServer?.Invoke(u);
         });
 
-        /// <summary>A tournament the user finished an hour ago at <paramref name="rank"/>.</summary>
+        /// <summary>A tournament the user finished just now, in the current daily trophy round, at <paramref name="rank"/>.</summary>
         private static void Played(User user, int rank) => user.Tournaments.Add(new TournamentRun
         {
-            Id = "done-" + user.Tournaments.Count, Template = Seed.Load("seed.json").Get<List<TournamentTemplate>>("tournaments")[0], JoinedAt = DateTime.UtcNow.AddHours(-2),
-            FinishedAt = DateTime.UtcNow.AddHours(-1), Submitted = true, Rank = rank, Score = 900, Opponents = new List<Opponent>()
+            Id = "done-" + user.Tournaments.Count, Template = Seed.Load("seed.json").Get<List<TournamentTemplate>>("tournaments")[0], JoinedAt = DateTime.UtcNow.AddHours(-1),
+            FinishedAt = DateTime.UtcNow, Submitted = true, Rank = rank, Score = 900, Opponents = new List<Opponent>()
         });
 
         [Fact]
