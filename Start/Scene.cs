@@ -238,10 +238,8 @@ namespace Start
             All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleInactivePopupView>().ToList().ForEach(inactive => SceneData.Set(inactive, "trophyRoyaleItems",
                 Enumerable.Range(1, 3).Select(i => Child(inactive, "trophyRoyaleItem" + i).AddComponent<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>()).ToArray()));
             // the trophy royale rows' and prize popup's text colours: white, gold, silver, bronze
-            All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>().Concat(SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>(true)).ToList().ForEach(item => SceneData.Set(item, "textColours",
-                Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray()));
-            All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleCollectView>().ToList().ForEach(collect => SceneData.Set(collect, "textColours",
-                Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray()));
+            All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>().Concat(SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleItem>(true)).ToList().ForEach(item => SceneData.Set(item, "textColours", Gradients(4)));
+            All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleCollectView>().ToList().ForEach(collect => SceneData.Set(collect, "textColours", Gradients(4)));
             ChooseAvatarPopupView chooseAvatar = All<ChooseAvatarPopupView>().First();
             List<Button> avatars = Resources.Load<AvatarImagesContainer>("AvatarImages").AvatarElements
                 .Select(avatar => Child(chooseAvatar, avatar.Name).AddComponent<Button>()).ToList();
@@ -316,7 +314,6 @@ namespace Start
                 fields.ToList().ForEach(f => SceneData.Set(prefab.GetComponent<T>(), f.field, f.value));
                 return prefab;
             }
-            TMPro.TMP_ColorGradient[] Gradients(int count) => Enumerable.Range(0, count).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray();
             foreach (IxbeLor.Core.UI.DynamicVerticalScrollRect.DynamicVerticalScrollRect list in homeScreen.GetComponentsInChildren<IxbeLor.Core.UI.DynamicVerticalScrollRect.DynamicVerticalScrollRect>(true))
             {
                 SceneData.Set(list, "scrollRect", Child(list, "scrollRect").AddComponent<ScrollRect>());
@@ -330,6 +327,9 @@ namespace Start
             // a card's trophy royale booster icon sorts itself above the list on its own canvas while its tooltip shows
             SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleBoosterIcon>(true).ToList().ForEach(icon => icon.gameObject.AddComponent<Canvas>());
         }
+
+        /// <summary>Text colour gradients for a view that picks one by index (their colours are not drawn).</summary>
+        private static TMPro.TMP_ColorGradient[] Gradients(int count) => Enumerable.Range(0, count).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray();
 
         /// <summary>A list of [Serializable] elements the view indexes: each element's references are children of "field N", named after them.</summary>
         private static void Elements(Component owner, string field, int count, Action<object, int> values = null)
@@ -468,7 +468,7 @@ namespace Start
             IxbeLor.Tournaments.Views.TournamentPlayInfoPopupView playInfo = roots.SelectMany(r => r.GetComponentsInChildren<IxbeLor.Tournaments.Views.TournamentPlayInfoPopupView>(true)).First();
             SceneData.Set(playInfo, "amountsText", new[] { "firstPlace", "secondPlace", "thirdPlace" }
                 .Select(place => Child(SceneData.Get<GameObject>(playInfo, place).transform, "amountText").AddComponent<TMPro.TextMeshProUGUI>()).ToList());
-            SceneData.Set(playInfo, "colorsForAmounts", Enumerable.Range(0, 2).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToList());
+            SceneData.Set(playInfo, "colorsForAmounts", Gradients(2).ToList());
             SceneData.Set(playInfo, "playButtonSprites", new List<Sprite> { Sprite.Blank("greenButton"), Sprite.Blank("yellowButton") });
             foreach (GamePlayHowToPlayPopupView howToPlay in roots.SelectMany(r => r.GetComponentsInChildren<GamePlayHowToPlayPopupView>(true)))
             {
@@ -483,7 +483,7 @@ namespace Start
             }
             foreach (IxbeLor.Leaderboard.UI.LeaderboardItem item in roots.Append(SceneFill.PrefabRoot).SelectMany(r => r.GetComponentsInChildren<IxbeLor.Leaderboard.UI.LeaderboardItem>(true)))
             {
-                SceneData.Set(item, "textColours", Enumerable.Range(0, 4).Select(i => ScriptableObject.CreateInstance<TMPro.TMP_ColorGradient>()).ToArray());
+                SceneData.Set(item, "textColours", Gradients(4));
             }
         }
 

@@ -24,7 +24,7 @@ namespace Solitaire.Tests
                 game.Do("click SignUpPopupController/view/applyButton");
                 game.Player.WaitUntil(() => game.Server.State.Users.Count == 1, 10);
             }
-            return game.Server.State.Users.Values.Single();
+            return game.User;
         }
 
         /// <summary>The returning user on the home screen, once its start has settled.</summary>

@@ -56,7 +56,7 @@ namespace Solitaire.Tests
         public void GiftsTabPaysDailyAndAdBonusOnServerAndOpensInvitePromoAndFanPage()
         {
             using TestGame game = Returning();
-            User user = game.Server.State.Users.Values.Single();
+            User user = game.User;
             game.Do("click giftButton");
             game.WaitFor(Tab("GiftsTabController") + "dailyBonusAmount: \"+ 25\"");
             game.Do("wait 2");
@@ -93,7 +93,7 @@ namespace Solitaire.Tests
             game.Do("click depositPackage2/depositButton");
             string deposit = game.WaitFor("DepositInformationPopupController/view/newBalanceAmountText");
             Assert.Contains("DepositInformationPopupController/view/depositAmountText: \"$20\"", deposit);
-            Assert.Equal(0, game.Server.State.Users.Values.Single().TotalDeposit);
+            Assert.Equal(0, game.User.TotalDeposit);
         }
 
         [Fact]

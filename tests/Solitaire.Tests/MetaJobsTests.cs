@@ -17,8 +17,6 @@ namespace Solitaire.Tests
             onServer?.Invoke(u);
         });
 
-        private static User UserOf(TestGame game) => game.Server.State.Users.Values.Single();
-
         /// <summary>Waits for the popup's button, presses it and lets the next popup come.</summary>
         private static void Press(TestGame game, string button)
         {
@@ -36,7 +34,7 @@ namespace Solitaire.Tests
             {
                 game.Do("click DailyRewardPopupController/view/bottomTextButton");
                 game.Do("wait 2");
-                return UserOf(game).DailyRewardLastDay != null;
+                return game.User.DailyRewardLastDay != null;
             }, 30));
             game.Do("wait 2");
         }
@@ -301,8 +299,8 @@ namespace Solitaire.Tests
             using TestGame game = Returning(u => u.Xp = 60);
             Assert.Contains("LevelUpPopupController/view/levelText: \"2\"", game.WaitFor("LevelUpPopupController/view/collectButton", 40));
             Press(game, "LevelUpPopupController/view/collectButton");
-            Assert.Contains(2, UserOf(game).LevelRewardsClaimed);
-            Assert.Equal(150m, UserOf(game).Balance(CurrencyType.VirtualCurrency));
+            Assert.Contains(2, game.User.LevelRewardsClaimed);
+            Assert.Equal(150m, game.User.Balance(CurrencyType.VirtualCurrency));
             Assert.Contains("topBarLevelText: \"2\"", game.Screen());
         }
 
@@ -314,8 +312,8 @@ namespace Solitaire.Tests
             Assert.Contains("DailyRewardPopupController/view/days 1/title: \"Today\"", screen);
             Assert.Contains("DailyRewardPopupController/view/cashAmount: \"$1\"", screen);
             CollectDailyReward(game);
-            Assert.Equal(1, UserOf(game).DailyRewardProgress);
-            Assert.Equal(130m, UserOf(game).Balance(CurrencyType.VirtualCurrency));
+            Assert.Equal(1, game.User.DailyRewardProgress);
+            Assert.Equal(130m, game.User.Balance(CurrencyType.VirtualCurrency));
         }
 
         [Fact]
@@ -328,8 +326,8 @@ namespace Solitaire.Tests
             Assert.Contains("levelUpBonusItemCenterLast(Clone)/rewardAmountText: \"$1\"", game.WaitFor("LevelUpBonusPopupController/view/mainButton"));
             Press(game, "LevelUpBonusPopupController/view/mainButton");
             Press(game, "VipBattlePassActivateController/view/actionButton");
-            Assert.True(UserOf(game).IsVipBattlePass);
-            Assert.Equal(5m, UserOf(game).Balance(CurrencyType.Cash));
+            Assert.True(game.User.IsVipBattlePass);
+            Assert.Equal(5m, game.User.Balance(CurrencyType.Cash));
             Press(game, "VipBattlePassActivateController/view/continueButton");
             string pass = game.WaitFor("VipBattlePassController/view/activateButton");
             Assert.Contains("VipBattlePassCell/vipItem/rewardText: \"$1\"", pass);
@@ -344,7 +342,7 @@ namespace Solitaire.Tests
             Press(game, "bottomNavController/view/giftButton");
             Assert.Contains("GiftsTabController/view/dailyBonusAmount: \"+ 25\"", game.Screen());
             Press(game, "GiftsTabController/view/collectButton");
-            Assert.Equal(155m, UserOf(game).Balance(CurrencyType.VirtualCurrency));
+            Assert.Equal(155m, game.User.Balance(CurrencyType.VirtualCurrency));
             Press(game, "GiftsTabController/view/inviteFriendsButton");
             Assert.Contains("InviteFriendsPopupController/view/bonusText: \"$2 BONUS CASH\"", game.WaitFor("InviteFriendsPopupController/view/inviteCodeText"));
         }
@@ -382,8 +380,8 @@ namespace Solitaire.Tests
             ThroughLaunch(game);
             Assert.Contains("ChallengePopupController/view/playButtonText: \"Collect\"", game.WaitFor("ChallengePopupController/view/progressText: \"3/3\""));
             Press(game, "ChallengePopupController/view/playButton");
-            Assert.Contains("challenge:challenge-win-3", UserOf(game).Claimed);
-            Assert.Equal(3m, UserOf(game).Balance(CurrencyType.BonusCash));
+            Assert.Contains("challenge:challenge-win-3", game.User.Claimed);
+            Assert.Equal(3m, game.User.Balance(CurrencyType.BonusCash));
         }
 
         [Fact]
@@ -393,11 +391,11 @@ namespace Solitaire.Tests
             ThroughLaunch(game);
             game.Do("deeplink solitaire://open?media_source=Email&deep_link_sub1=email-weekly");
             game.Do("wait 2");
-            decimal tokens = UserOf(game).Balance(CurrencyType.VirtualCurrency);
+            decimal tokens = game.User.Balance(CurrencyType.VirtualCurrency);
             game.Restart();
             Press(game, "EmailRewardPopupController/view/collectButton");
-            Assert.Contains("deeplink:email-weekly", UserOf(game).Claimed);
-            Assert.Equal(tokens + 50, UserOf(game).Balance(CurrencyType.VirtualCurrency));
+            Assert.Contains("deeplink:email-weekly", game.User.Claimed);
+            Assert.Equal(tokens + 50, game.User.Balance(CurrencyType.VirtualCurrency));
         }
 
         [Fact]
