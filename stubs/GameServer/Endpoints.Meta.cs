@@ -378,7 +378,6 @@ namespace GameServerStub
                 vip && !user.IsVipBattlePass || keys < needed ? VipBattlePassStatus.Locked
                 : user.Claimed.Contains($"bp:{id}:{number}:{(vip ? "vip" : "free")}") ? VipBattlePassStatus.Revealed
                 : VipBattlePassStatus.Completed;
-            var current = 0;
             foreach (var stage in stages.OrderBy(s => s.MetagameNumber))
             {
                 if (stage.FreeReward != null)
@@ -388,10 +387,6 @@ namespace GameServerStub
                 if (stage.VipReward != null)
                 {
                     stage.VipReward.Status = StatusOf(stage.MetagameNumber, stage.Keys, true);
-                }
-                if (keys >= stage.Keys)
-                {
-                    current = stage.MetagameNumber;
                 }
             }
             var last = stages.Count == 0 ? 0 : stages.Max(s => s.Keys);
@@ -404,7 +399,8 @@ namespace GameServerStub
             return new VipBattlePassUserProgressResponse.CommonData
             {
                 BattlePassId = id,
-                MetagameNumber = current,
+                // the place (from 0) of the stage being filled; once every stage is reached, the last one
+                MetagameNumber = Math.Min(stages.Count(s => keys >= s.Keys), stages.Count - 1),
                 Keys = next?.Keys ?? last,
                 CurrentKeys = keys,
                 IsVipBattlePassActivated = user.IsVipBattlePass,

@@ -123,7 +123,7 @@ namespace Solitaire.Tests
         }
 
         [Fact]
-        public void NewUserUnlocksTheCashBoxAndTheOnboardingChallengeTournamentByTournament()
+        public void NewUserUnlocksTheCashBoxTheOnboardingChallengeAndTheLevelUpBonusTournamentByTournament()
         {
             using TestGame game = new TestGame();
             game.Player.WaitUntil(() =>
@@ -160,6 +160,15 @@ namespace Solitaire.Tests
             Assert.False(game.User.Unlocked.ContainsKey("challenge:onboarding-second"));
             game.Restart();
             Assert.True(game.Player.WaitUntil(() => game.User.Unlocked.ContainsKey("challenge:onboarding-second"), 30));
+            // the fourth onboarding tournament unlocks the level-up bonus: its ladder opens with the level the user has reached to collect
+            AnswerUntil(game, "TournamentItemController(Clone)/playButton", () => !game.Screen().Contains("PopupNavManager/"));
+            string ladder = PlayTournament(game, "LevelUpBonusPopupController/view/mainButtonText: \"Collect\"");
+            Assert.Contains("levelUpBonusItemBottom(Clone)/rewardAmountText: \"$0.5\"", ladder);
+            Assert.Contains("levelUpBonusItemCenterLast(Clone)/rewardAmountText: \"$1\"", ladder);
+            bonus = game.User.Balance(CurrencyType.BonusCash);
+            Press(game, "LevelUpBonusPopupController/view/mainButton");
+            Assert.Contains("levelup:level-up-onboarding:2", game.User.Claimed);
+            Assert.Equal(bonus + 0.5m, game.User.Balance(CurrencyType.BonusCash));
         }
 
         [Fact]
@@ -184,18 +193,22 @@ namespace Solitaire.Tests
             Assert.Equal(tokens + 30, game.User.Balance(CurrencyType.VirtualCurrency));
         }
 
-        /// <summary>A VIP pass holder with ten tournaments won this round opens the battle pass from the home icon.</summary>
+        /// <summary>A VIP pass holder with nine tournaments won this round wins the tenth, which reaches the pass's last stage, and opens the battle pass from the home icon.</summary>
         private static TestGame FullPassOpen()
         {
             TestGame game = Returning(u =>
             {
                 u.IsVipBattlePass = true;
-                u.Tournaments.AddRange(Enumerable.Range(0, 10).Select(i => new TournamentRun
+                u.Tournaments.AddRange(Enumerable.Range(0, 9).Select(i => new TournamentRun
                 {
                     Id = Guid.NewGuid().ToString(), Opponents = new System.Collections.Generic.List<Opponent>(), Submitted = true, Rank = 1, Score = 100,
                     JoinedAt = DateTime.UtcNow, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate { TemplateId = "practice-2", Name = "Practice Duel" }
                 }));
             });
+            AnswerUntil(game, "vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"9/10\"", () => !game.Screen().Contains("PopupNavManager/"), "ChallengePopupController/view/closeButton");
+            PlayTournament(game, "vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"10/10\"");
+            // the game's post-game flow goes on to its end
+            AnswerUntil(game, "TournamentItemController(Clone)/playButton", () => !IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament);
             string pass = AnswerUntil(game, "VipBattlePassController/view/closeButton: [button]", "ChallengePopupController/view/closeButton", "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
             Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", pass);
             return game;
@@ -305,7 +318,7 @@ namespace Solitaire.Tests
         }
 
         [Fact]
-        public void DailyRewardPopupCollectsTodayAndTheProgressivePrize()
+        public void DailyRewardPopupCollectsTodayIntoTheTopBar()
         {
             using TestGame game = Returning();
             string screen = game.WaitFor("DailyRewardPopupController/view/bottomTextButton");
@@ -313,7 +326,10 @@ namespace Solitaire.Tests
             Assert.Contains("DailyRewardPopupController/view/cashAmount: \"$1\"", screen);
             CollectDailyReward(game);
             Assert.Equal(1, game.User.DailyRewardProgress);
-            Assert.Equal(130m, game.User.Balance(CurrencyType.VirtualCurrency));
+            // the progressive track starts here: no prize box on the first day, and the wallet is refreshed
+            Assert.Equal(110m, game.User.Balance(CurrencyType.VirtualCurrency));
+            SkipAnimation(game);
+            game.WaitFor("topBarController/view/virtualCurrencyBalance: \"110\"");
         }
 
         [Fact]
@@ -342,7 +358,7 @@ namespace Solitaire.Tests
             Press(game, "bottomNavController/view/giftButton");
             Assert.Contains("GiftsTabController/view/dailyBonusAmount: \"+ 25\"", game.Screen());
             Press(game, "GiftsTabController/view/collectButton");
-            Assert.Equal(155m, game.User.Balance(CurrencyType.VirtualCurrency));
+            Assert.Equal(135m, game.User.Balance(CurrencyType.VirtualCurrency));
             Press(game, "GiftsTabController/view/inviteFriendsButton");
             Assert.Contains("InviteFriendsPopupController/view/bonusText: \"$2 BONUS CASH\"", game.WaitFor("InviteFriendsPopupController/view/inviteCodeText"));
         }
