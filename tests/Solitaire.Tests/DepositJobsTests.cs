@@ -19,13 +19,15 @@ namespace Solitaire.Tests
         private const string Alert = "AlertPopupController/view/";
 
         /// <summary>A registered returning user taps the store tab's $20 package (bonus $2): the deposit information popup or, with a saved card, its confirmation.</summary>
-        private static TestGame TapStorePackage(Action<User> onServer = null)
+        private static TestGame TapStorePackage(Action<User> onServer = null) => TapStorePackage(TestGame.Returning(u =>
         {
-            TestGame game = TestGame.Returning(u =>
-            {
-                u.IsRegistered = true;
-                onServer?.Invoke(u);
-            });
+            u.IsRegistered = true;
+            onServer?.Invoke(u);
+        }));
+
+        private static TestGame TapStorePackage(TestGame game)
+        {
+            game.WaitFor("SolitaireHomeScreenController/view/bottomNavController/view/homeButton", 60);
             game.Do("click storeButton");
             game.WaitFor("depositPackage2/depositAmountText: \"$20\"");
             game.Do("click depositPackage2/depositButton");
@@ -53,7 +55,7 @@ namespace Solitaire.Tests
         }
 
         [Fact]
-        public void NewCardIsCheckedThenTheCardPluginMakesNoTokenAndCloseGoesBack()
+        public void NewCardIsCheckedTokenizedAndEndsUnpaidThenTheNextDepositOffersItSaved()
         {
             using var game = TapStorePackage();
             game.WaitFor(Info + "creditCardButton");
@@ -75,15 +77,29 @@ namespace Solitaire.Tests
             Complete("4111111111111111", "1320", "123", "Invalid expiration date.");
             Complete("4111111111111111", "0120", "123", "Invalid expiration date.");
             Complete("4111111111111111", "1230", "12", "Invalid СVV.");
+            // the card plugin refuses a number that fails its check: no token, the popup stays
+            game.Do($"type {Card}cardNumberInputField 4111111111111112");
             game.Do($"type {Card}cvvInputField 123");
             game.Do($"click {Card}completeButton");
             game.Do("wait 2");
             string screen = game.Screen();
-            Assert.Contains(Card + "cardNumberInputField: [input: 4111 1111 1111 1111]", screen);
+            Assert.Contains(Card + "cardNumberInputField: [input: 4111 1111 1111 1112]", screen);
             Assert.DoesNotContain(Alert, screen);
             Assert.False(Checkout(game).Started);
             game.Do($"click {Card}closeButton");
             game.WaitFor(Info + "creditCardButton");
+            game.Do($"click {Info}creditCardButton");
+            game.WaitFor(Card + "completeButton");
+            game.Do($"type {Card}cardNumberInputField 4111111111111111");
+            game.Do($"type {Card}expirationInputField 1230");
+            game.Do($"type {Card}cvvInputField 123");
+            game.Do($"click {Card}completeButton");
+            game.WaitFor(Alert + "descriptionText: \"The payment was not completed.\"");
+            Assert.False(game.Server.State.Checkouts.Values.Single(c => c.Started).Finished);
+            Assert.Equal("1111", game.User.PaymentInstruments.Single().MaskedValue);
+            game.Restart();
+            TapStorePackage(game);
+            game.WaitFor("DepositInfoCardPopupController/view/maskNumberText: \"xxxx xxxx xxxx 1111\"");
         }
 
         [Fact]
@@ -424,6 +440,18 @@ namespace Solitaire.Tests
             game.Do($"click {Pack}purchaseButton");
             game.WaitFor(Info + "depositAmountText: \"$5\"");
             Assert.Equal(2.5m, game.User.Balance(CurrencyType.Cash));
+            // a takeover comes every second game, each the chain's next offer: beginner, champions, winnin' for real, welcome
+            game.User.Wallet[CurrencyType.Cash] = 10;
+            foreach (string cash in new[] { "$5", "$25", "$20", "$15" })
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    CloseUntil(game, null, () => !IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament);
+                    PlayAndLose(game, 2);
+                }
+                CloseUntil(game, Takeover + "purchaseButton");
+                Assert.Contains(Takeover + $"cashAmount: \"{cash}\"", game.Screen());
+            }
         }
 
         [Fact]
