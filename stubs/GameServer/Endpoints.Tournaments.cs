@@ -79,7 +79,10 @@ namespace GameServerStub
             run.NeedToClaim = PrizeOf(run).Count > 0;
         }
 
-        /// <summary>Lets the clock act on a run: an overlong pause ends; a run whose time is up is finished with its score.</summary>
+        /// <summary>Seconds after its end that a run still takes its final score: the game's own countdown ends a few seconds later (its one-second ticks overshoot).</summary>
+        private const long LateScoreSeconds = 10;
+
+        /// <summary>Lets the clock act on a run: an overlong pause ends; a run whose time is up, and a few seconds more, is finished with its score.</summary>
         private void Tick(User user, TournamentRun run)
         {
             if (run.Submitted)
@@ -92,7 +95,7 @@ namespace GameServerStub
                 run.Paused += pauseLimit;
                 run.PausedAt = null;
             }
-            if (TimeLeft(run) <= 0)
+            if (Elapsed(run) >= run.Template.Duration + LateScoreSeconds)
             {
                 Finish(user, run);
                 run.ExpiredUnseen = !run.Refunded;
@@ -243,7 +246,7 @@ namespace GameServerStub
                         GameplayUserData = GameplayOf(run),
                         BestScore = BestOf(user, template.TemplateId),
                         Wallets = State.WalletDtos(user),
-                        Gifts = new List<IxbeLor.BonusGift.Data.BonusGiftDto>()
+                        Gifts = AvailableGifts(user)
                     }
                 };
             });

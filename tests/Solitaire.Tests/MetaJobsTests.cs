@@ -147,6 +147,8 @@ namespace Solitaire.Tests
             decimal bonus = game.User.Balance(CurrencyType.BonusCash), tokens = game.User.Balance(CurrencyType.VirtualCurrency);
             Press(game, "BonusCashBoxPopupController/view/collectButton");
             Assert.True(game.User.Balance(CurrencyType.BonusCash) > bonus || game.User.Balance(CurrencyType.VirtualCurrency) > tokens);
+            // the first tournament's gift came with the second one's join and was collected after its leaderboard, before the cash box
+            Assert.Contains(IxbeLor.BonusGift.Data.BonusGiftType.FirstTournamentAsNonDepositorGift, game.User.GiftsClaimed);
             string challenge = PlayTournament(game, "StagedChallengePopupController/view/playButtonText: \"Collect\"");
             Assert.Contains("StagedChallengePopupController/view/challengeTitleNameText: \"Any Tournament\"", challenge);
             Assert.Contains("stagedChallengeFloatingPrefab(Clone)/rootButton", challenge);

@@ -96,6 +96,13 @@ namespace Solitaire.Tests
             game.Do("type " + Display + "scoreAmountInputField 57");
             game.Do("click " + Display + "AddOnePointButton");
             Assert.True(game.Player.WaitUntil(() => run.Score == 1, 5));
+            // the app goes to the background: the typed score and the pause reach the server; back, the paused popup resumes the game
+            game.Do("pause");
+            Assert.True(game.Player.WaitUntil(() => run.Score == 57 && run.PausedAt != null, 5));
+            game.Do("resume");
+            game.WaitFor("PausedGameplayPopupController/view/resumeButton");
+            game.Do("click PausedGameplayPopupController/view/resumeButton");
+            Assert.True(game.Player.WaitUntil(() => run.PausedAt == null, 5));
             game.Do("click " + Display + "SubmitButton");
             game.WaitFor("LeaderboardPopupController/view/currentUserItem/scoreText: \"57\"");
             Assert.True(run.Submitted);
@@ -105,7 +112,7 @@ namespace Solitaire.Tests
         }
 
         [Fact]
-        public void SubmitWithoutATypedScoreSubmitsNothing()
+        public void SubmitWithoutATypedScoreSubmitsNothingAndTheTimerRunningOutSubmitsTheTypedOne()
         {
             using TestGame game = Start();
             SignUp(game);
@@ -115,6 +122,13 @@ namespace Solitaire.Tests
             Assert.False(run.Submitted);
             Assert.Contains(Display + "SubmitButton", game.Screen());
             Assert.DoesNotContain("LeaderboardPopupController", game.Screen());
+
+            // the display's countdown ends a second or two after the server's (here the player's clock runs fast): its final score is taken
+            game.Do("type " + Display + "scoreAmountInputField 44");
+            game.WaitFor(Display + "timerText: \"2\"", 310);
+            run.JoinedAt = System.DateTime.UtcNow.AddSeconds(-run.Template.Duration - 1);
+            game.WaitFor("LeaderboardPopupController/view/currentUserItem/scoreText: \"44\"");
+            Assert.Equal((true, 44), (run.Submitted, run.Score));
         }
 
         [Fact]

@@ -37,10 +37,12 @@ namespace NorriTro
 
         private void OnEnable()
         {
+            Application.focusChanged += OnAppStateChange;
         }
 
         private void OnDisable()
         {
+            Application.focusChanged -= OnAppStateChange;
         }
 
         private void OnCalling((string data, bool isMusicEnabled, bool isSoundEnabled, bool isVibrationEnabled, bool) obj)
