@@ -192,10 +192,20 @@ namespace Start
             foreach (HomeScreenView homeScreen in All<HomeScreenView>().ToList())
             {
                 ScrollSwipeController swipe = SceneData.Get<ScrollSwipeController>(homeScreen, "scrollSwipeController");
-                AddControllers(homeScreen.Navigation, HomeTabs, swipe.ScrollRect.content);
+                // the Solitaire scene's results tab is the game's own (it adds the welcome tournament's row)
+                AddControllers(homeScreen.Navigation, norriTro ? HomeTabs : HomeTabs.Select(tab => tab == typeof(ResultsController) ? typeof(Features.Results.SolitaireResultsController) : tab).ToArray(),
+                    swipe.ScrollRect.content);
                 SceneData.Set(swipe, "tabCanvases", HomeTabs.Select((tab, i) => swipe.ScrollRect.content.GetChild(i).gameObject.AddComponent<Canvas>()).ToList());
                 homeScreen.GetComponentInChildren<BottomNavView>(true).GetComponentsInChildren<Button>(true).ToList().ForEach(tab => tab.gameObject.AddComponent<Animator>());
-                Buttons(homeScreen.GetComponentInChildren<ProfileView>(true), "OnDepositClicked", "OnRegisterClicked", "OnWithdrawClicked", "OnSignInClicked", "OnEditProfileClicked");
+                // each gifts and results counter on its red dot (the view hides the dot only)
+                BottomNavView nav = homeScreen.GetComponentInChildren<BottomNavView>(true);
+                new[] { "gifts", "results" }.ToList().ForEach(dot => SceneData.Get<TMPro.TextMeshProUGUI>(nav, dot + "RedDotCounter").transform.SetParent(SceneData.Get<GameObject>(nav, dot + "RedDot").transform, false));
+                ProfileView profile = homeScreen.GetComponentInChildren<ProfileView>(true);
+                Buttons(profile, "OnDepositClicked", "OnRegisterClicked", "OnWithdrawClicked", "OnSignInClicked", "OnEditProfileClicked");
+                // a guest's buttons and a registered user's under the groups the view shows and hides; the transactions in the profile's own list
+                new[] { "RegisterButton", "SignInButton" }.ToList().ForEach(button => profile.transform.Find(button).SetParent(SceneData.Get<GameObject>(profile, "guestUserUi").transform, false));
+                new[] { "WithdrawButton", "withdrawalButton", "withdrawalInfoButton", "DepositButton", "EditProfileButton" }.ToList().ForEach(button => profile.transform.Find(button).SetParent(SceneData.Get<GameObject>(profile, "registeredUserUi").transform, false));
+                SceneData.Set(profile, "scrollRect", Child(profile, "scrollRect").AddComponent<ScrollRect>());
                 StoreView store = homeScreen.GetComponentInChildren<StoreView>(true);
                 SceneData.Set(store, "depositPackages", Enumerable.Range(1, 3).Select(i => Child(store, "depositPackage" + i)).Select(package => new StoreView.DepositPackage
                 {
@@ -324,6 +334,9 @@ namespace Start
                     Prefab<IxbeLor.HomeScreen.Results.UI.ResultElement>(("textColours", Gradients(4)))
                 });
             }
+            // a result row's leaderboard button calls its own row (the prefab's onClick)
+            SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.HomeScreen.Results.UI.ResultElement>(true).ToList()
+                .ForEach(row => PrefabOnClick.Wire(SceneData.Get<Button>(row, "leaderboardButton"), row, "OnLeaderboardButtonClicked"));
             // a card's trophy royale booster icon sorts itself above the list on its own canvas while its tooltip shows
             SceneFill.PrefabRoot.GetComponentsInChildren<IxbeLor.TrophyRoyale.UI.TrophyRoyaleBoosterIcon>(true).ToList().ForEach(icon => icon.gameObject.AddComponent<Canvas>());
         }
@@ -498,6 +511,17 @@ namespace Start
                 SceneData.Set(placement, "spaceBetweenOpenedCardsInStack", 30f);
             }
             return placement;
+        }
+
+        /// <summary>A prefab button's onClick call: the engine stand-in copies no listeners, so each copy of the prefab wires its button to its own target.</summary>
+        private class PrefabOnClick : MonoBehaviour
+        {
+            [SerializeField] private MonoBehaviour target;
+            [SerializeField] private string method;
+
+            public static void Wire(Button button, MonoBehaviour target, string method) => SceneData.Set(SceneData.Set(button.gameObject.AddComponent<PrefabOnClick>(), "target", target), "method", method);
+
+            private void Awake() => GetComponent<Button>().onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), target, method));
         }
 
         /// <summary>Buttons the scene wires to a behaviour's public click methods: "OnSignUpClicked" gets the child "SignUpButton".</summary>

@@ -157,8 +157,10 @@ namespace Solitaire.Tests
             const string Reg = "RegistrationPopupController/view/";
             using var game = new TestGame();
             SignUpGuest(game, "Regina");
-            OpenTab(game);
-            game.Do("click ProfileController/view/RegisterButton");
+            string profile = OpenTab(game);
+            Assert.Contains("ProfileController/view/guestUserUi/SignInButton: [button]", profile);
+            Assert.DoesNotContain("registeredUserUi", profile);
+            game.Do("click ProfileController/view/guestUserUi/RegisterButton");
             game.WaitFor(Reg + "sendCodeButton");
             game.Do($"type {Reg}firstNameInputField Regina");
             game.Do($"type {Reg}lastNameInputField Stone");
@@ -259,9 +261,12 @@ namespace Solitaire.Tests
         {
             const string Edit = "EditProfilePopupController/view/";
             using var game = new TestGame();
-            SignUpGuest(game, "Eddie");
+            RegisteredUser(game, "Eddie", "+12025550155");
+            game.WaitFor(SignUp + "loginButton");
+            game.Do($"click {SignUp}loginButton");
+            PhoneSignIn(game, "2025550155", "+12025550155");
             OpenTab(game);
-            game.Do("click ProfileController/view/EditProfileButton");
+            game.Do("click ProfileController/view/registeredUserUi/EditProfileButton");
             game.WaitFor(Edit + "applyButton");
             game.Do($"type {Edit}nameInputField Edwina");
             game.Do($"click {Edit}changeAvatarButton");
@@ -306,7 +311,7 @@ namespace Solitaire.Tests
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550188", "+12025550188");
             OpenTab(game);
-            game.Do("click ProfileController/view/WithdrawButton");
+            game.Do("click ProfileController/view/registeredUserUi/WithdrawButton");
             game.WaitFor(Withdraw + "submitButton");
             game.Do($"type {Withdraw}withdrawAmountInputField 20");
             game.Do($"type {Withdraw}emailInputField wanda@example.com");
@@ -320,7 +325,7 @@ namespace Solitaire.Tests
             Assert.Equal(30m, OnServer(game, s => user.Balance(IxbeLor.UserWallet.Data.CurrencyType.Cash)));
             Assert.Equal(0m, OnServer(game, s => user.Balance(IxbeLor.UserWallet.Data.CurrencyType.BonusCash)));
             Assert.Equal("wanda@example.com", OnServer(game, s => user.Orders[0].PaymentEmail));
-            game.WaitFor("ProfileController/view/withdrawalButton: [button (not interactable)]");
+            game.WaitFor("ProfileController/view/registeredUserUi/withdrawalButton: [button (not interactable)]");
         }
 
         [Fact]
@@ -372,9 +377,10 @@ namespace Solitaire.Tests
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550199", "+12025550199");
             string profile = OpenTab(game);
-            string rows = string.Join("|", Regex.Matches(game.WaitFor("transactionValue"), "transaction(?:Type|Value): (.*)").Select(m => m.Groups[1].Value));
+            string rows = string.Join("|", Regex.Matches(game.WaitFor("transactionValue"), "ProfileController/view/scrollRect/Content/transactionElementPrefab\\(Clone\\)/transaction(?:Type|Value): (.*)").Select(m => m.Groups[1].Value));
             Assert.Equal("\"Tournament Entered\"|\"-$4\"|\"Deposit\"|\"+$25\"", rows);
-            Assert.Contains("ProfileController/view/withdrawalButton: [button]", profile);
+            Assert.Contains("ProfileController/view/registeredUserUi/withdrawalButton: [button]", profile);
+            Assert.DoesNotContain("guestUserUi", profile);
         }
 
         [Fact]
@@ -393,7 +399,7 @@ namespace Solitaire.Tests
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550166", "+12025550166");
             OpenTab(game, "resultsButton", "ResultsController/view/collectAllButton");
-            game.Do("click ResultsController/view/collectAllButton");
+            game.Do("click SolitaireResultsController/view/collectAllButton");
             game.Do("click CollectPrizePopupController/view/collectButton");
             game.Do("click CurrencyAnimationController/view/skipAnimationButton");
             game.WaitFor("RateUsPopupController/view/starsPopup/star4");

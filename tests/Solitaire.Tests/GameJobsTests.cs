@@ -353,7 +353,7 @@ namespace Solitaire.Tests
                 game.Do("wait 5");
                 return game.Screen().Contains("ResultsController/view/collectAllButton: [button]");
             }, 150));
-            game.Do("click ResultsController/view/collectAllButton");
+            game.Do("click SolitaireResultsController/view/collectAllButton");
             string collect = game.WaitFor("CollectPrizePopupController/view/collectButton");
             Assert.Contains("singlePrizeTextCash: \"$1.8\"", collect);
             Assert.Contains("tournamentsAmount: \"In 1 tournament\"", collect);
@@ -503,6 +503,10 @@ namespace Solitaire.Tests
             game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
             Assert.True(game.Player.WaitUntil(() => user.SolitaireOnboardingDone, 10));
             Assert.Equal(1, user.Balance(CurrencyType.Cash));
+            game.Do("click resultsButton");
+            game.WaitFor("ResultElement(Clone)/titleText: \"Welcome\"", 30);
+            game.Do("click ResultElement(Clone)/leaderboardButton");
+            game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Welcome\"");
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Solitaire.Tests
             game.Do("click profileButton");
             game.WaitFor(Tab("ProfileController") + "userName");
             // a swipe towards the page on the left goes one tab back; the cash balance opens the store
-            game.Do("drag Content/StoreController Content/ResultsController");
+            game.Do("drag Content/StoreController Content/SolitaireResultsController");
             game.WaitFor(Tab("GiftsTabController") + "collectButton");
             game.Do("drag Content/GiftsTabController scrollSwipeController");
             game.WaitFor(Tab("ProfileController") + "userName");
@@ -57,6 +57,7 @@ namespace Solitaire.Tests
         {
             using TestGame game = Returning();
             User user = game.User;
+            Assert.Contains("bottomNavController/view/giftsRedDot/giftsRedDotCounter: \"1\"", game.WaitFor("giftsRedDotCounter"));
             game.Do("click giftButton");
             game.WaitFor(Tab("GiftsTabController") + "dailyBonusAmount: \"+ 25\"");
             game.Do("wait 2");
@@ -64,6 +65,7 @@ namespace Solitaire.Tests
             game.WaitFor("virtualCurrencyBalance: \"125\"");
             Assert.Equal(125, user.Balance(CurrencyType.VirtualCurrency));
             Assert.Contains("collectButton: [button (not interactable)]", game.WaitFor("timerText"));
+            Assert.DoesNotContain("giftsRedDotCounter", game.Screen());
             // no ad is ever ready: the ad bonus is paid without one
             game.Do("click watchAdButton");
             game.WaitFor("virtualCurrencyBalance: \"135\"");
@@ -102,7 +104,7 @@ namespace Solitaire.Tests
             using TestGame game = Returning(u =>
             {
                 var templates = Seed.Load("seed.json").Get<List<TournamentTemplate>>("tournaments");
-                u.Tournaments.Add(new TournamentRun { Id = "done", Template = templates[1], JoinedAt = DateTime.UtcNow.AddHours(-3), FinishedAt = DateTime.UtcNow.AddHours(-2),
+                u.Tournaments.Add(new TournamentRun { Id = "d0e5c0de-done", Template = templates[1], JoinedAt = DateTime.UtcNow.AddHours(-3), FinishedAt = DateTime.UtcNow.AddHours(-2),
                     Submitted = true, Rank = 1, Score = 900, NeedToClaim = true, Opponents = new List<Opponent>() });
             });
             game.Do("click resultsButton");
@@ -110,6 +112,9 @@ namespace Solitaire.Tests
             Assert.Contains("ResultsSection/sectionTitle: \"Current", results);
             Assert.Contains("ResultElement(Clone)/titleText: \"" + Seed.Load("seed.json").Get<List<TournamentTemplate>>("tournaments")[1].Name + "\"", results);
             Assert.Contains("ResultElement(Clone)/statusText: \"2h ago\"", results);
+            game.Do("wait 2");
+            game.Do("click ResultElement(Clone)/leaderboardButton");
+            game.WaitFor("PopupNavManager/LeaderboardPopupController/view/eventIdText: \"Event ID: d0e5c0de\"");
         }
 
         [Fact]
