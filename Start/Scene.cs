@@ -259,10 +259,21 @@ namespace Start
             SceneData.Set(SceneData.Get<Component>(wheel, "spinningPart"), "animationCurves", new List<AnimationCurve> { new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)) });
             Array colours = Enum.GetValues(typeof(IxbeLor.DepositingCash.Data.DepositWheelSectionColor));
             Elements(wheel, "colors", colours.Length, (colour, i) => SceneData.Set(colour, "prizeColor", colours.GetValue(i)));
+            // the deposit information's terms text holds the link, so its clickable sits on that text
+            Component depositInformation = All<IxbeLor.DepositingCash.Views.DepositInformationPopupView>().First();
+            UnityEngine.Object.DestroyImmediate(SceneData.Get<Component>(depositInformation, "termsAndConditionsClickableText").gameObject);
+            SceneData.Set(depositInformation, "termsAndConditionsClickableText", SceneData.Get<Component>(depositInformation, "termsAndConditionsText").gameObject.AddComponent<IxbeLor.Core.UI.ClickableLinkTextMeshPro>());
+            // the challenge popup's progress bar fills in a second along the plain linear curve
+            All<IxbeLor.Challenges.Views.ChallengePopupView>().ToList().ForEach(challenge => SceneData.Set(SceneData.Set(challenge, "progressCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)), "progressAnimationTime", 1f));
+            // the email reward popup's rows, one per reward type (cash, tokens, bonus cash, xp)
+            Elements(All<IxbeLor.DeepLinks.Views.EmailRewardPopupView>().First(), "rewardsUI", 4, (reward, i) => SceneData.Set(reward, "rewardType", (IxbeLor.Tournaments.Data.RewardType)(i + 1)));
             // the points that fly from a finished tournament to the trophy royale icon (its target) and to the battle pass keys bar
             IxbeLor.TrophyRoyale.Views.TrophyRoyaleWinPointsAnimationView trophyPoints = All<IxbeLor.TrophyRoyale.Views.TrophyRoyaleWinPointsAnimationView>().First();
             SceneData.Set(trophyPoints, "winPoints", Enumerable.Range(1, 8).Select(i => Child(trophyPoints, "winPoint" + i).AddComponent<IxbeLor.TrophyRoyale.UI.TrophyRoyaleWinPoint>()).ToList());
             SceneData.Set(trophyPoints, "applyStepController", All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleFloatingView>().First());
+            // the trophy royale icon's state buttons sit in their state objects, which the icon's reset hides
+            All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleFloatingView>().ToList().ForEach(icon => new[] { "lockedState", "unlockedState" }.ToList()
+                .ForEach(state => SceneData.Get<Button>(icon, state + "Button").transform.SetParent(SceneData.Get<GameObject>(icon, state).transform, false)));
             IxbeLor.VIP.Views.VipBattlePassPointsAnimationView keys = All<IxbeLor.VIP.Views.VipBattlePassPointsAnimationView>().First();
             SceneData.Set(keys, "winPoints", Enumerable.Range(1, 8).Select(i => Child(keys, "winPoint" + i).AddComponent<IxbeLor.VIP.UI.VipBattlePassWinPoint>()).ToList());
             // each floating icon's "new today" dot: the popup it stands for, one dot per offer, quest or challenge id

@@ -44,6 +44,10 @@ namespace Solitaire.Tests
             Assert.Contains(Info + "newBalanceAmountText: \"$24\"", screen);
             Assert.Contains(Info + "creditCardButton: [button]", screen);
             Assert.DoesNotContain("applePayButton", screen);
+            game.Do("wait 2");
+            game.Do($"click {Info}termsAndConditionsText");
+            Assert.Contains("WebPopupController/view/titleText: \"Terms and Conditions\"", game.WaitFor("WebPopupController/view/closeButton"));
+            game.Do("click WebPopupController/view/closeButton");
             game.Do($"click {Info}bonusAmountInfoButton");
             game.WaitFor("DepositInnerInformationPopupController/view/continueButton");
             game.Do("click DepositInnerInformationPopupController/view/continueButton");

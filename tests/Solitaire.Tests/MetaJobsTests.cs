@@ -142,6 +142,8 @@ namespace Solitaire.Tests
             Press(game, "GameplayFinalScorePopupController/view/continueButton");
             Press(game, "SolitaireLeaderboardPopupController/view/collectButton");
             Assert.True(game.User.SolitaireOnboardingDone);
+            // the home's trophy royale icon shows no state, nor a state's button, before trophy royale unlocks
+            Assert.DoesNotContain("trophyRoyaleFloatingView", game.Screen());
             Assert.Contains("cashBoxFloatingView/cashBoxText", PlayTournament(game, "cashBoxFloatingView/cashBoxText"));
             PlayTournament(game, "BonusCashBoxPopupController/view/collectButton");
             decimal bonus = game.User.Balance(CurrencyType.BonusCash), tokens = game.User.Balance(CurrencyType.VirtualCurrency);
@@ -355,7 +357,8 @@ namespace Solitaire.Tests
                 Submitted = true, Rank = 1, Score = 100, FinishedAt = DateTime.UtcNow, Template = new IxbeLor.Tournaments.Communication.TournamentTemplate()
             }));
             ThroughLaunch(game);
-            Press(game, "trophyRoyaleFloatingView/unlockedStateButton");
+            Assert.DoesNotContain("trophyRoyaleFloatingView/lockedState", game.Screen());
+            Press(game, "trophyRoyaleFloatingView/unlockedState/unlockedStateButton");
             string screen = game.WaitFor("TrophyRoyalePendingPopupController/view/closeButton");
             Assert.Contains("trophyRoyaleItemPrefab(Clone)/nameText: \"TrophyTina\"", screen);
             Assert.Contains("trophyRoyaleItemPrefab(Clone)/nameText: \"You\"", screen);
@@ -366,7 +369,7 @@ namespace Solitaire.Tests
         {
             using TestGame game = Returning();
             ThroughLaunch(game);
-            Press(game, "trophyRoyaleFloatingView/unlockedStateButton");
+            Press(game, "trophyRoyaleFloatingView/unlockedState/unlockedStateButton");
             Assert.DoesNotContain("TrophyRoyalePendingPopupController", game.WaitFor("TrophyRoyaleInactivePopupController/view/continueButton"));
         }
 
@@ -379,6 +382,7 @@ namespace Solitaire.Tests
             })));
             ThroughLaunch(game);
             Assert.Contains("ChallengePopupController/view/playButtonText: \"Collect\"", game.WaitFor("ChallengePopupController/view/progressText: \"3/3\""));
+            game.WaitFor("ChallengePopupController/view/progressSlider: [slider: 1]");
             Press(game, "ChallengePopupController/view/playButton");
             Assert.Contains("challenge:challenge-win-3", game.User.Claimed);
             Assert.Equal(3m, game.User.Balance(CurrencyType.BonusCash));
@@ -393,6 +397,7 @@ namespace Solitaire.Tests
             game.Do("wait 2");
             decimal tokens = game.User.Balance(CurrencyType.VirtualCurrency);
             game.Restart();
+            Assert.Contains("EmailRewardPopupController/view/rewardsUI 2/amount: \"50\"", game.WaitFor("EmailRewardPopupController/view/collectButton", 40));
             Press(game, "EmailRewardPopupController/view/collectButton");
             Assert.Contains("deeplink:email-weekly", game.User.Claimed);
             Assert.Equal(tokens + 50, game.User.Balance(CurrencyType.VirtualCurrency));
