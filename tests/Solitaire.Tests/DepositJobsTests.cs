@@ -450,7 +450,7 @@ namespace Solitaire.Tests
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    CloseUntil(game, null, () => !IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament);
+                    CloseUntil(game, null, () => !TestGame.InsideTournament);
                     PlayAndLose(game, 2);
                 }
                 CloseUntil(game, Takeover + "purchaseButton");

@@ -113,7 +113,7 @@ namespace Solitaire.Tests
                 game.Do("wait 1");
                 string followUp = FollowUps.FirstOrDefault(b => game.Screen().Contains(b + ": [button]"));
                 game.Do(followUp != null ? "click " + followUp : "wait 1");
-                return followUp == null && !IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament;
+                return followUp == null && !TestGame.InsideTournament;
             }, 60), game.Screen());
             game.Do("wait 5");
             game.Do("click HomeTabController/view/dynamicVerticalScrollRect/scrollRect/Content/TournamentItemController(Clone)#1/playButton");
@@ -212,7 +212,7 @@ namespace Solitaire.Tests
             AnswerUntil(game, "vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"9/10\"", () => !game.Screen().Contains("PopupNavManager/"), "ChallengePopupController/view/closeButton");
             PlayTournament(game, "vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"10/10\"");
             // the game's post-game flow goes on to its end
-            AnswerUntil(game, "TournamentItemController(Clone)/playButton", () => !IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament);
+            AnswerUntil(game, "TournamentItemController(Clone)/playButton", () => !TestGame.InsideTournament);
             string pass = AnswerUntil(game, "VipBattlePassController/view/closeButton: [button]", "ChallengePopupController/view/closeButton", "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
             Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", pass);
             return game;

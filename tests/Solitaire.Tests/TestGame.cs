@@ -80,6 +80,9 @@ namespace Solitaire.Tests
         /// <summary>The one user the server holds.</summary>
         public User User => Server.State.Users.Values.Single();
 
+        /// <summary>The SDK still holds the user inside a tournament: the game's post-game flow has not ended.</summary>
+        public static bool InsideTournament => IxbeLor.Core.Common.LazySingleton<IxbeLor.Tournaments.Managers.TournamentsManager>.Instance.IsUserInsideTournament;
+
         public string Screen() => Player.Screen();
 
         public string Do(string command) => Player.Execute(command);
