@@ -201,10 +201,13 @@ namespace Start
                 BottomNavView nav = homeScreen.GetComponentInChildren<BottomNavView>(true);
                 new[] { "gifts", "results" }.ToList().ForEach(dot => SceneData.Get<TMPro.TextMeshProUGUI>(nav, dot + "RedDotCounter").transform.SetParent(SceneData.Get<GameObject>(nav, dot + "RedDot").transform, false));
                 ProfileView profile = homeScreen.GetComponentInChildren<ProfileView>(true);
-                Buttons(profile, "OnDepositClicked", "OnRegisterClicked", "OnWithdrawClicked", "OnSignInClicked", "OnEditProfileClicked");
+                Buttons(profile, "OnDepositClicked", "OnRegisterClicked", "OnSignInClicked", "OnEditProfileClicked");
+                // the view's own withdrawal button withdraws (greyed out while one is pending); its tooltip's blocker shows with the tooltip
+                SceneData.Get<Button>(profile, "withdrawalButton").onClick.AddListener(profile.OnWithdrawClicked);
+                SceneData.Get<Button>(profile, "withdrawalInfoTooltipBlockerButton").gameObject.SetActive(false);
                 // a guest's buttons and a registered user's under the groups the view shows and hides; the transactions in the profile's own list
                 new[] { "RegisterButton", "SignInButton" }.ToList().ForEach(button => profile.transform.Find(button).SetParent(SceneData.Get<GameObject>(profile, "guestUserUi").transform, false));
-                new[] { "WithdrawButton", "withdrawalButton", "withdrawalInfoButton", "DepositButton", "EditProfileButton" }.ToList().ForEach(button => profile.transform.Find(button).SetParent(SceneData.Get<GameObject>(profile, "registeredUserUi").transform, false));
+                new[] { "withdrawalButton", "withdrawalInfoButton", "DepositButton", "EditProfileButton" }.ToList().ForEach(button => profile.transform.Find(button).SetParent(SceneData.Get<GameObject>(profile, "registeredUserUi").transform, false));
                 SceneData.Set(profile, "scrollRect", Child(profile, "scrollRect").AddComponent<ScrollRect>());
                 StoreView store = homeScreen.GetComponentInChildren<StoreView>(true);
                 SceneData.Set(store, "depositPackages", Enumerable.Range(1, 3).Select(i => Child(store, "depositPackage" + i)).Select(package => new StoreView.DepositPackage
@@ -273,8 +276,8 @@ namespace Start
             Component depositInformation = All<IxbeLor.DepositingCash.Views.DepositInformationPopupView>().First();
             UnityEngine.Object.DestroyImmediate(SceneData.Get<Component>(depositInformation, "termsAndConditionsClickableText").gameObject);
             SceneData.Set(depositInformation, "termsAndConditionsClickableText", SceneData.Get<Component>(depositInformation, "termsAndConditionsText").gameObject.AddComponent<IxbeLor.Core.UI.ClickableLinkTextMeshPro>());
-            // the challenge popup's progress bar fills in a second along the plain linear curve
-            All<IxbeLor.Challenges.Views.ChallengePopupView>().ToList().ForEach(challenge => SceneData.Set(SceneData.Set(challenge, "progressCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)), "progressAnimationTime", 1f));
+            // the challenge popups' progress bars fill in a second along the plain linear curve
+            All<IxbeLor.Challenges.Views.ChallengePopupView>().Cast<Component>().Concat(All<IxbeLor.Challenges.Views.StagedChallengePopupView>()).ToList().ForEach(challenge => SceneData.Set(SceneData.Set(challenge, "progressCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)), "progressAnimationTime", 1f));
             // the email reward popup's rows, one per reward type (cash, tokens, bonus cash, xp)
             Elements(All<IxbeLor.DeepLinks.Views.EmailRewardPopupView>().First(), "rewardsUI", 4, (reward, i) => SceneData.Set(reward, "rewardType", (IxbeLor.Tournaments.Data.RewardType)(i + 1)));
             // the points that fly from a finished tournament to the trophy royale icon (its target) and to the battle pass keys bar
@@ -501,9 +504,15 @@ namespace Start
             foreach (SolitaireLeaderboardPopupController leaderboard in roots.SelectMany(r => r.GetComponentsInChildren<SolitaireLeaderboardPopupController>(true)))
             {
                 Component baseView = SceneData.Get<Component>(leaderboard, "view");
-                GameObject view = SceneData.CreateInactive("view", leaderboard.transform, typeof(SolitaireLeaderboardPopupView));
-                SceneData.Set(leaderboard, "view", view.GetComponent<SolitaireLeaderboardPopupView>());
+                SolitaireLeaderboardPopupView view = SceneData.CreateInactive("view", leaderboard.transform, typeof(SolitaireLeaderboardPopupView)).GetComponent<SolitaireLeaderboardPopupView>();
+                SceneData.Set(leaderboard, "view", view);
                 UnityEngine.Object.DestroyImmediate(baseView.gameObject);
+                SceneData.Get<Component>(view, "prizePoolAmountText").transform.SetParent(SceneData.Get<GameObject>(view, "prizePool").transform, false);
+            }
+            // each leaderboard's entry fee and prize pool texts under the objects the view shows and hides
+            foreach (IxbeLor.Leaderboard.Views.LeaderboardPopupView board in roots.SelectMany(r => r.GetComponentsInChildren<IxbeLor.Leaderboard.Views.LeaderboardPopupView>(true)))
+            {
+                SceneData.Get<Component>(board, "entryFeeText").transform.SetParent(SceneData.Get<GameObject>(board, "entryFee").transform, false);
             }
             foreach (IxbeLor.Leaderboard.UI.LeaderboardItem item in roots.Append(SceneFill.PrefabRoot).SelectMany(r => r.GetComponentsInChildren<IxbeLor.Leaderboard.UI.LeaderboardItem>(true)))
             {

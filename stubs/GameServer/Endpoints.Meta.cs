@@ -402,7 +402,7 @@ namespace GameServerStub
                 // the place (from 0) of the stage being filled; once every stage is reached, the last one
                 MetagameNumber = Math.Min(stages.Count(s => keys >= s.Keys), stages.Count - 1),
                 Keys = next?.Keys ?? last,
-                CurrentKeys = keys,
+                CurrentKeys = Math.Min(keys, last),
                 IsVipBattlePassActivated = user.IsVipBattlePass,
                 BattlePassProgress = stages,
                 GrandPrizeModel = grand

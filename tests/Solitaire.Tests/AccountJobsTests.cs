@@ -311,7 +311,7 @@ namespace Solitaire.Tests
             game.Do($"click {SignUp}loginButton");
             PhoneSignIn(game, "2025550188", "+12025550188");
             OpenTab(game);
-            game.Do("click ProfileController/view/registeredUserUi/WithdrawButton");
+            game.Do("click ProfileController/view/registeredUserUi/withdrawalButton");
             game.WaitFor(Withdraw + "submitButton");
             game.Do($"type {Withdraw}withdrawAmountInputField 20");
             game.Do($"type {Withdraw}emailInputField wanda@example.com");
@@ -380,6 +380,7 @@ namespace Solitaire.Tests
             string rows = string.Join("|", Regex.Matches(game.WaitFor("transactionValue"), "ProfileController/view/scrollRect/Content/transactionElementPrefab\\(Clone\\)/transaction(?:Type|Value): (.*)").Select(m => m.Groups[1].Value));
             Assert.Equal("\"Tournament Entered\"|\"-$4\"|\"Deposit\"|\"+$25\"", rows);
             Assert.Contains("ProfileController/view/registeredUserUi/withdrawalButton: [button]", profile);
+            Assert.DoesNotContain("withdrawalInfoTooltipBlockerButton", profile);
             Assert.DoesNotContain("guestUserUi", profile);
         }
 

@@ -371,7 +371,8 @@ namespace Solitaire.Tests
             run.Opponents.ForEach(o => o.Score = -1);
             SubmitEarly(game);
             FinalScore(game);
-            game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Live Duel\"");
+            // not ranked yet: the board offers to play again and shows the entry fee
+            game.WaitFor("SolitaireLeaderboardPopupController/view/entryFee/entryFeeText: \"Entry Fee 10\"");
             Assert.True(run.Submitted && !run.NeedToClaim);
             game.Do("wait 2");
             // the follow-ups of the leaderboard and of the app's launch are answered; then time passes on the home tab
@@ -498,7 +499,8 @@ namespace Solitaire.Tests
             game.WaitFor(Game + "submitButton", 30);
             SubmitEarly(game);
             FinalScore(game);
-            game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Welcome\"");
+            // the welcome board shows no prize pool (nor the tutorial's)
+            Assert.DoesNotContain("SolitaireLeaderboardPopupController/view/prizePool", game.WaitFor("SolitaireLeaderboardPopupController/view/eventTitle: \"Welcome\""));
             game.Do("wait 2");
             game.Do("click SolitaireLeaderboardPopupController/view/collectButton");
             Assert.True(game.Player.WaitUntil(() => user.SolitaireOnboardingDone, 10));

@@ -154,6 +154,7 @@ namespace Solitaire.Tests
             string challenge = PlayTournament(game, "StagedChallengePopupController/view/playButtonText: \"Collect\"");
             Assert.Contains("StagedChallengePopupController/view/challengeTitleNameText: \"Any Tournament\"", challenge);
             Assert.Contains("stagedChallengeFloatingPrefab(Clone)/rootButton", challenge);
+            game.WaitFor("StagedChallengePopupController/view/progressSlider: [slider: 1]");
             tokens = game.User.Balance(CurrencyType.VirtualCurrency);
             Press(game, "StagedChallengePopupController/view/playButton");
             Assert.Contains("challenge:onboarding-first", game.User.Claimed);
@@ -211,11 +212,15 @@ namespace Solitaire.Tests
             });
             AnswerUntil(game, "vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"9/10\"", () => !game.Screen().Contains("PopupNavManager/"), "ChallengePopupController/view/closeButton");
             PlayTournament(game, "vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"10/10\"");
-            // the game's post-game flow goes on to its end
-            AnswerUntil(game, "TournamentItemController(Clone)/playButton", () => !TestGame.InsideTournament);
-            string pass = AnswerUntil(game, "VipBattlePassController/view/closeButton: [button]", "ChallengePopupController/view/closeButton", "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
-            Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", pass);
+            Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", PassAfterTheFlow(game));
             return game;
+        }
+
+        /// <summary>Answers the game's post-game flow to its end, then opens the battle pass from the home icon.</summary>
+        private static string PassAfterTheFlow(TestGame game)
+        {
+            AnswerUntil(game, "TournamentItemController(Clone)/playButton", () => !TestGame.InsideTournament);
+            return AnswerUntil(game, "VipBattlePassController/view/closeButton: [button]", "ChallengePopupController/view/closeButton", "vipBattlePassFloatingViewPrefab(Clone)/rootButton");
         }
 
         [Fact]
@@ -235,6 +240,12 @@ namespace Solitaire.Tests
             SkipAnimation(game);
             Assert.Contains("bp:battle-pass-1:0:vip", game.User.Claimed);
             Assert.Equal(cash + 5, game.User.Balance(CurrencyType.Cash));
+            // a tournament past the last stage keeps the icon and the pass at the last stage's keys
+            Press(game, "VipBattlePassController/view/closeButton");
+            PlayTournament(game, "TournamentItemController(Clone)/playButton");
+            string pass = PassAfterTheFlow(game);
+            Assert.Contains("vipBattlePassFloatingViewPrefab(Clone)/progressBar/progressText: \"10/10\"", pass);
+            Assert.Contains("VipBattlePassController/view/progressBar/progressText: \"10/10\"", pass);
         }
 
         [Fact]
