@@ -199,7 +199,7 @@ namespace Start
                 homeScreen.GetComponentInChildren<BottomNavView>(true).GetComponentsInChildren<Button>(true).ToList().ForEach(tab => tab.gameObject.AddComponent<Animator>());
                 // each gifts and results counter on its red dot (the view hides the dot only)
                 BottomNavView nav = homeScreen.GetComponentInChildren<BottomNavView>(true);
-                new[] { "gifts", "results" }.ToList().ForEach(dot => SceneData.Get<TMPro.TextMeshProUGUI>(nav, dot + "RedDotCounter").transform.SetParent(SceneData.Get<GameObject>(nav, dot + "RedDot").transform, false));
+                new[] { "gifts", "results" }.ToList().ForEach(dot => Under(nav, dot + "RedDotCounter", dot + "RedDot"));
                 ProfileView profile = homeScreen.GetComponentInChildren<ProfileView>(true);
                 Buttons(profile, "OnDepositClicked", "OnRegisterClicked", "OnSignInClicked", "OnEditProfileClicked");
                 // the view's own withdrawal button withdraws (greyed out while one is pending); its tooltip's blocker shows with the tooltip
@@ -286,7 +286,7 @@ namespace Start
             SceneData.Set(trophyPoints, "applyStepController", All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleFloatingView>().First());
             // the trophy royale icon's state buttons sit in their state objects, which the icon's reset hides
             All<IxbeLor.TrophyRoyale.UI.TrophyRoyaleFloatingView>().ToList().ForEach(icon => new[] { "lockedState", "unlockedState" }.ToList()
-                .ForEach(state => SceneData.Get<Button>(icon, state + "Button").transform.SetParent(SceneData.Get<GameObject>(icon, state).transform, false)));
+                .ForEach(state => Under(icon, state + "Button", state)));
             IxbeLor.VIP.Views.VipBattlePassPointsAnimationView keys = All<IxbeLor.VIP.Views.VipBattlePassPointsAnimationView>().First();
             SceneData.Set(keys, "winPoints", Enumerable.Range(1, 8).Select(i => Child(keys, "winPoint" + i).AddComponent<IxbeLor.VIP.UI.VipBattlePassWinPoint>()).ToList());
             // each floating icon's "new today" dot: the popup it stands for, one dot per offer, quest or challenge id
@@ -507,12 +507,12 @@ namespace Start
                 SolitaireLeaderboardPopupView view = SceneData.CreateInactive("view", leaderboard.transform, typeof(SolitaireLeaderboardPopupView)).GetComponent<SolitaireLeaderboardPopupView>();
                 SceneData.Set(leaderboard, "view", view);
                 UnityEngine.Object.DestroyImmediate(baseView.gameObject);
-                SceneData.Get<Component>(view, "prizePoolAmountText").transform.SetParent(SceneData.Get<GameObject>(view, "prizePool").transform, false);
+                Under(view, "prizePoolAmountText", "prizePool");
             }
-            // each leaderboard's entry fee and prize pool texts under the objects the view shows and hides
+            // each leaderboard's entry fee text under its entry fee, as the prize pool's above
             foreach (IxbeLor.Leaderboard.Views.LeaderboardPopupView board in roots.SelectMany(r => r.GetComponentsInChildren<IxbeLor.Leaderboard.Views.LeaderboardPopupView>(true)))
             {
-                SceneData.Get<Component>(board, "entryFeeText").transform.SetParent(SceneData.Get<GameObject>(board, "entryFee").transform, false);
+                Under(board, "entryFeeText", "entryFee");
             }
             foreach (IxbeLor.Leaderboard.UI.LeaderboardItem item in roots.Append(SceneFill.PrefabRoot).SelectMany(r => r.GetComponentsInChildren<IxbeLor.Leaderboard.UI.LeaderboardItem>(true)))
             {
@@ -532,6 +532,10 @@ namespace Start
             }
             return placement;
         }
+
+        /// <summary>Puts the view's <paramref name="field"/> object under its <paramref name="group"/> object, which the view shows and hides.</summary>
+        private static void Under(Component view, string field, string group) =>
+            SceneData.Get<Component>(view, field).transform.SetParent(SceneData.Get<GameObject>(view, group).transform, false);
 
         /// <summary>A prefab button's onClick call: the engine stand-in copies no listeners, so each copy of the prefab wires its button to its own target.</summary>
         private class PrefabOnClick : MonoBehaviour
