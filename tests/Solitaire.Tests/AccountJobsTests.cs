@@ -313,11 +313,17 @@ namespace Solitaire.Tests
             OpenTab(game);
             game.Do("click ProfileController/view/registeredUserUi/withdrawalButton");
             game.WaitFor(Withdraw + "submitButton");
-            game.Do($"type {Withdraw}withdrawAmountInputField 20");
+            game.Do($"type {Withdraw}withdrawAmountInputField 40");
+            game.Do($"type {Withdraw}withdrawAmountInputField 12.50");
             game.Do($"type {Withdraw}emailInputField wanda@example.com");
             game.Do($"type {Withdraw}confirmEmailInputField wanda@example.org");
             Assert.Contains(Withdraw + "submitButton: [button (not interactable)]", game.Screen());
             game.Do($"type {Withdraw}confirmEmailInputField wanda@example.com");
+            game.Do($"click {Withdraw}submitButton");
+            // an amount that is not a whole number of dollars is no amount, not the one typed before
+            game.WaitFor("must not be $0");
+            game.Do("click AlertPopupController/view/acceptButton");
+            game.Do($"type {Withdraw}withdrawAmountInputField 20");
             game.Do($"click {Withdraw}submitButton");
             Assert.Contains("All bonus cash is forfeited", game.WaitFor("AlertPopupController/view/descriptionText"));
             game.Do("click AlertPopupController/view/acceptButton");

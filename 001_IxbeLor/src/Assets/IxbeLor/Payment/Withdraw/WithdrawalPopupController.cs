@@ -160,10 +160,8 @@ namespace IxbeLor.Payment.Withdraw
         private void OnWithdrawAmountEndEdit(string newValue)
         {
             _withdrawAmountString = newValue;
-            if (int.TryParse(_withdrawAmountString, out var result))
-            {
-                _withdrawAmount = result;
-            }
+            int.TryParse(_withdrawAmountString, out var result);
+            _withdrawAmount = result;
         }
 
         private void OnEmailValueChanged(string newValue)
