@@ -13,6 +13,7 @@ namespace IxbeLor.Managers
         #region Private Parameters
 
         private static bool _isInternetLost;
+        private static Action _pendingRetryActions;
 
         #endregion
         
@@ -53,12 +54,16 @@ namespace IxbeLor.Managers
                         mainButtonAction = async () =>
                         {
                             _isInternetLost = false;
+                            Action pendingRetryActions = _pendingRetryActions;
+                            _pendingRetryActions = null;
                             await Task.Delay(300);//Add delay because to fast feedback for this button
                             retryAction?.Invoke();
+                            pendingRetryActions?.Invoke();
                         };
                         showCloseButton = false;
                         break;
                     }
+                    _pendingRetryActions += retryAction ?? closeAction;
                     return;
                 case 102:
                 case 1000:
