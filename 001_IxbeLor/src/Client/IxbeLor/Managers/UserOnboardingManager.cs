@@ -121,11 +121,18 @@ namespace IxbeLor.User.Managers
 
         async Task IDataPreloadHandler<List<BonusCashBoxSettingsData>>.PreloadDataObject()
         {
-            var response = await LazySingleton<RemoteSettingManager>.Instance
-                .GetCategoryElement(Category,
-                    BonusCashBoxCategoryElement);
-            
-            StatusDataPreloader.PreloadedDataObject = JsonConvert.DeserializeObject<List<BonusCashBoxSettingsData>>(response.Response.Data.Value);
+            try
+            {
+                var response = await LazySingleton<RemoteSettingManager>.Instance
+                    .GetCategoryElement(Category,
+                        BonusCashBoxCategoryElement);
+                
+                StatusDataPreloader.PreloadedDataObject = JsonConvert.DeserializeObject<List<BonusCashBoxSettingsData>>(response.Response.Data.Value);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
         }
 
         public async Task PostTournamentAsync()
