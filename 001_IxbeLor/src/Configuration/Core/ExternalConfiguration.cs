@@ -19,7 +19,11 @@ namespace IxbeLor.Configuration
       
       public string GetAppDeeplink()
       {
+#if UNITY_IOS
+        return appDeeplinkIOS;
+#else
         return appDeeplinkAndroid;
+#endif
       }
     }
     
