@@ -8,6 +8,8 @@ namespace IxbeLor.Core.Utils {
             Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
             result.Reinitialize(width, height);
             result.ReadPixels(texR, 0, 0, true);
+            result.Apply(true);
+            ReleaseActiveTarget();
             return result;
         }
         /// <summary>
@@ -23,6 +25,7 @@ namespace IxbeLor.Core.Utils {
             // Update new texture
             tex.Reinitialize(width, height);
             tex.ReadPixels(texR, 0, 0, true);
+            ReleaseActiveTarget();
             tex.Apply(true);
         }
         // Internal utility that renders the source texture into the RTT - the scaling method itself.
@@ -31,13 +34,19 @@ namespace IxbeLor.Core.Utils {
             src.filterMode = fmode;
             src.Apply(true);
             //Using RTT for best quality and performance
-            var rtt = new RenderTexture(width, height, 32);
+            var rtt = RenderTexture.GetTemporary(width, height, 32);
             Graphics.SetRenderTarget(rtt);
             //Setup 2D matrix in range 0..1, so nobody needs to care about sized
             GL.LoadPixelMatrix(0, 1, 1, 0);
             //Then clear & draw the texture to fill the entire RTT.
             GL.Clear(true, true, new Color(0, 0, 0, 0));
             Graphics.DrawTexture(new Rect(0, 0, 1, 1), src);
+        }
+        // Releases the RTT left active by GpuScale once its pixels have been read.
+        static void ReleaseActiveTarget() {
+            RenderTexture rtt = RenderTexture.active;
+            RenderTexture.active = null;
+            RenderTexture.ReleaseTemporary(rtt);
         }
     }
 }

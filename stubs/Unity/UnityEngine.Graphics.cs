@@ -144,7 +144,7 @@ namespace UnityEngine
         {
         }
 
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
 
         public static void ReleaseTemporary(RenderTexture temp)
         {
