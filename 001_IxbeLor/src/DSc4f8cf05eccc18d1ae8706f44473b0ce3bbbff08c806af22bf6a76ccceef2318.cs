@@ -61,7 +61,7 @@ namespace IxbeLor.Core.Utils {
             Debug.Log(
                 $@"Downloaded ""{url}"" {request.downloadedBytes} bytes in {(DateTime.UtcNow - downloadStartTime).TotalSeconds} seconds");
             ActiveDownloads.Remove(fileDownloadTask.Tcs.Task);
-            if (request.result == UnityWebRequest.Result.ConnectionError || cancellationToken.IsCancellationRequested) {
+            if (request.result != UnityWebRequest.Result.Success || cancellationToken.IsCancellationRequested) {
                 DownloadingFiles.Remove(url);
                 fileDownloadTask.Tcs.SetResult(default);
                 return default;
@@ -104,6 +104,7 @@ namespace IxbeLor.Core.Utils {
             var path = await DownloadFileAsync(url, progressCallback, cancellationToken);
             if (cancellationToken.IsCancellationRequested) {
                 RemoveFromCache(url);
+                tcs.TrySetResult(default);
                 cancellationToken.ThrowIfCancellationRequested();
             }
             if (string.IsNullOrEmpty(path)) {
@@ -111,9 +112,10 @@ namespace IxbeLor.Core.Utils {
                 tcs.SetResult(default);
                 return default;
             }
-            var data = await System.IO.File.ReadAllBytesAsync(path, cancellationToken);
+            var data = await System.IO.File.ReadAllBytesAsync(path, CancellationToken.None);
             if (cancellationToken.IsCancellationRequested) {
                 RemoveFromCache(url);
+                tcs.TrySetResult(default);
                 cancellationToken.ThrowIfCancellationRequested();
             }
             var texture = new Texture2D(2, 2);
