@@ -30,6 +30,13 @@ namespace IxbeLor.Core.UI
         private int _stepCount;
 
         private Coroutine _countingCoroutine;
+        private TaskCompletionSource<bool> _valueSetCompletionSource;
+
+        private void OnDestroy()
+        {
+            _valueSetCompletionSource?.TrySetResult(false);
+            this.SafeStopCoroutine(ref _countingCoroutine);
+        }
 
         public void InitializeCounterData(CurrencyUpdateData updateData, int stepsCount)
         {
@@ -48,10 +55,11 @@ namespace IxbeLor.Core.UI
             if (updateData.Amount != decimal.Zero)
             {
                 InitializeCounterData(updateData, stepsCount);
+                _valueSetCompletionSource?.TrySetResult(false);
                 this.SafeStopCoroutine(ref _countingCoroutine);
                 if (gameObject.activeInHierarchy)
                 {
-                    var valueSetCompletionSource = new TaskCompletionSource<bool>();
+                    var valueSetCompletionSource = _valueSetCompletionSource = new TaskCompletionSource<bool>();
                     _countingCoroutine = this.SafeStartCoroutine(CountText(valueSetCompletionSource, ct), ref _countingCoroutine);
                     await valueSetCompletionSource.Task;
                     ct.ThrowIfCancellationRequested();
@@ -86,7 +94,7 @@ namespace IxbeLor.Core.UI
             {
                 if (ct.IsCancellationRequested)
                 {
-                    tcs.SetResult(false);
+                    tcs.TrySetResult(false);
                     yield break;
                 }
 
@@ -95,7 +103,7 @@ namespace IxbeLor.Core.UI
             }
 
             _countingCoroutine = null;
-            tcs.SetResult(true);
+            tcs.TrySetResult(true);
         }
     }
 }
