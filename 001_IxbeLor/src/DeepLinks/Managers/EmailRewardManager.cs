@@ -100,7 +100,13 @@ namespace IxbeLor.DeepLinks.Managers
             var response = await _emailRewardService.ClaimEmailReward(rewardId);
             LoadingHUDManager.Instance.Hide();
 
-            if (response.Response.Data.Status == RewardProgressStatus.Collected)
+            if (response.InternalError != null)
+            {
+                ErrorHandler.HandleError(response.InternalError.Value, sourceForEvents: "email_reward");
+                return false;
+            }
+
+            if (response.Response?.Data?.Status == RewardProgressStatus.Collected)
             {
                 if (response.Response.Data.Rewards.Any(r => r.RewardType == RewardType.Xp))
                 {
