@@ -342,7 +342,7 @@ namespace IxbeLor.Leaderboard.Views
                 : Intent.Data.Settings.NumberOfParticipants;
 
             int playerLeaderboardPosition;
-            if (Intent.Data.Self.Rank > _orderedUsers.Last().Rank)
+            if (_orderedUsers != null && _orderedUsers.Any() && Intent.Data.Self.Rank > _orderedUsers.Last().Rank)
             {
                 playerLeaderboardPosition = _orderedUsers.Last().Rank - 1;
             }
