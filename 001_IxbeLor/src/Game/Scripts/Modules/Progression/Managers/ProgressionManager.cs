@@ -47,7 +47,8 @@ namespace IxbeLor.Progression.Managers
 
         public UserProgressionResponse.UserProgression PrevUserProgression => _prevUserProgression;
 
-        public bool LevelChanged => UserProgression.LevelUpdated(PrevUserProgression);
+        public bool LevelChanged => UserProgression != null && PrevUserProgression != null &&
+                                    UserProgression.LevelUpdated(PrevUserProgression);
 
         public void Init(CancellationToken cancellationToken)
         {
