@@ -7,11 +7,11 @@ namespace IxbeLor.Core.Extensions
     {
         public static void OpenAppOrURL(this ExternalConfiguration.SocialMediaData socialMediaData)
         {
-            var startTimeStamp = Time.timeSinceLevelLoad;
+            var startTimeStamp = Time.realtimeSinceStartup;
             
             Application.OpenURL(socialMediaData.GetAppDeeplink());
 
-            if (Time.timeSinceLevelLoad - startTimeStamp <= 1) //if we weren't redirected to the other app
+            if (Time.realtimeSinceStartup - startTimeStamp <= 1) //if we weren't redirected to the other app
             {
                 Application.OpenURL(socialMediaData.WebURL);
             }
