@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -21,6 +22,20 @@ namespace IxbeLor.Core.Tools
 
         private Vector3? _startPosition;
         private Vector3? _destinationPosition;
+        private readonly List<TaskCompletionSource<bool>> _pending = new List<TaskCompletionSource<bool>>();
+
+        private void OnDestroy()
+        {
+            var pending = _pending.ToArray();
+            _pending.Clear();
+            foreach (var pendingTcs in pending)
+            {
+                if (pendingTcs.TrySetResult(true))
+                {
+                    PathFinishReached?.Invoke();
+                }
+            }
+        }
 
         /// <summary>Sets both ends of the path from two rects.</summary>
         public Task UpdateWholePathPoints(RectTransform startPoint, RectTransform endPoint)
@@ -53,6 +68,8 @@ namespace IxbeLor.Core.Tools
                 return tcs.Task;
             }
 
+            _pending.RemoveAll(p => p.Task.IsCompleted);
+            _pending.Add(tcs);
             StartCoroutine(AnimateRoutine(target, index, cancellationToken, hideOnFinish, tcs));
             return tcs.Task;
         }
