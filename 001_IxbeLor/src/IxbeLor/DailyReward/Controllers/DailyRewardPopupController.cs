@@ -335,7 +335,7 @@ namespace IxbeLor.DailyReward.Controllers
                     rewardTypes.Add(reward.Type);
                 }
             }
-            RewardType firstElement = rewardTypes.Count == 1 ? rewardTypes.ToArray()[0] : RewardType.Nothing;
+            RewardType firstElement = rewardTypes.Any(type => type is RewardType.Cash or RewardType.BonusCash or RewardType.VirtualCurrency or RewardType.All) ? RewardType.All : RewardType.Nothing;
             switch (firstElement)
             {
                 case RewardType.Cash or RewardType.BonusCash or RewardType.VirtualCurrency or RewardType.All:
