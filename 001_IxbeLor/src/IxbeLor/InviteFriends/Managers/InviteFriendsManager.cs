@@ -214,6 +214,11 @@ namespace IxbeLor.InviteFriends.Managers
                 
                 ServerResponseMessage<BaseResponse> responseMessage = await PostInviteFriendsPromoCodeAsync(promoCode);
                 await UpdateInviteFriendsUserStatusAsync(false);
+                if (responseMessage == null)
+                {
+                    parentTcs?.TrySetResult(false);
+                    return;
+                }
                 if (responseMessage.InternalError.HasValue)
                 {
                     MonoSingleton<IxbeLor.Core.Analytics.Analytics>.Instance.LogEvent("viewed", "invalid_promo_code", "gift", "promo_code",
@@ -223,6 +228,7 @@ namespace IxbeLor.InviteFriends.Managers
                         MonoSingleton<IxbeLor.Core.Analytics.Analytics>.Instance.LogEvent("closed", "invalid_promo_code", "gift", "promo_code",
                             null, null, null, null, null, null, null, responseMessage.InternalError.Value.Message ?? "", null);
                     }, "invite_friends");
+                    parentTcs?.TrySetResult(false);
                     return;
                 }
                 
@@ -263,6 +269,7 @@ namespace IxbeLor.InviteFriends.Managers
                 {
                     MonoSingleton<IxbeLor.Core.Analytics.Analytics>.Instance.LogEvent("closed", "last_step", sourceForEvents, "promo_code",
                         null, null, null, null, null, null, null, IxbeLor.Core.Analytics.Analytics.ToKvpFormat("invite_code", promoCode) ?? "", null);
+                    parentTcs?.TrySetResult(false);
                 },
                 AcceptClicked = () =>
                 {
