@@ -94,7 +94,7 @@ namespace IxbeLor.Core.Analytics
             
             public const string CompletedFirstChallenge = "completed_first_challenge";
             
-            public const string UnlockedFirstLevelUpBonus = " unlocked_first_level_up_bonus";
+            public const string UnlockedFirstLevelUpBonus = "unlocked_first_level_up_bonus";
             
             public const string CompletedFirstLevelUpBonus = "completed_first_level_up_bonus";
             
