@@ -136,6 +136,8 @@ namespace IxbeLor.LevelUpBonus.Controllers
 
         private async void OnCloseClicked()
         {
+            if (!_buttonClickLifeCycleAvailable) return;
+            _buttonClickLifeCycleAvailable = false;
             SendLifecycleAnalyticEvent("closed");
             await CloseAsync();
             Complete(false);
