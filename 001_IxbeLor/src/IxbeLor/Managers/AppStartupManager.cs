@@ -104,10 +104,15 @@ namespace IxbeLor.Managers
                 {
                     LoadingHUDManager.Instance.Show();
 
-                    // we need active tournaments for right lobby order for show this popups
-                    await LoadData(null);
-
-                    LoadingHUDManager.Instance.Hide(); 
+                    try
+                    {
+                        // we need active tournaments for right lobby order for show this popups
+                        await LoadData(null);
+                    }
+                    finally
+                    {
+                        LoadingHUDManager.Instance.Hide(); 
+                    }
                 }
 
                 UserOnboardingManager.Instance.UpdateBonusCashBoxFloatingIcon().FireAndForget();
