@@ -178,6 +178,7 @@ namespace IxbeLor.Auth.Controllers
             catch (Exception e)
             {
                 Debug.LogError(e);
+                LazySingleton<LoadingHUDManager>.Instance.Hide();
             }
         }
     }
