@@ -51,6 +51,9 @@ namespace IxbeLor.TrophyRoyale.Controllers
             catch (Exception e)
             {
                 Debug.LogError("Error during activating trophy royale booster " + e.Message);
+                View.SetInputBlockerState(false);
+                await CloseAsync();
+                Complete(false);
             }
         }
     }
