@@ -102,6 +102,11 @@ namespace IxbeLor.TrophyRoyale.Controllers
             else
             {
                 ScreenInputBlocker.Instance.SetActive(false);
+                if (response.InternalError == null)
+                {
+                    Complete(false);
+                    return;
+                }
                 ErrorHandler.HandleError(response.InternalError.Value,
                     retryAction: () => ShowPopup().FireAndForget(),
                     sourceForEvents: "trophy_royale");
