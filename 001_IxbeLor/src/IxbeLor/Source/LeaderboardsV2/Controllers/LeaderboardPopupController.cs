@@ -283,12 +283,13 @@ namespace IxbeLor.Leaderboard.Controllers
     {
       if (data.Settings.NumberOfParticipants == -1)
         return data.Settings.Status == TournamentTemplateStatus.Expired;
-      _isUserAWinner = data.Self.Rank == 1;
-      return data.Top.Count == data.Settings.NumberOfParticipants && data.Top.All<TournamentUser>((TournamentUser tu) =>
+      bool isCompleted = data.Top.Count == data.Settings.NumberOfParticipants && data.Top.All<TournamentUser>((TournamentUser tu) =>
       {
         GameSessionStatus gameSessionStatus = tu.GameSessionStatus;
         return gameSessionStatus == GameSessionStatus.Completed || gameSessionStatus == GameSessionStatus.Revealed;
       });
+      _isUserAWinner = isCompleted && data.Self.Rank == 1;
+      return isCompleted;
     }
 
     protected virtual void OnContinueClicked() => StartCloseFlow().FireWithScreenBlocker(1500).FireAndForget();
