@@ -83,6 +83,10 @@ namespace IxbeLor.TrophyRoyale.Controllers
                     NotifyAppLaunchFloatingStatusChanged(string.Empty);
                     ShowView(viewIntent);
                 }
+                else
+                {
+                    Complete(false);
+                }
             }
             else
             {
@@ -124,7 +128,11 @@ namespace IxbeLor.TrophyRoyale.Controllers
                     }
                     else
                     {
-                        ErrorHandler.HandleError(result.InternalError.Value, OnContinueClicked, () => _canCollect = true, sourceForEvents: "trophy_royale");
+                        ErrorHandler.HandleError(result.InternalError.Value, () =>
+                        {
+                            _canCollect = true;
+                            OnContinueClicked();
+                        }, () => _canCollect = true, sourceForEvents: "trophy_royale");
                     }
                 }
                 catch (Exception e)
