@@ -286,6 +286,7 @@ namespace IxbeLor.TrophyRoyale.Managers
             var statusResult = await _trophyRoyaleService.GetTrophyRoyaleStatusAsync();
             if (statusResult.InternalError.HasValue)
             {
+                ScreenInputBlocker.Instance.SetActive(active: false);
                 ErrorHandler.HandleError(
                     error: statusResult.InternalError.Value,
                     retryAction: () => ShowTrophyRoyalWinPoints(trophyRoyalePoints).FireAndForget(),
@@ -313,6 +314,8 @@ namespace IxbeLor.TrophyRoyale.Managers
                     return trophyRoyaleStatusData;
                 }
             }
+            else
+                ScreenInputBlocker.Instance.SetActive(active: false);
 
             return default;
         }
@@ -416,6 +419,10 @@ namespace IxbeLor.TrophyRoyale.Managers
                         IsVip = statusResult.Response.Data.IsVip
                     });
                 }
+                else
+                {
+                    ScreenInputBlocker.Instance.SetActive(active: false);
+                }
             }
             catch (Exception ex)
             {
@@ -454,6 +461,8 @@ namespace IxbeLor.TrophyRoyale.Managers
             var trophyRoyaleBoosterValid = true;
             if (LazySingleton<Preferences>.Instance.TrophyRoyaleBooster != null)
             {
+                if (TrophyRoyaleStatus == null)
+                    return;
                 var hasEnded = DateTime.UtcNow > LazySingleton<Preferences>.Instance.TrophyRoyaleBooster.EndAt;
                 var isSameGameId = TrophyRoyaleStatus.TrophyRoyaleId == LazySingleton<Preferences>.Instance.TrophyRoyaleBooster.TrophyRoyaleId.ToString() &&
                                    LazySingleton<Preferences>.Instance.TrophyRoyaleBooster.EndAt != null;
@@ -469,7 +478,9 @@ namespace IxbeLor.TrophyRoyale.Managers
 
             if (trophyRoyaleBoosterValid)
             {
-                var trophyRoyaleId = StatusDataPreloader.PreloadedDataObject.TrophyRoyaleId;
+                var trophyRoyaleId = StatusDataPreloader.PreloadedDataObject?.TrophyRoyaleId;
+                if (trophyRoyaleId == null)
+                    return;
                 var boosterResult = await _trophyRoyaleService.GetTrophyRoyaleBoosterAsync(trophyRoyaleId);
                 if (boosterResult.InternalError.HasValue)
                 {
