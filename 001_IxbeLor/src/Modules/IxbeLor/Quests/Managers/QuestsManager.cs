@@ -335,12 +335,14 @@ namespace IxbeLor.Quests.Managers
             {
                 var stagedDataResponse = await _questsService.GetStagedQuestData();
 
-                var stagedQuestData = stagedDataResponse.Response.Data;
+                var stagedQuestData = stagedDataResponse.Response?.Data;
 
                 var preparedQuestsUserProgressionResponse = new QuestsUserProgressionResponse
                 {
-                    Data = QuestsUserProgressionResponse.CommonData.DefaultData(stagedQuestData.QuestId,
-                        stagedQuestData.StartAt)
+                    Data = stagedQuestData == null
+                        ? null
+                        : QuestsUserProgressionResponse.CommonData.DefaultData(stagedQuestData.QuestId,
+                            stagedQuestData.StartAt)
                 };
 
                 if (stagedQuestData != null &&
@@ -359,7 +361,7 @@ namespace IxbeLor.Quests.Managers
                         x.InternalError = stagedDataResponse.InternalError;
                     });
 
-                if (_progression == null &&
+                if (_progression == null && stagedQuestData != null &&
                     preparedServerResponseMessage.Response.Data.QuestUserProgress.Any(
                         qp => qp.Status == QuestMetagameStatus.InProgress))
                 {
