@@ -163,6 +163,7 @@ namespace IxbeLor.Challenges.Controllers
                 await LazySingleton<ChallengesManager>.Instance.ClaimChallengesReward(Intent.ChallengeData.ChallengeId);
             if (response.InternalError != null)
             {
+                _isPlayButtonClicked = false;
                 ErrorHandler.HandleError(response.InternalError.Value, OnPlayClick);
                 return;
             }
