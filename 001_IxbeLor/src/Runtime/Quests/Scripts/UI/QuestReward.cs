@@ -17,6 +17,7 @@ namespace IxbeLor.Quests.UI
 
         private Coroutine _scaleCoroutine;
         private Coroutine _toObjectCoroutine;
+        private TaskCompletionSource<bool> _toObjectTcs;
         
         public RewardType RewardType => balanceController.BalanceType;
         
@@ -26,10 +27,22 @@ namespace IxbeLor.Quests.UI
             transform.SetParent(parent);
         }
 
+        private void OnDestroy()
+        {
+            CompleteToObjectTask();
+        }
+
+        private void CompleteToObjectTask()
+        {
+            _toObjectTcs?.TrySetResult(false);
+            _toObjectTcs = null;
+        }
+
         public void ResetState(Transform parent)
         {
             this.SafeStopCoroutine(ref _scaleCoroutine);
             this.SafeStopCoroutine(ref _toObjectCoroutine);
+            CompleteToObjectTask();
             _prevValue = default;
             _currentValue = default;
             var rectTransform = transform;
@@ -59,8 +72,10 @@ namespace IxbeLor.Quests.UI
         public async Task AnimateToScreenObject(RectTransform targetRect, CancellationToken ct)
         {
             ct.ThrowIfCancellationRequested();
-            var destination = ((RectTransform)transform).InverseTransformPoint(targetRect.TransformPoint(targetRect.position));
+            var destination = targetRect.position;
+            CompleteToObjectTask();
             var tcs = new TaskCompletionSource<bool>();
+            _toObjectTcs = tcs;
             this.SafeStartCoroutine(AnimateToScreenObjectCor(destination, 0.4f, tcs, ct), ref _toObjectCoroutine);
             await tcs.Task;
             ct.ThrowIfCancellationRequested();
@@ -77,7 +92,7 @@ namespace IxbeLor.Quests.UI
             {
                 if (ct.IsCancellationRequested)
                 {
-                    tcs.SetResult(false);
+                    tcs.TrySetResult(false);
                     _toObjectCoroutine = null;
                     yield break;
                 }
@@ -88,11 +103,11 @@ namespace IxbeLor.Quests.UI
                 }
 
                 var changeScale = Mathf.InverseLerp(0f, time, t);
-                transform.localPosition = Vector3.Lerp(startPos, targetPos, changeScale);
+                transform.position = Vector3.Lerp(startPos, targetPos, changeScale);
                 transform.localScale = Vector3.Lerp(startScale, targetScale, changeScale);
                 yield return null;
             }
-            tcs.SetResult(true);
+            tcs.TrySetResult(true);
             _toObjectCoroutine = null;
         }
         
