@@ -34,11 +34,16 @@ namespace IxbeLor.Features.App
                     LoadingHUDManager.Instance.Show();
                 }
 
-                await task;
-
-                if (showHUD)
+                try
                 {
-                    LoadingHUDManager.Instance.Hide();
+                    await task;
+                }
+                finally
+                {
+                    if (showHUD)
+                    {
+                        LoadingHUDManager.Instance.Hide();
+                    }
                 }
             }
         }
