@@ -105,8 +105,9 @@ namespace IxbeLor.Managers {
                         "shared",
                         "location");
 
+                    var lastData = Input.location.lastData;
                     Input.location.Stop();
-                    return new LocationData(Input.location.lastData.latitude, Input.location.lastData.longitude);
+                    return new LocationData(lastData.latitude, lastData.longitude);
                 }
                 case LocationServiceStatus.Initializing:
                     return await ShowLocationErrorAndRetryIfNeed(requestText);
