@@ -49,6 +49,7 @@ namespace Zendesk.Internal.Models.Common
 {
     public class ZendeskResponse<T>
     {
+        public bool IsError { get; set; }
     }
 }
 

@@ -100,6 +100,11 @@ namespace IxbeLor.HomeScreen.Controllers
         private void ResponseResult(ZendeskResponse<RequestResponse> body)
         {
             View.SetInputState(true);
+            if (body == null || body.IsError)
+            {
+                Debug.LogError("Support request could not be created.");
+                return;
+            }
             Close();
         }
 
