@@ -165,6 +165,9 @@ namespace IxbeLor.HomeScreen.Home.Views
 
             visibleControllers.ForEach((item) =>
             {
+                if (item.DataIndex < 0 || item.DataIndex >= Intent.TournamentModels.Count)
+                    return;
+
                 if (ChallengesManager.Instance.IsChallengeTournament(
                     Intent.TournamentModels[item.DataIndex].TournamentTemplateId,
                     out var dynamicChallenge))
