@@ -324,9 +324,9 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
             PopupNavManager.Instance.ShowPopup<FollowUsPopupController>();
         }
         
-        private void OnPromoCodeClicked()
+        private async void OnPromoCodeClicked()
         {
-            InviteFriendsData inviteFriendsData = GetInviteFriendsData(true, OnPromoCodeClicked).Result;
+            InviteFriendsData inviteFriendsData = await GetInviteFriendsData(true, OnPromoCodeClicked);
 
             Analytics.Instance.LogEvent(
                 "clicked",
@@ -336,6 +336,9 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
             
             AudioPlaybackManager.Instance.PlayClickToOpenPopup();
             
+            if (inviteFriendsData == null)
+                return;
+
             if (inviteFriendsData.ReferrerPromoCode.IsNullOrEmpty())
             {
                 PopupNavManager.Instance.ShowPopup<EnteringPromoCodeController>(new EnteringPromoCodeControllerIntent
@@ -356,9 +359,11 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
             }
         }
         
-        private void OnInviteFriendsClicked()
+        private async void OnInviteFriendsClicked()
         {
-            InviteFriendsData inviteFriendsData = GetInviteFriendsData(true, OnInviteFriendsClicked).Result;
+            InviteFriendsData inviteFriendsData = await GetInviteFriendsData(true, OnInviteFriendsClicked);
+            if (inviteFriendsData == null)
+                return;
 
             Analytics.Instance.LogEvent(
                 "clicked",
@@ -383,6 +388,7 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
             
             if (inviteFriendsResponseMessage.InternalError.HasValue)
             {
+                LoadingHUDManager.Instance.Hide();
                 ErrorHandler.HandleError(inviteFriendsResponseMessage.InternalError.Value, retryAction, null, "gift");
                 return null;
             }
