@@ -130,6 +130,8 @@ namespace IxbeLor.EndlessDepositPackages.Controllers
         {
             _isPaymentProcessing = true;
             View.ChangeInputBlockerState(true);
+            try
+            {
             
             var depositResultData = DepositingCash.Data.DepositResultData.Failed();
             if (depositPackage.IsFree)
@@ -176,8 +178,12 @@ namespace IxbeLor.EndlessDepositPackages.Controllers
             }
            
             await LazySingleton<StampsManager>.Instance.TryToShowStampsPopup("endless", false);
-            View.ChangeInputBlockerState(false);
-            _isPaymentProcessing = false;
+            }
+            finally
+            {
+                View.ChangeInputBlockerState(false);
+                _isPaymentProcessing = false;
+            }
         }
 
         private async Task UpdateEndlessPacks()
