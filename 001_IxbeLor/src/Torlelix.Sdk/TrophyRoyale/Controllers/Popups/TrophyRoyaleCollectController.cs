@@ -75,7 +75,11 @@ namespace IxbeLor.TrophyRoyale.Controllers
                         closeAction: () => tcs.TrySetResult(false),
                         sourceForEvents: "trophy_royale");
                     _canCollect = true;
-                    await tcs.Task;
+                    if (await tcs.Task)
+                    {
+                        OnCollectClicked();
+                    }
+                    return;
                 }
                 
                 if (claimResponse.Response?.Data == null)
@@ -86,7 +90,11 @@ namespace IxbeLor.TrophyRoyale.Controllers
                         closeAction: () => tcs.TrySetResult(false),
                         sourceForEvents: "trophy_royale");
                     _canCollect = true;
-                    await tcs.Task;
+                    if (await tcs.Task)
+                    {
+                        OnCollectClicked();
+                    }
+                    return;
                 }
                 
                 if (claimResponse.Response?.Data?.Rewards != null)
