@@ -57,6 +57,7 @@ namespace IxbeLor.Stamps.Controllers
                 var response = await LazySingleton<StampsManager>.Instance.RevealStamp(Intent.StampId);
                 if (response.InternalError != null)
                 {
+                    _canCollect = true;
                     ErrorHandler.HandleError(response.InternalError.Value, OnActionClicked);
                     return;
                 }
