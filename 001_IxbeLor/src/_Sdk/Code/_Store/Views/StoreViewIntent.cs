@@ -30,6 +30,9 @@ namespace IxbeLor.HomeScreen.Store.Views
             if (otherStoreViewIntent.DepositPackages?.Count != DepositPackages?.Count)
                 return false;
 
+            if (DepositPackages == null)
+                return true;
+
             var packagesInequality = otherStoreViewIntent.DepositPackages
                 .Where((t, i) => t.BannerImageUrl != DepositPackages[i].BannerImageUrl ||
                                  t.BonusAmountText != DepositPackages[i].BonusAmountText ||
