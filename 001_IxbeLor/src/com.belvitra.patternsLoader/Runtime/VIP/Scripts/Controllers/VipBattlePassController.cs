@@ -150,6 +150,7 @@ namespace IxbeLor.VIP.Controllers
 				
 				if (args.ActiveBattlePassUserProgress.AllCollected)
 				{
+					ScreenInputBlocker.Instance.SetActive(false);
 					Close();
 					return;
 				}
