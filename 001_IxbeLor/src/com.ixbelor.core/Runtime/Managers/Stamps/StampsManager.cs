@@ -176,7 +176,7 @@ namespace IxbeLor.Stamps.Managers
 
             var userProgressResponse = await GetStampsUserProgress(activeStamps.StampId);
             
-            if (userProgressResponse.Error != null || userProgressResponse.Data?.UserProgress == null)
+            if (userProgressResponse?.Error != null || userProgressResponse?.Data?.UserProgress == null)
             {
                 return null;
             }
