@@ -46,7 +46,7 @@ namespace IxbeLor.Stamps.UI
 
         #region private fields
 
-        private List<StampItem> _stampItems;
+        private List<StampItem> _stampItems = new List<StampItem>();
         private int _countOfStamps = 0;
 
         private int _countOfCollectedStamps;
