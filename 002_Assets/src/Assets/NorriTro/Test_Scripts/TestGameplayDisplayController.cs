@@ -149,9 +149,13 @@ namespace NorriTro
                         scoreAmount);
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
                 if (serverMessage.InternalError.HasValue)
+                {
                     ErrorHandler.HandleError(serverMessage.InternalError.Value,
                         () => { SubmitScore(scoreAmount, isNeedOpenResults, isPlayAgain); }, null,
                         "debug_screen");
+                    _canSubmit = true;
+                    return;
+                }
 
                 LazySingleton<LoadingHUDManager>.Instance.Show();
 
@@ -165,9 +169,13 @@ namespace NorriTro
                     .TournamentSubmitAsync(_tournamentId, isPlayAgain, _streakId);
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
                 if (serverMessageSubmit.InternalError != null)
+                {
                     ErrorHandler.HandleError(serverMessageSubmit.InternalError.Value,
                         () => { SubmitScore(scoreAmount, isNeedOpenResults, isPlayAgain); }, null,
                         "debug_screen");
+                    _canSubmit = true;
+                    return;
+                }
 
                 var templateId = serverMessageSubmit.Response?.Data?.Tournament.Settings.TemplateId;
                 var winnerData = new LeaderboardPopupIntent
