@@ -496,7 +496,11 @@ namespace Solitaire.Tests
             game.WaitFor("GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
             Assert.False(user.SolitaireOnboardingDone);
             game.Do("click GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
+            // a second tap while the popup closes takes no second entry fee
+            game.Do("click GameplayWelcomeTournamentOnboardingPopupController/view/playButton");
             game.WaitFor(Game + "submitButton", 30);
+            game.Do("wait 2");
+            Assert.Contains("topBarController/view/virtualCurrencyBalance: \"80\"", game.Screen());
             SubmitEarly(game);
             FinalScore(game);
             // the welcome board shows no prize pool (nor the tutorial's)

@@ -30,8 +30,16 @@ namespace Features.GameplayOnboarding
 			View.PlayClicked -= OnPlayClicked;
 		}
 
+		private bool _isPlayInProgress;
+
 		private async void OnPlayClicked()
 		{
+			if (_isPlayInProgress)
+			{
+				return;
+			}
+
+			_isPlayInProgress = true;
 			LazySingleton<LoadingHUDManager>.Instance.Show();
 			GameplayScreenNavManager.Instance
 				.ShowScreen<SolitaireGameplayScreenController>(new SolitaireGameplayScreenControllerIntent()
@@ -52,6 +60,7 @@ namespace Features.GameplayOnboarding
 			await Task.Delay(2000);
 			
 			Close();
+			_isPlayInProgress = false;
 		}
 	}
 }
