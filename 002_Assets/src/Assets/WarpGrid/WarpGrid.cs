@@ -127,8 +127,8 @@ namespace PelsaVan.WarpGrid {
             get {
                 if (localMaterial == null || localMaterialSource != _material) {
                     if (sharedMaterial != null) {
-                        localMaterialSource = sharedMaterial;
-                        localMaterial = new Material(sharedMaterial);
+                        localMaterialSource = _material;
+                        localMaterial = new Material(_material ? _material : spriteDefaultMaterial);
                     } else {
                         localMaterialSource = new Material(spriteDefaultMaterial);
                         localMaterial = localMaterialSource;
