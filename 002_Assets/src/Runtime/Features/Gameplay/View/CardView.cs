@@ -140,10 +140,10 @@ namespace Features.Gameplay
 
             foreach (var cardRotation in rotations)
             {
-                var pivotRotation = rotationPivot.transform.localRotation;
+                var pivotRotation = rotationPivot.transform.rotation;
                 await TaskHelper.ProgressInTime(durationPerStep,
-                    f => rotationPivot.transform.eulerAngles = Vector3.Lerp(
-                        new Vector3(pivotRotation.x, pivotRotation.y, pivotRotation.z), cardRotation, f), true);
+                    f => rotationPivot.transform.rotation = Quaternion.Lerp(
+                        pivotRotation, Quaternion.Euler(cardRotation), f), true);
             }
 
             canvasGroup.blocksRaycasts = true;
