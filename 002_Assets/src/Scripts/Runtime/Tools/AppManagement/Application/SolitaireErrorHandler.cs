@@ -11,6 +11,7 @@ namespace Managers
     public static class SolitaireErrorHandler
     {
         private static bool _isInternetLost;
+        private static System.Action _pendingRetryActions;
 
         public static async void HandleError(InternalError error, System.Action retryAction, System.Action closeAction, string sourceForEvents)
         {
@@ -26,13 +27,20 @@ namespace Managers
                         GameplayPopupNavManager.Instance.ShowInfoPopup("Oops...", error.Message, retryAction == null ? "Continue" : "Retry", async () =>
                         {
                             _isInternetLost = false;
+                            System.Action pendingRetry = _pendingRetryActions;
+                            _pendingRetryActions = null;
                             await Task.Delay(300);
                             retryAction?.Invoke();
+                            pendingRetry?.Invoke();
                         }, false, () =>
                         {
                             MonoSingleton<Analytics>.Instance.LogEvent("closed", "pop_up", sourceForEvents, "error", null, null, null, null, null, null, null, mainText);
                             closeAction?.Invoke();
                         });
+                    }
+                    else
+                    {
+                        _pendingRetryActions += retryAction ?? closeAction;
                     }
                     break;
                 case 102:
