@@ -90,8 +90,14 @@ namespace Managers
             if (isNeedToPreloadData)
             {
                 LazySingleton<LoadingHUDManager>.Instance.Show();
-                await LazySingleton<AppStartupManager>.Instance.LoadData(LazySingleton<UserManager>.Instance.UserData.UserId);
-                LazySingleton<LoadingHUDManager>.Instance.Hide();
+                try
+                {
+                    await LazySingleton<AppStartupManager>.Instance.LoadData(LazySingleton<UserManager>.Instance.UserData.UserId);
+                }
+                finally
+                {
+                    LazySingleton<LoadingHUDManager>.Instance.Hide();
+                }
             }
 
             var onboardingStatus = await LazySingleton<SolitaireOnboardingManager>.Instance.GetGameplayOnboardingStatus();
