@@ -288,6 +288,8 @@ namespace Features.Gameplay{
             {
                 LazySingleton<LoadingHUDManager>.Instance.Hide();
                 Debug.LogError(e);
+                ResetFlags();
+                Intent.ParentTcs?.SetResult(false);
                 Close();
             }
         }
