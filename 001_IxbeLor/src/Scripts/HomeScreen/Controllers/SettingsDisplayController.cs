@@ -117,9 +117,14 @@ namespace IxbeLor.HomeScreen.Controllers
                     LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(false, "settings").FireAndForget();
                     LazySingleton<ProgressionManager>.Instance.UpdateUserProgression(false, "settings").FireAndForget();
 
-                    await LazySingleton<AppStartupManager>.Instance.LoadData(LazySingleton<UserManager>.Instance.UserData?.UserId);
-
-                    LazySingleton<LoadingHUDManager>.Instance.Hide();
+                    try
+                    {
+                        await LazySingleton<AppStartupManager>.Instance.LoadData(LazySingleton<UserManager>.Instance.UserData?.UserId);
+                    }
+                    finally
+                    {
+                        LazySingleton<LoadingHUDManager>.Instance.Hide();
+                    }
 
                     await LazySingleton<AppStartupManager>.Instance.ShowAppLaunchSequence(GameServiceManager.Instance.AppCloseCT);
                     HomeTabController.UpdateHomeTabRequestedExternally.Invoke();
