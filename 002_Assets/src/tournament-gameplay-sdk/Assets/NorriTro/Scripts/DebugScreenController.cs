@@ -91,8 +91,14 @@ namespace NorriTro
 
             Close();
             LazySingleton<LoadingHUDManager>.Instance.Show();
-            await LazySingleton<AppStartupManager>.Instance.LoadData(LazySingleton<UserManager>.Instance.UserData?.UserId);
-            LazySingleton<LoadingHUDManager>.Instance.Hide();
+            try
+            {
+                await LazySingleton<AppStartupManager>.Instance.LoadData(LazySingleton<UserManager>.Instance.UserData?.UserId);
+            }
+            finally
+            {
+                LazySingleton<LoadingHUDManager>.Instance.Hide();
+            }
 
             ScreenNavManager.Instance.ShowScreen<HomeScreenController>(new HomeScreenControllerIntent
             {
