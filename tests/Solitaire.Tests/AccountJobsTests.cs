@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Solitaire.Tests
 {
-    /// <summary>The account jobs (issue 13) driven from the program's start as a new user drives them.</summary>
+    /// <summary>The account jobs driven from the program's start as a new user drives them.</summary>
     [Collection("Player")]
     public class AccountJobsTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Solitaire.Tests
 {
-    /// <summary>The deposit jobs (issue 16): deposits, offers and the currency animation, with billing unpaid.</summary>
+    /// <summary>The deposit jobs: deposits, offers and the currency animation, with billing unpaid.</summary>
     [Collection("Player")]
     public class DepositJobsTests
     {

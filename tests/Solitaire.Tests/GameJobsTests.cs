@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Solitaire.Tests
 {
-    /// <summary>The game jobs (issue 14): tournaments and the Solitaire game, driven from the program's start.</summary>
+    /// <summary>The game jobs: tournaments and the Solitaire game, driven from the program's start.</summary>
     [Collection("Player")]
     public class GameJobsTests
     {

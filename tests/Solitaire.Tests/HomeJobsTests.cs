@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Solitaire.Tests
 {
-    /// <summary>The home screen jobs (issue 15): top bar, tabs and swipe, gifts, store, results, app-launch and out-of-cash sequences, remote settings.</summary>
+    /// <summary>The home screen jobs: top bar, tabs and swipe, gifts, store, results, app-launch and out-of-cash sequences, remote settings.</summary>
     [Collection("Player")]
     public class HomeJobsTests
     {
