@@ -54,7 +54,7 @@ namespace Features.GameplayOnboarding
 					GameplayOnboardingStatus = GameplayOnboardingStatus.WelcomeTournament
 				});
 
-			LazySingleton<SolitaireOnboardingManager>.Instance.UpdateUserWallet(CurrencyType.VirtualCurrency, -20);
+			LazySingleton<SolitaireOnboardingManager>.Instance.UpdateUserWallet(CurrencyType.VirtualCurrency, -SolitaireOnboardingManager.VirtualCurrencyEntryFeeForWelcomeTournament);
 			LazySingleton<LoadingHUDManager>.Instance.Hide();
 			
 			await Task.Delay(2000);
