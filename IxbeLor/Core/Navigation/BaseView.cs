@@ -12,7 +12,6 @@ namespace IxbeLor.Core.Navigation
         /// <summary>
         /// Called when app goes background, but this screen was visible.
         /// In AdManager/IAPManager there is some logic if ad/purchase started — even in suspend state it will have callback, and navigation may fail.
-        /// E.g. Log out is failed MGTW-5172.
         ///
         /// Only necessary screens should be suspend.
         /// </summary>

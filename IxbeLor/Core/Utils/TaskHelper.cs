@@ -12,8 +12,8 @@ namespace IxbeLor.Core.Utils {
                     t = time;
                 }
                 var value = Mathf.InverseLerp(0, time, t);
-                var act1 = increase ? value : 1 - value;
-                act?.Invoke(act1);
+                var progress = increase ? value : 1 - value;
+                act?.Invoke(progress);
                 await Task.Yield();
             }
         }
@@ -27,8 +27,8 @@ namespace IxbeLor.Core.Utils {
                     t = time;
                 }
                 var value = Mathf.InverseLerp(0, time, t);
-                var act1 = increase ? value : 1 - value;
-                act?.Invoke(act1);
+                var progress = increase ? value : 1 - value;
+                act?.Invoke(progress);
                 await Task.Yield();
             }
         }

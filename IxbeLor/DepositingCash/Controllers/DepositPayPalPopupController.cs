@@ -127,7 +127,7 @@ namespace IxbeLor.DepositingCash.Controllers
             var go = new GameObject("UniWebView");
             UniWebView view = go.AddComponent<UniWebView>();
 
-            view.OnShouldClose += (UniWebView) =>
+            view.OnShouldClose += (_) =>
             {
                 CancelDeposit();
                 return true;

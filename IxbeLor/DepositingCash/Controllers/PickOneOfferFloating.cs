@@ -40,13 +40,13 @@ namespace IxbeLor.DepositingCash.Controllers
 
         protected override async Task OnRootClickTask()
         {
-            var ct = new CancellationTokenSource(); 
-            PopupCheckCancel(ct.Token);
+            var cts = new CancellationTokenSource(); 
+            PopupCheckCancel(cts.Token);
             
             MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
             LazySingleton<DepositPackageManager>.Instance.TrackFloatingIconClickEvent("pick_one");
             await LazySingleton<DepositPackageManager>.Instance.PickOneDepositHelper.TryToShowPopup();
-            ct.Cancel();
+            cts.Cancel();
             _isPopupOpened = false;
         }
         

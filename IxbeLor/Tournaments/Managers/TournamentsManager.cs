@@ -54,12 +54,12 @@ namespace IxbeLor.Tournaments.Managers
 
     private bool _shouldTrackNotEnoughCashEvent;
 
-    public static Action<Tournament, GameplayUserData, BestScore, List<BonusGiftDto>, bool> OnTournamentJoined = (_param1, _param2, _param3, _param4, _param5) => {};
-    public static Action<Tournament, GameplayUserData, BestScore, TaskCompletionSource<bool>> OnTournamentShouldBeRestored = (_param1, _param2, _param3, _param4) => {};
+    public static Action<Tournament, GameplayUserData, BestScore, List<BonusGiftDto>, bool> OnTournamentJoined = (_, _, _, _, _) => {};
+    public static Action<Tournament, GameplayUserData, BestScore, TaskCompletionSource<bool>> OnTournamentShouldBeRestored = (_, _, _, _) => {};
 
     public bool IsUserInsideTournament { get; private set; }
     public (string, DateTime) LastTournamentStartDate { get; private set; }
-    public event Action<List<string>, bool> OnUnclaimedTournamentResultsCountUpdated = (_param1, _param2) => {};
+    public event Action<List<string>, bool> OnUnclaimedTournamentResultsCountUpdated = (_, _) => {};
 
     private TournamentTemplate _tournamentTemplateCachedForAdEntryFee;
     private bool _isStartedFromHomeCachedForAdEntryFee;
@@ -346,7 +346,7 @@ namespace IxbeLor.Tournaments.Managers
       return await _tournamentsService.ValidateLocationAsync(latitude, longitude);
     }
 
-    public (List<ResultElementViewModel> unclaimedAndClaimed, List<ResultElementViewModel> currentAndUpcoming)
+    public (List<ResultElementViewModel> currentResults, List<ResultElementViewModel> completedResults)
       SortTournamentResultData(UserResultsResponse resultsResponse)
     {
       var currentAndUpcoming = new List<ResultElementViewModel>();

@@ -125,9 +125,9 @@ namespace IxbeLor.Tournaments.Views
                 placesGameObject.SetActive(false);
             }
             
-            foreach (var amountsGameObject in amountsText)
+            foreach (var amountText in amountsText)
             {
-                amountsGameObject.text = "";
+                amountText.text = "";
             }
             
             foreach (var additionalPrize in _additionalPrizePlaces)
@@ -326,28 +326,28 @@ namespace IxbeLor.Tournaments.Views
             playersAmountText.text = amount == InfiniteNumbersOfPlayersValue ? InfinityCharacter : amount.ToString();
         }
 
-        private void SetupPlacesView(int winAmount)
+        private void SetupPlacesView(int placesCount)
         {
             placesContainerLayoutGroup.reverseArrangement = false;
             placesContainerLayoutGroup.padding.right = 0;
             placesContainerLayoutGroup.enabled = true;
 
-            if (winAmount == 2)
+            if (placesCount == 2)
             {
                 firstPlace.transform.SetSiblingIndex(0);
                 secondPlace.transform.SetSiblingIndex(1);
                 placesContainerLayoutGroup.reverseArrangement = true;
                 placesContainerLayoutGroup.padding.right = 65;
             }
-            else if (winAmount >= 3)
+            else if (placesCount >= 3)
             {
                 firstPlace.transform.SetSiblingIndex(1);
                 secondPlace.transform.SetSiblingIndex(0);
             }
 
-            firstPlace.SetActive(winAmount > 0);
-            secondPlace.SetActive(winAmount > 1);
-            thirdPlace.SetActive(winAmount > 2);
+            firstPlace.SetActive(placesCount > 0);
+            secondPlace.SetActive(placesCount > 1);
+            thirdPlace.SetActive(placesCount > 2);
         }
 
         private void InitReplay(ReplayDto replayData)

@@ -167,8 +167,8 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
             }
             InviteFriendsData inviteFriendsData = InviteFriendsManager.Instance.GetInviteFriendsData(inviteFriendsResponseMessage.Response.Data);
 
-            float bonusTime = 60;
-            string bonusText = CurrencyExtensions.GetHumanizedBalanceAmountText(inviteFriendsData.RewardType, inviteFriendsData.RewardAmount, true, bonusTime, true);
+            float iconSize = 60;
+            string bonusText = CurrencyExtensions.GetHumanizedBalanceAmountText(inviteFriendsData.RewardType, inviteFriendsData.RewardAmount, true, iconSize, true);
             
             bool isInviteAvailable = inviteFriendsData.RewardedInvitesLeft > 0;
             View.SetDataForInviteFriends(bonusText, isInviteAvailable);
@@ -297,12 +297,12 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
 
         private string GetBonusText(List<Bonus> bonuses)
         {
-            float bonusTime = 60;
+            float iconSize = 60;
             Bonus bonus = bonuses.FirstOrDefault(b => b != null);
 
             if (bonus != null)
             {
-                return CurrencyExtensions.GetHumanizedBalanceAmountText(bonus.CurrencyType, bonus.Amount, true, bonusTime);
+                return CurrencyExtensions.GetHumanizedBalanceAmountText(bonus.CurrencyType, bonus.Amount, true, iconSize);
             }
 
             return "";

@@ -152,7 +152,7 @@ namespace IxbeLor.HomeScreen.Home.Controllers
 
             HomeViewIntent homeViewIntent =
                 new HomeViewIntent();
-            var unNormalOrder = new List<TournamentItemViewModel>();
+            var tournamentModels = new List<TournamentItemViewModel>();
             var bottomList = new List<TournamentItemViewModel>();
 
             foreach (TournamentTemplate @template in
@@ -184,7 +184,7 @@ namespace IxbeLor.HomeScreen.Home.Controllers
                 }
                 else
                 {
-                    unNormalOrder.Add(viewModel);
+                    tournamentModels.Add(viewModel);
                 }
 
                 if (isVipStatusActivated)
@@ -194,10 +194,10 @@ namespace IxbeLor.HomeScreen.Home.Controllers
             }
 
             bottomList = bottomList.OrderBy(m => m.LevelToUnlock).ToList();
-            unNormalOrder.AddRange(bottomList);
-            homeViewIntent.TournamentModels = unNormalOrder;
+            tournamentModels.AddRange(bottomList);
+            homeViewIntent.TournamentModels = tournamentModels;
 
-            _tournamentPendingUnblockIndex = unNormalOrder.Count - bottomList.Count;
+            _tournamentPendingUnblockIndex = tournamentModels.Count - bottomList.Count;
 
             LazySingleton<ProgressionManager>.Instance.UserProgressionUpdated -= OnUserProgressionUpdated;
             LazySingleton<ProgressionManager>.Instance.UserProgressionUpdated += OnUserProgressionUpdated;
@@ -253,38 +253,38 @@ namespace IxbeLor.HomeScreen.Home.Controllers
             if (updated && levelUp)
             {
                 List<string> toRemove = new List<string>();
-                foreach (var KVP in this._blockedTournaments)
+                foreach (var blockedTournament in this._blockedTournaments)
                 {
-                    if (KVP.Value == progression.Level)
+                    if (blockedTournament.Value == progression.Level)
                     {
-                        toRemove.Add(KVP.Key);
-                        this._pendingUnblockTournaments[KVP.Key] = KVP.Value;
-                        View.NotifyPendingUnlock(KVP.Key, true);
+                        toRemove.Add(blockedTournament.Key);
+                        this._pendingUnblockTournaments[blockedTournament.Key] = blockedTournament.Value;
+                        View.NotifyPendingUnlock(blockedTournament.Key, true);
                     }
-                    else if (KVP.Value < progression.Level)
+                    else if (blockedTournament.Value < progression.Level)
                     {
-                        toRemove.Add(KVP.Key);
+                        toRemove.Add(blockedTournament.Key);
                     }
                 }
 
-                foreach (var s in toRemove)
+                foreach (var templateId in toRemove)
                 {
-                    this._blockedTournaments.Remove(s);
+                    this._blockedTournaments.Remove(templateId);
                 }
 
                 toRemove = new List<string>();
-                foreach (var KVP in this._pendingUnblockTournaments)
+                foreach (var pendingTournament in this._pendingUnblockTournaments)
                 {
-                    if (KVP.Value < progression.Level)
+                    if (pendingTournament.Value < progression.Level)
                     {
-                        toRemove.Add(KVP.Key);
-                        View.NotifyPendingUnlock(KVP.Key, false);
+                        toRemove.Add(pendingTournament.Key);
+                        View.NotifyPendingUnlock(pendingTournament.Key, false);
                     }
                 }
 
-                foreach (var s in toRemove)
+                foreach (var templateId in toRemove)
                 {
-                    this._pendingUnblockTournaments.Remove(s);
+                    this._pendingUnblockTournaments.Remove(templateId);
                 }
             }
         }

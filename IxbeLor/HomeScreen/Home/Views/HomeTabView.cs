@@ -186,10 +186,10 @@ namespace IxbeLor.HomeScreen.Home.Views
         {
             var visibleControllers = dynamicVerticalScrollRect.VisibleItems<TournamentItemController>();
             var controller = visibleControllers.Find(x => x.TournamentTemplateId == tournamentTemplateId);
-            var headerTask = Intent.TournamentModels.Find(x => x.TournamentTemplateId == tournamentTemplateId)?.SpecialHeaderImageURL;
+            var headerImageUrl = Intent.TournamentModels.Find(x => x.TournamentTemplateId == tournamentTemplateId)?.SpecialHeaderImageURL;
             if (controller != null)
             {
-                controller.ShowHideHeaderImageAnimation(headerTask).FireAndForget();
+                controller.ShowHideHeaderImageAnimation(headerImageUrl).FireAndForget();
             }
         }
 

@@ -18,19 +18,19 @@ namespace IxbeLor.HomeScreen.Results.Views
         
         public override bool IsEqual(BaseTabViewIntent viewIntent)
         {
-            if (viewIntent is not ResultsViewIntent viewIntent2) return false;
+            if (viewIntent is not ResultsViewIntent other) return false;
             
-            if (viewIntent2.EnableCollectButton != EnableCollectButton) return false;
+            if (other.EnableCollectButton != EnableCollectButton) return false;
             
-            if (viewIntent2.Sections.Count != Sections.Count) return false;
+            if (other.Sections.Count != Sections.Count) return false;
 
-            for (int i = 0; i < viewIntent2.Sections.Count; i++)
+            for (int i = 0; i < other.Sections.Count; i++)
             {
-                if (viewIntent2.Sections[i].Item1 != Sections[i].Item1) return false;
+                if (other.Sections[i].Item1 != Sections[i].Item1) return false;
                 
-                if (viewIntent2.Sections[i].Item2.Count  != Sections[i].Item2.Count) return false;
+                if (other.Sections[i].Item2.Count  != Sections[i].Item2.Count) return false;
 
-                if (viewIntent2.Sections[i].Item2.Where((t, j) =>
+                if (other.Sections[i].Item2.Where((t, j) =>
                         t.Name != Sections[i].Item2[j].Name ||
                         t.TournamentId != Sections[i].Item2[j].TournamentId ||
                         t.UserRank != Sections[i].Item2[j].UserRank ||
