@@ -231,13 +231,13 @@ namespace IxbeLor.CurrencyAnimation.Views
                 Image[] icons = animationsData[(int) animationPathHolder.CurrencyAnimationType].Icons;
                 for (int i = 0; i < icons.Length; i++)
                 {
-                    var i1 = i;
+                    var iconIndex = i;
 
                     void OnAnimationPointFinishReached(Task task)
                     {
                         OnCurrencyPathFinishReached(
                             animationPathHolder.CurrencyAnimationType,
-                            i1 + 1);
+                            iconIndex + 1);
                     }
 
                     animationTasks.Add(animationPathHolder.PathAnimationController.Animate(

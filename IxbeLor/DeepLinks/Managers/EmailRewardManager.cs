@@ -63,17 +63,17 @@ namespace IxbeLor.DeepLinks.Managers
 
         public bool TryToHandleData(Dictionary<string, object> data)
         {
-            if (data.TryGetValue(AppsFlyerMediaSourceKey, out var value)
-                && value.ToString() == EmailMediaSource
-                && data.TryGetValue(PrizeIdAppsFlyerKey, out var value1))
+            if (data.TryGetValue(AppsFlyerMediaSourceKey, out var mediaSource)
+                && mediaSource.ToString() == EmailMediaSource
+                && data.TryGetValue(PrizeIdAppsFlyerKey, out var prizeId))
             {
                 if (AppStartupManager.Instance.IsShowAppLaunchSequenceFinished)
                 {
-                    CheckReward(value1.ToString()).FireAndForget("no name");
+                    CheckReward(prizeId.ToString()).FireAndForget("no name");
                 }
                 else
                 {
-                    SaveToPrefs(value1.ToString());
+                    SaveToPrefs(prizeId.ToString());
                 }
                 
                 return true;

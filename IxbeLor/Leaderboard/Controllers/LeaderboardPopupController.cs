@@ -292,7 +292,7 @@ namespace IxbeLor.Leaderboard.Controllers
       return isCompleted;
     }
 
-    protected virtual void OnContinueClicked() => StartCloseFlow().FireWithScreenBlocker(1500).FireAndForget();
+    protected virtual void OnContinueClicked() => StartCloseFlow().FireWithScreenBlocker(HideScreenTimeOutMils).FireAndForget();
 
     protected virtual async void OnCloseClicked()
     {
@@ -300,9 +300,9 @@ namespace IxbeLor.Leaderboard.Controllers
       {
         if (Intent.ClaimReward)
         {
-          List<string> list = LazySingleton<Preferences>.Instance.UnclaimedTournamentResultsIds;
-          list.Add(Intent.TournamentId);
-          LazySingleton<Preferences>.Instance.UnclaimedTournamentResultsIds = list;
+          List<string> unclaimedIds = LazySingleton<Preferences>.Instance.UnclaimedTournamentResultsIds;
+          unclaimedIds.Add(Intent.TournamentId);
+          LazySingleton<Preferences>.Instance.UnclaimedTournamentResultsIds = unclaimedIds;
         }
         if (Intent.PlayAgainData?.ProgressCountGames > 0)
         {
@@ -314,13 +314,13 @@ namespace IxbeLor.Leaderboard.Controllers
             GiveUpClicked = () =>
             {
               View.ResetStreakBonusProgressItem();
-              StartCloseFlow().FireWithScreenBlocker(1500).FireAndForget();
+              StartCloseFlow().FireWithScreenBlocker(HideScreenTimeOutMils).FireAndForget();
             },
             PlayAgainClicked = new Action(OnPlayAgainClicked)
           });
         }
         else
-          StartCloseFlow().FireWithScreenBlocker(1500).FireAndForget();
+          StartCloseFlow().FireWithScreenBlocker(HideScreenTimeOutMils).FireAndForget();
       }
       catch (Exception ex)
       {
@@ -357,7 +357,7 @@ namespace IxbeLor.Leaderboard.Controllers
             await CloseAsync();
             if (_isPlayAgainAvailable)
             {
-              await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(true, "home").FireWithScreenBlocker(1500);
+              await LazySingleton<UserWalletManager>.Instance.UpdateUserWallet(true, "home").FireWithScreenBlocker(HideScreenTimeOutMils);
               LazySingleton<LoadingHUDManager>.Instance.Show();
               Show(new LeaderboardPopupIntent()
               {
@@ -408,8 +408,7 @@ namespace IxbeLor.Leaderboard.Controllers
         TrackPlayAgainClickedEvent();
       if (!_trPointsAlreadyAnimated)
       {
-        int? trophyRoyalePoints = Intent.TrophyRoyalePoints;
-        if (trophyRoyalePoints.HasValue)
+        if (Intent.TrophyRoyalePoints.HasValue)
           LazySingleton<TrophyRoyaleManager>.Instance.SetUnclaimedPoints(Intent.TrophyRoyalePoints.Value);
       }
       if (_isAdTournament)
@@ -508,15 +507,15 @@ namespace IxbeLor.Leaderboard.Controllers
     {
       if (data.Self == null)
         throw new NullReferenceException("Self is null in TrackClickToViewTournamentResultsEvent for source : " + data.Source);
-      string str1 = JsonConvert.SerializeObject(new Dictionary<string, string>()
+      string rankAndScoreJson = JsonConvert.SerializeObject(new Dictionary<string, string>()
       {
         ["rank"] = data.Self.Rank.ToString(),
         ["final_score"] = data.Self.Score.ToString()
       });
       bool isCompleted = IsTournamentCompleted(data);
       _isUserAWinner = isCompleted && data.Self.Rank == 1;
-      string str2 = isCompleted ? "completed" : "in_progress";
-      MonoSingleton<Analytics>.Instance.LogEvent("clicked", "tournament_results", "results", str2, null, null, data.TournamentId, null, null, null, null, str1);
+      string tournamentStatus = isCompleted ? "completed" : "in_progress";
+      MonoSingleton<Analytics>.Instance.LogEvent("clicked", "tournament_results", "results", tournamentStatus, null, null, data.TournamentId, null, null, null, null, rankAndScoreJson);
     }
 
     protected virtual void TrackViewedTournamentResultsEvent(
@@ -536,8 +535,8 @@ namespace IxbeLor.Leaderboard.Controllers
 
     protected virtual void TrackPlayAgainClickedEvent()
     {
-      string str = LazySingleton<TournamentsManager>.Instance.TournamentType(_tournamentTemplate);
-      MonoSingleton<Analytics>.Instance.LogEvent("clicked", "play_again", "home", _tournamentTemplate.TemplateId, null, "debit", Intent.TournamentId, string.Format("{0}", _tournamentTemplate.EntryFees.FirstOrDefault<UserWalletDto>(dto => dto.CurrencyType == CurrencyType.Cash)?.Balance ?? 0M), string.Format("{0}", _tournamentTemplate.EntryFees.FirstOrDefault<UserWalletDto>(dto => dto.CurrencyType == CurrencyType.BonusCash)?.Balance ?? 0M), string.Format("{0}", _tournamentTemplate.EntryFees.FirstOrDefault<UserWalletDto>(dto => dto.CurrencyType == CurrencyType.VirtualCurrency)?.Balance ?? 0M), null, "tournament_type = " + str);
+      string tournamentType = LazySingleton<TournamentsManager>.Instance.TournamentType(_tournamentTemplate);
+      MonoSingleton<Analytics>.Instance.LogEvent("clicked", "play_again", "home", _tournamentTemplate.TemplateId, null, "debit", Intent.TournamentId, string.Format("{0}", _tournamentTemplate.EntryFees.FirstOrDefault<UserWalletDto>(dto => dto.CurrencyType == CurrencyType.Cash)?.Balance ?? 0M), string.Format("{0}", _tournamentTemplate.EntryFees.FirstOrDefault<UserWalletDto>(dto => dto.CurrencyType == CurrencyType.BonusCash)?.Balance ?? 0M), string.Format("{0}", _tournamentTemplate.EntryFees.FirstOrDefault<UserWalletDto>(dto => dto.CurrencyType == CurrencyType.VirtualCurrency)?.Balance ?? 0M), null, "tournament_type = " + tournamentType);
     }
   }
 }

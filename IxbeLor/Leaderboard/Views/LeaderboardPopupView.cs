@@ -373,9 +373,9 @@ namespace IxbeLor.Leaderboard.Views
                 var scrollPos = scrollRect.content.anchoredPosition.y;
                 var distanceBetweenTopEdgeToLastElement = scrollPos - _elementTopPos;
 
-                var elementIsVisible = scrollRect.viewport.rect.height < Mathf.Abs(distanceBetweenTopEdgeToLastElement);
+                var isSelfElementOutOfView = scrollRect.viewport.rect.height < Mathf.Abs(distanceBetweenTopEdgeToLastElement);
 
-                currentUserItem.gameObject.SetActive(elementIsVisible);
+                currentUserItem.gameObject.SetActive(isSelfElementOutOfView);
             }
         }
 

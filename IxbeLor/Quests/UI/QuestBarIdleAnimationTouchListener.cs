@@ -17,7 +17,7 @@ namespace IxbeLor.Quests.UI
         [SerializeField] 
         private bool active;
         
-        private CancellationTokenSource _localCt;
+        private CancellationTokenSource _localCts;
         
         protected override void OnAnyTouchBegan(Vector2 screenPoint)
         {
@@ -45,15 +45,15 @@ namespace IxbeLor.Quests.UI
             try
             {
                 //Init Local Ct and reset animation in case there is some animation already running
-                if (_localCt is {IsCancellationRequested: false})
+                if (_localCts is {IsCancellationRequested: false})
                 {
                     ResetQuestIdleAnimation();
                 }
 
-                _localCt = new CancellationTokenSource();
+                _localCts = new CancellationTokenSource();
 
                 var ct = CancellationTokenSource
-                    .CreateLinkedTokenSource(_localCt.Token, GameServiceManager.Instance.AppCloseCT)
+                    .CreateLinkedTokenSource(_localCts.Token, GameServiceManager.Instance.AppCloseCT)
                     .Token;
 
                 await StartQuestIdleAnimation(ct);
@@ -91,7 +91,7 @@ namespace IxbeLor.Quests.UI
         
         private void ResetQuestIdleAnimation()
         {
-            _localCt?.Cancel();
+            _localCts?.Cancel();
         }
     }
 }

@@ -40,7 +40,7 @@ namespace IxbeLor.Streaks.UI
             }
             else
             {
-                progressSlider.value = currentProgress == 0 ? 0 : ((float)currentProgress / toNextProgress);
+                progressSlider.value = currentProgress == 0 ? 0 : (currentProgress / toNextProgress);
                 progressText.text = $"{currentProgress}/{toNextProgress}";
             }
             

@@ -120,7 +120,7 @@ namespace IxbeLor.TrophyRoyale.Controllers
         {
             var inGameCurrencyValue = default(decimal);
             var bonusCurrencyValue = default(decimal);
-            var lpValue = default(decimal);
+            var tokenValue = default(decimal);
             var xpValue = default(decimal);
             switch (reward.RewardType)
             {
@@ -131,7 +131,7 @@ namespace IxbeLor.TrophyRoyale.Controllers
                     bonusCurrencyValue = reward.Amount;
                     break;
                 case RewardType.VirtualCurrency:
-                    lpValue = reward.Amount;
+                    tokenValue = reward.Amount;
                     break;
                 case RewardType.Xp: 
                     xpValue = reward.Amount; 
@@ -148,7 +148,7 @@ namespace IxbeLor.TrophyRoyale.Controllers
                 null, 
                 $"{inGameCurrencyValue}",  
                 $"{bonusCurrencyValue}",  
-                $"{lpValue}",  
+                $"{tokenValue}",  
                 $"{xpValue}",
                 new StringBuilder("")
                     .Append(Analytics.ToKvpFormat(Analytics.SlugNames.TrophyRoyaleRank, Intent.Rank))

@@ -135,8 +135,8 @@ namespace IxbeLor.TrophyRoyale.Views
             var spacing = (top - 1) * layoutGroup.spacing + layoutGroup.padding.top + layoutGroup.padding.bottom;
             _elementHeight = (scrollRect.content.rect.height - spacing) / top;
             _elementTopPos = layoutGroup.padding.top + playerRank * _elementHeight + playerRank * layoutGroup.spacing;
-            var isSelfInTop = scrollRect.viewport.rect.height < _elementTopPos;
-            _shouldCheckScrollPosition = isSelfInTop || top > CountOfDisplayedItemsAtOnce;
+            var isSelfBelowViewport = scrollRect.viewport.rect.height < _elementTopPos;
+            _shouldCheckScrollPosition = isSelfBelowViewport || top > CountOfDisplayedItemsAtOnce;
         }
 
         private void ScrollRectOnValueChanged(Vector2 pos)

@@ -214,7 +214,7 @@ namespace IxbeLor.VIP.Controllers
 				{
 					ScreenInputBlocker.Instance.SetActive(false);
 
-					if (result.InternalError.Value.ErrorCode == 652)
+					if (result.InternalError.Value.ErrorCode == VipManager.BattlePassExpiredOrDeleted)
 					{
 						BattlePassFinished();
 						return;

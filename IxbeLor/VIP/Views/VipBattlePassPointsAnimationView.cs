@@ -48,7 +48,7 @@ namespace IxbeLor.VIP.Views
         {
             for (var i = 0; i < winPoints.Count; i++)
             {
-                var winPoint = winPoints[i] as Component;
+                var winPoint = winPoints[i];
                 winPoint.gameObject.SetActive(false);
                 winPoint.transform.localPosition = Vector3.zero;
             }
@@ -70,7 +70,7 @@ namespace IxbeLor.VIP.Views
             
             for (var i = 0; i < winPoints.Count; i++)
             {
-                var winPoint = winPoints[i] as Component;
+                var winPoint = winPoints[i];
                 winPoint.gameObject.SetActive(true);
                 winPoint.transform.localScale = Vector3.zero;
             }
@@ -79,15 +79,15 @@ namespace IxbeLor.VIP.Views
             {
                 for (var i = 0; i < winPoints.Count; i++)
                 {
-                    var v = Mathf.Clamp(p, 0.2f, 1);
-                    (winPoints[i] as Component).transform.localScale = new Vector3(v, v, v);
+                    var scale = Mathf.Clamp(p, 0.2f, 1);
+                    winPoints[i].transform.localScale = new Vector3(scale, scale, scale);
                 }
             }, true, ct);
             await Task.Delay(200, ct);
             
             for (var i = 0; i < winPoints.Count; i++)
             {
-                var winPoint = winPoints[i] as Component;
+                var winPoint = winPoints[i];
 
                 pathAnimationController.Animate(winPoint.transform, i, ct).FireAndForget();
                 await Task.Delay(delayBetweenPointsInMs, ct);
