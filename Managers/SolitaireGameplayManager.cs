@@ -220,7 +220,7 @@ namespace Managers
                                           + results.ColumnCards.Column6.Count
                                           + results.ColumnCards.Column7.Count;
 
-                    if (totalCardsCount != 52 || _isSubmitSent)
+                    if (totalCardsCount != Features.Gameplay.BoardView.AmountOfCardsInGame || _isSubmitSent)
                         return false;
 
                     response = await _gameplayService.UpdateGameResultsAsync(updateGameRequest);

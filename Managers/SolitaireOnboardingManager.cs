@@ -36,21 +36,21 @@ namespace Managers
 
         public GetUserOnboardingResponse.Reward GetRewardForTutorialTournament()
         {
-            var reward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.VirtualCurrency);
+            var reward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(onboardingReward => onboardingReward.RewardType == RewardType.VirtualCurrency);
 
             return reward;
         }
 
         public GetUserOnboardingResponse.Reward GetXPForTutorialTournament()
         {
-            var xp = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.Xp);
+            var xp = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(onboardingReward => onboardingReward.RewardType == RewardType.Xp);
 
             return xp;
         }
 
         public GetUserOnboardingResponse.Reward GetRewardForWelcomeTournament()
         {
-            var reward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(tournament => tournament.RewardType == RewardType.Cash);
+            var reward = LazySingleton<SolitairePreferences>.Instance.GameplayOnboardingRewards.Find(onboardingReward => onboardingReward.RewardType == RewardType.Cash);
 
             return reward;
         }

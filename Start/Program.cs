@@ -8,8 +8,8 @@ namespace Start
         /// <summary>Builds the scene (`--scene NorriTro` for the SDK's test game, else Solitaire) and runs the player on the console.</summary>
         public static int Main(string[] args)
         {
-            int scene = Array.IndexOf(args, "--scene");
-            string sceneName = scene >= 0 && scene + 1 < args.Length ? args[scene + 1] : "Solitaire";
+            int sceneFlagIndex = Array.IndexOf(args, "--scene");
+            string sceneName = sceneFlagIndex >= 0 && sceneFlagIndex + 1 < args.Length ? args[sceneFlagIndex + 1] : "Solitaire";
             return Player.Run(() => Scene.Build(sceneName));
         }
     }

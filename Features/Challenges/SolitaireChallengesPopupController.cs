@@ -6,7 +6,6 @@ using IxbeLor.Challenges.Views;
 using IxbeLor.Core.Analytics;
 using IxbeLor.Core.Common;
 using IxbeLor.Core.Extensions;
-using IxbeLor.HomeScreen.Home.Data;
 using IxbeLor.Tournaments.Data;
 using IxbeLor.User.Managers;
 using IxbeLor.UserWallet.Data;
@@ -160,7 +159,7 @@ namespace Features.Challenges
                 XpAmount = _xpAmount,
                 UserProgressStatus = Intent.ChallengeData.UserProgressStatus,
                 ChestIconSprite = Intent.ChallengeData.ChestIconSprite,
-                TimerEndDate = ((DynamicFloatingData)Intent.ChallengeData).EndDate,
+                TimerEndDate = Intent.ChallengeData.EndDate,
                 TimerEndedAction = OnCloseClick
             });
         }

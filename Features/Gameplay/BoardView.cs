@@ -72,7 +72,7 @@ namespace Features.Gameplay
         private List<List<CardView>> _columnsCards = new();
 
         private bool _isCardMoving;
-        private CardPointerData _dragingCardView;
+        private CardPointerData _draggingCardPointerData;
 
         private MoveData _lastMoveData;
 
@@ -142,7 +142,7 @@ namespace Features.Gameplay
             _handCards.Clear();
             _columnsCards.Clear();
             _lastMoveData = null;
-            _dragingCardView = null;
+            _draggingCardPointerData = null;
             endAnimationParent.SetActive(false);
             inputBlocker.SetActive(false);
         }
@@ -161,17 +161,17 @@ namespace Features.Gameplay
                 }
             }
 
-            foreach (var foundationCards in _foundationCards.SelectMany(foundationCards => foundationCards))
-                TryToDestroyCard(foundationCards);
+            foreach (var foundationCard in _foundationCards.SelectMany(foundationCards => foundationCards))
+                TryToDestroyCard(foundationCard);
 
             foreach (var deckCard in _deckCards)
                 TryToDestroyCard(deckCard);
 
-            foreach (var handCards in _handCards.SelectMany(handCards => handCards))
-                TryToDestroyCard(handCards);
+            foreach (var handCard in _handCards.SelectMany(handCards => handCards))
+                TryToDestroyCard(handCard);
 
-            foreach (var columnsCards in _columnsCards.SelectMany(columnsCards => columnsCards))
-                TryToDestroyCard(columnsCards);
+            foreach (var columnCard in _columnsCards.SelectMany(columnsCards => columnsCards))
+                TryToDestroyCard(columnCard);
         }
 
         public async Task Init(List<List<CardData>> cardDatasFoundation,
@@ -305,7 +305,7 @@ namespace Features.Gameplay
 
         private void OnCardBeginDrag(CardPointerData data)
         {
-            _dragingCardView = data;
+            _draggingCardPointerData = data;
             CardBeginDragAction();
             SolitaireAudioPlaybackManager.Instance.PlayCardLift();
             inputBlocker.SetActive(true);
@@ -315,7 +315,7 @@ namespace Features.Gameplay
         private void OnCardEndDrag(CardPointerData data)
         {
             IsCardMovementInProgress = true;
-            _dragingCardView = null;
+            _draggingCardPointerData = null;
             inputBlocker.SetActive(false);
 
             if (data.CardView.rectTransform.IsVisibleInsideParent(foundationView.rectTransform))
@@ -372,8 +372,8 @@ namespace Features.Gameplay
 
         public void StopCardDrag()
         {
-            if (_dragingCardView != null)
-                CardView.EndDragAction(_dragingCardView);
+            if (_draggingCardPointerData != null)
+                CardView.EndDragAction(_draggingCardPointerData);
         }
 
         private async Task MoveCard(CardView cardView, CardPlacementView cardPlacementViewDestination,
@@ -508,12 +508,12 @@ namespace Features.Gameplay
             var cardViewsInHand1 = _handCards[CardPlacementType.Hand_1.GetHumanizedIndex()];
             if (!cardViewsInHand1.IsNullOrEmpty())
             {
-                var cardsToMove = cardViewsInHand1.Last();
+                var cardToMove = cardViewsInHand1.Last();
 
-                await GetCardPlacement(CardPlacementType.Hand_2).AddCards(new List<CardView> { cardsToMove },
+                await GetCardPlacement(CardPlacementType.Hand_2).AddCards(new List<CardView> { cardToMove },
                     cardViewsInHand2,
                     AddCardAnimationType.OneByOne, fromDeckToHandCardSpeedMultiplier);
-                moveSteps.Add(new MoveData.Step(new List<CardView> { cardsToMove }, CardPlacementType.Hand_1,
+                moveSteps.Add(new MoveData.Step(new List<CardView> { cardToMove }, CardPlacementType.Hand_1,
                     CardPlacementType.Hand_2, cardToFlip: null, 1, AddCardAnimationType.AllInOne));
                 cardViewsInHand1.RemoveAt(cardViewsInHand1.Count - 1);
             }
@@ -638,7 +638,7 @@ namespace Features.Gameplay
             _foundationCards.Reverse();
 
             var firstCard = _foundationCards[0].Last();
-            await firstCard.ShowAnimation("FinalAnimationFirstCardJump");
+            await firstCard.ShowAnimation(CardView.FinalAnimationFirstCardJump);
 
             for (var i = 0; i < _foundationCards.Count; i++)
             {
@@ -646,7 +646,7 @@ namespace Features.Gameplay
                 var delay = 100;
                 foreach (var cardView in _foundationCards[i])
                 {
-                    cardView.ShowAnimation("FinalAnimationCardFlyOutFoundation").FireAndForget();
+                    cardView.ShowAnimation(CardView.FinalAnimationCardFlyOutFoundation).FireAndForget();
                     await Task.Delay(delay, ctxCombined.Token);
                     cardView.FinishAnimationMoveTo(endAnimationCardsParent, Vector3.zero, 2).FireAndForget();
                     delay = 20;
@@ -814,11 +814,11 @@ namespace Features.Gameplay
         private Task ClickIncorrectCard(CardView cardView)
         {
             SolitaireAudioPlaybackManager.Instance.PlayClickWrongCard();
-            var cardViewInPlacement = GetCardViewsInPlacement(cardView.PlacementType);
+            var cardViewsInPlacement = GetCardViewsInPlacement(cardView.PlacementType);
             var cardViewsToRotateAnimation =
-                cardViewInPlacement
-                    .GetRange(cardViewInPlacement.IndexOf(cardView),
-                        cardViewInPlacement.Count - cardViewInPlacement.IndexOf(cardView));
+                cardViewsInPlacement
+                    .GetRange(cardViewsInPlacement.IndexOf(cardView),
+                        cardViewsInPlacement.Count - cardViewsInPlacement.IndexOf(cardView));
             var stepPosition = false;
 
             foreach (var cardViewToRotateAnimation in cardViewsToRotateAnimation)

@@ -88,8 +88,8 @@ namespace Features.Gameplay
         public async Task AddCards(List<CardView> cardsToAdd, List<CardView> cardInStackViews, AddCardAnimationType animationType, float speedMultiplier = 1f)
         {
             var tasks = cardsToAdd
-                .Select(cardData => new { cardData, lastCardView = cardInStackViews.LastOrDefault() })
-                .Select(a => AddCard(a.cardData, a.lastCardView != null ? a.lastCardView.transform : cardsObject.transform, cardInStackViews, animationType, speedMultiplier));
+                .Select(cardView => new { cardView, lastCardView = cardInStackViews.LastOrDefault() })
+                .Select(entry => AddCard(entry.cardView, entry.lastCardView != null ? entry.lastCardView.transform : cardsObject.transform, cardInStackViews, animationType, speedMultiplier));
 
             foreach (var task in tasks)
             {

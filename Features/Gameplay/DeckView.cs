@@ -39,7 +39,7 @@ namespace Features.Gameplay
 
             await Task.WhenAll(initHandsTasks);
 
-            return initHandsTasks.Select(initColumnsTask => initColumnsTask.Result).ToList();
+            return initHandsTasks.Select(initHandsTask => initHandsTask.Result).ToList();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Features.Gameplay
             var initFoundationsTasks = cardDatas.Select((t, i) => this.foundationCardPlacements[i].Init(CardPlacementPlaceholderType.Ace, false, t)).ToArray();
             await Task.WhenAll(initFoundationsTasks);
 
-            return initFoundationsTasks.Select(initColumnsTask => initColumnsTask.Result).ToList();
+            return initFoundationsTasks.Select(initFoundationsTask => initFoundationsTask.Result).ToList();
         }
 
         public CardPlacementView GetCardPlacementView(CardPlacementType cardPlacementType)

@@ -703,11 +703,11 @@ namespace Features.Gameplay
 
         private static void DestroyEarlierPlacementsAndCards(List<CardPlacementView> cardPlacementViews)
         {
-            foreach (CardPlacementView cardView in cardPlacementViews)
+            foreach (CardPlacementView cardPlacementView in cardPlacementViews)
             {
                 try
                 {
-                    GraphicRaycaster onboardingGraphicRaycaster = cardView.GetComponent<GraphicRaycaster>();
+                    GraphicRaycaster onboardingGraphicRaycaster = cardPlacementView.GetComponent<GraphicRaycaster>();
                     if (onboardingGraphicRaycaster != null)
                     {
                         DestroyEarlierPlacementsAndCards(onboardingGraphicRaycaster);
@@ -720,7 +720,7 @@ namespace Features.Gameplay
 
                 try
                 {
-                    Canvas onboardingCanvas = cardView.GetComponent<Canvas>();
+                    Canvas onboardingCanvas = cardPlacementView.GetComponent<Canvas>();
                     if (onboardingCanvas != null)
                     {
                         DestroyEarlierPlacementsAndCards(onboardingCanvas);

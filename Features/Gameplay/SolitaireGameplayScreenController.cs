@@ -510,7 +510,7 @@ namespace Features.Gameplay{
             while (View.DeckCards.Count +
                    View.ColumnCards.Sum(cards => cards.Count) +
                    View.FoundationCards.Sum(cards => cards.Count) +
-                   View.HandCards.Sum(cards => cards.Count) != 52)
+                   View.HandCards.Sum(cards => cards.Count) != BoardView.AmountOfCardsInGame)
             {
                 await Task.Delay(100);
                 amountsOfRetry++;

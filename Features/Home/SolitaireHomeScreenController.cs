@@ -17,7 +17,7 @@ namespace Features.Home
         {
             var status = await LazySingleton<SolitaireOnboardingManager>.Instance.GetGameplayOnboardingStatus();
             
-            if (status == GameplayOnboardingStatus.Completed || status == 0)
+            if (status == GameplayOnboardingStatus.Completed || status == GameplayOnboardingStatus.Undefined)
             {
                 await base.StartAppLaunchSequence();
             }

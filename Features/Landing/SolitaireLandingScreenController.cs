@@ -16,13 +16,13 @@ namespace Features.Landing
         {
             base.Show(intent);
 
-            var intent1 = new SignUpPopupIntent
+            var signUpIntent = new SignUpPopupIntent
             {
                 OnUserLoginCallback = OnUserSignedIn,
                 OnUserSignInCallback = OnUserSignedIn
             };
             
-            PopupNavManager.Instance.ShowPopup<SignUpPopupController>(intent1);
+            PopupNavManager.Instance.ShowPopup<SignUpPopupController>(signUpIntent);
             
         }
 

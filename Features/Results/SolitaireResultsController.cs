@@ -40,11 +40,11 @@ namespace Features.Results
             var localTournamentSettings = welcomeTournamentWinnersContainer.Response.Data.Settings;
             var rank = welcomeTournamentWinnersContainer.Response.Data.Self.Rank;
             var prizePlace = rank;
-            var isCollected = false;
+            var needToClaimRewards = false;
             var finishedAtLocal = LazySingleton<SolitairePreferences>.Instance.WelcomeTournamentFinishedAt;
-            var prizeAmount = welcomeTournamentWinnersContainer.Response.Data.Top.Count;
+            var currentNumberOfParticipants = welcomeTournamentWinnersContainer.Response.Data.Top.Count;
             
-            var extendedTournamentData = new ExtendedTournamentData(localTournamentId, localTournamentSettings, prizePlace, rank, isCollected, finishedAtLocal, prizeAmount);
+            var extendedTournamentData = new ExtendedTournamentData(localTournamentId, localTournamentSettings, prizePlace, rank, needToClaimRewards, finishedAtLocal, currentNumberOfParticipants);
             return new ResultElementViewModel(extendedTournamentData);
         }
 

@@ -75,7 +75,7 @@ namespace PelsaVan.WarpGrid
 			Init();
 			UpdateOverrideMeshGeneration();
 
-			bool anyMissingProcessors = false;
+			bool anyInfluenceChanged = false;
 			for (var i = 0; i < keys.Count; ++i)
 			{
 				Key key = keys[i];
@@ -83,10 +83,10 @@ namespace PelsaVan.WarpGrid
 				{
 					key._lastAppliedInfluence = key.influence;
 					keys[i] = key;
-					anyMissingProcessors = true;
+					anyInfluenceChanged = true;
 				}
 			}
-			if (anyMissingProcessors)
+			if (anyInfluenceChanged)
 			{
 				warpGrid.mesh = ApplyToMesh(warpGrid.mesh);
 				warpGrid.Generate();
@@ -443,7 +443,7 @@ namespace PelsaVan.WarpGrid
 
 		private void OnNonUndoDisable()
 		{
-			if ((bool)warpGrid)
+			if (warpGrid)
 			{
 				ApplyToGrid(ref warpGrid.grid);
 				warpGrid.Generate();
