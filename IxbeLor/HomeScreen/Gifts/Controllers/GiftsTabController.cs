@@ -362,8 +362,6 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
         private async void OnInviteFriendsClicked()
         {
             InviteFriendsData inviteFriendsData = await GetInviteFriendsData(true, OnInviteFriendsClicked);
-            if (inviteFriendsData == null)
-                return;
 
             Analytics.Instance.LogEvent(
                 "clicked",
@@ -373,6 +371,9 @@ namespace IxbeLor.HomeScreen.Gifts.Controllers
             
             AudioPlaybackManager.Instance.PlayClickToOpenPopup();
             
+            if (inviteFriendsData == null)
+                return;
+
             PopupNavManager.Instance.ShowPopup<InviteFriendsPopupController>(new InviteFriendsPopupControllerIntent
             {
                 InviteFriendsData = inviteFriendsData,
