@@ -174,7 +174,7 @@ namespace IxbeLor.HomeScreen.Home.Views
                 {
                     item.SetChallengeHeaderImage(dynamicChallenge.HeaderTournament);
                 }
-                else if (item.DataIndex >= 0 && item.DataIndex < Intent.TournamentModels.Count)
+                else
                 {
                     var model = Intent.TournamentModels[item.DataIndex];
                     item.SetSpecialHeaderImageAsync(model.SpecialHeaderImageURL, model.DisplayTimer, model.EndDate).FireAndForget();
