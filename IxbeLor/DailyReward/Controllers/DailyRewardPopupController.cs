@@ -335,7 +335,7 @@ namespace IxbeLor.DailyReward.Controllers
                     rewardTypes.Add(reward.Type);
                 }
             }
-            RewardType firstElement = rewardTypes.Any(type => type is RewardType.Cash or RewardType.BonusCash or RewardType.VirtualCurrency or RewardType.All) ? RewardType.All : RewardType.Nothing;
+            RewardType firstElement = rewardTypes.FirstOrDefault(type => type is RewardType.Cash or RewardType.BonusCash or RewardType.VirtualCurrency or RewardType.All);
             switch (firstElement)
             {
                 case RewardType.Cash or RewardType.BonusCash or RewardType.VirtualCurrency or RewardType.All:
