@@ -38,7 +38,9 @@ namespace Core.Navigation.Managers
                 TitleText = intent.TitleText,
                 DescriptionText = intent.DescriptionText,
                 AcceptButtonText = intent.AcceptButtonText,
+                RejectButtonText = intent.RejectButtonText,
                 EnableCloseButton = intent.EnableCloseButton,
+                EnableRejectButton = intent.EnableRejectButton,
                 CloseClicked = () =>
                 {
                     ResetCurrentAndShowNext();
@@ -50,6 +52,12 @@ namespace Core.Navigation.Managers
                     ResetCurrentAndShowNext();
                     
                     intent.AcceptClicked?.Invoke();
+                },
+                RejectClicked = () =>
+                {
+                    ResetCurrentAndShowNext();
+                    
+                    intent.RejectClicked?.Invoke();
                 }
             };
         }

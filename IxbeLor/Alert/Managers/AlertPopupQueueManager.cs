@@ -31,7 +31,9 @@ namespace IxbeLor.Alert.Managers
         TitleText = intent.TitleText,
         DescriptionText = intent.DescriptionText,
         AcceptButtonText = intent.AcceptButtonText,
+        RejectButtonText = intent.RejectButtonText,
         EnableCloseButton = intent.EnableCloseButton,
+        EnableRejectButton = intent.EnableRejectButton,
         CloseClicked = () =>
         {
           ResetCurrentAndShowNext();
@@ -41,6 +43,11 @@ namespace IxbeLor.Alert.Managers
         {
           ResetCurrentAndShowNext();
           intent.AcceptClicked?.Invoke();
+        },
+        RejectClicked = () =>
+        {
+          ResetCurrentAndShowNext();
+          intent.RejectClicked?.Invoke();
         }
       };
     }
