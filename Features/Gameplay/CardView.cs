@@ -164,7 +164,7 @@ namespace Features.Gameplay
         {
             canvasGroup.blocksRaycasts = false;
             
-            if (parent != null || parent != transform.parent)
+            if (parent != null && parent != transform.parent)
             {
                 transform.SetParent(parent);
             }
