@@ -525,9 +525,9 @@ namespace IxbeLor.HomeScreen.Home.Controllers
                     return;
                 }
 
+                ScreenInputBlocker.Instance.SetActive(false);
                 if (response.Response.Data != null)
                 {
-                    ScreenInputBlocker.Instance.SetActive(false);
                     MonoSingleton<AudioPlaybackManager>.Instance.PlayClickToOpenPopup();
                     PopupNavManager.Instance.ShowPopup<TrophyRoyaleInactivePopupController>(
                         new TrophyRoyaleInactiveControllerIntent()
