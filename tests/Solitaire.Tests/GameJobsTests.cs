@@ -1,8 +1,10 @@
+using System;
 using System.IO;
 using System.Linq;
 using Features.Gameplay.Data;
 using GameServerStub;
 using IxbeLor.UserWallet.Data;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solitaire.Tests
@@ -91,6 +93,13 @@ namespace Solitaire.Tests
             Assert.Contains("firstPlace/amountText: \"36\"", info);
             game.Do("click TournamentPlayInfoPopupController/view/closeButton");
             Assert.DoesNotContain("TournamentPlayInfoPopupController/view/titleText", game.Screen());
+            // a sale on a fee in coins: the lobby shows the plain entry fee, not the cash sale's look
+            JObject practice = (JObject)game.Server.State.Seed.Raw["tournaments"][0];
+            practice["saleStartDate"] = DateTime.UtcNow.AddDays(-1);
+            practice["saleEndDate"] = DateTime.UtcNow.AddDays(1);
+            practice["saleEntryFees"] = JArray.Parse("[{\"walletType\": \"VirtualCurrency\", \"balance\": 10}]");
+            game.Restart();
+            Assert.Contains("entryFeeAmountText: \"20\"", game.WaitFor("entryFeeAmountText: \"$1\"", 60));
         }
 
         [Fact]

@@ -339,14 +339,14 @@ namespace IxbeLor.HomeScreen.Home.UI
 
         private void SetEntryAmount(List<UserWalletDto> entryFees, List<UserWalletDto> saleEntryFees, bool isSaleAvailable)
         {
-            this.entryFeeAmountText.gameObject.SetActive(!isSaleAvailable);
-            this.entryFeeSaleText.gameObject.SetActive(isSaleAvailable);
-            this.saleParent.gameObject.SetActive(isSaleAvailable);
-
             var entryFeeWallet = entryFees.FirstOrDefault(dto => dto.CurrencyType is CurrencyType.Cash or CurrencyType.BonusCash);
             var saleEntryFeeWallet = saleEntryFees.FirstOrDefault(dto => dto.CurrencyType is CurrencyType.Cash or CurrencyType.BonusCash);
 
             isSaleAvailable = isSaleAvailable && entryFeeWallet != null && saleEntryFeeWallet != null;
+
+            this.entryFeeAmountText.gameObject.SetActive(!isSaleAvailable);
+            this.entryFeeSaleText.gameObject.SetActive(isSaleAvailable);
+            this.saleParent.gameObject.SetActive(isSaleAvailable);
 
             if (isSaleAvailable)
             {
