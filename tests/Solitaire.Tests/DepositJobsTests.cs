@@ -6,6 +6,7 @@ using GameServerStub;
 using IxbeLor.DepositingCash.Data;
 using IxbeLor.DepositingCash.Communication;
 using IxbeLor.UserWallet.Data;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solitaire.Tests
@@ -362,6 +363,15 @@ namespace Solitaire.Tests
             Assert.True(game.Player.WaitUntil(() => user.UnclaimedDeposits.Count == 0, 10));
             Assert.Equal(bonus + prize, user.Balance(CurrencyType.BonusCash));
             Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains("DepositWheelOfferPopupController"), 10));
+            // a second paid spin whose prize the server does not answer: the wheel closes instead of spinning on
+            JObject offer = (JObject)game.Server.State.Seed.Raw["depositProducts"]["Wheel"][0];
+            offer["availableAmountForUser"] = 2;
+            game.Restart();
+            CloseUntil(game, "DepositWheelOfferPopupController/view/mainButton");
+            offer["wheelInfo"]["items"] = new JArray();
+            game.Do("click DepositWheelOfferPopupController/view/mainButton");
+            PaySavedCard(game);
+            Assert.True(game.Player.WaitUntil(() => !game.Screen().Contains("DepositWheelOfferPopupController"), 20));
         }
 
         [Fact]

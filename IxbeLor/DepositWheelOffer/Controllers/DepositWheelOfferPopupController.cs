@@ -140,6 +140,8 @@ namespace IxbeLor.DepositWheelOffer.Controllers
             
             if (depositResult.IsSuccess)
             {
+                LazySingleton<Preferences>.Instance.UnclaimedDepositWheelOfferId = Intent.DepositWheelOfferData.DepositId;
+                LazySingleton<Preferences>.Instance.UnclaimedDepositWheelOfferActionToken = depositResult.ActionToken;
                 await View.StartSpin(250);
                 DepositWheelOfferData depositData = await (LazySingleton<DepositPackageManager>.Instance.DepositWheelHelper as DepositWheelOfferHelper).GetUnclaimedDepositWheelOfferData(Intent.DepositWheelOfferData.DepositId, depositResult.ActionToken);
                 if (depositData != null)
@@ -148,9 +150,11 @@ namespace IxbeLor.DepositWheelOffer.Controllers
                     int indexOfWinItem = winItemsList[UnityEngine.Random.Range(0, winItemsList.Count)].Number - 1;
                     await View.StopSpin(depositData.RewardAmount, indexOfWinItem, 250);
                     _isWheelSpinned = true;
-                    LazySingleton<Preferences>.Instance.UnclaimedDepositWheelOfferId = Intent.DepositWheelOfferData.DepositId;
-                    LazySingleton<Preferences>.Instance.UnclaimedDepositWheelOfferActionToken = depositResult.ActionToken;
                     LazySingleton<Preferences>.Instance.UnclaimedDepositWheelOfferWinItemIndex = indexOfWinItem;
+                }
+                else
+                {
+                    await ClosePopupAsync(true);
                 }
             }
          
