@@ -147,7 +147,8 @@ namespace Solitaire.Tests
             game.Do($"click {Reg}sendCodeButton");
             Assert.True(game.Player.WaitUntil(() => game.Server.State.SmsCodes.ContainsKey("+12025550177"), 5), game.Screen());
             game.Do($"type {Reg}codeInputField {game.Server.State.SmsCodes["+12025550177"]}");
-            Assert.True(game.Player.WaitUntil(() => game.User.DailyRewardLastDay == DateTime.UtcNow.Date, 20));
+            // the server marks the day before it pays it
+            Assert.True(game.Player.WaitUntil(() => game.User.DailyRewardLastDay == DateTime.UtcNow.Date && game.User.Balance(CurrencyType.BonusCash) != 2m, 20));
             Assert.True(game.User.IsRegistered);
             Assert.Equal((4, false, 2.5m), (game.User.DailyRewardStreak, game.User.DailyRewardLastRejected, game.User.Balance(CurrencyType.BonusCash)));
         }
